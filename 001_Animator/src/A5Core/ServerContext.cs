@@ -1,0 +1,24 @@
+namespace A5Core
+{
+    internal sealed class ServerContext
+    {
+        /// <summary>
+        /// FNV-1a 32-bit hash over UTF-16 chars; null yields 0, and an empty string yields the
+        /// offset basis 2166136261.
+        /// </summary>
+        internal static uint FindAssembly(string managerSet)
+        {
+            uint hash = 0;
+            if (managerSet != null)
+            {
+                hash = 2166136261U;
+
+                for (int i = 0; i < managerSet.Length; i++)
+                {
+                    hash = (unchecked(((char)managerSet[i]) ^ hash)) * 16777619U;
+                }
+            }
+            return hash;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace A5Model.Model.GoogleWebFontApi
+{
+    /// <summary>
+    /// Type of web font.
+    /// </summary>
+    public enum WebFontTypes
+    {
+        /// <summary>
+        /// Built-in web font.
+        /// </summary>
+        BuiltIn,
+        /// <summary>
+        /// Google web font.
+        /// </summary>
+        Google,
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+
+namespace Animator.Model
+{
+    [Serializable]
+    public class JavaScriptFunction : ModelBase
+    {
+        private string name;
+        private bool isGlobalsSection;
+        private string text;
+        /// <summary>
+        /// Placeholder header used until Name is first set. The Name setter rebuilds it from the
+        /// new name.
+        /// </summary>
+        private string text_header = "function a() {";
+        private string text_footer = "}";
+
+        public JavaScriptFunction()
+        {
+        }
+
+        public string Name
+        {
+            get
+            {
+                return this.name;
+            }
+            set
+            {
+                if (this.name == value)
+                    return;
+                MonitoredUndo.DefaultChangeFactory.OnChanging(this, "Name", this.name, value);
+                this.name = value;
+                // The header follows the name, so renaming changes the declaration that Text
+                // emits. Only Name itself goes into the undo record.
+                this.text_header = string.Format("function {0}() {{", value);
+                this.FirePropertyChanged("Name");
+            }
+        }
+
+        public bool IsGlobalsSection
+        {
+            get
+            {
+                return this.isGlobalsSection;
+            }
+            set
+            {
+                if (this.isGlobalsSection == value)
+                    return;
+                MonitoredUndo.DefaultChangeFactory.OnChanging(this, "IsGlobalsSection", this.isGlobalsSection, value);
+                this.isGlobalsSection = value;
+                this.FirePropertyChanged("IsGlobalsSection");
+            }
+        }
+
+        public string Text_Header
+        {
+            get
+            {
+                if (this.isGlobalsSection)
+                    return "";
+                else
+                    return this.text_header;
+            }
+        }
+
+        public string Text_Footer
+        {
+            get
+            {
+                if (this.isGlobalsSection)
+                    return "";
+                else
+                    return this.text_footer;
+            }
+        }
+
+        public string Text
+        {
+            get
+            {
+                // A globals section yields its raw body with no wrapper. Any other function yields
+                // header, body and footer joined by CRLF.
+                if (this.isGlobalsSection)
+                    return this.text;
+                else
+                    return this.text_header + "\r\n" + this.text + "\r\n" + this.text_footer;
+            }
+            set
+            {
+                if (this.text == value)
+                    return;
+                MonitoredUndo.DefaultChangeFactory.OnChanging(this, "Text", this.text, value);
+                this.text = value;
+                this.FirePropertyChanged("Text");
+            }
+        }
+
+        public string Text_Body => this.text;
+
+        public string GetTextExt(string projectNameExt)
+        {
+            string str = this.Text;
+            // Every occurrence of the script class name constant is replaced, wherever it appears
+            // in the text.
+            return str.Replace(Animator.Classes.Constants.ScriptClassName, projectNameExt);
+        }
+
+        public object GetUndoRoot()
+        {
+            return (object)MyUndoRoot.Instance;
+        }
+
+        public string WriteFunctionText(string projectNameExt)
+        {
+            // Concatenation never yields null, so only a globals section with no body reaches this
+            // early return.
+            if (this.Text == null)
+                return "";
+            string str1 = "";
+            // Splitting on the CR and LF characters separately leaves an empty entry between each
+            // CRLF pair. Such entries and whitespace-only lines are dropped below.
+            string[] strArray = this.GetTextExt(projectNameExt).Split("\r\n".ToCharArray());
+            if (strArray.Length != 0)
+            {
+                if (!this.IsGlobalsSection)
+                    str1 = str1 + this.Name + " : function() {\r\n";
+                for (int index = 0; index < strArray.Length; ++index)
+                {
+                    if (strArray[index].Trim() != "")
+                        str1 = str1 + "\t" + strArray[index] + "\r\n";
+                }
+                // A member function is closed with a brace. A globals section ends with a blank
+                // line instead.
+                str1 = !this.IsGlobalsSection ? str1 + "}\r\n" : str1 + "\r\n";
+            }
+            return str1;
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using A5Model.Properties;
+using Animator.Classes;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Animator.Model
+{
+    /// <summary>
+    /// A reusable animation set built from keyframes picked out of a storyboard.
+    /// </summary>
+    [Serializable]
+    public class LiveAnimationSet : Storyboard
+    {
+        private LiveAnimationSetCollection collection;
+
+        private LiveAnimationSet()
+        {
+        }
+
+        public LiveAnimationSetCollection Collection
+        {
+            get
+            {
+                return this.collection;
+            }
+            set
+            {
+                if (this.collection == value)
+                    return;
+                this.collection = value;
+                this.FirePropertyChanged("Collection");
+            }
+        }
+
+        public static LiveAnimationSet FromStoryboard(Storyboard sb, List<KeyFrame> includedKeyFrames)
+        {
+            LiveAnimationSet liveAnimationSet = new LiveAnimationSet();
+            liveAnimationSet.Name = Strings.NewLiveAni;
+            if (includedKeyFrames.Count > 0)
+            {
+                // Times are shifted so the earliest included frame sits at zero. Example: frames
+                // at 2 s and 5 s become 0 s and 3 s.
+                TimeSpan firstKeyFrameTime = includedKeyFrames.Select<KeyFrame, TimeSpan>((Func<KeyFrame, TimeSpan>)(managerSet => managerSet.KeyTime)).Min();
+                Dictionary<AnimatableProperty, Animation> dictionary = new Dictionary<AnimatableProperty, Animation>();
+                foreach (KeyFrame includedKeyFrame in includedKeyFrames)
+                {
+                    Animation animation1;
+                    // One new Animation is created per property. Later frames of the same property
+                    // join it.
+                    if (!((IDictionary<AnimatableProperty, Animation>)dictionary).ContainsKey(includedKeyFrame.Animation.Property))
+                    {
+                        Animation animation2 = new Animation();
+                        animation2.Property = includedKeyFrame.Animation.Property;
+                        animation2.Storyboard = (Storyboard)liveAnimationSet;
+                        ((ICollection<Animation>)liveAnimationSet.Animations).Add(animation2);
+                        animation1 = animation2;
+                        ((IDictionary<AnimatableProperty, Animation>)dictionary).Add(includedKeyFrame.Animation.Property, animation1);
+                    }
+                    else
+                        animation1 = ((IDictionary<AnimatableProperty, Animation>)dictionary)[includedKeyFrame.Animation.Property];
+                    KeyFrame keyFrame = new KeyFrame();
+                    keyFrame.Animation = animation1;
+                    keyFrame.KeyTime = includedKeyFrame.KeyTime - firstKeyFrameTime;
+                    // Bézier points are cloned so editing the set does not move the source path.
+                    // Other values are shared by reference.
+                    if (includedKeyFrame.KeyValue != null && animation1.Property.PropName == "Bézier")
+                        keyFrame.KeyValue = ((BezierPoint)includedKeyFrame.KeyValue).Clone();
+                    else
+                        keyFrame.KeyValue = includedKeyFrame.KeyValue;
+                    ((ICollection<KeyFrame>)animation1.KeyFrames).Add(keyFrame);
+                    // Called after the frame is added so its neighbours in the new animation can
+                    // be found.
+                    AnimationHelper.AdjustPrevNextKeys(keyFrame, animation1);
+                }
+            }
+            // An empty frame list yields a set with no animations.
+            foreach (Animation animation in liveAnimationSet.Animations)
+                AnimationHelper.AdjustDuration(animation);
+            return liveAnimationSet;
+        }
+
+        public string Key { get; set; }
+
+        public string NameLocal
+        {
+            get
+            {
+                // The localized name is looked up through Key. Name is used when Key is empty or
+                // the resource is missing or empty.
+                if (string.IsNullOrEmpty(this.Key))
+                    return this.Name;
+                string str = Strings.ResourceManager.GetString(this.Key) ?? "";
+                if (str == "")
+                    return this.Name;
+                return str;
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using MonitoredUndo;
+
+namespace Animator.Model
+{
+    /// <summary>
+    /// A single shared undo root. Model objects return it from GetUndoRoot, so their changes are
+    /// grouped under one root.
+    /// </summary>
+    public class MyUndoRoot : ISupportsUndo
+    {
+        private static MyUndoRoot managerSet;
+
+        private MyUndoRoot()
+        {
+        }
+
+        public static MyUndoRoot Instance
+        {
+            get
+            {
+                if (MyUndoRoot.managerSet == null)
+                    MyUndoRoot.managerSet = new MyUndoRoot();
+                return MyUndoRoot.managerSet;
+            }
+        }
+
+        public object GetUndoRoot()
+        {
+            return (object)this;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TemplateBackgroundEffect
+{
+    public class Licensing
+    {
+        public Licensing()
+        {
+        }
+    }
+}

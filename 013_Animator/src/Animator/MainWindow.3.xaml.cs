@@ -1,0 +1,571 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using Animator.Converter;
+using Animator.Model;
+using Animator.Properties;
+using Animator.View;
+using Animator.Interfaces;
+using Animator.Classes;
+using Animator.Selection;
+using System.ComponentModel;
+using Settings = Animator.Properties.Settings;
+using Animator.CEF;
+using System.IO;
+using System.Diagnostics;
+using Animator.Controls;
+using Animator.API;
+using Animator.Execution;
+using System.Globalization;
+using System.Windows.Threading;
+using System.Xml.Serialization;
+using System.Windows.Xps.Packaging;
+using A5Model.Export;
+using Animator.API.Google;
+using System.Media;
+using ActiproSoftware.Windows;
+using ActiproSoftware.Windows.Controls.Docking;
+using Animator.Events;
+using Animator.API.SpeechRecognition;
+using Animator.Execution.Expression;
+using MonitoredUndo;
+using Animator.API.Images.Vectorizer;
+using PixelLab.Common;
+using System.Windows.Xps.Serialization;
+using PixelLab.Wpf;
+using System.Windows.Controls.Primitives;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+using Path = System.IO.Path;
+using WebAnimator;
+using System.Security.Cryptography;
+using System.Windows.Shapes;
+using TshirtAnimator;
+using System.Security.RightsManagement;
+using Point = System.Windows.Point;
+
+namespace Animator
+{
+    public partial class MainWindow : Window, INotifyPropertyChanged
+    {
+        #region RuntimeEmulator
+        private void RunEmulator(int? BrowserNumber = null, bool testMode = false)
+        {
+            if (testMode)
+            {
+                HtmlExtern2.CreateStageJS("media/", Debugger.IsAttached, currentProject,
+                    Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject)), Licensing.Instance.GetCrippledRuntimeEnd());
+            }
+            else
+            {
+                string stagejs = HtmlExtern.CreateStageJS(currentProject, Debugger.IsAttached, "media/", "",
+                        Licensing.Instance.GetCrippledRuntimeEnd(), BrowserNumber);
+                File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), Constants.AnimationScriptFileName), stagejs);
+                string centercss = HtmlExtern.CreateCSS(currentProject);
+                File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), "ani.css"), centercss);
+
+                string hostHtml = HtmlExtern.CreateHostPage(currentProject, "", StorageHelper.Instance.GetProjectStorageDir(currentProject));
+                File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html"), hostHtml);
+            }
+        }
+        private void PreviewCommand(int butNr, int? butNr2 = null, bool async = false)
+        {
+            RunEmulator(butNr2, async);
+            string html = Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html");
+            StartWebBrowser(butNr, html);
+        }
+
+        private static void StartWebBrowser(int butNr, string html)
+        {
+            if (butNr == 0) // StandardBrowser
+            {
+                if (Model.Configuration.Instance.UseBrowser == 0)
+                    Process.Start(html);
+                else
+                {
+                    string browser = "";
+                    if (Model.Configuration.Instance.UseBrowser == 1) browser = Model.Configuration.Instance.Browser1;
+                    else if (Model.Configuration.Instance.UseBrowser == 2) browser = Model.Configuration.Instance.Browser2;
+                    else if (Model.Configuration.Instance.UseBrowser == 3) browser = Model.Configuration.Instance.Browser3;
+
+                    if (!File.Exists(browser))
+                        Process.Start(html);
+                    else
+                    {
+                        Process.Start(browser, "\"" + html + "\"");
+                    }
+                }
+            }
+            else
+            {
+                string browser = "";
+                if (butNr == 1) browser = Model.Configuration.Instance.Browser1;
+                if (butNr == 2) browser = Model.Configuration.Instance.Browser2;
+                if (butNr == 3) browser = Model.Configuration.Instance.Browser3;
+
+                if (!File.Exists(browser))
+                    Process.Start(html);
+                else
+                {
+                    Process.Start(browser, "\"" + html + "\"");
+                }
+            }
+        }
+        #endregion
+
+        #region TimelineControlsEventHandlers
+
+        private void buttonReload_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void listBoxTimelines_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.lineCount, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.currentCaption, typeof(ScrollViewer)) as ScrollViewer;
+            leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
+            this.nextUri.TimeOffset = (TimeSpan)this.dataInstance.ConvertBack(rightViewer.HorizontalOffset, typeof(TimeSpan), null, CultureInfo.InvariantCulture);
+        }
+        private void timelineLeftListBox_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.lineCount, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.currentCaption, typeof(ScrollViewer)) as ScrollViewer;
+            leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
+        }
+        #endregion
+
+        #region DesignCanvasEventHandler
+
+        private void elementView_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            ElementView elementView = sender as ElementView;
+            if (elementView == null) return;
+            Element elem = SelectStore(elementView.Id);
+            if (elem == null) return;
+            if (elementView.ButtonState == EButton.ButtonStates.Hover) elem = ((EButton)elem).HoverState;
+            else if (elementView.ButtonState == EButton.ButtonStates.Pressed) elem = ((EButton)elem).PressedState;
+            if (e.PropertyName == "IsInEditMode")
+            {
+                elem.IsInEditMode = elementView.IsInEditMode;
+                if (!elementView.IsInEditMode && elem is EButton)
+                {
+                    ((EButton)elem).HoverState.IsInEditMode = false;
+                    ((EButton)elem).PressedState.IsInEditMode = false;
+                }
+            }
+            this.queryCache.OrderToolbox(string.Format(
+                "document.getElementById('{0}').contenteditable = '{1}'",
+                elementView.Id, (elementView.IsInEditMode ? "true" : "false"))
+                , null);
+        }
+
+        private async void elV_IsInEditModeChanging(object sender, EventArgs e)
+        {
+            if (!queryCache.disposedValue && queryCache.IsInitialized)
+            {
+                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
+                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
+            }
+        }
+
+        private async void elV_ButtonStateChanging(object sender, ButtonStateEventArgs e)
+        {
+            ElementView elementView = sender as ElementView;
+            if (elementView == null) return;
+            Element elem = SelectStore(elementView.Id);
+            if (elem == null) return;
+            if (elem.IsInEditMode)
+            {
+                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
+                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
+            }
+        }
+        private void elV_ButtonStateChanged(object sender, ButtonStateEventArgs e)
+        {
+            ElementView elementView = sender as ElementView;
+            if (elementView == null) return;
+            Element elem = SelectStore(elementView.Id);
+            if (elem == null) return;
+            Element currentElem = ((EButton)elem).CurrentButton;
+            EnableStream(elementView, currentElem);
+            this.queryCache.OrderToolbox(string.Format(
+                "if (document.getElementById('{0}')) document.getElementById('{0}').contenteditable = '{1}'",
+                elementView.Id, (elementView.IsInEditMode ? "true" : "false"))
+                , null);
+        }
+        /// <summary>
+        /// Opens one undo change-set batch for the whole drag, so every keyframe and position edit
+        /// made until DragCompleted undoes as a single step. DragCompleted always ends it, so a
+        /// drag start without a matching completion leaves the batch open.
+        /// </summary>
+        private void eView_DragStarted(object sender, EventArgs e)
+        {
+            UndoService.Current[Model.MyUndoRoot.Instance].BeginChangeSetBatch(Animator.Properties.Resources.Elementverschieben, true);
+
+            // Fresh per-drag tables keyed by element. Keyframe lists hold the keyframes to shift
+            // by the total offset at drop time; value-container lists hold targets written
+            // directly with the live position while dragging; the rect table keeps each element's
+            // bounds at drag start.
+            variableDisposed = new Dictionary<Element, List<KeyFrame>>();
+            parentManager = new Dictionary<Element, List<KeyFrame>>();
+            previousName = new Dictionary<Element, List<KeyFrame>>();
+            versionPosition = new Dictionary<Element, List<DelayedValueContainer>>();
+            colorCount = new Dictionary<Element, List<DelayedValueContainer>>();
+            versionLength = new Dictionary<Element, List<DelayedValueContainer>>();
+            childSession = new Dictionary<Element, Rect>();
+
+            foreach (ISelectable item in this.propStoreList.SelectionService.CurrentSelection)
+            {
+                ElementView elemView = item as ElementView;
+                Element elem = SelectStore(elemView.Id);
+                // Groups and locked elements are neither recorded nor moved. Dragging and
+                // DragCompleted skip groups but not locked elements, which then find no entry in
+                // these tables and are left unchanged.
+                if (elem is ElementGroup || elem.IsLocked) continue;
+
+                bool isBZ = false;
+                // For a button, the state currently shown is what gets animated. isBZ is set when
+                // that state is hover or pressed, and it forces the offset-at-drop path, because
+                // record-mode writes apply only to the normal state.
+                if (elem is EButton)
+                {
+                    if (((EButton)elem).CurrentButtonState != EButton.ButtonStates.Normal) isBZ = true;
+                    elem = ((EButton)elem).CurrentButton;
+                }
+                bool outputMode = false;
+
+                // left position
+                var lefAni = AnimationHelper.GetExistingAnimation(this.rootMessage, elem, "Left");
+                // In a storyboard that is not the main one, an element with no Left keyframes
+                // still gets its current Left stored as the hidden start key value, so playback
+                // starts from where the element sits on the canvas.
+                if ((lefAni == null || lefAni.KeyFrames == null || lefAni.KeyFrames.Count == 0) && !this.rootMessage.IsMainStoryboard)
+                {
+                    AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, elem, "Left", elemView.Left);
+                }
+
+                if (lefAni != null)
+                {
+                    var leftKf = AnimationHelper.GetExistingKeyFrame(lefAni, this.activeLog.CurrentTime);
+                    outputMode = (leftKf != null);
+                }
+                // Record mode, or an existing keyframe at the current time, means the drag writes
+                // the new value directly into the containers that AnimationHelper returns. Any
+                // other case shifts every Left keyframe by the drag offset when the drag
+                // completes.
+                if ((this.IsInRecordMode || outputMode) && !isBZ)
+                {
+                    // Adding null first and then replacing it means a second entry for the same
+                    // element, such as a duplicate in the selection, throws here instead of being
+                    // overwritten without notice.
+                    this.versionPosition.Add(elem, null);
+                    List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, elem, "Left", "endvalue", this.activeLog.CurrentTime);
+                    this.versionPosition[elem] = des;
+                }
+                else
+                {
+                    this.variableDisposed.Add(elem, new List<KeyFrame>());
+                    this.childSession.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
+                    if (lefAni != null)
+                    {
+                        this.variableDisposed[elem].AddRange(lefAni.KeyFrames);
+                    }
+                }
+
+                // top position
+                outputMode = false;
+                var topAni = AnimationHelper.GetExistingAnimation(this.rootMessage, elem, "Top");
+                if ((topAni == null || topAni.KeyFrames == null || topAni.KeyFrames.Count == 0) && !this.rootMessage.IsMainStoryboard)
+                {
+                    AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, elem, "Top", elemView.Top);
+                }
+                if (topAni != null)
+                {
+                    var topKf = AnimationHelper.GetExistingKeyFrame(topAni, this.activeLog.CurrentTime);
+                    outputMode = (topKf != null);
+                }
+                if ((this.IsInRecordMode || outputMode) && !isBZ)
+                {
+                    this.colorCount.Add(elem, null);
+                    List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, elem, "Top", "endvalue", this.activeLog.CurrentTime);
+                    this.colorCount[elem] = des;
+                }
+                else
+                {
+                    this.parentManager.Add(elem, new List<KeyFrame>());
+                    // Left and Top can take different paths, so the start rect is added only once,
+                    // by whichever branch first needs it.
+                    if (!this.childSession.ContainsKey(elem))
+                        this.childSession.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
+                    if (topAni != null)
+                    {
+                        this.parentManager[elem].AddRange(topAni.KeyFrames);
+                    }
+                }
+
+                // bezier
+                bool outputMode2 = false;
+                var bzAni = AnimationHelper.GetExistingAnimation(this.rootMessage, elem as Element, "Bézier");
+                // The Bézier path is handled only when an animation already exists. Because of
+                // that, the empty-keyframes check inside can still seed a start point when the
+                // keyframe list is null or empty, but never when no animation exists at all.
+                if (bzAni != null)
+                {
+                    if ((bzAni == null || bzAni.KeyFrames == null || bzAni.KeyFrames.Count == 0) && !this.rootMessage.IsMainStoryboard)
+                    {
+                        BezierPoint bezierPoint = new BezierPoint();
+                        bezierPoint.Pos = new Point(elemView.Left, elemView.Top);
+                        // The seeded start direction sits 10 px right and 10 px down from the
+                        // position, for example Pos (100,50) gives StartDir (110,60), so the curve
+                        // has a non-zero handle.
+                        bezierPoint.StartDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
+                        AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, elem as Element, "Bézier", bezierPoint);
+                    }
+                    var currKf = AnimationHelper.GetExistingKeyFrame(bzAni, this.activeLog.CurrentTime);
+                    outputMode2 = (currKf != null);
+                    if ((this.IsInRecordMode || outputMode2) && !isBZ)
+                    {
+                        this.versionLength.Add(elem, null);
+                        List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, elem as Element, "Bézier", "endvalue", this.activeLog.CurrentTime);
+                        this.versionLength[elem] = des;
+                    }
+                    else
+                    {
+                        this.previousName.Add(elem, new List<KeyFrame>());
+                        if (!this.childSession.ContainsKey(elem))
+                            this.childSession.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
+                        if (bzAni != null)
+                        {
+                            previousName[elem].AddRange(bzAni.KeyFrames);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs on each drag move and pushes the live canvas position into the record-mode targets.
+        /// Elements that only have offset-at-drop keyframes are not touched until DragCompleted.
+        /// </summary>
+        private async void eView_Dragging(object sender, EventArgs e)
+        {
+            foreach (ISelectable item in this.propStoreList.SelectionService.CurrentSelection)
+            {
+                ElementView elementView = item as ElementView;
+                Element elem = SelectStore(elementView.Id);
+                if (elem is ElementGroup) continue;
+                if (elem is EButton)
+                {
+                    elem = ((EButton)elem).CurrentButton;
+                }
+
+                if (this.versionPosition.ContainsKey(elem) && this.versionPosition[elem].Count > 0)
+                {
+                    foreach (DelayedValueContainer element in this.versionPosition[elem])
+                    {
+                        var prevColor = element.Value;
+                        // A container whose value is the ENDVALUE marker stands for "use the
+                        // dragged position". Other values are written back unchanged. A null value
+                        // compares as an empty string, so it is never treated as the marker.
+                        if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE) prevColor = elementView.Left;
+                        if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Left", prevColor);
+                        else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                    }
+                }
+                if (this.colorCount.ContainsKey(elem) && this.colorCount[elem].Count > 0)
+                {
+                    foreach (DelayedValueContainer element in this.colorCount[elem])
+                    {
+                        var prevColor = element.Value;
+                        if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE) prevColor = elementView.Top;
+                        if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Top", prevColor);
+                        else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                    }
+                }
+                if (this.versionLength.ContainsKey(elem) && this.versionLength[elem].Count > 0)
+                {
+                    foreach (DelayedValueContainer element in this.versionLength[elem])
+                    {
+                        var prevColor = element.Value;
+                        // For a Bézier target, the point already stored on the element or keyframe
+                        // has its position moved. A new point is built only when none exists, and
+                        // it is stored only when the target is a keyframe.
+                        if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE)
+                        {
+                            BezierPoint bezierPoint = null;
+                            if (element.TargetObject is Element)
+                                bezierPoint = elem.BezierStart;
+                            else if (element.TargetObject is KeyFrame)
+                                bezierPoint = ((KeyFrame)element.TargetObject).KeyValue as BezierPoint;
+                            if (bezierPoint == null)
+                            {
+                                bezierPoint = new BezierPoint();
+                                // Positions are rounded to whole pixels, for example 12.6 becomes
+                                // 13, so curve points stay on integer coordinates.
+                                bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
+                                var bzAni = AnimationHelper.GetExistingAnimation(rootMessage, elem, AnimationHelper.BEZIERPOINT);
+                                var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                // Both lookups ask for the key value before the current time, so
+                                // StartDir (-10,-10) and EndDir (+10,+10) are set together or not
+                                // at all.
+                                if (prevBzKv != null)
+                                    bezierPoint.StartDir = new Point(bezierPoint.Pos.X - 10, bezierPoint.Pos.Y - 10);
+                                var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                if (bzKv != null)
+                                    bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
+                                if (element.TargetObject is KeyFrame)
+                                    ((KeyFrame)element.TargetObject).KeyValue = bezierPoint;
+                            }
+                            else if (bezierPoint != null)
+                                bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
+                        }
+                    }
+                }
+            }
+        }
+        /// <summary>
+        /// Commits the drag. It writes the final rounded values into record-mode targets, or adds
+        /// the total offset to the keyframes collected at drag start, and then closes the undo
+        /// batch that DragStarted opened.
+        /// </summary>
+        private void eView_DragCompleted(object sender, EventArgs e)
+        {
+            foreach (ISelectable item in this.propStoreList.SelectionService.CurrentSelection)
+            {
+                ElementView elementView = item as ElementView;
+                Element elem = SelectStore(elementView.Id);
+                if (elem is ElementGroup) continue;
+
+                if (elem is EButton)
+                {
+                    elem = ((EButton)elem).CurrentButton;
+                }
+
+                // Elements with Bézier record-mode targets skip the Left/Top record-mode write
+                // entirely, so a Bézier drag does not also write rounded Left/Top values here.
+                if (this.versionLength.ContainsKey(elem) && this.versionLength[elem].Count > 0)
+                {
+                    if (this.versionLength.ContainsKey(elem))
+                    {
+                        foreach (DelayedValueContainer element in this.versionLength[elem])
+                        {
+                            var prevColor = element.Value;
+                            // This compares against the literal "endvalue", while Dragging
+                            // compares against Constants.ENDVALUE, so the two checks agree only
+                            // while that constant holds the same text.
+                            if ((prevColor?.ToString() ?? "") == "endvalue")
+                            {
+                                BezierPoint bezierPoint = null;
+                                if (element.TargetObject is Element)
+                                    bezierPoint = elem.BezierStart;
+                                else if (element.TargetObject is KeyFrame)
+                                    bezierPoint = ((KeyFrame)element.TargetObject).KeyValue as BezierPoint;
+                                if (bezierPoint == null)
+                                {
+                                    bezierPoint = new BezierPoint();
+                                    bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
+                                    var bzAni = AnimationHelper.GetExistingAnimation(rootMessage, elem, "Bézier");
+                                    var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                    if (prevBzKv != null)
+                                        bezierPoint.StartDir = new Point(bezierPoint.Pos.X - 10, bezierPoint.Pos.Y - 10);
+                                    var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                    if (bzKv != null)
+                                        bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
+                                    if (element.TargetObject is KeyFrame)
+                                        ((KeyFrame)element.TargetObject).KeyValue = bezierPoint;
+                                }
+                                else if (bezierPoint != null)
+                                    bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    if (this.versionPosition.ContainsKey(elem))
+                    {
+                        foreach (DelayedValueContainer element in this.versionPosition[elem])
+                        {
+                            var prevColor = element.Value;
+                            if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Left;
+                            // The unboxing cast requires the stored value to be a boxed double. A
+                            // value of any other type, including null, throws here.
+                            prevColor = Math.Round((double)prevColor, 0);
+                            if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Left", prevColor);
+                            else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                        }
+                    }
+                    if (this.colorCount.ContainsKey(elem))
+                    {
+                        foreach (DelayedValueContainer element in this.colorCount[elem])
+                        {
+                            var prevColor = element.Value;
+                            if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Top;
+                            prevColor = Math.Round((double)prevColor, 0);
+                            if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Top", prevColor);
+                            else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                        }
+                    }
+                }
+
+                // A collected Bézier keyframe list takes priority over Left/Top. Each curve point,
+                // and on the main storyboard the element's BezierStart, is shifted by the drag
+                // delta. For example, a start at (100,50) and a drop at (130,45) shifts every
+                // point by (+30,-5).
+                if (this.childSession.ContainsKey(elem) && this.previousName.ContainsKey(elem))
+                {
+                    double differenceX = elementView.Left - this.childSession[elem].Left;
+                    double differenceY = elementView.Top - this.childSession[elem].Top;
+                    foreach (KeyFrame kf in this.previousName[elem])
+                    {
+                        if (kf.KeyValue is BezierPoint)
+                        {
+                            BezierPoint bz = (BezierPoint)kf.KeyValue;
+                            bz.Pos = new Point(Math.Round(bz.Pos.X + differenceX, 0), Math.Round(bz.Pos.Y + differenceY, 0));
+                        }
+                    }
+                    if (this.rootMessage.IsMainStoryboard)
+                    {
+                        elem.BezierStart.Pos = new Point(Math.Round(elem.BezierStart.Pos.X + differenceX, 0), Math.Round(elem.BezierStart.Pos.Y + differenceY, 0));
+                    }
+                }
+                else
+                {
+                    if (this.childSession.ContainsKey(elem) && this.variableDisposed.ContainsKey(elem))
+                    {
+                        double differenceX = elementView.Left - this.childSession[elem].Left;
+                        foreach (KeyFrame kf in this.variableDisposed[elem])
+                            if (kf.KeyValue != null) kf.KeyValue = (double)kf.KeyValue + differenceX;
+                        // Only the main storyboard moves the element's base Left; other
+                        // storyboards change nothing but their keyframes.
+                        if (this.rootMessage.IsMainStoryboard)
+                        {
+                            elem.Left += differenceX;
+                            elem.Left = Math.Round((double)elem.Left, 0);
+                        }
+                    }
+                    if (this.childSession.ContainsKey(elem) && this.parentManager.ContainsKey(elem))
+                    {
+                        double differenceY = elementView.Top - this.childSession[elem].Top;
+                        foreach (KeyFrame kf in this.parentManager[elem])
+                            if (kf.KeyValue != null) kf.KeyValue = (double)kf.KeyValue + differenceY;
+                        if (this.rootMessage.IsMainStoryboard)
+                        {
+                            elem.Top += differenceY;
+                            elem.Top = Math.Round((double)elem.Top, 0);
+                        }
+                    }
+                }
+            }
+            // Only the offset tables are cleared. The record-mode tables stay until the next drag
+            // start replaces them.
+            previousName = null;
+            variableDisposed = null;
+            parentManager = null;
+            childSession = null;
+
+            UndoService.Current[Model.MyUndoRoot.Instance].EndChangeSetBatch();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,1217 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Linq;
+using System.Xaml;
+using System.Windows;
+using System.Windows.Input;
+using System.ComponentModel;
+using System.Windows.Shapes;
+using System.Windows.Controls;
+using A5Utils.Commands;
+using A5Utils.IO.Output;
+using A5Model.Model;
+using Xceed.Wpf.Toolkit;
+using System.Threading.Tasks;
+using System.Windows.Media;
+using MonitoredUndo;
+using System.Windows.Resources;
+using System.Reflection;
+using System.Collections.Generic;
+using Animator.Model;
+using Animator.Classes;
+using A5Utils.Extensions;
+using Animator.Interfaces;
+using System.Windows.Media.Imaging;
+using Animator.Properties;
+using Animator.View;
+using Animator.View.Docking;
+using Animator.View.ElementsLibrary;
+using Animator.Events;
+
+namespace Animator
+{
+    public partial class MainWindow : Window, INotifyPropertyChanged
+    {
+
+        #region Event Handlers
+
+        /// <summary>
+        /// Opens an undo batch for the whole resize and snapshots each selected, unlocked element's
+        /// rectangle and animation state. In record mode it keeps the values to write at the
+        /// current time. Otherwise it keeps the existing keyframes (the one at the current time, or
+        /// all of them) to adjust on completion. Groups and locked elements are skipped.
+        /// </summary>
+        private void elV_ResizeStarted(object sender, EventArgs e)
+        {
+            UndoService.Current[MyUndoRoot.Instance].BeginChangeSetBatch(Properties.Resources.Größeändern, true);
+            variableDisposed = new Dictionary<Element, List<KeyFrame>>();
+            parentManager = new Dictionary<Element, List<KeyFrame>>();
+            previousName = new Dictionary<Element, List<KeyFrame>>();
+            nextColor = new Dictionary<Element, List<KeyFrame>>();
+            previousSession = new Dictionary<Element, List<KeyFrame>>();
+
+            versionPosition = new Dictionary<Element, List<DelayedValueContainer>>();
+            colorCount = new Dictionary<Element, List<DelayedValueContainer>>();
+            versionLength = new Dictionary<Element, List<DelayedValueContainer>>();
+            optionsLength = new Dictionary<Element, List<DelayedValueContainer>>();
+            dataMap = new Dictionary<Element, List<DelayedValueContainer>>();
+
+            childSession = new Dictionary<Element, Rect>();
+
+            foreach (var item in propStoreList.SelectionService.CurrentSelection)
+            {
+                var elV = item as ElementView;
+                var renderObject = SelectStore(elV.Id);
+
+                // The resize applies to the button's active state object, not to the button
+                // itself. A non-Normal state also prevents recording of values, so the non-record
+                // branch is taken.
+                if (renderObject is ElementGroup || renderObject.IsLocked)
+                    continue;
+
+                var isPressOverride = false;
+                if (renderObject is EButton)
+                {
+                    if (((EButton)renderObject).CurrentButtonState != ButtonState.Normal)
+                        isPressOverride = true;
+
+                    renderObject = ((EButton)renderObject).CurrentButton;
+                }
+
+                childSession.Add(renderObject, new Rect(elV.Left, elV.Top, elV.Width, elV.Height));
+
+                var animBezier = rootMessage.GetExistingAnimation(renderObject, "Bézier");
+
+
+                // Every record-mode dictionary gets a key now, even with a null value, so that
+                // ResizeCompleted visits each element and takes its null branch when nothing was
+                // collected.
+                if (IsInRecordMode && !isPressOverride)
+                {
+                    versionPosition.Add(renderObject, null);
+                    colorCount.Add(renderObject, null);
+                    if (animBezier != null)
+                        versionLength.Add(renderObject, null);
+                    optionsLength.Add(renderObject, null);
+                    dataMap.Add(renderObject, null);
+
+                    #region Left
+
+                    var animLeft = rootMessage.GetOrCreateAnimation(renderObject, "Left");
+
+                    // In a storyboard other than the main one, an animation with no keys first
+                    // receives the current value as its hidden start value, so interpolation has a
+                    // starting point.
+                    if ((animLeft == null || animLeft.KeyFrames == null || animLeft.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Left", elV.Left);
+                    }
+
+                    #endregion
+
+                    #region Top
+
+                    var animTop = rootMessage.GetOrCreateAnimation(renderObject, "Top");
+
+                    if ((animTop == null || animTop.KeyFrames == null || animTop.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Top", elV.Top);
+                    }
+
+                    #endregion
+
+                    #region Bezier
+
+                    if (animBezier != null)
+                    {
+                        if ((animBezier.KeyFrames == null || animBezier.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                        {
+                            var startBP = new BezierPoint();
+                            startBP.Pos = new Point(elV.Left, elV.Top);
+                            // The default control direction is offset 10,10 from the position, so
+                            // the curve's start tangent is not zero-length.
+                            startBP.StartDir = new Point(startBP.Pos.X + 10, startBP.Pos.Y + 10);
+                            rootMessage.SetHiddenSbStartKeyValue(renderObject, "Bézier", startBP);
+                        }
+                    }
+
+                    #endregion
+
+                    #region Width
+
+                    var animWidth = rootMessage.GetOrCreateAnimation(renderObject, "Width");
+
+                    if ((animWidth == null || animWidth.KeyFrames == null || animWidth.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Width", elV.Width);
+                    }
+
+                    #endregion
+
+                    #region Height
+
+                    var animHeight = rootMessage.GetOrCreateAnimation(renderObject, "Height");
+
+                    if ((animHeight == null || animHeight.KeyFrames == null || animHeight.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Height", elV.Height);
+                    }
+
+                    #endregion
+
+                    var leftValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Left", "endvalue", activeLog.CurrentTime);
+                    var topValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Top", "endvalue", activeLog.CurrentTime);
+                    var widthValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Width", "endvalue", activeLog.CurrentTime);
+                    var heightValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Height", "endvalue", activeLog.CurrentTime);
+
+                    versionPosition[renderObject] = leftValues;
+                    colorCount[renderObject] = topValues;
+                    optionsLength[renderObject] = widthValues;
+                    dataMap[renderObject] = heightValues;
+
+                    if (animBezier != null)
+                    {
+                        var bezierValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Bézier", "endvalue", activeLog.CurrentTime);
+                        versionLength[renderObject] = bezierValues;
+                    }
+                }
+                else
+                {
+                    variableDisposed.Add(renderObject, new List<KeyFrame>());
+                    parentManager.Add(renderObject, new List<KeyFrame>());
+                    if (animBezier != null)
+                        previousName.Add(renderObject, new List<KeyFrame>());
+                    nextColor.Add(renderObject, new List<KeyFrame>());
+                    previousSession.Add(renderObject, new List<KeyFrame>());
+
+
+                    #region Left
+
+                    var animLeft = rootMessage.GetOrCreateAnimation(renderObject, "Left");
+
+                    if ((animLeft == null || animLeft.KeyFrames == null || animLeft.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Left", elV.Left);
+                    }
+
+                    if (animLeft != null)
+                    {
+                        // A key with a value at the current time means only that key is adjusted.
+                        // Otherwise every key of the animation is. The flags set here come from
+                        // the last element visited and then apply to all elements.
+                        var key = AnimationHelper.GetExistingKeyFrame(animLeft, activeLog.CurrentTime);
+                        if (key != null && key.KeyValue != null)
+                        {
+                            variableDisposed[renderObject].Add(key);
+                            namesToken = true;
+                        }
+                        else
+                        {
+                            variableDisposed[renderObject].AddRange(animLeft.KeyFrames);
+                            namesToken = false;
+                        }
+                    }
+
+                    #endregion
+
+                    #region Top
+
+                    var animTop = rootMessage.GetOrCreateAnimation(renderObject, "Top");
+
+                    if ((animTop == null || animTop.KeyFrames == null || animTop.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Top", elV.Top);
+                    }
+
+                    if (animTop != null)
+                    {
+                        var key = AnimationHelper.GetExistingKeyFrame(animTop, activeLog.CurrentTime);
+                        if (key != null && key.KeyValue != null)
+                        {
+                            parentManager[renderObject].Add(key);
+                            managerCache = true;
+                        }
+                        else
+                        {
+                            parentManager[renderObject].AddRange(animTop.KeyFrames);
+                            managerCache = false;
+                        }
+                    }
+
+                    #endregion
+
+                    #region Bezier
+
+                    if (animBezier != null)
+                    {
+                        if ((animBezier.KeyFrames == null || animBezier.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                        {
+                            var startBP = new BezierPoint();
+                            startBP.Pos = new Point(elV.Left, elV.Top);
+                            startBP.StartDir = new Point(startBP.Pos.X + 10, startBP.Pos.Y + 10);
+                            rootMessage.SetHiddenSbStartKeyValue(renderObject, "Bézier", startBP);
+                        }
+
+                        var key = AnimationHelper.GetExistingKeyFrame(animBezier, activeLog.CurrentTime);
+                        if (key != null && key.KeyValue != null)
+                        {
+                            previousName[renderObject].Add(key);
+                            currentVersion = true;
+                        }
+                        else
+                        {
+                            previousName[renderObject].AddRange(animBezier.KeyFrames);
+                            currentVersion = false;
+                        }
+                    }
+
+
+                    #endregion
+
+                    #region Width
+
+                    var animWidth = rootMessage.GetOrCreateAnimation(renderObject, "Width");
+
+                    if ((animWidth == null || animWidth.KeyFrames == null || animWidth.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Width", elV.Width);
+                    }
+
+                    if (animWidth != null)
+                    {
+                        var key = AnimationHelper.GetExistingKeyFrame(animWidth, activeLog.CurrentTime);
+                        if (key != null && key.KeyValue != null)
+                        {
+                            nextColor[renderObject].Add(key);
+                            currentNames = true;
+                        }
+                        else
+                        {
+                            nextColor[renderObject].AddRange(animWidth.KeyFrames);
+                            currentNames = false;
+                        }
+                    }
+
+                    #endregion
+
+                    #region Height
+
+                    var animHeight = rootMessage.GetOrCreateAnimation(renderObject, "Height");
+
+                    if ((animHeight == null || animHeight.KeyFrames == null || animHeight.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    {
+                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Height", elV.Height);
+                    }
+
+                    if (animHeight != null)
+                    {
+                        var key = AnimationHelper.GetExistingKeyFrame(animHeight, activeLog.CurrentTime);
+                        if (key != null && key.KeyValue != null)
+                        {
+                            previousSession[renderObject].Add(key);
+                            logHeader = true;
+                        }
+                        else
+                        {
+                            previousSession[renderObject].AddRange(animHeight.KeyFrames);
+                            logHeader = false;
+                        }
+                    }
+                    #endregion
+
+                }
+            }
+        }
+
+        /// <summary>
+        /// Mirrors each resize step into the browser stage and the WPF canvas. Values are truncated
+        /// to whole pixels for the script. A null sender fails at the first format call.
+        /// </summary>
+        private void elV_Resizing(object sender, EventArgs e)
+        {
+            var elV = sender as ElementView;
+            if (elV != null && elV.Element is ElementGroup)
+                return;
+            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", elV.Id, (int)elV.Left), null);
+            Canvas.SetLeft(elV, elV.Left);
+            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", elV.Id, (int)elV.Top), null);
+            Canvas.SetTop(elV, elV.Top);
+            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.width = '{1}px'", elV.Id, (int)elV.Width), null);
+            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.height = '{1}px'", elV.Id, (int)elV.Height), null);
+        }
+
+        /// <summary>
+        /// Writes the new geometry back. Elements with values collected in record mode get
+        /// keyframes, and the first value is replaced by the current property value. Elements
+        /// without values get a single key at nullfloat. The kept keyframes are then adjusted.
+        /// </summary>
+        private async void elV_ResizeCompleted(object sender, EventArgs e)
+        {
+            #region Test Left
+
+            var leftElements = versionPosition.Keys.ToList();
+
+            foreach (var element in leftElements)
+            {
+                var animation = rootMessage.GetOrCreateAnimation(element, "Left");
+                if (versionPosition[element] != null && versionPosition[element].Count > 0)
+                {
+                    int count = 0;
+                    foreach (var value in versionPosition[element])
+                    {
+                        var tmp = value;
+                        // Only the first collected value is refreshed from the element's current
+                        // state. Later entries keep the values computed when the resize began.
+                        if (count == 0)
+                        {
+                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Left")));
+                        }
+
+                        element.HasAnimations = true;
+
+                        var key = element.GetFrame(tmp.Key.Time, animation);
+
+                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+
+                        count++;
+                    }
+                }
+                else
+                {
+                    var time = nullfloat;
+                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Left"));
+                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    rootMessage.SetAnimation(keyFrame, time, value);
+                }
+            }
+
+            #endregion
+
+            #region Test Top
+
+            var topElements = colorCount.Keys.ToList();
+
+            foreach (var element in topElements)
+            {
+                var animation = rootMessage.GetOrCreateAnimation(element, "Top");
+                if (colorCount[element] != null && colorCount[element].Count > 0)
+                {
+                    int count = 0;
+                    foreach (var value in colorCount[element])
+                    {
+                        var tmp = value;
+                        if (count == 0)
+                        {
+                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Top")));
+                        }
+
+                        element.HasAnimations = true;
+
+                        var key = element.GetFrame(tmp.Key.Time, animation);
+
+                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+
+                        count++;
+                    }
+                }
+                else
+                {
+                    var time = nullfloat;
+                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Top"));
+                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    rootMessage.SetAnimation(keyFrame, time, value);
+                }
+            }
+
+            #endregion
+
+            #region Test Bézier
+
+            var bezierElements = versionLength.Keys.ToList();
+
+            foreach (var element in bezierElements)
+            {
+                var animation = rootMessage.GetOrCreateAnimation(element, "Bézier");
+                if (versionLength[element] != null && versionLength[element].Count > 0)
+                {
+                    int count = 0;
+                    foreach (var value in versionLength[element])
+                    {
+                        var tmp = value;
+                        if (count == 0)
+                        {
+                            var currentBP = (BezierPoint)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
+                            // When there is no current Bézier value, an empty animated point is
+                            // used, so the key does not get a null value.
+                            if (currentBP != null)
+                                tmp = new DelayedValueContainer(value.Key, currentBP.Clone());
+                            else
+                                tmp = new DelayedValueContainer(value.Key, new BezierPoint() { Animated = true });
+                        }
+
+                        element.HasAnimations = true;
+
+                        var key = element.GetFrame(tmp.Key.Time, animation);
+
+                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+
+                        count++;
+                    }
+                }
+                else
+                {
+                    var time = nullfloat;
+
+                    object value = (BezierPoint)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
+                    if (value != null)
+                        value = ((BezierPoint)value).Clone();
+
+                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    rootMessage.SetAnimation(keyFrame, time, value);
+                }
+            }
+
+            #endregion
+
+            #region Test Width
+
+            var widthElements = optionsLength.Keys.ToList();
+
+            foreach (var element in widthElements)
+            {
+                var animation = rootMessage.GetOrCreateAnimation(element, "Width");
+                if (optionsLength[element] != null && optionsLength[element].Count > 0)
+                {
+                    int count = 0;
+                    foreach (var value in optionsLength[element])
+                    {
+                        var tmp = value;
+                        if (count == 0)
+                        {
+                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Width")));
+                        }
+
+                        element.HasAnimations = true;
+
+                        var key = element.GetFrame(tmp.Key.Time, animation);
+
+                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+
+                        count++;
+                    }
+                }
+                else
+                {
+                    var time = nullfloat;
+                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
+                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    rootMessage.SetAnimation(keyFrame, time, value);
+                }
+            }
+
+            #endregion
+
+            #region Test Height
+
+            var heightElements = dataMap.Keys.ToList();
+
+            foreach (var element in heightElements)
+            {
+                var animation = rootMessage.GetOrCreateAnimation(element, "Height");
+                if (dataMap[element] != null && dataMap[element].Count > 0)
+                {
+                    int count = 0;
+                    foreach (var value in dataMap[element])
+                    {
+                        var tmp = value;
+                        if (count == 0)
+                        {
+                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Height")));
+                        }
+
+                        element.HasAnimations = true;
+
+                        var key = element.GetFrame(tmp.Key.Time, animation);
+
+                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+
+                        count++;
+                    }
+                }
+                else
+                {
+                    var time = nullfloat;
+                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Height"));
+                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    rootMessage.SetAnimation(keyFrame, time, value);
+                }
+            }
+
+            #endregion
+
+            #region Kind Of Template
+            if (namesToken && IsInRecordMode)
+            {
+                foreach (var element in variableDisposed)
+                {
+                    bool widthChanged, leftChanged;
+                    widthChanged = leftChanged = false;
+
+                    var animLeft = rootMessage.GetOrCreateAnimation(element.Key, "Left");
+                    var animWidth = rootMessage.GetOrCreateAnimation(element.Key, "Width");
+
+                    foreach (var key in element.Value)
+                    {
+                        // A numeric Left key takes the current value in record mode. Otherwise it
+                        // moves toward the current value by the fraction (1 - EmbedProject). For
+                        // example, old 100, current 200 and EmbedProject 0.25 give 175.
+                        var currentLeft = (double)propStoreList.GetPropertyValue(activeLog.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Left"));
+
+                        if (key.KeyValue is double oldLeft && !runAction)
+                        {
+                            if (oldLeft != currentLeft || (logHeader && managerCache))
+                                leftChanged = true;
+
+                            if (IsInRecordMode)
+                            {
+                                key.KeyValue = currentLeft;
+                                EmitUnicodeemergencyEscape(element.Key, key);
+                            }
+                            else
+                            {
+                                key.KeyValue = oldLeft + ((currentLeft - oldLeft) * (1 - EmbedProject));
+                            }
+                        }
+
+                        // The Width key is matched to the Left key by time. Without a match, value
+                        // is null and the write of its KeyValue below dereferences it.
+                        var value = nextColor[element.Key].FirstOrDefault(v => v.Time == key.Time);
+                        var currentWidth = (double)propStoreList.GetPropertyValue(activeLog.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
+                        if (value != null && value.KeyValue is double oldWidth && !runAction)
+                        {
+                            if (oldWidth != currentWidth || (logHeader && managerCache))
+                                widthChanged = true;
+
+                            if (IsInRecordMode)
+                            {
+                                value.KeyValue = currentWidth;
+                                DecryptBin(element.Key, value);
+                            }
+                            else
+                            {
+                                value.KeyValue = oldWidth + ((currentWidth - oldWidth) * (1 - EmbedProject));
+                            }
+                        }
+
+                        var frameLeft = element.Key.GetFrame(key.Time, animLeft);
+                        var frameWidth = element.Key.GetFrame(key.Time, animWidth);
+
+                        rootMessage.SetAnimation(frameLeft, key.Time, key.KeyValue);
+                        rootMessage.SetAnimation(frameWidth, key.Time, value.KeyValue);
+                    }
+
+                    // When neither Left nor Width changed, Testlog is run on the Left animation.
+                    if (!(leftChanged || widthChanged) && IsInRecordMode)
+                        Testlog(element.Key, animLeft);
+                }
+            }
+            #endregion
+
+            #region Test BezierPoint
+
+            if (currentVersion && IsInRecordMode)
+            {
+                foreach (var element in previousName)
+                {
+                    var animation = rootMessage.GetOrCreateAnimation(element.Key, "Bézier");
+
+                    var bezierChange = (BezierPoint)propStoreList.GetPropertyValue(activeLog.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
+
+                    foreach (var key in element.Value)
+                    {
+                        // A missing Bézier value falls back to a point at the element's position.
+                        // Each key gets its own clone, so the keys do not share one instance.
+                        if (bezierChange == null)
+                            bezierChange = new BezierPoint() { Pos = new Point(element.Key.Left, element.Key.Top) };
+
+                        key.KeyValue = bezierChange.Clone();
+
+                        var frame = element.Key.GetFrame(key.Time, animation);
+                        rootMessage.SetAnimation(frame, key.Time, key.KeyValue);
+                    }
+
+                    Testlog(element.Key, animation);
+                }
+            }
+
+            #endregion
+        }
+
+        #endregion
+
+        #region Mahcine
+
+        /// <summary>
+        /// Instantiates an element from a type name through its parameterless constructor. Names
+        /// starting with "AddOn" resolve in the add-on assembly keyed by the text before the first
+        /// dot. Other names resolve in the model assembly. An unknown name fails at the type lookup
+        /// before the null check is reached.
+        /// </summary>
+        private Element FormatDatabase(string data, Point geometry)
+        {
+            Assembly assembly = null;
+
+            if (data.StartsWith("AddOn"))
+            {
+                var name = data.Substring(0, data.IndexOf("."));
+                assembly = keywordsEnabled[name];
+            }
+            else
+            {
+                assembly = Assembly.GetAssembly(typeof(Element));
+            }
+
+            var type = assembly.GetType(data);
+            var element = (Element)type.GetConstructor(Type.EmptyTypes).Invoke(null);
+
+            if (element == null)
+                throw new Exception("Unknown object type: " + data);
+
+            // -- Set Properties
+            element.Name = element.TypeDisplayname + " #" + (currentScene.Elements.Count + 1);
+            element.Left = geometry.X;
+            element.Top = geometry.Y;
+            // Placed one above the highest z-index at time zero. Button states share the index so
+            // they stack with the button.
+            element.ZIndex = SplitRegistry(TimeSpan.Zero) + 1;
+            if (element is EButton)
+            {
+                ((EButton)element).HoverState.ZIndex = element.ZIndex;
+                ((EButton)element).PressedState.ZIndex = element.ZIndex;
+            }
+
+            currentScene.Elements.Add(element);
+
+            this.HidePane(element);
+
+            return element;
+        }
+
+        private void HidePane(Element element)
+        {
+            if (element is EVideo || element is ESound)
+            {
+                var animPlaying = new Animation();
+                animPlaying.Element = element;
+                animPlaying.Property = AnimatableProperties.Instance.GetPropertyByName("Playing");
+                animPlaying.Storyboard = rootMessage;
+                rootMessage.Animations.Add(animPlaying);
+            }
+
+            var animLeft = new Animation();
+            animLeft.Element = element;
+            animLeft.Property = AnimatableProperties.Instance.GetPropertyByName("Left");
+            animLeft.Storyboard = rootMessage;
+            rootMessage.Animations.Add(animLeft);
+
+            var animTop = new Animation();
+            animTop.Element = element;
+            animTop.Property = AnimatableProperties.Instance.GetPropertyByName("Top");
+            animTop.Storyboard = rootMessage;
+            rootMessage.Animations.Add(animTop);
+
+            // In record mode at a time other than zero, add keyframes at the current time and make the element appear there
+            if (activeLog.CurrentTime != TimeSpan.Zero && IsInRecordMode)
+            {
+                var keyLeft = animLeft.GetOrCreateKeyFrame(activeLog.CurrentTime);
+                keyLeft.KeyValue = element.Left;
+
+                var keyTop = animTop.GetOrCreateKeyFrame(activeLog.CurrentTime);
+                keyTop.KeyValue = element.Top;
+
+                element.Visible = false;
+                var animVisible = rootMessage.GetOrCreateAnimation(element, "Visible", true, false);
+
+                var keyVisible = animVisible.GetOrCreateKeyFrame(activeLog.CurrentTime);
+                keyVisible.KeyValue = true;
+            }
+        }
+
+        /// <summary>
+        /// Builds the stage pane for an element and subscribes every pane and element event.
+        /// TestMemory must detach exactly these handlers, or removed elements stay referenced.
+        /// </summary>
+        private void ExtractActivator(Element element)
+        {
+            // -- Set current Scene
+            element.Scene = currentScene;
+
+            var pane = new ElementView(element);
+            pane.Id = element.Id;
+            pane.ParentID = element.ParentId;
+            pane.Left = element.Left;
+            pane.Top = element.Top;
+            pane.ZIndex = element.ZIndex;
+            pane.Width = element.Width;
+            pane.Height = element.Height;
+            pane.Background = new SolidColorBrush(System.Windows.Media.Colors.Beige);
+            pane.IsGroup = element is ElementGroup;
+
+            Grid gridDock = new Grid();
+            gridDock.IsHitTestVisible = false;
+
+            pane.Content = gridDock;
+
+            pane.PropertyChanged += new PropertyChangedEventHandler(elementView_PropertyChanged);
+            pane.IsInEditModeChanging += new EventHandler(elV_IsInEditModeChanging);
+            pane.DragCompleted += new EventHandler(eView_DragCompleted);
+            pane.DragStarted += new EventHandler(eView_DragStarted);
+            pane.Dragging += new EventHandler(eView_Dragging);
+            pane.ResizeStarted += elV_ResizeStarted;
+            pane.Resizing += elV_Resizing;
+            pane.ResizeCompleted += elV_ResizeCompleted;
+            pane.ButtonStateChanging += new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanging);
+            pane.ButtonStateChanged += new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanged);
+
+            propStoreList.AddElement(pane);
+            categoryList.Add(pane);
+
+            Canvas.SetLeft(pane, pane.Left);
+            Canvas.SetTop(pane, pane.Top);
+
+            element.PropertyChanged += new PropertyChangedEventHandler(element_PropertyChanged);
+            if (element is EButton)
+            {
+                ((EButton)element).HoverState.PropertyChanged += new PropertyChangedEventHandler(element_PropertyChanged);
+                ((EButton)element).PressedState.PropertyChanged += new PropertyChangedEventHandler(element_PropertyChanged);
+            }
+        }
+
+        /// <summary>
+        /// Detaches what ExtractActivator attached. A pane that cannot be found is skipped, but the
+        /// element handlers are still removed.
+        /// </summary>
+        private void TestMemory(Element element)
+        {
+            element.PropertyChanged -= new PropertyChangedEventHandler(element_PropertyChanged);
+            if (element is EButton)
+            {
+                ((EButton)element).HoverState.PropertyChanged -= new PropertyChangedEventHandler(element_PropertyChanged);
+                ((EButton)element).PressedState.PropertyChanged -= new PropertyChangedEventHandler(element_PropertyChanged);
+            }
+
+            var pane = SaveDockingPane(element.Id);
+            if (pane != null)
+            {
+                categoryList.Remove(pane);
+                propStoreList.RemoveElement(pane);
+
+                pane.PropertyChanged -= new PropertyChangedEventHandler(elementView_PropertyChanged);
+                pane.IsInEditModeChanging -= new EventHandler(elV_IsInEditModeChanging);
+                pane.DragCompleted -= new EventHandler(eView_DragCompleted);
+                pane.DragStarted -= new EventHandler(eView_DragStarted);
+                pane.Dragging -= new EventHandler(eView_Dragging);
+                pane.ResizeStarted -= elV_ResizeStarted;
+                pane.Resizing -= elV_Resizing;
+                pane.ResizeCompleted -= elV_ResizeCompleted;
+                pane.ButtonStateChanging -= new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanging);
+                pane.ButtonStateChanged -= new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanged);
+            }
+        }
+
+        private void AddSymbol()
+        {
+        }
+
+        public async Task<bool> DisplayScene(TimeSpan time)
+        {
+            if (rootMessage.GetPropertyValue(time, null, AnimatableProperties.Instance.GetPropertyByName("Visible")) != null)
+            {
+                // The scene's visibility at this time is applied before positions and content, so
+                // a hidden scene does not show up while it rebuilds.
+                queryCache.OrderToolbox(string.Format("document.getElementById('app').style.visibility = '{0}'", (bool)rootMessage.GetPropertyValue(time, currentScene, "Visible") ? "visible" : "hidden"), null);
+            }
+
+            await DeployVector(time);
+
+            queryCache.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
+
+            var method = ConnectLine(time);
+
+            // Clears to a transparent color and waits 100 ms before the new HTML replaces the
+            // stage. With no HTML, an empty focusable body is loaded so the 'hover' focus target
+            // exists.
+            queryCache.ForeColor = "#00000000";
+            await Task.Delay(100);
+
+            if (!string.IsNullOrEmpty(method))
+                queryCache.ThrowContentline(method);
+            else
+                queryCache.ThrowContentline("<body id=\"hover\" style=\"min-height: 100%;\" /  tabindex=\"1\">");
+
+            return true;
+        }
+
+        private async Task<bool> DeployVector(TimeSpan time)
+        {
+            foreach (Element item in currentScene.Elements)
+            {
+                // Positions are truncated to whole pixels. This requires the value to be a boxed
+                // double, or the cast throws.
+                double left = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
+                double top = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
+
+                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
+                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
+            }
+
+            return true;
+        }
+
+        private void RemoveOptions(TimeSpan time)
+        {
+            foreach (Element item in currentScene.Elements)
+            {
+                double left = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
+                double top = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
+
+                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
+                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
+            }
+        }
+
+        private string ConnectLine(TimeSpan time)
+        {
+            // nothing to do as the current scene isn't defined
+            if (currentScene == null || rootMessage == null)
+                return "";
+
+            var retVal = HtmlInProg.CreateSceneHtml(currentScene, rootMessage, time, queryCache.Width, queryCache.Height, !namesInitialized.IsEnabled);
+
+            return retVal;
+        }
+
+        #endregion
+
+        #region Methods
+
+        private Element SelectStore(Guid id)
+        {
+            foreach (Element item in currentScene.Elements)
+            {
+                if (item.Id == id)
+                    return item;
+            }
+            return null;
+        }
+
+        private ElementView SaveDockingPane(Guid id)
+        {
+            foreach (ElementView pane in categoryList)
+            {
+                if (pane.Id == id)
+                    return pane;
+            }
+            return null;
+        }
+
+        private void Button_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            foreach (ElementView pane in categoryList)
+            {
+                pane.IsHitTestVisible = false;
+            }
+
+            urlList = (Control)sender;
+            names = new DataObject(urlList.Tag?.ToString() ?? "", urlList.Tag);
+            keywordsInitialized = null;
+            childWindow = e.GetPosition(urlList);
+        }
+
+        /// <summary>
+        /// Builds a drag cursor from a snapshot of the given visual with a small pointer drawn over
+        /// its top-left 8 x 8 area. The height, width, brush and pen parameters are not read. The
+        /// drawing is cut to a 64 x 64 bitmap.
+        /// </summary>
+        private Cursor SelectDatabase(double height, double width, SolidColorBrush brush, Pen pen, UIElement visual)
+        {
+            double xRatio = 1;
+            double yRatio = 1;
+
+            double yHeight = visual.RenderSize.Height;
+            double xWidth = visual.RenderSize.Width;
+
+            double x = yHeight * yRatio;
+            double y = xWidth * xRatio;
+
+            int xCeil = (int)y;
+            int yCeil = (int)x;
+
+            // A zero-sized visual yields a 0 x 0 size here, and RenderTargetBitmap rejects zero
+            // dimensions.
+            RenderTargetBitmap rtb_frametime = new RenderTargetBitmap(xCeil, yCeil, 96, 96, PixelFormats.Pbgra32);
+
+            VisualBrush vb = new VisualBrush(visual);
+            vb.TileMode = TileMode.Tile;
+
+            DrawingVisual dv = new DrawingVisual();
+            using (DrawingContext dc = dv.RenderOpen())
+            {
+                dc.DrawRectangle(vb, null, new Rect(new Point(0, 0), new Point(xWidth, yHeight)));
+
+                Polygon pointer = (Polygon)FindResource("pointerPath");
+                VisualBrush polygonBrush = new VisualBrush(pointer);
+                polygonBrush.TileMode = TileMode.Tile;
+                dc.DrawRectangle(polygonBrush, null, new Rect(new Point(0, 0), new Point(8, 8)));
+
+                dc.Close();
+            }
+
+            var cursor = new RenderTargetBitmap(64, 64, 96, 96, PixelFormats.Pbgra32);
+            cursor.Render(dv);
+
+            using (MemoryStream stream = new MemoryStream())
+            {
+                // save as PNG, there is no support for cursor file encoding
+                PngBitmapEncoder encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(cursor));
+                encoder.Save(stream);
+                // get data
+                byte[] data = stream.ToArray();
+                // The PNG bytes are embedded whole in the cursor stream. Their length must go into
+                // the directory entry, or the cursor loader reads the wrong range.
+                int dataSize = data.GetLength(0);
+                // create cursor data stream
+                using (MemoryStream cursorStream = new MemoryStream())
+                {
+                    // write icon header
+                    cursorStream.Write(BitConverter.GetBytes((Int16)0), 0, 2);
+                    cursorStream.Write(BitConverter.GetBytes((Int16)2), 0, 2);
+                    cursorStream.Write(BitConverter.GetBytes((Int16)1), 0, 2);
+                    // write image metadata
+                    cursorStream.WriteByte((Byte)32);
+                    cursorStream.WriteByte((Byte)32);
+                    cursorStream.WriteByte((Byte)0);
+                    cursorStream.WriteByte((Byte)0);
+                    cursorStream.Write(BitConverter.GetBytes((Int16)0), 0, 2);
+                    cursorStream.Write(BitConverter.GetBytes((Int16)0), 0, 2);
+                    // The size of the PNG data follows, then its offset of 22. That is 6 header
+                    // bytes plus one 16-byte directory entry, so the image starts right after the
+                    // entry.
+                    cursorStream.Write(BitConverter.GetBytes(dataSize), 0, 4);
+                    cursorStream.Write(BitConverter.GetBytes(22), 0, 4);
+                    cursorStream.Write(data, 0, dataSize);
+                    // The stream is rewound before it goes to the Cursor constructor, which reads
+                    // from the current position.
+                    cursorStream.Seek(0, SeekOrigin.Begin);
+                    // create cursor
+                    return new Cursor(cursorStream);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handles the PreviewMouseMove event of a toolbox button.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="MouseEventArgs"/> instance containing the event data.</param>
+        private void Button_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (urlList == (Control)sender && names != null && childWindow.HasValue)
+                {
+                    var p_current = e.GetPosition((Control)sender);
+                    if (p_current.X < childWindow.Value.X - 5 ||
+                        p_current.X > childWindow.Value.X + 5 ||
+                        p_current.Y < childWindow.Value.Y - 5 ||
+                        p_current.Y > childWindow.Value.Y + 5)
+                    {
+                        keywordsInitialized = names;
+                        this.Cursor = SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
+
+                        urlList = null;
+                        childWindow = null;
+                        names = null;
+                    }
+                }
+        }
+
+        private async void Button_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            // A custom cursor set by Button_PreviewMouseMove shows that a drag is in progress.
+            // Under the plain arrow, a release is an ordinary click and inserts nothing.
+            if (Cursor != null && !Cursor.ToString().EndsWith("Arrow"))
+            {
+                var data = keywordsInitialized?.GetData(DataFormats.StringFormat).ToString();
+                var dropPoint = childSelection(e.GetPosition(this.queryCache));
+
+                if (dropPoint != null)
+                {
+                    Element element = null;
+                    ElementView elV = null;
+
+                    // The do action creates, registers and selects the element. The undo action
+                    // takes it out of the scene and the pane list again. Both close over element
+                    // and elV, which the do action fills in.
+                    new Command(UndoService.Current[MyUndoRoot.Instance], async () =>
+                    {
+                        #region Insert Element Part 1
+
+                        element = FormatDatabase(data, new Point(dropPoint.X, dropPoint.Y));
+
+                        #endregion
+                        element.Name = Properties.Resources.ElementVerschieben;
+
+                        #region Select Element
+
+                        propStoreList.SetElement(element);
+
+                        this.queryCache.InvalidateVisual();
+                        elV = SaveDockingPane(element.Id);
+
+                        // Gives the stage time to create the new pane before it is selected.
+                        // Without a parent panel, the pane is left unselected.
+                        await Task.Delay(100);
+                        using (var selection = propStoreList.SelectionService.BeginSelection(true))
+                        {
+                            selection.Clear();
+
+                            var container = elV.Parent as Panel;
+                            var hasContainer = container != null;
+
+                            if (hasContainer)
+                            {
+                                selection.Add(elV);
+                            }
+                        }
+                        this.Focus();
+
+                        #endregion
+
+                        #region Insert Element Part 2
+                        ExtractActivator(element);
+
+                        using (var source = categoryList.ChangeSource())
+                        {
+                            source.Add(elV);
+                        }
+
+                        #endregion
+                    },
+                    k =>
+                    {
+                        #region Remove Element
+
+                        TestMemory(element);
+                        propStoreList.AddElement(elV);
+
+                        currentScene.Elements.Remove(element);
+                        using (var source = categoryList.ChangeSource())
+                        {
+                            source.Remove(elV);
+                        }
+                        #endregion
+                    }).Execute();
+                }
+            }
+
+
+            // Restores hit testing, which was turned off on press so that the panes under the
+            // pointer do not swallow the drop. It runs even when nothing was dropped.
+            foreach (ElementView pane in categoryList)
+            {
+                pane.IsHitTestVisible = true;
+            }
+
+        }
+
+        private async void gridMain_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            // Passing null makes DisableImage fall back to the data object taken by a toolbox
+            // drag, so this path inserts only after such a drag.
+            IDataObject data = DisableImage(null);
+            var typeName = data != null ? data.GetData(DataFormats.UnicodeText).ToString() : null;
+            var dropPoint = childSelection(e.GetPosition(this.queryCache));
+
+            if (dropPoint != null && typeName != null)
+            {
+                Element element = null;
+                ElementView elV = null;
+
+                new Command(UndoService.Current[MyUndoRoot.Instance], async () =>
+                {
+                    #region Insert Element Part 1
+
+                    element = FormatDatabase(typeName, new Point(dropPoint.X, dropPoint.Y));
+
+                    #endregion
+                    element.Name = Properties.Resources.ElementVerschieben;
+
+                    #region Select Element
+
+                    propStoreList.SetElement(element);
+
+                    this.queryCache.InvalidateVisual();
+                    elV = SaveDockingPane(element.Id);
+
+                    await Task.Delay(100);
+                    using (var selection = propStoreList.SelectionService.BeginSelection(true))
+                    {
+                        selection.Clear();
+
+                        var container = elV.Parent as Panel;
+                        var hasContainer = container != null;
+
+                        if (hasContainer)
+                        {
+                            selection.Add(elV);
+                        }
+                    }
+                    this.Focus();
+
+                    #endregion
+
+                    #region Insert Element Part 2
+                    ExtractActivator(element);
+
+                    using (var source = categoryList.ChangeSource())
+                    {
+                        source.Add(elV);
+                    }
+
+                    #endregion
+                },
+                k =>
+                {
+                    #region Remove Element
+
+                    TestMemory(element);
+                    propStoreList.AddElement(elV);
+
+                    currentScene.Elements.Remove(element);
+                    using (var source = categoryList.ChangeSource())
+                    {
+                        source.Remove(elV);
+                    }
+                    #endregion
+                }).Execute();
+            }
+        }
+
+        /// <summary>
+        /// Prefers the data from a real drag event. Otherwise it returns the data captured by the
+        /// toolbox drag, or null when there is none.
+        /// </summary>
+        private IDataObject DisableImage(DragEventArgs drag)
+        {
+            var data = drag?.Data;
+
+            if (data == null && keywordsInitialized != null)
+                data = keywordsInitialized;
+
+            return data;
+        }
+
+        #endregion
+    }
+}

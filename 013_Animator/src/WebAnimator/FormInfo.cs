@@ -1,0 +1,12 @@
+namespace WebAnimator
+{
+	/// <summary>
+	/// Has no state; only a parameterless constructor.
+	/// </summary>
+	internal class FormInfo
+	{
+		public FormInfo()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace WebAnimator
+{
+    /// <summary>
+    /// Holds no state yet, so every instance is interchangeable.
+    /// </summary>
+    class LineInfo
+    {
+        public LineInfo()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace WebAnimator
+{
+    /// <summary>
+    /// Has no state or behaviour.
+    /// </summary>
+    internal class ToolboxDesigner
+    {
+        public ToolboxDesigner()
+        {
+        }
+    }
+}

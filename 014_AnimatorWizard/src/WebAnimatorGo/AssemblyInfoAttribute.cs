@@ -1,0 +1,14 @@
+using System;
+
+namespace WebAnimatorGo
+{
+    /// <summary>
+    /// The constructor ignores its string, so the attribute carries no value.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(String str)
+        {            
+        }
+    }
+}
