@@ -60,7 +60,7 @@ namespace TemplateZoomRotate
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -68,7 +68,7 @@ namespace TemplateZoomRotate
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;
@@ -389,7 +389,7 @@ namespace TemplateZoomRotate
 
 				if (!String.IsNullOrEmpty(slide.KlickURL))
 				{
-					image.OnMouseClick = Animator.Model.EventTypes.NAVIGATE_URL_WINDOW;
+					image.OnMouseClick = Animator.Model.EventTypes.GoToUrl;
 					string uri = slide.KlickURL;
 					if (!uri.Contains(":"))
 						uri = "http://" + uri;
@@ -463,7 +463,7 @@ namespace TemplateZoomRotate
 					textBox.TextColor = "#" + overlay.ForeColor.Substring(3);
 					textBox.FontFamily = overlay.Font;
 					textBox.FontSize = overlay.FontSize;
-					textBox.FillStyle = Animator.Model.FillStyles.FILLED;
+					textBox.FillStyle = Animator.Model.FillStyles.Color;
 					textBox.Left = margin3;
 					// Starts just above the stage, out of view, and slides down to FinalRect.Top
 					// when its slide is shown.
@@ -479,7 +479,7 @@ namespace TemplateZoomRotate
 
 					if (!String.IsNullOrEmpty(overlay.KlickURL))
 					{
-						textBox.OnMouseClick = Animator.Model.EventTypes.NAVIGATE_URL_WINDOW;
+						textBox.OnMouseClick = Animator.Model.EventTypes.GoToUrl;
 						string uri = overlay.KlickURL;
 						if (!uri.Contains("://"))
 							uri = "http://" + uri;
@@ -747,10 +747,10 @@ namespace TemplateZoomRotate
 
 				createdJavaScriptProject.Functions.Add(gotoSb);
 
-				spotOn.OnMouseClick = Animator.Model.EventTypes.JAVASCRIPT;
+				spotOn.OnMouseClick = Animator.Model.EventTypes.ExecCustomFunction;
 				spotOn.OnMouseClickParam = gotoSb.Name;
 
-				spotOff.OnMouseClick = Animator.Model.EventTypes.JAVASCRIPT;
+				spotOff.OnMouseClick = Animator.Model.EventTypes.ExecCustomFunction;
 				spotOff.OnMouseClickParam = gotoSb.Name;
 
 				slideIndex++;
@@ -790,7 +790,8 @@ namespace TemplateZoomRotate
 		}
 
 		/// <summary>
-		/// Needs the window from GetWindow. Each call with true adds another DoOk handler.
+		/// Needs the window from GetWindow. Each call with true keeps one DoOk and one
+		/// DoCancelEvent handler.
 		/// </summary>
 		public void SetWizardMode(bool wizardMode)
 		{
@@ -798,8 +799,17 @@ namespace TemplateZoomRotate
 			win.ViewModel.ShowChrome = !isWizardMode;
 			if (isWizardMode)
 			{
+				win.ViewModel.DoOk -= new EventHandler(ViewModel_DoOk);
 				win.ViewModel.DoOk += new EventHandler(ViewModel_DoOk);
+				win.ViewModel.DoCancelEvent -= new EventHandler(ViewModel_DoCancel);
+				win.ViewModel.DoCancelEvent += new EventHandler(ViewModel_DoCancel);
 			}
+		}
+
+		void ViewModel_DoCancel(object sender, EventArgs e)
+		{
+			if (isWizardMode && WizardCancel != null)
+				WizardCancel(null, null);
 		}
 
 		void ViewModel_DoOk(object sender, EventArgs e)

@@ -52,7 +52,7 @@ namespace TemplateMovingBackground
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -60,7 +60,7 @@ namespace TemplateMovingBackground
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;
@@ -365,7 +365,7 @@ namespace TemplateMovingBackground
                 // The slide link goes on the foil, which covers the whole stage.
                 if (!String.IsNullOrEmpty(slide.KlickURL))
                 {
-                    foilElement.OnMouseClick = EventTypes.OpenUrl;
+                    foilElement.OnMouseClick = EventTypes.GoToUrl;
                     var url = slide.KlickURL;
                     if (!url.Contains(":"))
                         url = "http://" + url;
@@ -405,7 +405,7 @@ namespace TemplateMovingBackground
                     textElement.TextColor = "#" + overlay.ForeColor.Substring(3);
                     textElement.FontFamily = overlay.Font;
                     textElement.FontSize = overlay.FontSize;
-                    textElement.FillStyle = FillStyles.Transparent;
+                    textElement.FillStyle = FillStyles.None;
 
                     textElement.Left = (project.StageRect.Width / 2) - (estimatedSize.Width / 2);
                     textElement.Top = (project.StageRect.Height / 2) - (estimatedSize.Height / 2);
@@ -418,7 +418,7 @@ namespace TemplateMovingBackground
 
                     if (!String.IsNullOrEmpty(overlay.KlickURL))
                     {
-                        textElement.OnMouseClick = EventTypes.OpenUrl;
+                        textElement.OnMouseClick = EventTypes.GoToUrl;
                         var url = overlay.KlickURL;
                         if (!url.Contains("://"))
                             url = "http://" + url;
@@ -430,7 +430,7 @@ namespace TemplateMovingBackground
 
                     // Overlays of a slide play one after another, each starting where the previous
                     // ended; their sum is the scene length used for panning.
-                    var textEnd = currentSlideTime + TimeSpan.FromSeconds(overlay.Duration);
+                    var textEnd = currentSlideTime + TimeSpan.FromSeconds(overlay.DisplayDuration);
 
 
                     var opacityAni = AnimationHelper.GetOrCreateAnimation(g, textElement, "Opacity");
@@ -602,7 +602,11 @@ namespace TemplateMovingBackground
             if (isWizardMode)
             {
                 this.win.ViewModel.ShowChrome = false;
+				// Removed first, so repeated calls keep a single handler.
+				this.win.ViewModel.DoOk -= ViewModel_DoOk;
 				this.win.ViewModel.DoOk += ViewModel_DoOk;
+				this.win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+				this.win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
             }
             else
             {
@@ -620,6 +624,12 @@ namespace TemplateMovingBackground
                     WizardFinish(null, null);
 			}
 		}
+
+        void ViewModel_DoCancel(object sender, EventArgs e)
+        {
+            if (isWizardMode && WizardCancel != null)
+                WizardCancel(null, null);
+        }
 
         public class OverlayElements
         {
@@ -660,20 +670,19 @@ namespace TemplateMovingBackground
             sceneObj = null;
             storyboardObj = null;
 
-            // The running bound starts at scene 0's duration, and each miss adds scene i's
-            // duration. With 4 s and 6 s scenes, times up to 4 s pick scene 0 and times up to 8 s
-            // pick scene 1; later times fall through to the last scene. Needs at least one scene
-            // with a storyboard.
-            var time_scene = project.Scenes[0].Storyboards[0].Duration;
+            // The running bound adds scene i's duration before testing it. With 4 s and 6 s
+            // scenes, times up to 4 s pick scene 0 and times up to 10 s pick scene 1; later times
+            // fall through to the last scene. Needs at least one scene with a storyboard.
+            var time_scene = TimeSpan.Zero;
             for (int i = 0; i < project.Scenes.Count; i++)
             {
+                time_scene += project.Scenes[i].Storyboards[0].Duration;
                 if (gifTime <= time_scene)
                 {
                     sceneObj = project.Scenes[i];
                     storyboardObj = project.Scenes[i].Storyboards[0];
                     break;
                 }
-                time_scene += project.Scenes[i].Storyboards[0].Duration;
             }
 
             if (sceneObj == null)

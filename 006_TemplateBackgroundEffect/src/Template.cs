@@ -130,7 +130,7 @@ namespace TemplateBackgroundEffect
       scene.SceneName = this.DisplayName;
       scene.AutoStart = true;
       // When the main timeline ends, the scene jumps to its own id, so it starts again.
-      scene.OnAnimationFinished = Animator.Model.EventTypes.NextScene;
+      scene.OnAnimationFinished = Animator.Model.EventTypes.LoadScene;
       scene.OnAnimationFinishedParam = scene.IdExt;
       scene.BackgroundColor = "#ffffff";
       // Set before the background image, which takes its width from StageRect.
@@ -156,7 +156,7 @@ namespace TemplateBackgroundEffect
       backgroundImage.ZIndex = zIndex++;
       if (!string.IsNullOrEmpty(win.ViewModel.SlideShow.KlickURL))
       {
-        backgroundImage.OnMouseClick = Animator.Model.EventTypes.OpenURL;
+        backgroundImage.OnMouseClick = Animator.Model.EventTypes.GoToUrl;
         string url = win.ViewModel.SlideShow.KlickURL;
         if (!url.Contains(":"))
           url = "http://" + url;
@@ -181,10 +181,9 @@ namespace TemplateBackgroundEffect
       leavesEffect.Storyboard = sb1;
       leavesEffect.FallDuration = win.ViewModel.SlideShow.FallDuration;
       leavesEffect.LeafCount = win.ViewModel.SlideShow.LeafCount;
-      // Only the file name is stored here. The full path is added as a project resource on the
-      // next line so the name can be resolved.
-      leavesEffect.LeafImage = Path.GetFileName(win.ViewModel.SlideShow.LeafImage.OriginalString);
-      project.AddResource(Animator.Model.ProjectResource.Resourcetypes.Image, win.ViewModel.SlideShow.LeafImage.OriginalString);
+      // The leaf image is copied into the project media dir; the effect keeps the file name
+      // that AddResource gives it there (lower-cased, or renamed on a clash).
+      leavesEffect.LeafImage = project.AddResource(Animator.Model.ProjectResource.Resourcetypes.Image, win.ViewModel.SlideShow.LeafImage.OriginalString);
       sb1.Animations.Add(leavesEffect);
       // effect will run forever, otherwise it will not respond.
       var kfLeaves = Animator.Classes.AnimationHelper.GetOrCreateKeyFrame(leavesEffect, TimeSpan.FromSeconds(240), false);
@@ -249,7 +248,7 @@ namespace TemplateBackgroundEffect
         textElement.Opacity = 0;
         if (!string.IsNullOrEmpty(overlay.KlickURL))
         {
-          textElement.OnMouseClick = Animator.Model.EventTypes.OpenURL;
+          textElement.OnMouseClick = Animator.Model.EventTypes.GoToUrl;
           string url = overlay.KlickURL;
           if (!url.Contains("://"))
             url = "http://" + url;
@@ -359,7 +358,7 @@ namespace TemplateBackgroundEffect
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -367,7 +366,7 @@ namespace TemplateBackgroundEffect
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;
@@ -544,7 +543,7 @@ namespace TemplateBackgroundEffect
     private bool isWizardMode = false;
     /// <summary>
     /// Needs the window from GetWindow. In wizard mode the window does not close itself on OK, and
-    /// WizardFinish is raised instead.
+    /// WizardFinish is raised instead; cancel raises WizardCancel. Repeated calls keep one handler.
     /// </summary>
     public void SetWizardMode(bool wizardMode)
     {
@@ -552,8 +551,16 @@ namespace TemplateBackgroundEffect
       win.ViewModel.ShowChrome = !isWizardMode;
       if (isWizardMode)
       {
+        win.ViewModel.DoOk -= ViewModel_DoOk;
         win.ViewModel.DoOk += ViewModel_DoOk;
+        win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+        win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
       }
+    }
+
+    void ViewModel_DoCancel(object sender, EventArgs e)
+    {
+      if (isWizardMode && WizardCancel != null) WizardCancel(null, null);
     }
 
     void ViewModel_DoOk(object sender, EventArgs e)

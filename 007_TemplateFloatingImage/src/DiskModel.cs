@@ -50,6 +50,9 @@ namespace TemplateFloatingImage
                 dov.Text = ov.Text;
                 dov.IsSelected = ov.IsSelected;
                 dov.Margin = ov.Margin;
+                dov.DisplayDuration = ov.DisplayDuration;
+                dov.BackColor = ov.BackColor;
+                dov.HasBackground = ov.HasBackground;
                 dOverlays.Add(dov);
             }
             string jSON = JsonConvert.SerializeObject(this);
@@ -57,9 +60,8 @@ namespace TemplateFloatingImage
         }
 
         /// <summary>
-        /// The stored subset of Overlay. DisplayDuration, BackColor and HasBackground are not
-        /// written, so a loaded overlay gets the Overlay constructor values for them (3,
-        /// "#ff000000", true).
+        /// The stored copy of Overlay, without BackColorResolved, which follows from BackColor and
+        /// HasBackground.
         /// </summary>
         public class DOverlay
         {
@@ -79,6 +81,11 @@ namespace TemplateFloatingImage
 
             public Thickness Margin { get; set; }
 
+            public int DisplayDuration { get; set; }
+
+            public string BackColor { get; set; }
+
+            public bool HasBackground { get; set; }
 
             public static DOverlay FromOverlay(Overlay ov)
             {
@@ -92,6 +99,9 @@ namespace TemplateFloatingImage
                 dov.Text = ov.Text;
                 dov.IsSelected = ov.IsSelected;
                 dov.Margin = ov.Margin;
+                dov.DisplayDuration = ov.DisplayDuration;
+                dov.BackColor = ov.BackColor;
+                dov.HasBackground = ov.HasBackground;
                 return dov;
             }
 
@@ -107,6 +117,9 @@ namespace TemplateFloatingImage
                 ovr.Text = this.Text;
                 ovr.IsSelected = this.IsSelected;
                 ovr.Margin = this.Margin;
+                ovr.DisplayDuration = this.DisplayDuration;
+                ovr.BackColor = this.BackColor;
+                ovr.HasBackground = this.HasBackground;
                 return ovr;
             }
         }

@@ -11,11 +11,8 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using A5Model.Helper;
 using System.Windows;
-using A5Interfaces.Model;
 using System.Drawing;
 using Awesomium.Core;
-using A5Interfaces.Model.Animator;
-using SharedControls;
 using Size = System.Windows.Size;
 using Point = System.Windows.Point;
 
@@ -144,7 +141,7 @@ namespace TemplateFloatingImage
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -152,7 +149,7 @@ namespace TemplateFloatingImage
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;
@@ -401,7 +398,7 @@ namespace TemplateFloatingImage
 			Scene scene = new Scene();
 			scene.SceneName = DisplayName;
 			scene.AutoStart = true;
-			scene.OnAnimationFinished = EventTypes.NextScene;
+			scene.OnAnimationFinished = EventTypes.LoadScene;
 			scene.OnAnimationFinishedParam = scene.IdExt;
 			scene.BackgroundColor = "#ffffff";
 
@@ -431,7 +428,7 @@ namespace TemplateFloatingImage
 
 			if (string.IsNullOrEmpty(win.ViewModel.SlideShow.KlickURL) == false)
 			{
-				imgBackGround.OnMouseClick = EventTypes.URL;
+				imgBackGround.OnMouseClick = EventTypes.GoToUrl;
 				string url = win.ViewModel.SlideShow.KlickURL;
 				// A scheme is added only when the URL has no ':' at all.
 				if (url.Contains(":") == false)
@@ -573,7 +570,7 @@ namespace TemplateFloatingImage
   </div>", overlay.Text);
 				boxOverlay.TextAlign = "center";
 				boxOverlay.TextColor = "#" + overlay.ForeColor.Substring(3);
-                if (overlay.HasBackground) boxOverlay.FillStyle = FillStyles.Full;
+                if (overlay.HasBackground) boxOverlay.FillStyle = FillStyles.Color;
                 else boxOverlay.FillStyle = FillStyles.None;
 
 				boxOverlay.FontFamily = overlay.Font;
@@ -587,7 +584,7 @@ namespace TemplateFloatingImage
 
 				if (string.IsNullOrEmpty(overlay.KlickURL) == false)
 				{
-					boxOverlay.OnMouseClick = EventTypes.URL;
+					boxOverlay.OnMouseClick = EventTypes.GoToUrl;
 					string url = overlay.KlickURL;
 					if (url.Contains("://") == false)
 						url = "http://" + url;
@@ -612,8 +609,8 @@ namespace TemplateFloatingImage
 				TimeSpan jiggleTime = timeOverlay + displayStartDuration + TimeSpan.FromSeconds(0.5);
 				TimeSpan jiggleDuration = TimeSpan.FromSeconds(2);
 				// The wiggle moves the box 5 % of its width and grows the font by 25 %. The width
-				// grows by 2*jiggleX while Left shifts by jiggleX, so the box grows evenly on both
-				// sides.
+				// grows by 2*jiggleX while Left shifts by jiggleX, and the height by 2*jiggleY while
+				// Top shifts by jiggleY, so the box grows evenly on all sides.
 				int jiggleX = (int)Math.Round(boxOverlay.Width * 0.05);
 				int jiggleY = (int)Math.Round(boxOverlay.Height * 0.05);
 				int jiggleFont = (int)Math.Round(boxOverlay.FontSize * 0.25);
@@ -651,11 +648,11 @@ namespace TemplateFloatingImage
 
 					KeyFrame kJHeight = AnimationHelper.GetOrCreateKeyFrame(animHeight, jiggleTime, false);
 					KeyFrame kJHeight2 = AnimationHelper.GetOrCreateKeyFrame(animHeight, jiggleTime + TimeSpan.FromSeconds(0.1), false);
-					kJHeight2.KeyValue = boxOverlay.Height + 2 * jiggleX;
+					kJHeight2.KeyValue = boxOverlay.Height + 2 * jiggleY;
 					KeyFrame kJHeight3 = AnimationHelper.GetOrCreateKeyFrame(animHeight, jiggleTime + TimeSpan.FromSeconds(0.2), false);
 					kJHeight3.KeyValue = boxOverlay.Height;
 					KeyFrame kJHeight4 = AnimationHelper.GetOrCreateKeyFrame(animHeight, jiggleTime + TimeSpan.FromSeconds(0.3), false);
-					kJHeight4.KeyValue = boxOverlay.Height + 2 * jiggleX;
+					kJHeight4.KeyValue = boxOverlay.Height + 2 * jiggleY;
 					KeyFrame kJHeight5 = AnimationHelper.GetOrCreateKeyFrame(animHeight, jiggleTime + TimeSpan.FromSeconds(0.4), false);
 					kJHeight5.KeyValue = boxOverlay.Height;
 
@@ -691,7 +688,7 @@ namespace TemplateFloatingImage
 			boxFoil.Left=0;
 			boxFoil.Top=0;
 			boxFoil.BackgroundColor="#ffffff";
-			boxFoil.FillStyle=FillStyles.Full;
+			boxFoil.FillStyle=FillStyles.Color;
 			// The foil starts invisible. It covers the whole stage and carries the same click
 			// link, so clicks still open the link while it is over the image.
 			boxFoil.Opacity = 0;
@@ -699,7 +696,7 @@ namespace TemplateFloatingImage
 
 			if (string.IsNullOrEmpty(win.ViewModel.SlideShow.KlickURL) == false)
 			{
-				boxFoil.OnMouseClick = EventTypes.URL;
+				boxFoil.OnMouseClick = EventTypes.GoToUrl;
 				string url = win.ViewModel.SlideShow.KlickURL;
 				if (url.Contains(":") == false)
 					url = "http://" + url;
@@ -773,10 +770,19 @@ namespace TemplateFloatingImage
 			win.ViewModel.ShowChrome = !isWizardMode;
             if (isWizardMode)
             {
-                // The OK handler is attached whenever wizard mode is switched on. In wizard mode,
-                // OK raises WizardFinish.
+                // The OK handler is attached once, however often wizard mode is switched on. In
+                // wizard mode, OK raises WizardFinish and cancel raises WizardCancel.
+                win.ViewModel.DoOk -= new EventHandler(ViewModel_DoOk);
                 win.ViewModel.DoOk += new EventHandler(ViewModel_DoOk);
+                win.ViewModel.DoCancelEvent -= new EventHandler(ViewModel_DoCancel);
+                win.ViewModel.DoCancelEvent += new EventHandler(ViewModel_DoCancel);
             }
+        }
+
+        void ViewModel_DoCancel(object sender, EventArgs e)
+        {
+            if (isWizardMode && WizardCancel != null)
+                WizardCancel(null, null);
         }
 
         void ViewModel_DoOk(object sender, EventArgs e)

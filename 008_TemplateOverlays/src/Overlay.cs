@@ -112,7 +112,7 @@ namespace TemplateOverlays
 
 
         /// <summary>
-        /// the duration of the AfterEffect transition
+        /// the duration of the AfterEffect transition, in tenths of a second
         /// </summary>
         int aniDurationIn;
         public int AniDurationIn

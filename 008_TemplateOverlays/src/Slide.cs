@@ -13,7 +13,8 @@ namespace TemplateOverlays
 
         public Slide()
         {
-            // The default display time is 20 seconds, following DisplayDuration's unit.
+            // The default display time is 20 tenths of a second (2 s), following DisplayDuration's
+            // unit.
             this.DisplayDuration = 20;
             this.Overlays = new ObservableCollection<Overlay>();
             this.Overlays.CollectionChanged += new NotifyCollectionChangedEventHandler(Overlays_CollectionChanged);
@@ -44,7 +45,7 @@ namespace TemplateOverlays
         }
 
         /// <summary>
-        /// in seconds
+        /// in tenths of a second
         /// </summary>
         int displayDuration;
         public int DisplayDuration

@@ -229,7 +229,7 @@ namespace TemplateOverlays
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -237,7 +237,7 @@ namespace TemplateOverlays
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;
@@ -531,7 +531,7 @@ namespace TemplateOverlays
             scene.AutoStart = true;
             // When the main storyboard ends, the scene jumps to its own id, so the show starts
             // over.
-            scene.OnAnimationFinished = EventTypes.JumpScene;
+            scene.OnAnimationFinished = EventTypes.LoadScene;
             scene.OnAnimationFinishedParam = scene.IdExt;
             scene.BackgroundColor = "#ffffff";
 
@@ -568,7 +568,7 @@ namespace TemplateOverlays
 
             if (!string.IsNullOrEmpty(this.win.ViewModel.SlideShow.KlickURL))
             {
-                image.OnMouseClick = EventTypes.GotoURL;
+                image.OnMouseClick = EventTypes.GoToUrl;
                 var url = this.win.ViewModel.SlideShow.KlickURL;
                 if (!url.Contains(":"))
                     url = "http://" + url;
@@ -632,7 +632,7 @@ namespace TemplateOverlays
 
                     if (!string.IsNullOrEmpty(overlay.KlickURL))
                     {
-                        element.OnMouseClick = EventTypes.GotoURL;
+                        element.OnMouseClick = EventTypes.GoToUrl;
                         var url = overlay.KlickURL;
                         if (!url.Contains("://"))
                             url = "http://" + url;
@@ -781,8 +781,17 @@ namespace TemplateOverlays
 
             if (this.isWizardMode)
             {
+                this.win.ViewModel.DoOk -= ViewModel_DoOk;
                 this.win.ViewModel.DoOk += ViewModel_DoOk;
+                this.win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+                this.win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
             }
+        }
+
+        private void ViewModel_DoCancel(object sender, EventArgs e)
+        {
+            if (this.isWizardMode && WizardCancel != null)
+                WizardCancel(null, null);
         }
 
         private void ViewModel_DoOk(object sender, EventArgs e)

@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using A5Model.Helper;
 using System.Threading;
+using TemplateTransText;
 
 namespace TemplatePreviewSlider
 {
@@ -353,7 +354,7 @@ namespace TemplatePreviewSlider
   </div>", ov.Text);
                     // Colours are read as #AARRGGBB; only a fully opaque background is kept, with
                     // the alpha removed, and any other background becomes transparent.
-                    if (ov.BackColor.StartsWith("#FF"))
+                    if (ov.BackColor.StartsWith("#FF", StringComparison.OrdinalIgnoreCase))
                         el.BackgroundColor = "#" + ov.BackColor.Substring(3);
                     else
                         el.BackgroundColor = "#00000000";
@@ -362,7 +363,7 @@ namespace TemplatePreviewSlider
                     el.TextColor = "#" + ov.ForeColor.Substring(3);
                     el.FontFamily = ov.Font;
                     el.FontSize = ov.FontSize;
-                    el.FillStyle = FillStyles.Plain;
+                    el.FillStyle = FillStyles.Color;
                     el.Left = leftMargin;
                     // The overlay starts just above the stage and is brought down by
                     // CreateOverlayAnimations.
@@ -377,7 +378,7 @@ namespace TemplatePreviewSlider
                     el.Opacity = 0;
                     if (!string.IsNullOrEmpty(ov.KlickURL))
                     {
-                        el.OnMouseClick = EventTypes.CallExternUrl;
+                        el.OnMouseClick = EventTypes.GoToUrl;
                         string url = ov.KlickURL;
                         if (!url.Contains("://"))
                             url = "http://" + url;
@@ -499,22 +500,21 @@ namespace TemplatePreviewSlider
                 Animation previewBoxBackgroundImagePathAn = AnimationHelper.GetOrCreateAnimation(sbPreview, previewBox, "BackgroundImagePath", true, 0.0);
                 KeyFrame previewBoxBackgroundImagePathKey = AnimationHelper.GetOrCreateKeyFrame(previewBoxBackgroundImagePathAn, TimeSpan.Zero);
                 KeyFrame previewBoxBackgroundImagePathKey2 = AnimationHelper.GetOrCreateKeyFrame(previewBoxBackgroundImagePathAn, TimeSpan.FromSeconds(0.1));
-                // The keyframe refers to the picture by file name only, so the picture is also
-                // added as a project resource on the next line.
-                previewBoxBackgroundImagePathKey2.KeyValue = Path.GetFileName(slide.SourceFileName.OriginalString);
-                project.AddResource(ProjectResource.Resourcetypes.Image, slide.SourceFileName.OriginalString);
+                // The keyframe refers to the picture by the file name that adding it as a project
+                // resource gives back.
+                previewBoxBackgroundImagePathKey2.KeyValue = project.AddResource(ProjectResource.Resourcetypes.Image, slide.SourceFileName.OriginalString);
 
                 sbPreview.Scene = scene;
                 scene.Storyboards.Add(sbPreview);
 
-                previewSpotOff.OnMouseOver = EventTypes.SwitchToStoryboard;
+                previewSpotOff.OnMouseOver = EventTypes.LoadTimeLine;
                 previewSpotOff.OnMouseOverParam = sbPreview.IdExt;
-                previewSpotOff.OnMouseOut = EventTypes.SwitchToStoryboard;
+                previewSpotOff.OnMouseOut = EventTypes.LoadTimeLine;
                 previewSpotOff.OnMouseOutParam = previewSb.IdExt;
 
-                previewSpotOn.OnMouseOver = EventTypes.SwitchToStoryboard;
+                previewSpotOn.OnMouseOver = EventTypes.LoadTimeLine;
                 previewSpotOn.OnMouseOverParam = sbPreview.IdExt;
-                previewSpotOn.OnMouseOut = EventTypes.SwitchToStoryboard;
+                previewSpotOn.OnMouseOut = EventTypes.LoadTimeLine;
                 previewSpotOn.OnMouseOutParam = previewSb.IdExt;
 
                 slideNumber++;
@@ -543,7 +543,7 @@ namespace TemplatePreviewSlider
                 // Branches by position: the first slide moves to timeline 2, the last one restarts
                 // the scene, and those in between move to the next timeline. With one slide only
                 // the restart branch is written.
-                if (scene.Storyboards.Count > 1 && slideNumber == 0)
+                if (win.ViewModel.SlideShow.Slides.Count > 1 && slideNumber == 0)
                 {
                     funText += String.Format(@"
 	if (currentTimeLine{0} == {1})
@@ -553,7 +553,7 @@ namespace TemplatePreviewSlider
 	]
 ", rand, slideNumber + 1, Constants.ScriptClassName, scene.Storyboards[slideNumber + 1].IdExt, slideNumber + 2);
                 }
-                else if (slideNumber == scene.Storyboards.Count - 1)
+                else if (slideNumber == win.ViewModel.SlideShow.Slides.Count - 1)
                 {
                     funText += String.Format(@"
 	else if (currentTimeLine{0} == {1})
@@ -563,7 +563,7 @@ namespace TemplatePreviewSlider
 	]
 ", rand, slideNumber + 1, Constants.ScriptClassName, scene.IdExt, 1);
                 }
-                else if (scene.Storyboards.Count > 1)
+                else if (win.ViewModel.SlideShow.Slides.Count > 1)
                 {
                     funText += String.Format(@"
 	else if (currentTimeLine{0} == {1})
@@ -599,9 +599,9 @@ namespace TemplatePreviewSlider
                 s.Text = Constants.ScriptClassName + ".switchTimelines('" + storyboard.IdExt + "');\r\n    currentTimeLine" + rand + " = " + (slideNumber + 1) + ";";
                 createdJavaScriptProject.Functions.Add(s);
 
-                previewSpotOn.OnMouseClick = EventTypes.FunctionCall;
+                previewSpotOn.OnMouseClick = EventTypes.ExecCustomFunction;
                 previewSpotOn.OnMouseClickParam = s.Name;
-                previewSpotOff.OnMouseClick = EventTypes.FunctionCall;
+                previewSpotOff.OnMouseClick = EventTypes.ExecCustomFunction;
                 previewSpotOff.OnMouseClickParam = s.Name;
 
                 slideNumber++;
@@ -683,7 +683,7 @@ namespace TemplatePreviewSlider
                     nr++;
                     if (!string.IsNullOrEmpty(slide.KlickURL))
                     {
-                        el.OnMouseClick = EventTypes.CallExternUrl;
+                        el.OnMouseClick = EventTypes.GoToUrl;
                         string url = slide.KlickURL;
                         // A URL without any colon gets an http scheme put in front.
                         if (!url.Contains(":"))
@@ -716,7 +716,7 @@ namespace TemplatePreviewSlider
             el.ZIndex = zIndex++; ;
             if (!string.IsNullOrEmpty(slide.KlickURL))
             {
-                el.OnMouseClick = EventTypes.CallExternUrl;
+                el.OnMouseClick = EventTypes.GoToUrl;
                 string url = slide.KlickURL;
                 if (!url.Contains(":"))
                     url = "http://" + url;
@@ -743,7 +743,7 @@ namespace TemplatePreviewSlider
             scene.Elements.Add(el);
             if (!string.IsNullOrEmpty(slide.KlickURL))
             {
-                el.OnMouseClick = EventTypes.CallExternUrl;
+                el.OnMouseClick = EventTypes.GoToUrl;
                 string url = slide.KlickURL;
                 if (!url.Contains(":"))
                     url = "http://" + url;
@@ -778,7 +778,7 @@ namespace TemplatePreviewSlider
                 el.ZIndex = zIndex++;
                 if (!string.IsNullOrEmpty(slide.KlickURL))
                 {
-                    el.OnMouseClick = EventTypes.CallExternUrl;
+                    el.OnMouseClick = EventTypes.GoToUrl;
                     string url = slide.KlickURL;
                     if (!url.Contains(":"))
                         url = "http://" + url;
@@ -1061,7 +1061,7 @@ namespace TemplatePreviewSlider
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -1069,7 +1069,7 @@ namespace TemplatePreviewSlider
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;
@@ -1192,8 +1192,17 @@ namespace TemplatePreviewSlider
             win.ViewModel.ShowChrome = !isWizardMode;
             if (isWizardMode)
             {
+                win.ViewModel.DoOk -= ViewModel_DoOk;
                 win.ViewModel.DoOk += ViewModel_DoOk;
+                win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+                win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
             }
+        }
+
+        private void ViewModel_DoCancel(object sender, EventArgs e)
+        {
+            if (isWizardMode && WizardCancel != null)
+                WizardCancel(null, null);
         }
 
         private void ViewModel_DoOk(object sender, EventArgs e)

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows;
 using Microsoft.Win32;
+using TemplateTransText;
 
 namespace TemplatePreviewSlider
 {

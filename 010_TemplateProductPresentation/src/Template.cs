@@ -395,7 +395,7 @@ namespace TemplateProductPresentation
             Animator.Classes.AnimationHelper.AdjustPrevNextKeys(keyF2, anim);
           }
 
-          tupel.Item2.OnMouseOver = EventTypes.RunStoryboard;
+          tupel.Item2.OnMouseOver = EventTypes.LoadTimeLine;
           tupel.Item2.OnMouseOverParam = stb.IdExt.ToString();
         }
       }
@@ -437,7 +437,18 @@ namespace TemplateProductPresentation
 
       if (isWizardMode)
       {
+        win.ViewModel.DoOk -= ViewModel_DoOk;
         win.ViewModel.DoOk += ViewModel_DoOk;
+        win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+        win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
+      }
+    }
+
+    private void ViewModel_DoCancel(object sender, EventArgs e)
+    {
+      if (isWizardMode)
+      {
+        WizardCancel?.Invoke(null, null);
       }
     }
 

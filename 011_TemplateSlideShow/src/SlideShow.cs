@@ -4,7 +4,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Input;
-using A5Utils;
 using A5Core;
 using A5Model.ViewModel;
 

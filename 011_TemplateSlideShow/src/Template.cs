@@ -259,7 +259,7 @@ namespace TemplateSlideShow
                 // opacity, so both values must match.
                 Prev.Opacity = 0.2;
                 Prev.ZIndex = nextSortNum++;
-                Prev.OnMouseClick = EventTypes.GoToScene;
+                Prev.OnMouseClick = EventTypes.LoadScene;
                 Prev.OnMouseClickTransDuration = 1000;
                 Prev.OnMouseClickTransition = Animator.Model.TransitionCollection.Instance.GetTransitionByDisplayName(A5Model.Properties.Strings.TransLeft);
                 // btnPrev, btnNext and Scenes each gain exactly one entry per slide. The linking
@@ -319,7 +319,7 @@ namespace TemplateSlideShow
                 // key.
                 AnimationHelper.AdjustDuration(Opacity);
 
-                Prev.OnMouseOver = EventTypes.Animate;
+                Prev.OnMouseOver = EventTypes.LoadTimeLine;
                 // The hover event finds its storyboard by IdExt, so the storyboard must exist
                 // before this is set.
                 Prev.OnMouseOverParam = OnOver1.IdExt.ToString();
@@ -364,7 +364,7 @@ namespace TemplateSlideShow
                 AnimationHelper.AdjustPrevNextKeys(og2k3, Opacity);
                 AnimationHelper.AdjustDuration(Opacity);
 
-                Prev.OnMouseOut = EventTypes.Animate;
+                Prev.OnMouseOut = EventTypes.LoadTimeLine;
                 Prev.OnMouseOutParam = OnOut1.IdExt.ToString();
 
                 bitmap = new BitmapImage();
@@ -394,7 +394,7 @@ namespace TemplateSlideShow
                 Next.Height = bitmap.Height;
                 Next.Opacity = 0.2;
                 Next.ZIndex = nextSortNum++;
-                Next.OnMouseClick = EventTypes.GoToScene;
+                Next.OnMouseClick = EventTypes.LoadScene;
                 Next.OnMouseClickTransDuration = 1000;
                 Next.OnMouseClickTransition = Animator.Model.TransitionCollection.Instance.GetTransitionByDisplayName(A5Model.Properties.Strings.TransRight);
                 s.Elements.Add(Next);
@@ -450,7 +450,7 @@ namespace TemplateSlideShow
                 AnimationHelper.AdjustDuration(Opacity);
 
                 
-                Next.OnMouseOver = EventTypes.Animate;
+                Next.OnMouseOver = EventTypes.LoadTimeLine;
                 Next.OnMouseOverParam = OnOver.IdExt.ToString();
                 Storyboard OnOut = new Storyboard();
                 OnOut.Project = project;
@@ -491,7 +491,7 @@ namespace TemplateSlideShow
                 AnimationHelper.AdjustPrevNextKeys(k2_3, Opacity);
                 AnimationHelper.AdjustDuration(Opacity);
 
-                Next.OnMouseOut = EventTypes.Animate;
+                Next.OnMouseOut = EventTypes.LoadTimeLine;
                 Next.OnMouseOutParam = OnOut.IdExt.ToString();
 
                 // A caption is only created when the slide has a title. Without one the scene has
@@ -504,7 +504,7 @@ namespace TemplateSlideShow
                     title.Height = 30;
                     title.Left = 0;
                     title.BackgroundColor = "#000000";
-                    title.FillStyle = FillStyles.FillColor;
+                    title.FillStyle = FillStyles.Color;
                     title.Opacity = 0.7;
                     title.TextColor = "#ffffff";
                     // The caption starts at Top = stage height, just below the visible stage, so
@@ -600,6 +600,7 @@ namespace TemplateSlideShow
                 {
                     DiskModel diskModel = new DiskModel();
                     diskModel.Load(templateSettingsJson, viewModel, out r);
+                    project.StageRect = r;
                 }
                 tempFiles = new List<string>();
                 win = new WizardWindow(r.Width, r.Height, viewModel);
@@ -627,8 +628,17 @@ namespace TemplateSlideShow
             win.ViewModel.ShowChrome = !isWizardMode;
             if (isWizardMode)
             {
-                win.ViewModel.DoOk += new EventHandler(ViewModel_DoOk);
+                win.ViewModel.DoOk -= ViewModel_DoOk;
+                win.ViewModel.DoOk += ViewModel_DoOk;
+                win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+                win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
             }
+        }
+
+        void ViewModel_DoCancel(object sender, EventArgs e)
+        {
+            if (isWizardMode && WizardCancel != null)
+                WizardCancel(null, null);
         }
 
         void ViewModel_DoOk(object sender, EventArgs e)
@@ -737,19 +747,22 @@ namespace TemplateSlideShow
                     // slot length.
                     Animation animationDone = AnimationHelper.GetExistingAnimation(MainStoryboard, scene.Elements.FirstOrDefault(), "Left");
                     // When no such animation exists, continue also skips the scene chaining below
-                    // for this scene.
+                    // for this scene; the scene index still moves on.
                     if (animationDone == null)
+                    {
+                        i++;
                         continue;
+                    }
                     AnimationHelper.AddKeyFrameToAnimation(animationDone, minDurationInScene);
                 }
                 // Only scenes with no finish action are chained. Each one jumps instantly to the
                 // next scene, and the last jumps to the first.
-                if (scene.OnAnimationFinished == EventTypes.Unused)
+                if (scene.OnAnimationFinished == EventTypes.None)
                 {
                     Scene nextScene = project.Scenes.First();
                     if (project.Scenes.Count > (i + 1))
                         nextScene = project.Scenes[i + 1];
-                    scene.OnAnimationFinished = EventTypes.GoToScene;
+                    scene.OnAnimationFinished = EventTypes.LoadScene;
                     scene.OnAnimationFinishedParam = nextScene.IdExt;
                     scene.OnAnimationFinishedTransDuration = 0;
                     scene.OnAnimationFinishedTransition = TransitionCollection.Instance.InstantTransition;

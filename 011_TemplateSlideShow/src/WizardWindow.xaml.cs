@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System;
-using TemplateSlideShow.Params;
-using TemplateSlideShow.Core;
 using TemplateSlideShow.Properties;
 using Microsoft.Win32;
 using System.IO;
@@ -76,7 +74,7 @@ namespace TemplateSlideShow
         private void btAddImages_Click(object sender, RoutedEventArgs e)
         {
             var dlg = new OpenFileDialog();
-            dlg.Filter = Resources.FileFilterImg;
+            dlg.Filter = Properties.Resources.FileFilterImg;
             dlg.Multiselect = true;
             var result = dlg.ShowDialog();
             if (result == true)

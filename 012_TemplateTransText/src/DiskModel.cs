@@ -129,9 +129,17 @@ namespace TemplateTransText
     /// </summary>
     public void Save(string filename, WizardWindowViewModel vm)
     {
+      Save(filename, vm.FormatChooserViewModel, vm.SlideShow);
+    }
+
+    /// <summary>
+    /// Also used by the PreviewSlider template, whose view model holds the same two parts.
+    /// </summary>
+    public void Save(string filename, FormatChooserViewModel formatChooserViewModel, SlideShow slideShow)
+    {
       // Only the size is stored. Load finds the format again by matching width and height.
-      dFormat = vm.FormatChooserViewModel.SelectedFormat.Size;
-      foreach (Slide slide in vm.SlideShow.Slides)
+      dFormat = formatChooserViewModel.SelectedFormat.Size;
+      foreach (Slide slide in slideShow.Slides)
       {
         DSlide ds = new DSlide();
         ds.Overlays = DSlide.DOverlayFromOverlays(slide.Overlays);
@@ -152,20 +160,25 @@ namespace TemplateTransText
     /// </summary>
     public void Load(string json, WizardWindowViewModel vm)
     {
+      Load(json, vm.FormatChooserViewModel, vm.SlideShow);
+    }
+
+    public void Load(string json, FormatChooserViewModel formatChooserViewModel, SlideShow slideShow)
+    {
       DiskModel dm = JsonConvert.DeserializeObject<DiskModel>(json);
       // If no format has the saved size, SelectedFormat becomes null and IsLandscape keeps its
       // previous value.
-      vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.AllFormats
+      formatChooserViewModel.SelectedFormat = formatChooserViewModel.AllFormats
         .Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
       foreach(DSlide ds in dm.dSlides)
       {
         Slide slide = ds.ToSlide();
-        vm.SlideShow.Slides.Add(slide);
+        slideShow.Slides.Add(slide);
       }
       // Selecting through SlideShow.SelectedSlide resets every slide's IsSelected, overriding the
       // flags restored from the file.
-      if(vm.SlideShow.Slides.Count > 0)
-        vm.SlideShow.SelectedSlide = vm.SlideShow.Slides[0];
+      if(slideShow.Slides.Count > 0)
+        slideShow.SelectedSlide = slideShow.Slides[0];
     }
 
     /// <summary>

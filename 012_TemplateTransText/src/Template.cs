@@ -161,7 +161,7 @@ namespace TemplateTransText
             Scene scene = new Scene();
             scene.SceneName = DisplayName;
             scene.AutoStart = true;
-            scene.OnAnimationFinished = EventTypes.GotoScene;
+            scene.OnAnimationFinished = EventTypes.LoadScene;
             scene.OnAnimationFinishedParam = scene.IdExt;
             scene.BackgroundColor = "#ffffff";
             // The stage takes the selected format size, and every later position reads StageRect,
@@ -228,8 +228,17 @@ namespace TemplateTransText
             win.ViewModel.ShowChrome = !isWizardMode;
             if (isWizardMode)
             {
+                win.ViewModel.DoOk -= ViewModel_DoOk;
                 win.ViewModel.DoOk += ViewModel_DoOk;
+                win.ViewModel.DoCancelEvent -= ViewModel_DoCancel;
+                win.ViewModel.DoCancelEvent += ViewModel_DoCancel;
             }
+        }
+
+        private void ViewModel_DoCancel(object sender, EventArgs e)
+        {
+            if (isWizardMode && WizardCancel != null)
+                WizardCancel(null, null);
         }
 
         private void ViewModel_DoOk(object sender, EventArgs e)
@@ -245,7 +254,7 @@ namespace TemplateTransText
         {
             if (!string.IsNullOrEmpty(slide.KlickURL))
             {
-                el.OnMouseClick = EventTypes.KlickUrl;
+                el.OnMouseClick = EventTypes.GoToUrl;
                 string url = slide.KlickURL;
                 if (!url.Contains(":"))
                     url = "http://" + url;
@@ -375,7 +384,7 @@ namespace TemplateTransText
                 // becomes "#336699". Colour strings shorter than three characters would throw
                 // here.
                 em.BackgroundColor = "#" + ov.BackColor.Substring(3);
-                em.FillStyle = FillStyles.Solid;
+                em.FillStyle = FillStyles.Color;
                 em.TextColor = "#" + ov.ForeColor.Substring(3);
 
                 // Width gets one font size of padding beyond the measured text. Height gets 2
@@ -401,7 +410,7 @@ namespace TemplateTransText
 
                 if (!string.IsNullOrEmpty(ov.KlickURL))
                 {
-                    em.OnMouseClick = EventTypes.KlickUrl;
+                    em.OnMouseClick = EventTypes.GoToUrl;
                     string url = ov.KlickURL;
                     // Overlays get a scheme added only when "://" is missing. Slide images test
                     // for ":" alone.
@@ -883,7 +892,7 @@ namespace TemplateTransText
    function measureWidth(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return width;
@@ -891,7 +900,7 @@ namespace TemplateTransText
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
 		test.style.fontSize = fontSize;
-        test.style.fontName = fontName;
+        test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
 		return height;

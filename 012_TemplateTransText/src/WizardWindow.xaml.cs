@@ -338,8 +338,7 @@ namespace TemplateTransText
                 ov.KlickURL = sourceOverlay.KlickURL;
                 ov.BackColor = sourceOverlay.BackColor;
                 ov.Alignment = sourceOverlay.Alignment;
-                // FadeIn is taken from the source's SlideIn, not its FadeIn.
-                ov.FadeIn = sourceOverlay.SlideIn;
+                ov.FadeIn = sourceOverlay.FadeIn;
             }
             SlideShow.SelectedSlide.Overlays.Add(ov);
             SlideShow.SelectedSlide.SelectedOverlay = ov;

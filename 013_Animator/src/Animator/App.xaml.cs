@@ -157,11 +157,11 @@ namespace Animator
         /// </summary>
         private void Help_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (A5Culture.Instance.ProgramCulture == A5Culture.ProgramCultures.DE)
+            if (A5Culture.Instance.ProgramCulture == A5Culture.ProgramCultures.Germany)
                 System.Diagnostics.Process.Start(Path.Combine(StorageHelper.GetProgramDir(), "manual_de.pdf"));
             else if (A5Culture.Instance.ProgramCulture == A5Culture.ProgramCultures.IT)
                 System.Diagnostics.Process.Start(Path.Combine(StorageHelper.GetProgramDir(), "manual_it.pdf"));
-            else if (A5Culture.Instance.ProgramCulture == A5Culture.ProgramCultures.JP)
+            else if (A5Culture.Instance.ProgramCulture == A5Culture.ProgramCultures.Japanese)
                 System.Diagnostics.Process.Start("http://product-help.example/rd/wap/help");
             else
                 System.Diagnostics.Process.Start(Path.Combine(StorageHelper.GetProgramDir(), "manual_en.pdf"));

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using A5Model.Animation;
 using Animator.Classes;
 using System.IO;
 using Microsoft.Win32;

@@ -26,7 +26,7 @@ namespace Animator
             // batch has been ended.
             bool geometryChanged = false;
 
-            foreach (ISelectable selectable in propStoreList.SelectionService.CurrentSelection)
+            foreach (ISelectable selectable in designerCanvas.SelectionService.CurrentSelection)
             {
                 // A selected item that is not an ElementView yields null here, and the next line
                 // then throws.
@@ -43,7 +43,7 @@ namespace Animator
                 if (element is EButton)
                 {
                     EButton button = (EButton)element;
-                    if (button.CurrentButtonState != EButtonState.Normal)
+                    if (button.CurrentButtonState != EButton.ButtonStates.Normal)
                         buttonStateActive = true;
                     // From here on the work is done on the button's current state element, not on
                     // the button itself.
@@ -55,14 +55,14 @@ namespace Animator
                     // While recording, width and height only fill in the delayed values collected
                     // for this element. The dictionaries are indexed directly, so they need an
                     // entry for every element that gets this far.
-                    ApplyDelayedValues(optionsLength[element], "Width", view.Width);
-                    ApplyDelayedValues(dataMap[element], "Height", view.Height);
+                    ApplyDelayedValues(delayedValues4[element], "Width", view.Width);
+                    ApplyDelayedValues(delayedValues5[element], "Height", view.Height);
 
                     // Curve containers take the place of plain Left and Top containers when the
                     // element has any.
-                    if (versionLength.ContainsKey(element) && versionLength[element].Count > 0)
+                    if (delayedValues3.ContainsKey(element) && delayedValues3[element].Count > 0)
                     {
-                        foreach (DelayedValueContainer container in versionLength[element])
+                        foreach (DelayedValueContainer container in delayedValues3[element])
                         {
                             // Only containers marked "endvalue" take the final position; all
                             // others are left unchanged.
@@ -84,14 +84,14 @@ namespace Animator
                                 // non-curve values.
                                 newPoint.Pos = new Point(Math.Round(view.Left, 0), Math.Round(view.Top, 0));
 
-                                Animation bezierAnimation = AnimationHelper.GetExistingAnimation(rootMessage, element, "Bézier");
+                                Animation bezierAnimation = AnimationHelper.GetExistingAnimation(currentStoryboard, element, "Bézier");
                                 // The direction handles are set 10 pixels up-left and down-right
                                 // of the point, e.g. Pos (100, 50) gives StartDir (90, 40) and
                                 // EndDir (110, 60), and only when an earlier keyframe holds a
                                 // curve point.
-                                if (AnimationHelper.GetExistingKeyValueBefore(bezierAnimation, activeLog.CurrentTime) is BezierPoint)
+                                if (AnimationHelper.GetExistingKeyValueBefore(bezierAnimation, myTimeCursor.CurrentTime) is BezierPoint)
                                     newPoint.StartDir = new Point(newPoint.Pos.X - 10d, newPoint.Pos.Y - 10d);
-                                if (AnimationHelper.GetExistingKeyValueBefore(bezierAnimation, activeLog.CurrentTime) is BezierPoint)
+                                if (AnimationHelper.GetExistingKeyValueBefore(bezierAnimation, myTimeCursor.CurrentTime) is BezierPoint)
                                     newPoint.EndDir = new Point(newPoint.Pos.X + 10d, newPoint.Pos.Y + 10d);
 
                                 if (container.TargetObject is KeyFrame)
@@ -105,8 +105,8 @@ namespace Animator
                     }
                     else
                     {
-                        ApplyDelayedValues(versionPosition[element], "Left", view.Left);
-                        ApplyDelayedValues(colorCount[element], "Top", view.Top);
+                        ApplyDelayedValues(delayedValues1[element], "Left", view.Left);
+                        ApplyDelayedValues(delayedValues2[element], "Top", view.Top);
                     }
                 }
                 else
@@ -115,10 +115,10 @@ namespace Animator
                     // size change instead.
                     if (!TryUpdateCurrentKeyFrame(element, "Width", view.Width))
                     {
-                        // The change is measured against the size stored in childSession, so that
+                        // The change is measured against the size stored in elementBounds, so that
                         // entry has to describe the element as it was before the move or resize.
-                        double widthDelta = view.Width - childSession[element].Width;
-                        foreach (KeyFrame keyFrame in nextColor[element])
+                        double widthDelta = view.Width - elementBounds[element].Width;
+                        foreach (KeyFrame keyFrame in keyFrameCache4[element])
                         {
                             if (keyFrame.KeyValue != null)
                                 keyFrame.KeyValue = Math.Max(10d, (double)keyFrame.KeyValue + widthDelta);
@@ -126,55 +126,55 @@ namespace Animator
 
                         // The start value is shifted only when that flag is false or when there
                         // are no keyframes to shift.
-                        if (!currentNames || nextColor[element].Count == 0)
+                        if (!currentNames || keyFrameCache4[element].Count == 0)
                         {
                             // On the main storyboard the element's own property holds the start
                             // value; on any other storyboard it is kept as a hidden start
                             // keyframe.
-                            if (rootMessage.IsMainStoryboard)
+                            if (currentStoryboard.IsMainStoryboard)
                             {
                                 element.Width = Math.Round(Math.Max(10d, (double)element.Width + widthDelta), 0);
                             }
                             else
                             {
-                                double startWidth = (double)AnimationHelper.GetHiddenSbStartKeyValue(rootMessage, element, "Width");
-                                AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, element, "Width", Math.Round(Math.Max(10d, startWidth + widthDelta), 0));
+                                double startWidth = (double)AnimationHelper.GetHiddenSbStartKeyValue(currentStoryboard, element, "Width");
+                                AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, element, "Width", Math.Round(Math.Max(10d, startWidth + widthDelta), 0));
                             }
                         }
                     }
 
                     if (!TryUpdateCurrentKeyFrame(element, "Height", view.Height))
                     {
-                        double heightDelta = view.Height - childSession[element].Height;
-                        foreach (KeyFrame keyFrame in previousSession[element])
+                        double heightDelta = view.Height - elementBounds[element].Height;
+                        foreach (KeyFrame keyFrame in keyFrameCache5[element])
                         {
                             if (keyFrame.KeyValue != null)
                                 keyFrame.KeyValue = Math.Max(10d, (double)keyFrame.KeyValue + heightDelta);
                         }
 
-                        if (!logHeader || previousSession[element].Count == 0)
+                        if (!logHeader || keyFrameCache5[element].Count == 0)
                         {
-                            if (rootMessage.IsMainStoryboard)
+                            if (currentStoryboard.IsMainStoryboard)
                             {
                                 element.Height = Math.Round(Math.Max(10d, (double)element.Height + heightDelta), 0);
                             }
                             else
                             {
-                                double startHeight = (double)AnimationHelper.GetHiddenSbStartKeyValue(rootMessage, element, "Height");
-                                AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, element, "Height", Math.Round(Math.Max(10d, startHeight + heightDelta), 0));
+                                double startHeight = (double)AnimationHelper.GetHiddenSbStartKeyValue(currentStoryboard, element, "Height");
+                                AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, element, "Height", Math.Round(Math.Max(10d, startHeight + heightDelta), 0));
                             }
                         }
                     }
 
                     // An element with a curve animation is moved through its curve points, and its
                     // Left and Top are left unchanged.
-                    Animation bezierAnimation = AnimationHelper.GetExistingAnimation(rootMessage, element, "Bézier");
+                    Animation bezierAnimation = AnimationHelper.GetExistingAnimation(currentStoryboard, element, "Bézier");
                     if (bezierAnimation != null)
                     {
-                        double deltaX = view.Left - childSession[element].Left;
-                        double deltaY = view.Top - childSession[element].Top;
+                        double deltaX = view.Left - elementBounds[element].Left;
+                        double deltaY = view.Top - elementBounds[element].Top;
 
-                        foreach (KeyFrame keyFrame in previousName[element])
+                        foreach (KeyFrame keyFrame in keyFrameCache3[element])
                         {
                             if (keyFrame.KeyValue != null)
                             {
@@ -189,13 +189,13 @@ namespace Animator
 
                         if (!currentVersion)
                         {
-                            if (rootMessage.IsMainStoryboard)
+                            if (currentStoryboard.IsMainStoryboard)
                             {
                                 element.BezierStart.Pos = new Point(Math.Round(element.BezierStart.Pos.X + deltaX, 0), Math.Round(element.BezierStart.Pos.Y + deltaY, 0));
                             }
                             else
                             {
-                                BezierPoint startPoint = (BezierPoint)AnimationHelper.GetHiddenSbStartKeyValue(rootMessage, element, "Bézier");
+                                BezierPoint startPoint = (BezierPoint)AnimationHelper.GetHiddenSbStartKeyValue(currentStoryboard, element, "Bézier");
                                 startPoint.Pos = new Point(Math.Round(startPoint.Pos.X + deltaX, 0), Math.Round(startPoint.Pos.Y + deltaY, 0));
                             }
                         }
@@ -204,8 +204,8 @@ namespace Animator
                     {
                         if (!TryUpdateCurrentKeyFrame(element, "Left", view.Left))
                         {
-                            double leftDelta = view.Left - childSession[element].Left;
-                            foreach (KeyFrame keyFrame in variableDisposed[element])
+                            double leftDelta = view.Left - elementBounds[element].Left;
+                            foreach (KeyFrame keyFrame in keyFrameCache1[element])
                             {
                                 if (keyFrame.KeyValue != null)
                                     keyFrame.KeyValue = (double)keyFrame.KeyValue + leftDelta;
@@ -213,22 +213,22 @@ namespace Animator
 
                             if (!namesToken)
                             {
-                                if (rootMessage.IsMainStoryboard)
+                                if (currentStoryboard.IsMainStoryboard)
                                 {
                                     element.Left = Math.Round((double)element.Left + leftDelta, 0);
                                 }
                                 else
                                 {
-                                    double startLeft = (double)AnimationHelper.GetHiddenSbStartKeyValue(rootMessage, element, "Left");
-                                    AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, element, "Left", Math.Round(startLeft + leftDelta, 0));
+                                    double startLeft = (double)AnimationHelper.GetHiddenSbStartKeyValue(currentStoryboard, element, "Left");
+                                    AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, element, "Left", Math.Round(startLeft + leftDelta, 0));
                                 }
                             }
                         }
 
                         if (!TryUpdateCurrentKeyFrame(element, "Top", view.Top))
                         {
-                            double topDelta = view.Top - childSession[element].Top;
-                            foreach (KeyFrame keyFrame in parentManager[element])
+                            double topDelta = view.Top - elementBounds[element].Top;
+                            foreach (KeyFrame keyFrame in keyFrameCache2[element])
                             {
                                 if (keyFrame.KeyValue != null)
                                     keyFrame.KeyValue = (double)keyFrame.KeyValue + topDelta;
@@ -236,14 +236,14 @@ namespace Animator
 
                             if (!managerCache)
                             {
-                                if (rootMessage.IsMainStoryboard)
+                                if (currentStoryboard.IsMainStoryboard)
                                 {
                                     element.Top = Math.Round((double)element.Top + topDelta, 0);
                                 }
                                 else
                                 {
-                                    double startTop = (double)AnimationHelper.GetHiddenSbStartKeyValue(rootMessage, element, "Top");
-                                    AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, element, "Top", Math.Round(startTop + topDelta, 0));
+                                    double startTop = (double)AnimationHelper.GetHiddenSbStartKeyValue(currentStoryboard, element, "Top");
+                                    AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, element, "Top", Math.Round(startTop + topDelta, 0));
                                 }
                             }
                         }
@@ -254,37 +254,37 @@ namespace Animator
                 // of its current value; the geometry handler then works from that.
                 if (element is EGeometry)
                 {
-                    GeometryData currentData = (GeometryData)rootMessage.GetPropertyValue(activeLog.CurrentTime, element, AnimatableProperties.Instance.GetPropertyByName("GeometryData"));
+                    GeometryData currentData = (GeometryData)currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, element, AnimatableProperties.Instance.GetPropertyByName("GeometryData"));
                     GeometryData geometryData = new GeometryData();
                     geometryData.StrokeThickness = currentData.StrokeThickness;
                     geometryData.FillColor = currentData.FillColor;
                     geometryData.StrokeColor = currentData.StrokeColor;
 
                     if (IsInRecordMode)
-                        AnimationHelper.SetValueInRecordMode(rootMessage, element, "GeometryData", geometryData, activeLog.CurrentTime);
+                        AnimationHelper.SetValueInRecordMode(currentStoryboard, element, "GeometryData", geometryData, myTimeCursor.CurrentTime);
                     else
-                        AnimationHelper.SetValueInNormalMode(rootMessage, element, "GeometryData", geometryData, activeLog.CurrentTime);
+                        AnimationHelper.SetValueInNormalMode(currentStoryboard, element, "GeometryData", geometryData, myTimeCursor.CurrentTime);
 
-                    AnimationHelper.HandleGeometryChanged((EGeometry)element, rootMessage, true);
+                    AnimationHelper.HandleGeometryChanged((EGeometry)element, currentStoryboard, true);
                     geometryChanged = true;
                 }
             }
 
             // These per-transform maps are cleared once every element has been handled. The next
             // transform has to fill them again before this handler runs.
-            variableDisposed = null;
-            parentManager = null;
-            previousName = null;
-            nextColor = null;
-            previousSession = null;
-            childSession = null;
+            keyFrameCache1 = null;
+            keyFrameCache2 = null;
+            keyFrameCache3 = null;
+            keyFrameCache4 = null;
+            keyFrameCache5 = null;
+            elementBounds = null;
 
             // Ends the undo batch, so all the changes above undo together as one step, including
             // when no element was changed.
             UndoService.Current[MyUndoRoot.Instance].EndChangeSetBatch();
 
             if (geometryChanged)
-                await DisplayScene(activeLog.CurrentTime);
+                await DisplayScene(myTimeCursor.CurrentTime);
         }
 
         /// <summary>
@@ -304,10 +304,10 @@ namespace Animator
 
                 if (container.TargetObject is Element)
                 {
-                    if (rootMessage.IsMainStoryboard)
+                    if (currentStoryboard.IsMainStoryboard)
                         AnimationHelper.SetObjectPropertyByName(container.TargetObject, propertyName, value);
                     else
-                        AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, (Element)container.TargetObject, propertyName, value);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, (Element)container.TargetObject, propertyName, value);
                 }
                 else if (container.TargetObject is KeyFrame)
                 {
@@ -322,11 +322,11 @@ namespace Animator
         private bool TryUpdateCurrentKeyFrame(Element element, string propertyName, double value)
         {
             // False means the caller has to shift all keyframes and the start value itself.
-            Animation animation = AnimationHelper.GetExistingAnimation(rootMessage, element, propertyName);
+            Animation animation = AnimationHelper.GetExistingAnimation(currentStoryboard, element, propertyName);
             if (animation == null)
                 return false;
 
-            KeyFrame keyFrame = AnimationHelper.GetExistingKeyFrame(animation, activeLog.CurrentTime);
+            KeyFrame keyFrame = AnimationHelper.GetExistingKeyFrame(animation, myTimeCursor.CurrentTime);
             if (keyFrame == null)
                 return false;
 
@@ -351,9 +351,9 @@ namespace Animator
         {
             string html = ConnectLine(time);
             // The views are refreshed only after the HTML has finished loading.
-            await queryCache.DoLoadHTML(html);
+            await webControl.DoLoadHTML(html);
 
-            foreach (ElementView view in categoryList)
+            foreach (ElementView view in elementViews)
             {
                 // Collapsed views are skipped and keep their old state.
                 if (view.Visibility == Visibility.Collapsed)
@@ -363,6 +363,7 @@ namespace Animator
                 EnableStream(view, element);
             }
 
+#if false // lastTimer and BatchBuildForm are declared nowhere and nothing sets the flag
             if (lastTimer)
             {
                 // The flag is cleared before the call, so BatchBuildForm runs once for each time
@@ -370,6 +371,7 @@ namespace Animator
                 lastTimer = false;
                 BatchBuildForm();
             }
+#endif
 
             return true;
         }

@@ -23,12 +23,9 @@ using System.Windows.Threading;
 using Animator;
 using Animator.Classes;
 using Animator.Controls;
-using Animator.Converter;
 using Animator.Events;
 using Animator.Interfaces;
-using Animator.LayoutManager;
 using Animator.Model;
-using Animator.Providers;
 using Animator.View;
 using Animator.Windows;
 
@@ -42,7 +39,6 @@ using SilverlightSize = System.Windows.Size;
 using SilverlightPoint = System.Windows.Point;
 
 #region file namespaces
-using WShortcut;
 using Assembly = System.Reflection.Assembly;
 using Timer = System.Timers.Timer;
 using System.Windows.Data;
@@ -60,20 +56,20 @@ namespace Animator
         /// </summary>
         private void DetachImage()
         {
-            filterAvailable.Clear();
-            firstLog.Clear();
+            easings.Clear();
+            customEasings.Clear();
             outputInstance.Items.Clear();
 
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniTimingLinear, Easing.EasingType.Linear));
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseIn, Easing.EasingType.In));
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOut, Easing.EasingType.Out));
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOut, Easing.EasingType.InOut));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniTimingLinear, Easing.EasingType.Linear));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseIn, Easing.EasingType.EaseIn));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOut, Easing.EasingType.EaseOut));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOut, Easing.EasingType.EaseInOut));
             // The cubic presets are given as two Bezier control points; the first four use
             // predefined types instead.
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInCubic, new System.Drawing.Point(550, 50), new System.Drawing.Point(675, 190)));
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOutCubic, new System.Drawing.Point(215, 610), new System.Drawing.Point(355, 1000)));
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutCubic, new System.Drawing.Point(645, 45), new System.Drawing.Point(355, 1000)));
-            filterAvailable.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutBack, new System.Drawing.Point(680, -550), new System.Drawing.Point(265, 1550)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInCubic, new System.Drawing.Point(550, 50), new System.Drawing.Point(675, 190)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOutCubic, new System.Drawing.Point(215, 610), new System.Drawing.Point(355, 1000)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutCubic, new System.Drawing.Point(645, 45), new System.Drawing.Point(355, 1000)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutBack, new System.Drawing.Point(680, -550), new System.Drawing.Point(265, 1550)));
 
             // The user easings file is optional; if it cannot be read, the error is logged and the
             // list stays empty, so the menu still shows the presets.
@@ -91,7 +87,7 @@ namespace Animator
                     easingList = (List<EasingItem>)serializer.ReadObject(fStream);
                     foreach (EasingItem item in easingList)
                     {
-                        firstLog.Add(item);
+                        customEasings.Add(item);
                     }
                 }
                 catch (Exception ex)
@@ -107,7 +103,7 @@ namespace Animator
                     }
                 }
             }
-            foreach (EasingItem item in filterAvailable)
+            foreach (EasingItem item in easings)
             {
                 MenuItem tmpItem = new MenuItem();
                 tmpItem.Header = item.Name;
@@ -126,7 +122,7 @@ namespace Animator
                 tmpItem.Click += new RoutedEventHandler(EasingCreate_Click);
                 outputInstance.Items.Add(tmpItem);
 
-                foreach (EasingItem item in firstLog)
+                foreach (EasingItem item in customEasings)
                 {
                     MenuItem item2 = new MenuItem();
                     item2.Header = item.Name;
@@ -144,11 +140,11 @@ namespace Animator
         /// </summary>
         private void EasingCreate_Click(object sender, RoutedEventArgs e)
         {
-            CustomEasingBezierEditor editor = new CustomEasingBezierEditor(firstLog);
+            CustomEasingBezierEditor editor = new CustomEasingBezierEditor(customEasings);
             editor.ShowDialog();
             if (editor.DialogResult == true)
             {
-                firstLog = editor.GetEasings();
+                customEasings = editor.GetEasings();
                 if (editor.Apply) RegisterStream(editor.Selected);
 
                 ShowDockingPane();
@@ -179,7 +175,7 @@ namespace Animator
                 string file = Path.Combine(StorageHelper.GetDataDir(), "userEasings");
                 DataContractSerializer serializer = new DataContractSerializer(typeof(List<EasingItem>));
                 stream = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.None);
-                serializer.WriteObject(stream, firstLog.ToList());
+                serializer.WriteObject(stream, customEasings.ToList());
             }
             catch (Exception ex)
             {
@@ -201,30 +197,43 @@ namespace Animator
         /// </summary>
         private async void loader_Click(object sender, RoutedEventArgs e)
         {
+            // "Load template settings": the chooser opens with the settings file the user picks.
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = A5Model.Properties.Strings.TemplateSettingsFilter;
+            dialog.InitialDirectory = StorageHelper.Instance.TemplateSettingsHome;
+            if (dialog.ShowDialog(this) == true)
+                await ChooseAndApplyTemplate(dialog.FileName);
+#if false // left out: online plugin update of another version (Services, StorageHelper.UpdatePluginsFromOnline)
             Services.ShowProgressBar(Animator.Properties.Resources.MainWindowUpdatePlugins);
 
             await StorageHelper.Instance.UpdatePluginsFromOnline();
 
             Services.HideProgressBar(Animator.Properties.Resources.MainWindowUpdatePluginFinished);
+#endif
         }
 
         private async void chooser_Click(object sender, RoutedEventArgs e)
         {
+            await ChooseAndApplyTemplate(null);
+#if false // left out: online icon update of another version (Services, StorageHelper.UpdateIconsFromOnline)
             Services.ShowProgressBar(Animator.Properties.Resources.MainWindowUpdateIcons);
 
             await StorageHelper.Instance.UpdateIconsFromOnline();
 
             Services.HideProgressBar(Animator.Properties.Resources.MainWindowUpdateIconsFinished);
+#endif
         }
 
+#if false // left out: template settings archive of another version (ArchiveBinary); nothing calls it
         private async Task<bool> BatchBuildTreeNode(ITemplate tmpItem, string saveFileName) { return await ArchiveBinary.Migrate(tmpItem, saveFileName); }        
+#endif
 
         /// <summary>
         /// When a timer tick occurs stops the timer
         /// </summary>
         private void delayedLoadingTimer_Tick(object sender, EventArgs e)
         {
-            currentUserData.Stop();
+            delayTimer.Stop();
         }
 
         private void BatchBuildMenu()
@@ -240,7 +249,7 @@ namespace Animator
 
         private void InsertGroup()
         {
-            lastUri.DataContext = Configuration.Instance;
+            myTimeCursor.DataContext = Configuration.Instance;
         }
 
         void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -283,24 +292,24 @@ namespace Animator
         /// been made, or if saving the old project first was cancelled or failed.
         /// </summary>
         private async Task<bool> GenerateGroup(bool saveImage) {
-            if (IsReportCreated)
+            if (isInitialized)
                 return false;
 
             Properties.Settings.Default.FirstRun = false;
             if (saveImage) {
-                bool state = await CurrentProjectActions.Save(this);
+                bool state = await AskSaveProject();
                 if (state == false) return false;
             }
 
             // The outgoing project is marked as saved, so CleanProject does not delete its files.
             if (currentProject != null) currentProject.HasBeenSavedByUser = true;
 
-            if (currentProject != null) CleanProject();
+            if (currentProject != null) { HideWindow(); ListClient(); }
 
             #region Create the very first project
             currentProject = new Animator.Model.Project();
             currentProject.Name = Animator.Properties.Resources.NewProject;
-            Scene currentScene = currentProject.AddScene();
+            Scene currentScene = NavigateFunction();
             currentScene.Elements.Add(new ECanvas());
             #endregion
 
@@ -315,10 +324,12 @@ namespace Animator
 
             #region After loading we set some final settings
             Properties.Settings.Default.StartupWithExpDesigner = false;
+#if false // PropertiesControl has no storyboard combo box; SwitchScenes below selects the main storyboard
             propertiesControl.StoryBoardComboBox.SelectRoot();
+#endif
 
             currentProject.PropertyChanged += new PropertyChangedEventHandler(currentProject_PropertyChanged);
-            messageHandle.ElementPropertiesChanged += new EventHandler(propertiesControl_ElementPropertiesChanged);
+            propertiesControl.ElementPropertiesChanged += new EventHandler(propertiesControl_ElementPropertiesChanged);
 
             BatchBuildMenu();
 
@@ -333,11 +344,11 @@ namespace Animator
 
             viewSource.View.Refresh();
 
-            CanvasPreview.Focus();
+            designerCanvas.Focus();
             #endregion
 
             // Marks the first project as made, so any later call returns false at once.
-            IsReportCreated = true;
+            isInitialized = true;
             return true;
         }
 
@@ -346,7 +357,7 @@ namespace Animator
         /// without keeping it on top.
         /// </summary>
         private void CtrlJSFunctionList_FunctionDoubleClicked(object sender, GenericEventArgs<JavaScriptFunction> e) {
-            foreach (JavaScriptFunctionWindow win in managerToken) {
+            foreach (JavaScriptFunctionWindow win in JSWindows) {
                 if (win.Function == e.Value) {
                     win.WindowState = WindowState.Normal;
                     win.BringIntoView();
@@ -356,16 +367,16 @@ namespace Animator
                 }
             }
             JavaScriptFunctionWindow newWin = new JavaScriptFunctionWindow();
-            // The new window loads versionMap.FocusedFunction, not e.Value.
-            newWin.LoadFunction(currentProject, versionMap.FocusedFunction);
+            // The new window loads the function the event names, which is not always the focused one.
+            newWin.LoadFunction(currentProject, e.Value);
             newWin.Owner = this;
             newWin.Show();
-            managerToken.Add(newWin);
+            JSWindows.Add(newWin);
             newWin.Closed += new EventHandler(win_Closed);
         }
 
         private JavaScriptFunctionWindow AddAction(JavaScriptFunction function) {
-            foreach (JavaScriptFunctionWindow win in managerToken) {
+            foreach (JavaScriptFunctionWindow win in JSWindows) {
                 if (win.Function == function) {
                     return win;
                 }
@@ -410,7 +421,7 @@ namespace Animator
         private void CloneImage(JavaScriptFunctionWindow win) {
             if (win != null) {
                 win.Closed -= new EventHandler(win_Closed);
-                managerToken.Remove(win);
+                JSWindows.Remove(win);
             }
         }
 
@@ -420,8 +431,9 @@ namespace Animator
         private async void currentProject_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             Project obj = sender as Project;
             if (e.PropertyName == "Name") {
+#if false // left out: another version's storage (.orca files in the data dir, RequestRouter, Project.ProjectFile, MakeStringPathSafe)
                 string name, file;
-                name = StorageHelper.Instance.MakeStringPathSafe(CurrentProject.Name);
+                name = StorageHelper.Instance.MakeStringPathSafe(currentProject.Name);
                 file = name + ".orca";
                 // Trims the name 5 characters at a time until name plus ".orca" fits within 255
                 // minus totalBlocks characters. Example: with totalBlocks 40 the file name may be
@@ -436,9 +448,9 @@ namespace Animator
                 // The old project file and its recent-projects entry are removed only when a
                 // current project file is set.
                 if (!string.IsNullOrWhiteSpace(Configuration.Instance.CurrentProjectFile)) {
-                    if (File.Exists(StorageHelper.GetDataDir() + file))
+                    if (File.Exists(Path.Combine(StorageHelper.GetDataDir(), file)))
                     {
-                        File.Delete(StorageHelper.GetDataDir() + file);   //delete file
+                        File.Delete(Path.Combine(StorageHelper.GetDataDir(), file));   //delete file
                     }
                     if (!string.IsNullOrWhiteSpace(currentProject.ProjectFile)) Configuration.Instance.RecentProjects.RemovePath(currentProject.ProjectFile);
                 }
@@ -452,6 +464,24 @@ namespace Animator
                 // A rename counts as unsaved until the user saves again.
                 if (currentProject != null) currentProject.HasBeenSavedByUser = false;
 
+#endif
+                // The project is saved under a file name made from its new name; the old file and
+                // its recent-projects entry are removed.
+                if (obj != null && !string.IsNullOrEmpty(obj.Directory)) {
+                    string oldFile = string.IsNullOrEmpty(obj.FileName) ? null : Path.Combine(obj.Directory, obj.FileName);
+                    obj.FileName = StorageHelper.CreateFileName(obj.Name) + Constants.ProjectFileEnding;
+                    string newFile = Path.Combine(obj.Directory, obj.FileName);
+                    if (oldFile != null && oldFile != newFile) {
+                        if (File.Exists(oldFile)) File.Delete(oldFile);
+                        Configuration.Instance.RecentProjects.RemovePath(oldFile);
+                    }
+                    StorageHelper.Instance.SaveProject(obj);
+                    Configuration.Instance.CurrentProjectFile = newFile;
+                    Configuration.Instance.RecentProjects.NewOrUpdatePath(newFile, Animator.Properties.Resources.RecentProjectsDefaultGroupName);
+                    // A rename counts as unsaved until the user saves again.
+                    obj.HasBeenSavedByUser = false;
+                }
+
                 BatchBuildMenu();
             }
         }
@@ -461,30 +491,32 @@ namespace Animator
             #region Center on horizontal and vertical
             // Centers the design canvas in the viewport; the vertical offset also includes the
             // timeline ruler height.
-            if (!double.IsNaN(queryCache.ActualWidth) && !double.IsNaN(sessionMap.ActualWidth) &&
-                !double.IsNaN(queryCache.ActualWidth) && !double.IsNaN(sessionMap.ActualHeight))
+            if (!double.IsNaN(webControl.ActualWidth) && !double.IsNaN(sessionMap.ActualWidth) &&
+                !double.IsNaN(webControl.ActualWidth) && !double.IsNaN(sessionMap.ActualHeight))
             {
-                double halfViewportWidth = (queryCache.ActualWidth - sessionMap.ActualWidth) / 2;
-                double halfViewportHeight = (queryCache.ActualHeight - sessionMap.ActualHeight + nextUri.Height) / 2;
+                double halfViewportWidth = (webControl.ActualWidth - sessionMap.ActualWidth) / 2;
+                double halfViewportHeight = (webControl.ActualHeight - sessionMap.ActualHeight + nextUri.Height) / 2;
                 sessionMap.ScrollToHorizontalOffset(halfViewportWidth);
                 sessionMap.ScrollToVerticalOffset(halfViewportHeight);
             }
             #endregion
         }
 
+#if false // left out: archive loading of another version (LoadProjectFromArchive, Status); nothing calls it, OpenProjectFile opens projects
         private async Task<bool> BatchBuildMethod(string projectFile) {
             Status status = await StorageHelper.Instance.LoadProjectFromArchive(projectFile, this);
 
             return status.Success;
         }
+#endif
 
         /// <summary>
         /// Stops playback and resets the play icon before switching scenes.
         /// </summary>
         public async Task<bool> SwitchScenes(Scene scene) {
-            if (activeLog.State == System.Windows.Media.Animation.ClockState.Active) {
-                namesInitialized.Stop();
-                activeLog.Stop();
+            if (myTimeCursor.State == System.Windows.Media.Animation.ClockState.Active) {
+                playTimer.Stop();
+                myTimeCursor.Stop();
                 PlayImage.Source = (ImageSource)(new ImageSourceConverter()).ConvertFromString(Animator.Properties.Resources.ImagesPlaychangeIconSVG);
                 PlayImage.Source.Freeze();
             }
@@ -494,27 +526,27 @@ namespace Animator
             if ((currentScene == null) || ((currentScene != null) && (scene != currentScene))) {
                 // Teardown of the old scene runs only if a view was built for it, so the first
                 // call after a project is created skips it and only attaches the new scene.
-                if (categoryCache != null) {
-                    propStoreList.SelectionService.ClearSelection();
+                if (animationCollectionViewModel != null) {
+                    designerCanvas.SelectionService.ClearSelection();
                     // Handlers are removed before the scene reference is dropped, so events from
                     // the old scene's elements or storyboards no longer reach this window once the
                     // new scene is bound.
                     currentScene.PropertyChanged -= new PropertyChangedEventHandler(currentScene_PropertyChanged);
                     currentScene.Elements.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Elements_CollectionChanged);
                     currentScene.Storyboards.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Storyboards_CollectionChanged);
-                    ViewMethod();
+                    propertiesControl.RemoveDependencies();
 
                     foreach (Element el in currentScene.Elements) {
-                        ElementDialog(el);
+                        TestMemory(el);
                     }
                     
-                    categoryList.Clear();
+                    elementViews.Clear();
 
                     ElementTree.ItemsSource = null;
                     TimelineElementTree.ItemsSource = null;
 
-                    propStoreList.CurrentStoryboard = null;
-                    rootMessage = null;
+                    designerCanvas.CurrentStoryboard = null;
+                    currentStoryboard = null;
                     currentScene = null;
                     
                 }
@@ -522,44 +554,46 @@ namespace Animator
                 currentScene = scene;
                 // The view is built after currentScene is assigned, so the build works on the new
                 // scene.
-                categoryCache = await BuildScreen();
+                animationCollectionViewModel = await BuildScreen();
 
                 // Playback is checked again after the await, because the clock could have been
                 // started while the view was being built.
-                if (activeLog.State == System.Windows.Media.Animation.ClockState.Active) {
-                    namesInitialized.Stop();
-                    activeLog.Stop();
+                if (myTimeCursor.State == System.Windows.Media.Animation.ClockState.Active) {
+                    playTimer.Stop();
+                    myTimeCursor.Stop();
                     PlayImage.Source = (ImageSource)(new ImageSourceConverter()).ConvertFromString(Animator.Properties.Resources.ImagesPlaychangeIconSVG);
                     PlayImage.Source.Freeze();
                 }
                 // Detaching the clock resets the timeline, so the playhead, the ruler and its end
                 // time all start from zero for the new scene.
-                activeLog.Clock = null;
+                myTimeCursor.Clock = null;
 
-                lastUri.CurrentTime = TimeSpan.Zero;
+                myTimeCursor.CurrentTime = TimeSpan.Zero;
                 nextUri.CurrentTime = TimeSpan.Zero;
                 nextUri.TimeEnd = TimeSpan.Zero;
 
-                // A zero aspect ratio falls back to 16:9 so the division below cannot divide by
-                // zero. Example: ResolutionY 1080 at 16/9 gives a heightRatio of 607.5.
-                if (currentScene.Project.AspectRatio == 0) currentScene.Project.AspectRatio = 16.0 / 9;
-                double heightRatio = currentScene.Project.ResolutionY / currentScene.Project.AspectRatio;
-                if (currentScene.Project.ResolutionX > 0 && heightRatio > 0) {
+                // The stage has the size of the project's stage rectangle, e.g. 1920 x 1080.
+                double heightRatio = currentScene.Project.StageRect.Height;
+                if (currentScene.Project.StageRect.Width > 0 && heightRatio > 0) {
                     // Sizes are compared as rounded integers, so sub-pixel differences do not
                     // trigger a canvas resize and RecreateRange.
-                    if (Convert.ToInt32(currentScene.Project.ResolutionX) != Convert.ToInt32(designCanvas.containElement.Width)) {
-                        designCanvas.containElement.Width = Convert.ToInt32(currentScene.Project.ResolutionX);
+                    if (Convert.ToInt32(currentScene.Project.StageRect.Width) != Convert.ToInt32(designerCanvas.Width)) {
+                        designerCanvas.Width = Convert.ToInt32(currentScene.Project.StageRect.Width);
+#if false // zoom helper of another version (BlockBlob, CanvasDispose)
                         // The previous width is kept in BlockBlob.Source before CanvasDispose is
                         // set to 75 percent of the canvas. Example: 1920 wide gives 1440.
                         BlockBlob.Source = CanvasDispose.Width;
                         CanvasDispose.Width = designCanvas.containElement.Width * 75 / 100;
                         if (CanvasDispose.IsAttached) CanvasDispose.RecreateRange(false);
+#endif
                     }
-                    if (Convert.ToInt32(heightRatio) != Convert.ToInt32(designCanvas.containElement.Height)) {
-                        designCanvas.containElement.Height = Convert.ToInt32(heightRatio);
+                    if (Convert.ToInt32(heightRatio) != Convert.ToInt32(designerCanvas.Height)) {
+                        designerCanvas.Height = Convert.ToInt32(heightRatio);
+#if false // zoom helper of another version (BlockBlob, CanvasDispose)
                         BlockBlob.Source = CanvasDispose.Height;
                         CanvasDispose.Height = designCanvas.containElement.Height * 75 / 100;
                         if (CanvasDispose.IsAttached) CanvasDispose.RecreateRange(false);
+#endif
                     }
                 }
                 // Scene and collection handlers are attached only after sizing, so resizing the
@@ -568,20 +602,20 @@ namespace Animator
                 UncheckBuilder();
 
                 currentScene.Storyboards.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Storyboards_CollectionChanged);
-                propStoreList.CurrentStoryboard = rootMessage;
+                designerCanvas.CurrentStoryboard = currentStoryboard;
 
-                lineCount.ItemsSource = currentScene.Elements;
+                ElementTree.ItemsSource = currentScene.Elements;
 
                 foreach (Element element in currentScene.Elements)
-                    propStoreList.SelectionService.ClearSelection();
+                    designerCanvas.SelectionService.ClearSelection();
 
                 currentScene.Elements.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Elements_CollectionChanged);
-                currentCaption.ItemsSource = currentScene.Storyboards;
+                storyboardLink.ItemsSource = currentScene.Storyboards;
 
                 ElementTree.ItemsSource = currentScene.Elements;
                 TimelineElementTree.ItemsSource = currentScene.Elements;
 
-                propStoreList.SelectStoryboard(rootMessage);
+                designerCanvas.SelectStoryboard(currentStoryboard);
             }
 
             return true;
@@ -589,9 +623,11 @@ namespace Animator
 
         private void Storyboards_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)                                     // Fires when a storyboard is added or deleted
         {
-            // Ignores storyboard changes once IsReportCreated is set; this flag is also set at the
+            OnStoryboardsChanged(e);
+#if false // left out: another version's storyboard model (TimeStart/TimeEnd, PropertyValue, KeyFrameType); OnStoryboardsChanged (MainWindow.8) does this job
+            // Ignores storyboard changes once isInitialized is set; this flag is also set at the
             // end of GenerateGroup.
-            if (IsReportCreated)
+            if (isInitialized)
                 return;
 
             var storyboardCount = currentScene.Storyboards.Count;
@@ -634,8 +670,8 @@ namespace Animator
                         }
                     }
 
-                    rootMessage = (Storyboard)e.NewItems[0];
-                    propStoreList.CurrentStoryboard = rootMessage;
+                    currentStoryboard = (Storyboard)e.NewItems[0];
+                    designerCanvas.CurrentStoryboard = currentStoryboard;
 
                     break;
 
@@ -643,30 +679,34 @@ namespace Animator
                     {
                         // The selected storyboard is replaced only if it was one of those removed;
                         // removing any other leaves the selection alone.
-                        if (e.OldItems.Contains(rootMessage)) {
+                        if (e.OldItems.Contains(currentStoryboard)) {
                             // With storyboards left, the first one becomes current and the project
                             // is marked changed; with none left, the tools are hidden.
                             if (storyboardCount > 0) {
-                                propStoreList.CurrentStoryboard = rootMessage = (Storyboard)currentScene.Storyboards[0];
-                                nextUserData = true;
+                                designerCanvas.CurrentStoryboard = currentStoryboard = (Storyboard)currentScene.Storyboards[0];
+                                hasPendingChanges = true;
                             }
                             else {
-                                propStoreList.CurrentStoryboard = rootMessage = null;
+                                designerCanvas.CurrentStoryboard = currentStoryboard = null;
                                 ShowTools(false);
                             }
 
-                            propStoreList.SelectionService.ClearSelection();
+                            designerCanvas.SelectionService.ClearSelection();
                         }
 
                         break;
                     }
             }
+#endif
         }
 
         private void Animations_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            OnAnimationChanged(sender, e);
+#if false // CopyImage/CleanDatabase are declared nowhere; OnAnimationChanged (MainWindow.8) redraws the stage
             CopyImage();
             CleanDatabase(false);
+#endif
         }
 
         private void CurrentStoryboard_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -677,11 +717,11 @@ namespace Animator
                 // timeline always shows at least 100 s.
                 bool found = false;
                 TimeSpan maxDuration = TimeSpan.FromSeconds(100);
-                foreach (Animation animation in rootMessage.Animations)
+                foreach (Animation animation in currentStoryboard.Animations)
                 {
-                    if (animation.DisplayDuration > maxDuration)
+                    if (animation.Duration > maxDuration)
                     {
-                        maxDuration = animation.DisplayDuration;
+                        maxDuration = animation.Duration;
                         found = true;
                     }
                 }
@@ -736,56 +776,56 @@ namespace Animator
         /// </summary>
         private void HideWindow()
         {
-            if (categoryCache != null)
+            if (animationCollectionViewModel != null)
             {
-                categoryCache.SelectionService.ElementSelectionChanged -= new EventHandler<Animator.Events.ListChangedEventArgs>(Acvm_SelectionChanged);
-                categoryCache.Unload();
-                categoryCache = null;
+                animationCollectionViewModel.SelectionService.ElementSelectionChanged -= new EventHandler<Animator.Events.ListChangedEventArgs>(Acvm_SelectionChanged);
+                animationCollectionViewModel.Unload();
+                animationCollectionViewModel = null;
             }
             if (currentScene != null)
             {
-                propStoreList.SelectionService.ClearSelection();
+                designerCanvas.SelectionService.ClearSelection();
                 currentScene.PropertyChanged -= new PropertyChangedEventHandler(currentScene_PropertyChanged);
                 currentScene.Elements.CollectionChanged -= new NotifyCollectionChangedEventHandler(Elements_CollectionChanged);
                 currentScene.Storyboards.CollectionChanged -= new NotifyCollectionChangedEventHandler(Storyboards_CollectionChanged);
-                ViewMethod();
+                propertiesControl.RemoveDependencies();
 
                 foreach (Element element in currentScene.Elements)
                 {
                     TestMemory(element);
                 }
 
-                categoryList.Clear();
+                elementViews.Clear();
                 lineCount.ItemsSource = null;
                 currentCaption.ItemsSource = null;
-                propStoreList.CurrentStoryboard = null;
-                rootMessage = null;
+                designerCanvas.CurrentStoryboard = null;
+                currentStoryboard = null;
                 currentScene = null;
             }
         }
 
         /// <summary>
         /// Closes the function windows last to first, because each Close takes its window out of
-        /// managerToken through win_Closed.
+        /// JSWindows through win_Closed.
         /// </summary>
         private void ListClient()
         {
-            queryCache.Project = null;
-            for (int i = managerToken.Count - 1; i >= 0; i--)
+            webControl.Project = null;
+            for (int i = JSWindows.Count - 1; i >= 0; i--)
             {
-                managerToken[i].Close();
+                JSWindows[i].Close();
             }
             if (currentProject != null)
             {
-                ViewMethod();
+                propertiesControl.RemoveDependencies();
                 SearchControl();
                 while (UndoService.Current[MyUndoRoot.Instance].IsInBatch) UndoService.Current[MyUndoRoot.Instance].EndChangeSetBatch();
                 UndoService.Current[MyUndoRoot.Instance].Clear();
                 UndoService.Current[MyUndoRoot.Instance].UndoStackChanged -= new EventHandler(MainWindow_UndoStackChanged);
                 UndoService.Current[MyUndoRoot.Instance].RedoStackChanged -= new EventHandler(MainWindow_RedoStackChanged);
-                nextUserData = false;
+                hasPendingChanges = false;
                 this.DataContext = null;
-                messageHandle.ElementPropertiesChanged -= new EventHandler(propertiesControl_ElementPropertiesChanged);
+                propertiesControl.ElementPropertiesChanged -= new EventHandler(propertiesControl_ElementPropertiesChanged);
                 currentProject.JavaScriptProject.Functions.CollectionChanged -= new NotifyCollectionChangedEventHandler(Functions_CollectionChanged);
                 currentProject.PropertyChanged -= new PropertyChangedEventHandler(currentProject_PropertyChanged);
                 // A project the user never saved is deleted from storage when it is closed.
@@ -799,7 +839,7 @@ namespace Animator
 
         private void webControl_ImageTaken(object sender, EventArgs e)
         {
-            if (currentScene != null) currentScene.PreviewImage = queryCache.LastImage;
+            if (currentScene != null) currentScene.PreviewImage = webControl.LastImage;
         }
 
         public bool IsInRecordMode
@@ -824,7 +864,7 @@ namespace Animator
         {
             // Any undo or redo change marks the project as changed; the history lists are filled
             // only while a debugger is attached.
-            nextUserData = true;
+            hasPendingChanges = true;
             if (System.Diagnostics.Debugger.IsAttached)
             {
                 windowToken.ItemsSource = null;
@@ -834,7 +874,7 @@ namespace Animator
 
         private void MainWindow_RedoStackChanged(object sender, EventArgs e)
         {
-            nextUserData = true;
+            hasPendingChanges = true;
 
             if (System.Diagnostics.Debugger.IsAttached)
             {
@@ -843,6 +883,7 @@ namespace Animator
             }
         }
 
+#if false // built once: Elements_CollectionChanged of MainWindow.8 (views through ExtractActivator/TestMemory) is kept; this copy needs connector types of another version
         private void Elements_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) // Fires when a element is added or deleted
         {
             switch (e.Action) {
@@ -862,32 +903,32 @@ namespace Animator
                             // The selection handler is removed while the selection is cleared, so
                             // it does not fire for the empty state; it is attached again before
                             // the new canvas is selected, so that selection raises it.
-                            propStoreList.SelectionService.SelectionChanged -= Acvm_SelectionChanged;
-                            propStoreList.SelectionService.ClearSelection();
-                            propStoreList.SelectionService.SelectionChanged += Acvm_SelectionChanged;
-                            propStoreList.SelectionService.SetSelectedComponents(new Element[] { element });
+                            designerCanvas.SelectionService.SelectionChanged -= Acvm_SelectionChanged;
+                            designerCanvas.SelectionService.ClearSelection();
+                            designerCanvas.SelectionService.SelectionChanged += Acvm_SelectionChanged;
+                            designerCanvas.SelectionService.SetSelectedComponents(new Element[] { element });
                             // The selection mode is set again after SelectElements, which leaves
                             // it in Select.
-                            categoryCache.Mode = Animator.Controls.SelectionModes.Select;
+                            animationCollectionViewModel.Mode = Animator.Controls.SelectionModes.Select;
                             SelectElements();
-                            categoryCache.Mode = Animator.Controls.SelectionModes.Select;
+                            animationCollectionViewModel.Mode = Animator.Controls.SelectionModes.Select;
                         }
                         else {
-                            propStoreList.SelectionService.SelectionChanged -= Acvm_SelectionChanged;
-                            propStoreList.SelectionService.ClearSelection();
+                            designerCanvas.SelectionService.SelectionChanged -= Acvm_SelectionChanged;
+                            designerCanvas.SelectionService.ClearSelection();
                             // NewItems always contains the element being looped over, so the
                             // element is always added here; it then becomes the primary selection
                             // if the selection service kept it.
                             if (e.NewItems.Contains(element)) {
-                                propStoreList.SelectionService.AddToSelection(element);
+                                designerCanvas.SelectionService.AddToSelection(element);
                             }
-                            if (propStoreList.SelectionService.SelectedElements.Contains(element)) {
-                                propStoreList.SelectionService.PrimarySelection = element;
+                            if (designerCanvas.SelectionService.SelectedElements.Contains(element)) {
+                                designerCanvas.SelectionService.PrimarySelection = element;
                             }
 
-                            propStoreList.SelectionService.SelectionChanged += Acvm_SelectionChanged;
+                            designerCanvas.SelectionService.SelectionChanged += Acvm_SelectionChanged;
 
-                            categoryCache.Mode = Animator.Controls.SelectionModes.Select;
+                            animationCollectionViewModel.Mode = Animator.Controls.SelectionModes.Select;
                         }
                     }
                     break;
@@ -895,9 +936,9 @@ namespace Animator
                 // An element on the canvas was deleted.
                 case NotifyCollectionChangedAction.Remove:
                     foreach (Element element in e.OldItems) {
-                        propStoreList.Animations.Remove(element.Animations);
-                        propStoreList.SelectionService.RemoveFromSelection(element);
-                        nextUserData = true;
+                        designerCanvas.Animations.Remove(element.Animations);
+                        designerCanvas.SelectionService.RemoveFromSelection(element);
+                        hasPendingChanges = true;
                         // Deleting a connector (line, curve, polyline or port) tells every
                         // non-connector element that the link is gone, then drops the project
                         // links that used it as their line.
@@ -941,38 +982,40 @@ namespace Animator
                     break;
             }
         }
+#endif
 
+#if false // left out: numeric boxes of another version (A5Controls); ExtractActivator wires Element_OnPropertyChanged (MainWindow.9) instead
         private void element_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             Element element = AllocateBitmap(sender);
             if (element != null) {
                 // Only the primary selection updates the numeric boxes; with SnapToPixel on,
                 // values are rounded to whole pixels.
-                if (propStoreList.SelectionService.PrimarySelection == element) //access to this selected element
+                if (designerCanvas.SelectionService.PrimarySelection == element) //access to this selected element
                 {
                     if (e.PropertyName == "Left") {
-                        A5Controls.A5NumericUpDown numLeft = (A5Controls.A5NumericUpDown)propStoreList.FindName("numLeft");
+                        A5Controls.A5NumericUpDown numLeft = (A5Controls.A5NumericUpDown)designerCanvas.FindName("numLeft");
                         if (numLeft != null) {
                             if (currentScene.Project.SnapToPixel) numLeft.Value = Convert.ToDecimal(Math.Round((element as Connectable).Left));
                             else numLeft.Value = Convert.ToDecimal((element as Connectable).Left);
                         }
                     }
                     else if (e.PropertyName == "Top") {
-                        A5Controls.A5NumericUpDown numTop = (A5Controls.A5NumericUpDown)propStoreList.FindName("numTop");
+                        A5Controls.A5NumericUpDown numTop = (A5Controls.A5NumericUpDown)designerCanvas.FindName("numTop");
                         if (numTop != null) {
                             if (currentScene.Project.SnapToPixel) numTop.Value = Convert.ToDecimal(Math.Round((element as Connectable).Top));
                             else numTop.Value = Convert.ToDecimal((element as Connectable).Top);
                         }
                     }
                     else if (e.PropertyName == "Height") {
-                        A5Controls.A5NumericUpDown numHeight = (A5Controls.A5NumericUpDown)propStoreList.FindName("numHeight");
+                        A5Controls.A5NumericUpDown numHeight = (A5Controls.A5NumericUpDown)designerCanvas.FindName("numHeight");
                         if (numHeight != null) {
                             if (currentScene.Project.SnapToPixel) numHeight.Value = Convert.ToDecimal(Math.Round((element as Connectable).Height));
                             else numHeight.Value = Convert.ToDecimal((element as Connectable).Height);
                         }
                     }
                     else if (e.PropertyName == "Width") {
-                        A5Controls.A5NumericUpDown numWidth = (A5Controls.A5NumericUpDown)propStoreList.FindName("numWidth");
+                        A5Controls.A5NumericUpDown numWidth = (A5Controls.A5NumericUpDown)designerCanvas.FindName("numWidth");
                         if (numWidth != null) {
                             if (currentScene.Project.SnapToPixel) numWidth.Value = Convert.ToDecimal(Math.Round((element as Connectable).Width));
                             else numWidth.Value = Convert.ToDecimal((element as Connectable).Width);
@@ -981,21 +1024,22 @@ namespace Animator
                 }
             }
         }
+#endif
 
         private async void playTimer_Tick(object sender, EventArgs e) {
             if (nextUri.CurrentTime != null)
-                nextUri.CurrentTime = activeLog.CurrentTime;
+                nextUri.CurrentTime = myTimeCursor.CurrentTime;
             // Playback stops when the playhead is within 50 ms of the end, so small tick timing
             // jitter does not overshoot the end.
             if (nextUri.TimeEnd - nextUri.CurrentTime <= TimeSpan.FromSeconds(0.05)) {
-                namesInitialized.Stop();
-                activeLog.Stop();
+                playTimer.Stop();
+                myTimeCursor.Stop();
                 // If another storyboard follows the current one, it is selected and played from
                 // zero; the last storyboard just stops.
-                if (currentScene.Storyboards.IndexOf(rootMessage) < currentScene.Storyboards.Count - 1) {
-                    storyboardLink.SelectedIndex = currentScene.Storyboards.IndexOf(rootMessage) + 1;
-                    activeLog.CurrentTime = nextUri.CurrentTime = TimeSpan.Zero;
-                    await SwitchStoryboard((Storyboard)storyboardLink.SelectedItem, true);
+                if (currentScene.Storyboards.IndexOf(currentStoryboard) < currentScene.Storyboards.Count - 1) {
+                    storyboardLink.SelectedIndex = currentScene.Storyboards.IndexOf(currentStoryboard) + 1;
+                    myTimeCursor.CurrentTime = nextUri.CurrentTime = TimeSpan.Zero;
+                    await SetCurrentStoryboard((Storyboard)storyboardLink.SelectedItem, true);
                 }
             }
         }
@@ -1006,26 +1050,28 @@ namespace Animator
             colorCache.Visibility = Visibility.Visible;
             namesMap.Visibility = Visibility.Hidden;
             // Starting at or past the end rewinds to zero so playback does not stop at once.
-            if (activeLog.CurrentTime >= rootMessage.Duration) activeLog.CurrentTime = TimeSpan.Zero;
-            foreach (ElementView elm in categoryList) elm.Visibility = Visibility.Hidden;
+            if (myTimeCursor.CurrentTime >= currentStoryboard.Duration) myTimeCursor.CurrentTime = TimeSpan.Zero;
+            foreach (ElementView elm in elementViews) elm.Visibility = Visibility.Hidden;
             // The wall-clock start is moved back by the current time, so a resumed play continues
             // from the playhead.
-            dataCache = DateTime.Now - activeLog.CurrentTime;
-            namesInitialized.Start();
+            lastClickTime = DateTime.Now - myTimeCursor.CurrentTime;
+            playTimer.Start();
         }
 
+#if false // left out: saves template settings through ArchiveBinary of another version; the end of playback stops through StopPlaybackAsync
         private async Task<bool> CopyOutline() {
             await BatchBuildTreeNode(CurrentCaption, currentProject.ProjectFile);
 
             return true;
         }
+#endif
 
         private void EnableStream(ElementView vElement, Element element) {
-            if (rootMessage == null) return;
+            if (currentStoryboard == null) return;
             if (vElement.IsGroup) {
                 // A group's box is the union of its sub-views that are shown; with none shown, the
                 // group keeps its old bounds.
-                IEnumerable<ElementView> connected = categoryList.Where(c => vElement.SubViews.ToList().Contains(c));
+                IEnumerable<ElementView> connected = elementViews.Where(c => vElement.SubViews.ToList().Contains(c));
                 if (connected.Count() == 0) return;
                 SilverlightRectangle bounds = UpdateFile(connected);
                 Canvas.SetLeft(vElement, bounds.Left);
@@ -1036,9 +1082,9 @@ namespace Animator
             else {
                 // For a button, the shown sub-button is measured instead of the button itself.
                 if (element is EButton) element = (element as EButton).CurrentButton;
-                SilverlightPoint pos = rootMessage.GetResolvedPosition(activeLog.CurrentTime, element, true, true);
-                object width = rootMessage.GetPropertyValue(activeLog.CurrentTime, element, AnimatableProperties.Instance.GetPropertyByName("Width"));
-                object height = rootMessage.GetPropertyValue(activeLog.CurrentTime, element, AnimatableProperties.Instance.GetPropertyByName("Height"));
+                SilverlightPoint pos = currentStoryboard.GetResolvedPosition(myTimeCursor.CurrentTime, element, true, true);
+                object width = currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, element, AnimatableProperties.Instance.GetPropertyByName("Width"));
+                object height = currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, element, AnimatableProperties.Instance.GetPropertyByName("Height"));
                 Canvas.SetLeft(vElement, pos.X);
                 Canvas.SetTop(vElement, pos.Y);
                 // Negative animated sizes are clamped to zero so the view never gets an invalid
@@ -1054,7 +1100,7 @@ namespace Animator
         }
 
         private void QuoteDirectory(Animation animation) {
-            AnimationHelper.AddKeyFrameToAnimation(animation, activeLog.CurrentTime);
+            AnimationHelper.AddKeyFrameToAnimation(animation, myTimeCursor.CurrentTime);
         }
     }
 }

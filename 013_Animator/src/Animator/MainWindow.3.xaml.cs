@@ -2,37 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Animator.Converter;
 using Animator.Model;
 using Animator.Properties;
 using Animator.View;
 using Animator.Interfaces;
 using Animator.Classes;
-using Animator.Selection;
 using System.ComponentModel;
 using Settings = Animator.Properties.Settings;
 using Animator.CEF;
 using System.IO;
 using System.Diagnostics;
 using Animator.Controls;
-using Animator.API;
-using Animator.Execution;
 using System.Globalization;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using System.Windows.Xps.Packaging;
-using A5Model.Export;
-using Animator.API.Google;
 using System.Media;
-using ActiproSoftware.Windows;
-using ActiproSoftware.Windows.Controls.Docking;
 using Animator.Events;
-using Animator.API.SpeechRecognition;
-using Animator.Execution.Expression;
 using MonitoredUndo;
-using Animator.API.Images.Vectorizer;
 using PixelLab.Common;
-using System.Windows.Xps.Serialization;
 using PixelLab.Wpf;
 using System.Windows.Controls.Primitives;
 using ContextMenu = System.Windows.Controls.ContextMenu;
@@ -40,7 +27,6 @@ using Path = System.IO.Path;
 using WebAnimator;
 using System.Security.Cryptography;
 using System.Windows.Shapes;
-using TshirtAnimator;
 using System.Security.RightsManagement;
 using Point = System.Windows.Point;
 
@@ -53,7 +39,7 @@ namespace Animator
         {
             if (testMode)
             {
-                HtmlExtern2.CreateStageJS("media/", Debugger.IsAttached, currentProject,
+                HtmlExtern.CreateStageJS(currentProject, Debugger.IsAttached, "media/",
                     Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject)), Licensing.Instance.GetCrippledRuntimeEnd());
             }
             else
@@ -124,7 +110,7 @@ namespace Animator
             ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.lineCount, typeof(ScrollViewer)) as ScrollViewer;
             ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.currentCaption, typeof(ScrollViewer)) as ScrollViewer;
             leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
-            this.nextUri.TimeOffset = (TimeSpan)this.dataInstance.ConvertBack(rightViewer.HorizontalOffset, typeof(TimeSpan), null, CultureInfo.InvariantCulture);
+            this.nextUri.TimeOffset = (TimeSpan)this.timeConverter.ConvertBack(rightViewer.HorizontalOffset, typeof(TimeSpan), null, CultureInfo.InvariantCulture);
         }
         private void timelineLeftListBox_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
@@ -153,7 +139,7 @@ namespace Animator
                     ((EButton)elem).PressedState.IsInEditMode = false;
                 }
             }
-            this.queryCache.OrderToolbox(string.Format(
+            this.webControl.OrderToolbox(string.Format(
                 "document.getElementById('{0}').contenteditable = '{1}'",
                 elementView.Id, (elementView.IsInEditMode ? "true" : "false"))
                 , null);
@@ -161,10 +147,10 @@ namespace Animator
 
         private async void elV_IsInEditModeChanging(object sender, EventArgs e)
         {
-            if (!queryCache.disposedValue && queryCache.IsInitialized)
+            if (!webControl.disposedValue && webControl.IsInitialized)
             {
-                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
-                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
+                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
+                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
             }
         }
 
@@ -176,8 +162,8 @@ namespace Animator
             if (elem == null) return;
             if (elem.IsInEditMode)
             {
-                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
-                await queryCache.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
+                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
+                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
             }
         }
         private void elV_ButtonStateChanged(object sender, ButtonStateEventArgs e)
@@ -188,7 +174,7 @@ namespace Animator
             if (elem == null) return;
             Element currentElem = ((EButton)elem).CurrentButton;
             EnableStream(elementView, currentElem);
-            this.queryCache.OrderToolbox(string.Format(
+            this.webControl.OrderToolbox(string.Format(
                 "if (document.getElementById('{0}')) document.getElementById('{0}').contenteditable = '{1}'",
                 elementView.Id, (elementView.IsInEditMode ? "true" : "false"))
                 , null);
@@ -206,15 +192,15 @@ namespace Animator
             // by the total offset at drop time; value-container lists hold targets written
             // directly with the live position while dragging; the rect table keeps each element's
             // bounds at drag start.
-            variableDisposed = new Dictionary<Element, List<KeyFrame>>();
-            parentManager = new Dictionary<Element, List<KeyFrame>>();
-            previousName = new Dictionary<Element, List<KeyFrame>>();
-            versionPosition = new Dictionary<Element, List<DelayedValueContainer>>();
-            colorCount = new Dictionary<Element, List<DelayedValueContainer>>();
-            versionLength = new Dictionary<Element, List<DelayedValueContainer>>();
-            childSession = new Dictionary<Element, Rect>();
+            keyFrameCache1 = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache2 = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache3 = new Dictionary<Element, List<KeyFrame>>();
+            delayedValues1 = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues2 = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues3 = new Dictionary<Element, List<DelayedValueContainer>>();
+            elementBounds = new Dictionary<Element, Rect>();
 
-            foreach (ISelectable item in this.propStoreList.SelectionService.CurrentSelection)
+            foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
             {
                 ElementView elemView = item as ElementView;
                 Element elem = SelectStore(elemView.Id);
@@ -235,18 +221,18 @@ namespace Animator
                 bool outputMode = false;
 
                 // left position
-                var lefAni = AnimationHelper.GetExistingAnimation(this.rootMessage, elem, "Left");
+                var lefAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem, "Left");
                 // In a storyboard that is not the main one, an element with no Left keyframes
                 // still gets its current Left stored as the hidden start key value, so playback
                 // starts from where the element sits on the canvas.
-                if ((lefAni == null || lefAni.KeyFrames == null || lefAni.KeyFrames.Count == 0) && !this.rootMessage.IsMainStoryboard)
+                if ((lefAni == null || lefAni.KeyFrames == null || lefAni.KeyFrames.Count == 0) && !this.currentStoryboard.IsMainStoryboard)
                 {
-                    AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, elem, "Left", elemView.Left);
+                    AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, elem, "Left", elemView.Left);
                 }
 
                 if (lefAni != null)
                 {
-                    var leftKf = AnimationHelper.GetExistingKeyFrame(lefAni, this.activeLog.CurrentTime);
+                    var leftKf = AnimationHelper.GetExistingKeyFrame(lefAni, this.myTimeCursor.CurrentTime);
                     outputMode = (leftKf != null);
                 }
                 // Record mode, or an existing keyframe at the current time, means the drag writes
@@ -258,60 +244,60 @@ namespace Animator
                     // Adding null first and then replacing it means a second entry for the same
                     // element, such as a duplicate in the selection, throws here instead of being
                     // overwritten without notice.
-                    this.versionPosition.Add(elem, null);
-                    List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, elem, "Left", "endvalue", this.activeLog.CurrentTime);
-                    this.versionPosition[elem] = des;
+                    this.delayedValues1.Add(elem, null);
+                    List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Left", "endvalue", this.myTimeCursor.CurrentTime);
+                    this.delayedValues1[elem] = des;
                 }
                 else
                 {
-                    this.variableDisposed.Add(elem, new List<KeyFrame>());
-                    this.childSession.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
+                    this.keyFrameCache1.Add(elem, new List<KeyFrame>());
+                    this.elementBounds.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
                     if (lefAni != null)
                     {
-                        this.variableDisposed[elem].AddRange(lefAni.KeyFrames);
+                        this.keyFrameCache1[elem].AddRange(lefAni.KeyFrames);
                     }
                 }
 
                 // top position
                 outputMode = false;
-                var topAni = AnimationHelper.GetExistingAnimation(this.rootMessage, elem, "Top");
-                if ((topAni == null || topAni.KeyFrames == null || topAni.KeyFrames.Count == 0) && !this.rootMessage.IsMainStoryboard)
+                var topAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem, "Top");
+                if ((topAni == null || topAni.KeyFrames == null || topAni.KeyFrames.Count == 0) && !this.currentStoryboard.IsMainStoryboard)
                 {
-                    AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, elem, "Top", elemView.Top);
+                    AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, elem, "Top", elemView.Top);
                 }
                 if (topAni != null)
                 {
-                    var topKf = AnimationHelper.GetExistingKeyFrame(topAni, this.activeLog.CurrentTime);
+                    var topKf = AnimationHelper.GetExistingKeyFrame(topAni, this.myTimeCursor.CurrentTime);
                     outputMode = (topKf != null);
                 }
                 if ((this.IsInRecordMode || outputMode) && !isBZ)
                 {
-                    this.colorCount.Add(elem, null);
-                    List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, elem, "Top", "endvalue", this.activeLog.CurrentTime);
-                    this.colorCount[elem] = des;
+                    this.delayedValues2.Add(elem, null);
+                    List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Top", "endvalue", this.myTimeCursor.CurrentTime);
+                    this.delayedValues2[elem] = des;
                 }
                 else
                 {
-                    this.parentManager.Add(elem, new List<KeyFrame>());
+                    this.keyFrameCache2.Add(elem, new List<KeyFrame>());
                     // Left and Top can take different paths, so the start rect is added only once,
                     // by whichever branch first needs it.
-                    if (!this.childSession.ContainsKey(elem))
-                        this.childSession.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
+                    if (!this.elementBounds.ContainsKey(elem))
+                        this.elementBounds.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
                     if (topAni != null)
                     {
-                        this.parentManager[elem].AddRange(topAni.KeyFrames);
+                        this.keyFrameCache2[elem].AddRange(topAni.KeyFrames);
                     }
                 }
 
                 // bezier
                 bool outputMode2 = false;
-                var bzAni = AnimationHelper.GetExistingAnimation(this.rootMessage, elem as Element, "Bézier");
+                var bzAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem as Element, "Bézier");
                 // The Bézier path is handled only when an animation already exists. Because of
                 // that, the empty-keyframes check inside can still seed a start point when the
                 // keyframe list is null or empty, but never when no animation exists at all.
                 if (bzAni != null)
                 {
-                    if ((bzAni == null || bzAni.KeyFrames == null || bzAni.KeyFrames.Count == 0) && !this.rootMessage.IsMainStoryboard)
+                    if ((bzAni == null || bzAni.KeyFrames == null || bzAni.KeyFrames.Count == 0) && !this.currentStoryboard.IsMainStoryboard)
                     {
                         BezierPoint bezierPoint = new BezierPoint();
                         bezierPoint.Pos = new Point(elemView.Left, elemView.Top);
@@ -319,24 +305,24 @@ namespace Animator
                         // position, for example Pos (100,50) gives StartDir (110,60), so the curve
                         // has a non-zero handle.
                         bezierPoint.StartDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
-                        AnimationHelper.SetHiddenSbStartKeyValue(rootMessage, elem as Element, "Bézier", bezierPoint);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, elem as Element, "Bézier", bezierPoint);
                     }
-                    var currKf = AnimationHelper.GetExistingKeyFrame(bzAni, this.activeLog.CurrentTime);
+                    var currKf = AnimationHelper.GetExistingKeyFrame(bzAni, this.myTimeCursor.CurrentTime);
                     outputMode2 = (currKf != null);
                     if ((this.IsInRecordMode || outputMode2) && !isBZ)
                     {
-                        this.versionLength.Add(elem, null);
-                        List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, elem as Element, "Bézier", "endvalue", this.activeLog.CurrentTime);
-                        this.versionLength[elem] = des;
+                        this.delayedValues3.Add(elem, null);
+                        List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem as Element, "Bézier", "endvalue", this.myTimeCursor.CurrentTime);
+                        this.delayedValues3[elem] = des;
                     }
                     else
                     {
-                        this.previousName.Add(elem, new List<KeyFrame>());
-                        if (!this.childSession.ContainsKey(elem))
-                            this.childSession.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
+                        this.keyFrameCache3.Add(elem, new List<KeyFrame>());
+                        if (!this.elementBounds.ContainsKey(elem))
+                            this.elementBounds.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
                         if (bzAni != null)
                         {
-                            previousName[elem].AddRange(bzAni.KeyFrames);
+                            keyFrameCache3[elem].AddRange(bzAni.KeyFrames);
                         }
                     }
                 }
@@ -349,7 +335,7 @@ namespace Animator
         /// </summary>
         private async void eView_Dragging(object sender, EventArgs e)
         {
-            foreach (ISelectable item in this.propStoreList.SelectionService.CurrentSelection)
+            foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
             {
                 ElementView elementView = item as ElementView;
                 Element elem = SelectStore(elementView.Id);
@@ -359,9 +345,9 @@ namespace Animator
                     elem = ((EButton)elem).CurrentButton;
                 }
 
-                if (this.versionPosition.ContainsKey(elem) && this.versionPosition[elem].Count > 0)
+                if (this.delayedValues1.ContainsKey(elem) && this.delayedValues1[elem].Count > 0)
                 {
-                    foreach (DelayedValueContainer element in this.versionPosition[elem])
+                    foreach (DelayedValueContainer element in this.delayedValues1[elem])
                     {
                         var prevColor = element.Value;
                         // A container whose value is the ENDVALUE marker stands for "use the
@@ -372,9 +358,9 @@ namespace Animator
                         else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
                     }
                 }
-                if (this.colorCount.ContainsKey(elem) && this.colorCount[elem].Count > 0)
+                if (this.delayedValues2.ContainsKey(elem) && this.delayedValues2[elem].Count > 0)
                 {
-                    foreach (DelayedValueContainer element in this.colorCount[elem])
+                    foreach (DelayedValueContainer element in this.delayedValues2[elem])
                     {
                         var prevColor = element.Value;
                         if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE) prevColor = elementView.Top;
@@ -382,9 +368,9 @@ namespace Animator
                         else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
                     }
                 }
-                if (this.versionLength.ContainsKey(elem) && this.versionLength[elem].Count > 0)
+                if (this.delayedValues3.ContainsKey(elem) && this.delayedValues3[elem].Count > 0)
                 {
-                    foreach (DelayedValueContainer element in this.versionLength[elem])
+                    foreach (DelayedValueContainer element in this.delayedValues3[elem])
                     {
                         var prevColor = element.Value;
                         // For a Bézier target, the point already stored on the element or keyframe
@@ -403,14 +389,14 @@ namespace Animator
                                 // Positions are rounded to whole pixels, for example 12.6 becomes
                                 // 13, so curve points stay on integer coordinates.
                                 bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
-                                var bzAni = AnimationHelper.GetExistingAnimation(rootMessage, elem, AnimationHelper.BEZIERPOINT);
-                                var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                var bzAni = AnimationHelper.GetExistingAnimation(currentStoryboard, elem, AnimationHelper.BEZIERPOINT);
+                                var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                 // Both lookups ask for the key value before the current time, so
                                 // StartDir (-10,-10) and EndDir (+10,+10) are set together or not
                                 // at all.
                                 if (prevBzKv != null)
                                     bezierPoint.StartDir = new Point(bezierPoint.Pos.X - 10, bezierPoint.Pos.Y - 10);
-                                var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                 if (bzKv != null)
                                     bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
                                 if (element.TargetObject is KeyFrame)
@@ -430,7 +416,7 @@ namespace Animator
         /// </summary>
         private void eView_DragCompleted(object sender, EventArgs e)
         {
-            foreach (ISelectable item in this.propStoreList.SelectionService.CurrentSelection)
+            foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
             {
                 ElementView elementView = item as ElementView;
                 Element elem = SelectStore(elementView.Id);
@@ -443,11 +429,11 @@ namespace Animator
 
                 // Elements with Bézier record-mode targets skip the Left/Top record-mode write
                 // entirely, so a Bézier drag does not also write rounded Left/Top values here.
-                if (this.versionLength.ContainsKey(elem) && this.versionLength[elem].Count > 0)
+                if (this.delayedValues3.ContainsKey(elem) && this.delayedValues3[elem].Count > 0)
                 {
-                    if (this.versionLength.ContainsKey(elem))
+                    if (this.delayedValues3.ContainsKey(elem))
                     {
-                        foreach (DelayedValueContainer element in this.versionLength[elem])
+                        foreach (DelayedValueContainer element in this.delayedValues3[elem])
                         {
                             var prevColor = element.Value;
                             // This compares against the literal "endvalue", while Dragging
@@ -464,11 +450,11 @@ namespace Animator
                                 {
                                     bezierPoint = new BezierPoint();
                                     bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
-                                    var bzAni = AnimationHelper.GetExistingAnimation(rootMessage, elem, "Bézier");
-                                    var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                    var bzAni = AnimationHelper.GetExistingAnimation(currentStoryboard, elem, "Bézier");
+                                    var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                     if (prevBzKv != null)
                                         bezierPoint.StartDir = new Point(bezierPoint.Pos.X - 10, bezierPoint.Pos.Y - 10);
-                                    var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.activeLog.CurrentTime) as BezierPoint;
+                                    var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                     if (bzKv != null)
                                         bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
                                     if (element.TargetObject is KeyFrame)
@@ -482,9 +468,9 @@ namespace Animator
                 }
                 else
                 {
-                    if (this.versionPosition.ContainsKey(elem))
+                    if (this.delayedValues1.ContainsKey(elem))
                     {
-                        foreach (DelayedValueContainer element in this.versionPosition[elem])
+                        foreach (DelayedValueContainer element in this.delayedValues1[elem])
                         {
                             var prevColor = element.Value;
                             if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Left;
@@ -495,9 +481,9 @@ namespace Animator
                             else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
                         }
                     }
-                    if (this.colorCount.ContainsKey(elem))
+                    if (this.delayedValues2.ContainsKey(elem))
                     {
-                        foreach (DelayedValueContainer element in this.colorCount[elem])
+                        foreach (DelayedValueContainer element in this.delayedValues2[elem])
                         {
                             var prevColor = element.Value;
                             if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Top;
@@ -512,11 +498,11 @@ namespace Animator
                 // and on the main storyboard the element's BezierStart, is shifted by the drag
                 // delta. For example, a start at (100,50) and a drop at (130,45) shifts every
                 // point by (+30,-5).
-                if (this.childSession.ContainsKey(elem) && this.previousName.ContainsKey(elem))
+                if (this.elementBounds.ContainsKey(elem) && this.keyFrameCache3.ContainsKey(elem))
                 {
-                    double differenceX = elementView.Left - this.childSession[elem].Left;
-                    double differenceY = elementView.Top - this.childSession[elem].Top;
-                    foreach (KeyFrame kf in this.previousName[elem])
+                    double differenceX = elementView.Left - this.elementBounds[elem].Left;
+                    double differenceY = elementView.Top - this.elementBounds[elem].Top;
+                    foreach (KeyFrame kf in this.keyFrameCache3[elem])
                     {
                         if (kf.KeyValue is BezierPoint)
                         {
@@ -524,32 +510,32 @@ namespace Animator
                             bz.Pos = new Point(Math.Round(bz.Pos.X + differenceX, 0), Math.Round(bz.Pos.Y + differenceY, 0));
                         }
                     }
-                    if (this.rootMessage.IsMainStoryboard)
+                    if (this.currentStoryboard.IsMainStoryboard)
                     {
                         elem.BezierStart.Pos = new Point(Math.Round(elem.BezierStart.Pos.X + differenceX, 0), Math.Round(elem.BezierStart.Pos.Y + differenceY, 0));
                     }
                 }
                 else
                 {
-                    if (this.childSession.ContainsKey(elem) && this.variableDisposed.ContainsKey(elem))
+                    if (this.elementBounds.ContainsKey(elem) && this.keyFrameCache1.ContainsKey(elem))
                     {
-                        double differenceX = elementView.Left - this.childSession[elem].Left;
-                        foreach (KeyFrame kf in this.variableDisposed[elem])
+                        double differenceX = elementView.Left - this.elementBounds[elem].Left;
+                        foreach (KeyFrame kf in this.keyFrameCache1[elem])
                             if (kf.KeyValue != null) kf.KeyValue = (double)kf.KeyValue + differenceX;
                         // Only the main storyboard moves the element's base Left; other
                         // storyboards change nothing but their keyframes.
-                        if (this.rootMessage.IsMainStoryboard)
+                        if (this.currentStoryboard.IsMainStoryboard)
                         {
                             elem.Left += differenceX;
                             elem.Left = Math.Round((double)elem.Left, 0);
                         }
                     }
-                    if (this.childSession.ContainsKey(elem) && this.parentManager.ContainsKey(elem))
+                    if (this.elementBounds.ContainsKey(elem) && this.keyFrameCache2.ContainsKey(elem))
                     {
-                        double differenceY = elementView.Top - this.childSession[elem].Top;
-                        foreach (KeyFrame kf in this.parentManager[elem])
+                        double differenceY = elementView.Top - this.elementBounds[elem].Top;
+                        foreach (KeyFrame kf in this.keyFrameCache2[elem])
                             if (kf.KeyValue != null) kf.KeyValue = (double)kf.KeyValue + differenceY;
-                        if (this.rootMessage.IsMainStoryboard)
+                        if (this.currentStoryboard.IsMainStoryboard)
                         {
                             elem.Top += differenceY;
                             elem.Top = Math.Round((double)elem.Top, 0);
@@ -559,10 +545,10 @@ namespace Animator
             }
             // Only the offset tables are cleared. The record-mode tables stay until the next drag
             // start replaces them.
-            previousName = null;
-            variableDisposed = null;
-            parentManager = null;
-            childSession = null;
+            keyFrameCache3 = null;
+            keyFrameCache1 = null;
+            keyFrameCache2 = null;
+            elementBounds = null;
 
             UndoService.Current[Model.MyUndoRoot.Instance].EndChangeSetBatch();
         }

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows.Shapes;
 using System.Windows.Controls;
-using A5Utils.Commands;
-using A5Utils.IO.Output;
 using A5Model.Model;
 using Xceed.Wpf.Toolkit;
 using System.Threading.Tasks;
@@ -20,13 +18,10 @@ using System.Reflection;
 using System.Collections.Generic;
 using Animator.Model;
 using Animator.Classes;
-using A5Utils.Extensions;
 using Animator.Interfaces;
 using System.Windows.Media.Imaging;
 using Animator.Properties;
 using Animator.View;
-using Animator.View.Docking;
-using Animator.View.ElementsLibrary;
 using Animator.Events;
 
 namespace Animator
@@ -45,21 +40,21 @@ namespace Animator
         private void elV_ResizeStarted(object sender, EventArgs e)
         {
             UndoService.Current[MyUndoRoot.Instance].BeginChangeSetBatch(Properties.Resources.Größeändern, true);
-            variableDisposed = new Dictionary<Element, List<KeyFrame>>();
-            parentManager = new Dictionary<Element, List<KeyFrame>>();
-            previousName = new Dictionary<Element, List<KeyFrame>>();
-            nextColor = new Dictionary<Element, List<KeyFrame>>();
-            previousSession = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache1 = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache2 = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache3 = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache4 = new Dictionary<Element, List<KeyFrame>>();
+            keyFrameCache5 = new Dictionary<Element, List<KeyFrame>>();
 
-            versionPosition = new Dictionary<Element, List<DelayedValueContainer>>();
-            colorCount = new Dictionary<Element, List<DelayedValueContainer>>();
-            versionLength = new Dictionary<Element, List<DelayedValueContainer>>();
-            optionsLength = new Dictionary<Element, List<DelayedValueContainer>>();
-            dataMap = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues1 = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues2 = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues3 = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues4 = new Dictionary<Element, List<DelayedValueContainer>>();
+            delayedValues5 = new Dictionary<Element, List<DelayedValueContainer>>();
 
-            childSession = new Dictionary<Element, Rect>();
+            elementBounds = new Dictionary<Element, Rect>();
 
-            foreach (var item in propStoreList.SelectionService.CurrentSelection)
+            foreach (var item in designerCanvas.SelectionService.CurrentSelection)
             {
                 var elV = item as ElementView;
                 var renderObject = SelectStore(elV.Id);
@@ -73,15 +68,15 @@ namespace Animator
                 var isPressOverride = false;
                 if (renderObject is EButton)
                 {
-                    if (((EButton)renderObject).CurrentButtonState != ButtonState.Normal)
+                    if (((EButton)renderObject).CurrentButtonState != EButton.ButtonStates.Normal)
                         isPressOverride = true;
 
                     renderObject = ((EButton)renderObject).CurrentButton;
                 }
 
-                childSession.Add(renderObject, new Rect(elV.Left, elV.Top, elV.Width, elV.Height));
+                elementBounds.Add(renderObject, new Rect(elV.Left, elV.Top, elV.Width, elV.Height));
 
-                var animBezier = rootMessage.GetExistingAnimation(renderObject, "Bézier");
+                var animBezier = AnimationHelper.GetExistingAnimation(currentStoryboard, renderObject, "Bézier");
 
 
                 // Every record-mode dictionary gets a key now, even with a null value, so that
@@ -89,34 +84,34 @@ namespace Animator
                 // collected.
                 if (IsInRecordMode && !isPressOverride)
                 {
-                    versionPosition.Add(renderObject, null);
-                    colorCount.Add(renderObject, null);
+                    delayedValues1.Add(renderObject, null);
+                    delayedValues2.Add(renderObject, null);
                     if (animBezier != null)
-                        versionLength.Add(renderObject, null);
-                    optionsLength.Add(renderObject, null);
-                    dataMap.Add(renderObject, null);
+                        delayedValues3.Add(renderObject, null);
+                    delayedValues4.Add(renderObject, null);
+                    delayedValues5.Add(renderObject, null);
 
                     #region Left
 
-                    var animLeft = rootMessage.GetOrCreateAnimation(renderObject, "Left");
+                    var animLeft = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Left");
 
                     // In a storyboard other than the main one, an animation with no keys first
                     // receives the current value as its hidden start value, so interpolation has a
                     // starting point.
-                    if ((animLeft == null || animLeft.KeyFrames == null || animLeft.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animLeft == null || animLeft.KeyFrames == null || animLeft.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Left", elV.Left);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Left", elV.Left);
                     }
 
                     #endregion
 
                     #region Top
 
-                    var animTop = rootMessage.GetOrCreateAnimation(renderObject, "Top");
+                    var animTop = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Top");
 
-                    if ((animTop == null || animTop.KeyFrames == null || animTop.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animTop == null || animTop.KeyFrames == null || animTop.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Top", elV.Top);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Top", elV.Top);
                     }
 
                     #endregion
@@ -125,14 +120,14 @@ namespace Animator
 
                     if (animBezier != null)
                     {
-                        if ((animBezier.KeyFrames == null || animBezier.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                        if ((animBezier.KeyFrames == null || animBezier.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                         {
                             var startBP = new BezierPoint();
                             startBP.Pos = new Point(elV.Left, elV.Top);
                             // The default control direction is offset 10,10 from the position, so
                             // the curve's start tangent is not zero-length.
                             startBP.StartDir = new Point(startBP.Pos.X + 10, startBP.Pos.Y + 10);
-                            rootMessage.SetHiddenSbStartKeyValue(renderObject, "Bézier", startBP);
+                            AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Bézier", startBP);
                         }
                     }
 
@@ -140,59 +135,59 @@ namespace Animator
 
                     #region Width
 
-                    var animWidth = rootMessage.GetOrCreateAnimation(renderObject, "Width");
+                    var animWidth = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Width");
 
-                    if ((animWidth == null || animWidth.KeyFrames == null || animWidth.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animWidth == null || animWidth.KeyFrames == null || animWidth.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Width", elV.Width);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Width", elV.Width);
                     }
 
                     #endregion
 
                     #region Height
 
-                    var animHeight = rootMessage.GetOrCreateAnimation(renderObject, "Height");
+                    var animHeight = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Height");
 
-                    if ((animHeight == null || animHeight.KeyFrames == null || animHeight.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animHeight == null || animHeight.KeyFrames == null || animHeight.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Height", elV.Height);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Height", elV.Height);
                     }
 
                     #endregion
 
-                    var leftValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Left", "endvalue", activeLog.CurrentTime);
-                    var topValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Top", "endvalue", activeLog.CurrentTime);
-                    var widthValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Width", "endvalue", activeLog.CurrentTime);
-                    var heightValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Height", "endvalue", activeLog.CurrentTime);
+                    var leftValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Left", "endvalue", myTimeCursor.CurrentTime);
+                    var topValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Top", "endvalue", myTimeCursor.CurrentTime);
+                    var widthValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Width", "endvalue", myTimeCursor.CurrentTime);
+                    var heightValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Height", "endvalue", myTimeCursor.CurrentTime);
 
-                    versionPosition[renderObject] = leftValues;
-                    colorCount[renderObject] = topValues;
-                    optionsLength[renderObject] = widthValues;
-                    dataMap[renderObject] = heightValues;
+                    delayedValues1[renderObject] = leftValues;
+                    delayedValues2[renderObject] = topValues;
+                    delayedValues4[renderObject] = widthValues;
+                    delayedValues5[renderObject] = heightValues;
 
                     if (animBezier != null)
                     {
-                        var bezierValues = AnimationHelper.GetObjectsToSetValueInRecordMode(rootMessage, renderObject, "Bézier", "endvalue", activeLog.CurrentTime);
-                        versionLength[renderObject] = bezierValues;
+                        var bezierValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Bézier", "endvalue", myTimeCursor.CurrentTime);
+                        delayedValues3[renderObject] = bezierValues;
                     }
                 }
                 else
                 {
-                    variableDisposed.Add(renderObject, new List<KeyFrame>());
-                    parentManager.Add(renderObject, new List<KeyFrame>());
+                    keyFrameCache1.Add(renderObject, new List<KeyFrame>());
+                    keyFrameCache2.Add(renderObject, new List<KeyFrame>());
                     if (animBezier != null)
-                        previousName.Add(renderObject, new List<KeyFrame>());
-                    nextColor.Add(renderObject, new List<KeyFrame>());
-                    previousSession.Add(renderObject, new List<KeyFrame>());
+                        keyFrameCache3.Add(renderObject, new List<KeyFrame>());
+                    keyFrameCache4.Add(renderObject, new List<KeyFrame>());
+                    keyFrameCache5.Add(renderObject, new List<KeyFrame>());
 
 
                     #region Left
 
-                    var animLeft = rootMessage.GetOrCreateAnimation(renderObject, "Left");
+                    var animLeft = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Left");
 
-                    if ((animLeft == null || animLeft.KeyFrames == null || animLeft.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animLeft == null || animLeft.KeyFrames == null || animLeft.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Left", elV.Left);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Left", elV.Left);
                     }
 
                     if (animLeft != null)
@@ -200,15 +195,15 @@ namespace Animator
                         // A key with a value at the current time means only that key is adjusted.
                         // Otherwise every key of the animation is. The flags set here come from
                         // the last element visited and then apply to all elements.
-                        var key = AnimationHelper.GetExistingKeyFrame(animLeft, activeLog.CurrentTime);
+                        var key = AnimationHelper.GetExistingKeyFrame(animLeft, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            variableDisposed[renderObject].Add(key);
+                            keyFrameCache1[renderObject].Add(key);
                             namesToken = true;
                         }
                         else
                         {
-                            variableDisposed[renderObject].AddRange(animLeft.KeyFrames);
+                            keyFrameCache1[renderObject].AddRange(animLeft.KeyFrames);
                             namesToken = false;
                         }
                     }
@@ -217,24 +212,24 @@ namespace Animator
 
                     #region Top
 
-                    var animTop = rootMessage.GetOrCreateAnimation(renderObject, "Top");
+                    var animTop = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Top");
 
-                    if ((animTop == null || animTop.KeyFrames == null || animTop.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animTop == null || animTop.KeyFrames == null || animTop.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Top", elV.Top);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Top", elV.Top);
                     }
 
                     if (animTop != null)
                     {
-                        var key = AnimationHelper.GetExistingKeyFrame(animTop, activeLog.CurrentTime);
+                        var key = AnimationHelper.GetExistingKeyFrame(animTop, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            parentManager[renderObject].Add(key);
+                            keyFrameCache2[renderObject].Add(key);
                             managerCache = true;
                         }
                         else
                         {
-                            parentManager[renderObject].AddRange(animTop.KeyFrames);
+                            keyFrameCache2[renderObject].AddRange(animTop.KeyFrames);
                             managerCache = false;
                         }
                     }
@@ -245,23 +240,23 @@ namespace Animator
 
                     if (animBezier != null)
                     {
-                        if ((animBezier.KeyFrames == null || animBezier.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                        if ((animBezier.KeyFrames == null || animBezier.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                         {
                             var startBP = new BezierPoint();
                             startBP.Pos = new Point(elV.Left, elV.Top);
                             startBP.StartDir = new Point(startBP.Pos.X + 10, startBP.Pos.Y + 10);
-                            rootMessage.SetHiddenSbStartKeyValue(renderObject, "Bézier", startBP);
+                            AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Bézier", startBP);
                         }
 
-                        var key = AnimationHelper.GetExistingKeyFrame(animBezier, activeLog.CurrentTime);
+                        var key = AnimationHelper.GetExistingKeyFrame(animBezier, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            previousName[renderObject].Add(key);
+                            keyFrameCache3[renderObject].Add(key);
                             currentVersion = true;
                         }
                         else
                         {
-                            previousName[renderObject].AddRange(animBezier.KeyFrames);
+                            keyFrameCache3[renderObject].AddRange(animBezier.KeyFrames);
                             currentVersion = false;
                         }
                     }
@@ -271,24 +266,24 @@ namespace Animator
 
                     #region Width
 
-                    var animWidth = rootMessage.GetOrCreateAnimation(renderObject, "Width");
+                    var animWidth = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Width");
 
-                    if ((animWidth == null || animWidth.KeyFrames == null || animWidth.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animWidth == null || animWidth.KeyFrames == null || animWidth.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Width", elV.Width);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Width", elV.Width);
                     }
 
                     if (animWidth != null)
                     {
-                        var key = AnimationHelper.GetExistingKeyFrame(animWidth, activeLog.CurrentTime);
+                        var key = AnimationHelper.GetExistingKeyFrame(animWidth, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            nextColor[renderObject].Add(key);
+                            keyFrameCache4[renderObject].Add(key);
                             currentNames = true;
                         }
                         else
                         {
-                            nextColor[renderObject].AddRange(animWidth.KeyFrames);
+                            keyFrameCache4[renderObject].AddRange(animWidth.KeyFrames);
                             currentNames = false;
                         }
                     }
@@ -297,24 +292,24 @@ namespace Animator
 
                     #region Height
 
-                    var animHeight = rootMessage.GetOrCreateAnimation(renderObject, "Height");
+                    var animHeight = AnimationHelper.GetOrCreateAnimation(currentStoryboard, renderObject, "Height");
 
-                    if ((animHeight == null || animHeight.KeyFrames == null || animHeight.KeyFrames.Count == 0) && !rootMessage.IsMainStoryboard)
+                    if ((animHeight == null || animHeight.KeyFrames == null || animHeight.KeyFrames.Count == 0) && !currentStoryboard.IsMainStoryboard)
                     {
-                        rootMessage.SetHiddenSbStartKeyValue(renderObject, "Height", elV.Height);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, renderObject, "Height", elV.Height);
                     }
 
                     if (animHeight != null)
                     {
-                        var key = AnimationHelper.GetExistingKeyFrame(animHeight, activeLog.CurrentTime);
+                        var key = AnimationHelper.GetExistingKeyFrame(animHeight, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            previousSession[renderObject].Add(key);
+                            keyFrameCache5[renderObject].Add(key);
                             logHeader = true;
                         }
                         else
                         {
-                            previousSession[renderObject].AddRange(animHeight.KeyFrames);
+                            keyFrameCache5[renderObject].AddRange(animHeight.KeyFrames);
                             logHeader = false;
                         }
                     }
@@ -333,14 +328,15 @@ namespace Animator
             var elV = sender as ElementView;
             if (elV != null && elV.Element is ElementGroup)
                 return;
-            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", elV.Id, (int)elV.Left), null);
+            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", elV.Id, (int)elV.Left), null);
             Canvas.SetLeft(elV, elV.Left);
-            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", elV.Id, (int)elV.Top), null);
+            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", elV.Id, (int)elV.Top), null);
             Canvas.SetTop(elV, elV.Top);
-            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.width = '{1}px'", elV.Id, (int)elV.Width), null);
-            queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.height = '{1}px'", elV.Id, (int)elV.Height), null);
+            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.width = '{1}px'", elV.Id, (int)elV.Width), null);
+            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.height = '{1}px'", elV.Id, (int)elV.Height), null);
         }
 
+#if false // left out: needs members of another version (GetFrame, SetAnimation, Testlog, ...); OnTransformCompleted (MainWindow.10) does this job
         /// <summary>
         /// Writes the new geometry back. Elements with values collected in record mode get
         /// keyframes, and the first value is replaced by the current property value. Elements
@@ -350,29 +346,29 @@ namespace Animator
         {
             #region Test Left
 
-            var leftElements = versionPosition.Keys.ToList();
+            var leftElements = delayedValues1.Keys.ToList();
 
             foreach (var element in leftElements)
             {
-                var animation = rootMessage.GetOrCreateAnimation(element, "Left");
-                if (versionPosition[element] != null && versionPosition[element].Count > 0)
+                var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Left");
+                if (delayedValues1[element] != null && delayedValues1[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in versionPosition[element])
+                    foreach (var value in delayedValues1[element])
                     {
                         var tmp = value;
                         // Only the first collected value is refreshed from the element's current
                         // state. Later entries keep the values computed when the resize began.
                         if (count == 0)
                         {
-                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Left")));
+                            tmp = new DelayedValueContainer(value.Key, (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Left")));
                         }
 
                         element.HasAnimations = true;
 
                         var key = element.GetFrame(tmp.Key.Time, animation);
 
-                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+                        currentStoryboard.SetAnimation(key, tmp.Key, tmp.Value);
 
                         count++;
                     }
@@ -380,9 +376,9 @@ namespace Animator
                 else
                 {
                     var time = nullfloat;
-                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Left"));
-                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
-                    rootMessage.SetAnimation(keyFrame, time, value);
+                    object value = (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Left"));
+                    var keyFrame = currentStoryboard.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    currentStoryboard.SetAnimation(keyFrame, time, value);
                 }
             }
 
@@ -390,27 +386,27 @@ namespace Animator
 
             #region Test Top
 
-            var topElements = colorCount.Keys.ToList();
+            var topElements = delayedValues2.Keys.ToList();
 
             foreach (var element in topElements)
             {
-                var animation = rootMessage.GetOrCreateAnimation(element, "Top");
-                if (colorCount[element] != null && colorCount[element].Count > 0)
+                var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Top");
+                if (delayedValues2[element] != null && delayedValues2[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in colorCount[element])
+                    foreach (var value in delayedValues2[element])
                     {
                         var tmp = value;
                         if (count == 0)
                         {
-                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Top")));
+                            tmp = new DelayedValueContainer(value.Key, (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Top")));
                         }
 
                         element.HasAnimations = true;
 
                         var key = element.GetFrame(tmp.Key.Time, animation);
 
-                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+                        currentStoryboard.SetAnimation(key, tmp.Key, tmp.Value);
 
                         count++;
                     }
@@ -418,9 +414,9 @@ namespace Animator
                 else
                 {
                     var time = nullfloat;
-                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Top"));
-                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
-                    rootMessage.SetAnimation(keyFrame, time, value);
+                    object value = (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Top"));
+                    var keyFrame = currentStoryboard.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    currentStoryboard.SetAnimation(keyFrame, time, value);
                 }
             }
 
@@ -428,20 +424,20 @@ namespace Animator
 
             #region Test Bézier
 
-            var bezierElements = versionLength.Keys.ToList();
+            var bezierElements = delayedValues3.Keys.ToList();
 
             foreach (var element in bezierElements)
             {
-                var animation = rootMessage.GetOrCreateAnimation(element, "Bézier");
-                if (versionLength[element] != null && versionLength[element].Count > 0)
+                var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Bézier");
+                if (delayedValues3[element] != null && delayedValues3[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in versionLength[element])
+                    foreach (var value in delayedValues3[element])
                     {
                         var tmp = value;
                         if (count == 0)
                         {
-                            var currentBP = (BezierPoint)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
+                            var currentBP = (BezierPoint)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
                             // When there is no current Bézier value, an empty animated point is
                             // used, so the key does not get a null value.
                             if (currentBP != null)
@@ -454,7 +450,7 @@ namespace Animator
 
                         var key = element.GetFrame(tmp.Key.Time, animation);
 
-                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+                        currentStoryboard.SetAnimation(key, tmp.Key, tmp.Value);
 
                         count++;
                     }
@@ -463,12 +459,12 @@ namespace Animator
                 {
                     var time = nullfloat;
 
-                    object value = (BezierPoint)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
+                    object value = (BezierPoint)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
                     if (value != null)
                         value = ((BezierPoint)value).Clone();
 
-                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
-                    rootMessage.SetAnimation(keyFrame, time, value);
+                    var keyFrame = currentStoryboard.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    currentStoryboard.SetAnimation(keyFrame, time, value);
                 }
             }
 
@@ -476,27 +472,27 @@ namespace Animator
 
             #region Test Width
 
-            var widthElements = optionsLength.Keys.ToList();
+            var widthElements = delayedValues4.Keys.ToList();
 
             foreach (var element in widthElements)
             {
-                var animation = rootMessage.GetOrCreateAnimation(element, "Width");
-                if (optionsLength[element] != null && optionsLength[element].Count > 0)
+                var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Width");
+                if (delayedValues4[element] != null && delayedValues4[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in optionsLength[element])
+                    foreach (var value in delayedValues4[element])
                     {
                         var tmp = value;
                         if (count == 0)
                         {
-                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Width")));
+                            tmp = new DelayedValueContainer(value.Key, (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Width")));
                         }
 
                         element.HasAnimations = true;
 
                         var key = element.GetFrame(tmp.Key.Time, animation);
 
-                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+                        currentStoryboard.SetAnimation(key, tmp.Key, tmp.Value);
 
                         count++;
                     }
@@ -504,9 +500,9 @@ namespace Animator
                 else
                 {
                     var time = nullfloat;
-                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
-                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
-                    rootMessage.SetAnimation(keyFrame, time, value);
+                    object value = (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
+                    var keyFrame = currentStoryboard.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    currentStoryboard.SetAnimation(keyFrame, time, value);
                 }
             }
 
@@ -514,27 +510,27 @@ namespace Animator
 
             #region Test Height
 
-            var heightElements = dataMap.Keys.ToList();
+            var heightElements = delayedValues5.Keys.ToList();
 
             foreach (var element in heightElements)
             {
-                var animation = rootMessage.GetOrCreateAnimation(element, "Height");
-                if (dataMap[element] != null && dataMap[element].Count > 0)
+                var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Height");
+                if (delayedValues5[element] != null && delayedValues5[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in dataMap[element])
+                    foreach (var value in delayedValues5[element])
                     {
                         var tmp = value;
                         if (count == 0)
                         {
-                            tmp = new DelayedValueContainer(value.Key, (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Height")));
+                            tmp = new DelayedValueContainer(value.Key, (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Height")));
                         }
 
                         element.HasAnimations = true;
 
                         var key = element.GetFrame(tmp.Key.Time, animation);
 
-                        rootMessage.SetAnimation(key, tmp.Key, tmp.Value);
+                        currentStoryboard.SetAnimation(key, tmp.Key, tmp.Value);
 
                         count++;
                     }
@@ -542,9 +538,9 @@ namespace Animator
                 else
                 {
                     var time = nullfloat;
-                    object value = (double)propStoreList.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Height"));
-                    var keyFrame = rootMessage.GetKeyFrame(element, element.GetProperty(animation), time, value);
-                    rootMessage.SetAnimation(keyFrame, time, value);
+                    object value = (double)designerCanvas.GetPropertyValue(nullfloat, element, Model.AnimatableProperties.Instance.GetPropertyByName("Height"));
+                    var keyFrame = currentStoryboard.GetKeyFrame(element, element.GetProperty(animation), time, value);
+                    currentStoryboard.SetAnimation(keyFrame, time, value);
                 }
             }
 
@@ -553,20 +549,20 @@ namespace Animator
             #region Kind Of Template
             if (namesToken && IsInRecordMode)
             {
-                foreach (var element in variableDisposed)
+                foreach (var element in keyFrameCache1)
                 {
                     bool widthChanged, leftChanged;
                     widthChanged = leftChanged = false;
 
-                    var animLeft = rootMessage.GetOrCreateAnimation(element.Key, "Left");
-                    var animWidth = rootMessage.GetOrCreateAnimation(element.Key, "Width");
+                    var animLeft = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element.Key, "Left");
+                    var animWidth = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element.Key, "Width");
 
                     foreach (var key in element.Value)
                     {
                         // A numeric Left key takes the current value in record mode. Otherwise it
                         // moves toward the current value by the fraction (1 - EmbedProject). For
                         // example, old 100, current 200 and EmbedProject 0.25 give 175.
-                        var currentLeft = (double)propStoreList.GetPropertyValue(activeLog.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Left"));
+                        var currentLeft = (double)designerCanvas.GetPropertyValue(myTimeCursor.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Left"));
 
                         if (key.KeyValue is double oldLeft && !runAction)
                         {
@@ -586,8 +582,8 @@ namespace Animator
 
                         // The Width key is matched to the Left key by time. Without a match, value
                         // is null and the write of its KeyValue below dereferences it.
-                        var value = nextColor[element.Key].FirstOrDefault(v => v.Time == key.Time);
-                        var currentWidth = (double)propStoreList.GetPropertyValue(activeLog.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
+                        var value = keyFrameCache4[element.Key].FirstOrDefault(v => v.Time == key.Time);
+                        var currentWidth = (double)designerCanvas.GetPropertyValue(myTimeCursor.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
                         if (value != null && value.KeyValue is double oldWidth && !runAction)
                         {
                             if (oldWidth != currentWidth || (logHeader && managerCache))
@@ -607,8 +603,8 @@ namespace Animator
                         var frameLeft = element.Key.GetFrame(key.Time, animLeft);
                         var frameWidth = element.Key.GetFrame(key.Time, animWidth);
 
-                        rootMessage.SetAnimation(frameLeft, key.Time, key.KeyValue);
-                        rootMessage.SetAnimation(frameWidth, key.Time, value.KeyValue);
+                        currentStoryboard.SetAnimation(frameLeft, key.Time, key.KeyValue);
+                        currentStoryboard.SetAnimation(frameWidth, key.Time, value.KeyValue);
                     }
 
                     // When neither Left nor Width changed, Testlog is run on the Left animation.
@@ -622,11 +618,11 @@ namespace Animator
 
             if (currentVersion && IsInRecordMode)
             {
-                foreach (var element in previousName)
+                foreach (var element in keyFrameCache3)
                 {
-                    var animation = rootMessage.GetOrCreateAnimation(element.Key, "Bézier");
+                    var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element.Key, "Bézier");
 
-                    var bezierChange = (BezierPoint)propStoreList.GetPropertyValue(activeLog.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
+                    var bezierChange = (BezierPoint)designerCanvas.GetPropertyValue(myTimeCursor.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Bézier"));
 
                     foreach (var key in element.Value)
                     {
@@ -638,7 +634,7 @@ namespace Animator
                         key.KeyValue = bezierChange.Clone();
 
                         var frame = element.Key.GetFrame(key.Time, animation);
-                        rootMessage.SetAnimation(frame, key.Time, key.KeyValue);
+                        currentStoryboard.SetAnimation(frame, key.Time, key.KeyValue);
                     }
 
                     Testlog(element.Key, animation);
@@ -648,6 +644,7 @@ namespace Animator
             #endregion
         }
 
+#endif
         #endregion
 
         #region Mahcine
@@ -665,7 +662,7 @@ namespace Animator
             if (data.StartsWith("AddOn"))
             {
                 var name = data.Substring(0, data.IndexOf("."));
-                assembly = keywordsEnabled[name];
+                assembly = dynamicManagedAssemblies[name];
             }
             else
             {
@@ -705,35 +702,35 @@ namespace Animator
                 var animPlaying = new Animation();
                 animPlaying.Element = element;
                 animPlaying.Property = AnimatableProperties.Instance.GetPropertyByName("Playing");
-                animPlaying.Storyboard = rootMessage;
-                rootMessage.Animations.Add(animPlaying);
+                animPlaying.Storyboard = currentStoryboard;
+                currentStoryboard.Animations.Add(animPlaying);
             }
 
             var animLeft = new Animation();
             animLeft.Element = element;
             animLeft.Property = AnimatableProperties.Instance.GetPropertyByName("Left");
-            animLeft.Storyboard = rootMessage;
-            rootMessage.Animations.Add(animLeft);
+            animLeft.Storyboard = currentStoryboard;
+            currentStoryboard.Animations.Add(animLeft);
 
             var animTop = new Animation();
             animTop.Element = element;
             animTop.Property = AnimatableProperties.Instance.GetPropertyByName("Top");
-            animTop.Storyboard = rootMessage;
-            rootMessage.Animations.Add(animTop);
+            animTop.Storyboard = currentStoryboard;
+            currentStoryboard.Animations.Add(animTop);
 
             // In record mode at a time other than zero, add keyframes at the current time and make the element appear there
-            if (activeLog.CurrentTime != TimeSpan.Zero && IsInRecordMode)
+            if (myTimeCursor.CurrentTime != TimeSpan.Zero && IsInRecordMode)
             {
-                var keyLeft = animLeft.GetOrCreateKeyFrame(activeLog.CurrentTime);
+                var keyLeft = AnimationHelper.GetOrCreateKeyFrame(animLeft, myTimeCursor.CurrentTime);
                 keyLeft.KeyValue = element.Left;
 
-                var keyTop = animTop.GetOrCreateKeyFrame(activeLog.CurrentTime);
+                var keyTop = AnimationHelper.GetOrCreateKeyFrame(animTop, myTimeCursor.CurrentTime);
                 keyTop.KeyValue = element.Top;
 
                 element.Visible = false;
-                var animVisible = rootMessage.GetOrCreateAnimation(element, "Visible", true, false);
+                var animVisible = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Visible", true, false);
 
-                var keyVisible = animVisible.GetOrCreateKeyFrame(activeLog.CurrentTime);
+                var keyVisible = AnimationHelper.GetOrCreateKeyFrame(animVisible, myTimeCursor.CurrentTime);
                 keyVisible.KeyValue = true;
             }
         }
@@ -770,21 +767,21 @@ namespace Animator
             pane.Dragging += new EventHandler(eView_Dragging);
             pane.ResizeStarted += elV_ResizeStarted;
             pane.Resizing += elV_Resizing;
-            pane.ResizeCompleted += elV_ResizeCompleted;
+            pane.ResizeCompleted += OnTransformCompleted;
             pane.ButtonStateChanging += new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanging);
             pane.ButtonStateChanged += new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanged);
 
-            propStoreList.AddElement(pane);
-            categoryList.Add(pane);
+            designerCanvas.AddElement(pane);
+            elementViews.Add(pane);
 
             Canvas.SetLeft(pane, pane.Left);
             Canvas.SetTop(pane, pane.Top);
 
-            element.PropertyChanged += new PropertyChangedEventHandler(element_PropertyChanged);
+            element.PropertyChanged += new PropertyChangedEventHandler(Element_OnPropertyChanged);
             if (element is EButton)
             {
-                ((EButton)element).HoverState.PropertyChanged += new PropertyChangedEventHandler(element_PropertyChanged);
-                ((EButton)element).PressedState.PropertyChanged += new PropertyChangedEventHandler(element_PropertyChanged);
+                ((EButton)element).HoverState.PropertyChanged += new PropertyChangedEventHandler(Element_OnPropertyChanged);
+                ((EButton)element).PressedState.PropertyChanged += new PropertyChangedEventHandler(Element_OnPropertyChanged);
             }
         }
 
@@ -794,18 +791,18 @@ namespace Animator
         /// </summary>
         private void TestMemory(Element element)
         {
-            element.PropertyChanged -= new PropertyChangedEventHandler(element_PropertyChanged);
+            element.PropertyChanged -= new PropertyChangedEventHandler(Element_OnPropertyChanged);
             if (element is EButton)
             {
-                ((EButton)element).HoverState.PropertyChanged -= new PropertyChangedEventHandler(element_PropertyChanged);
-                ((EButton)element).PressedState.PropertyChanged -= new PropertyChangedEventHandler(element_PropertyChanged);
+                ((EButton)element).HoverState.PropertyChanged -= new PropertyChangedEventHandler(Element_OnPropertyChanged);
+                ((EButton)element).PressedState.PropertyChanged -= new PropertyChangedEventHandler(Element_OnPropertyChanged);
             }
 
             var pane = SaveDockingPane(element.Id);
             if (pane != null)
             {
-                categoryList.Remove(pane);
-                propStoreList.RemoveElement(pane);
+                elementViews.Remove(pane);
+                designerCanvas.RemoveElement(pane);
 
                 pane.PropertyChanged -= new PropertyChangedEventHandler(elementView_PropertyChanged);
                 pane.IsInEditModeChanging -= new EventHandler(elV_IsInEditModeChanging);
@@ -814,7 +811,7 @@ namespace Animator
                 pane.Dragging -= new EventHandler(eView_Dragging);
                 pane.ResizeStarted -= elV_ResizeStarted;
                 pane.Resizing -= elV_Resizing;
-                pane.ResizeCompleted -= elV_ResizeCompleted;
+                pane.ResizeCompleted -= OnTransformCompleted;
                 pane.ButtonStateChanging -= new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanging);
                 pane.ButtonStateChanged -= new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanged);
             }
@@ -826,29 +823,31 @@ namespace Animator
 
         public async Task<bool> DisplayScene(TimeSpan time)
         {
-            if (rootMessage.GetPropertyValue(time, null, AnimatableProperties.Instance.GetPropertyByName("Visible")) != null)
+            if (currentStoryboard.GetPropertyValue(time, null, AnimatableProperties.Instance.GetPropertyByName("Visible")) != null)
             {
                 // The scene's visibility at this time is applied before positions and content, so
                 // a hidden scene does not show up while it rebuilds.
-                queryCache.OrderToolbox(string.Format("document.getElementById('app').style.visibility = '{0}'", (bool)rootMessage.GetPropertyValue(time, currentScene, "Visible") ? "visible" : "hidden"), null);
+                webControl.OrderToolbox(string.Format("document.getElementById('app').style.visibility = '{0}'", (bool)currentStoryboard.GetPropertyValue(time, currentScene, "Visible") ? "visible" : "hidden"), null);
             }
 
             await DeployVector(time);
 
-            queryCache.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
+            webControl.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
 
             var method = ConnectLine(time);
 
             // Clears to a transparent color and waits 100 ms before the new HTML replaces the
             // stage. With no HTML, an empty focusable body is loaded so the 'hover' focus target
             // exists.
-            queryCache.ForeColor = "#00000000";
+#if false // CefSharpBrowser has no ForeColor
+            webControl.ForeColor = "#00000000";
+#endif
             await Task.Delay(100);
 
             if (!string.IsNullOrEmpty(method))
-                queryCache.ThrowContentline(method);
+                await webControl.DoLoadHTML(method);
             else
-                queryCache.ThrowContentline("<body id=\"hover\" style=\"min-height: 100%;\" /  tabindex=\"1\">");
+                await webControl.DoLoadHTML("<body id=\"hover\" style=\"min-height: 100%;\" /  tabindex=\"1\">");
 
             return true;
         }
@@ -859,11 +858,11 @@ namespace Animator
             {
                 // Positions are truncated to whole pixels. This requires the value to be a boxed
                 // double, or the cast throws.
-                double left = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
-                double top = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
+                double left = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
+                double top = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
 
-                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
-                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
+                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
+                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
             }
 
             return true;
@@ -873,21 +872,21 @@ namespace Animator
         {
             foreach (Element item in currentScene.Elements)
             {
-                double left = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
-                double top = (double)rootMessage.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
+                double left = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
+                double top = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
 
-                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
-                queryCache.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
+                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
+                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
             }
         }
 
         private string ConnectLine(TimeSpan time)
         {
             // nothing to do as the current scene isn't defined
-            if (currentScene == null || rootMessage == null)
+            if (currentScene == null || currentStoryboard == null)
                 return "";
 
-            var retVal = HtmlInProg.CreateSceneHtml(currentScene, rootMessage, time, queryCache.Width, queryCache.Height, !namesInitialized.IsEnabled);
+            var retVal = HtmlInProg.CreateSceneHtml(currentScene, currentStoryboard, time, webControl.Width, webControl.Height, !playTimer.IsEnabled);
 
             return retVal;
         }
@@ -908,7 +907,7 @@ namespace Animator
 
         private ElementView SaveDockingPane(Guid id)
         {
-            foreach (ElementView pane in categoryList)
+            foreach (ElementView pane in elementViews)
             {
                 if (pane.Id == id)
                     return pane;
@@ -918,15 +917,15 @@ namespace Animator
 
         private void Button_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            foreach (ElementView pane in categoryList)
+            foreach (ElementView pane in elementViews)
             {
                 pane.IsHitTestVisible = false;
             }
 
-            urlList = (Control)sender;
-            names = new DataObject(urlList.Tag?.ToString() ?? "", urlList.Tag);
-            keywordsInitialized = null;
-            childWindow = e.GetPosition(urlList);
+            focusedControl = (Control)sender;
+            copiedData = new DataObject(focusedControl.Tag?.ToString() ?? "", focusedControl.Tag);
+            copiedKeyFrameData = null;
+            dragStartPosition = e.GetPosition(focusedControl);
         }
 
         /// <summary>
@@ -1018,32 +1017,42 @@ namespace Animator
         /// <param name="e">The <see cref="MouseEventArgs"/> instance containing the event data.</param>
         private void Button_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (urlList == (Control)sender && names != null && childWindow.HasValue)
+            if (focusedControl == (Control)sender && copiedData != null && dragStartPosition.HasValue)
                 {
                     var p_current = e.GetPosition((Control)sender);
-                    if (p_current.X < childWindow.Value.X - 5 ||
-                        p_current.X > childWindow.Value.X + 5 ||
-                        p_current.Y < childWindow.Value.Y - 5 ||
-                        p_current.Y > childWindow.Value.Y + 5)
+                    if (p_current.X < dragStartPosition.Value.X - 5 ||
+                        p_current.X > dragStartPosition.Value.X + 5 ||
+                        p_current.Y < dragStartPosition.Value.Y - 5 ||
+                        p_current.Y > dragStartPosition.Value.Y + 5)
                     {
-                        keywordsInitialized = names;
+                        copiedKeyFrameData = copiedData;
                         this.Cursor = SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
 
-                        urlList = null;
-                        childWindow = null;
-                        names = null;
+                        focusedControl = null;
+                        dragStartPosition = null;
+                        copiedData = null;
                     }
                 }
         }
 
         private async void Button_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            // A release over the stage after a drag from the button places the element there,
+            // through the same path as a click on the stage.
+            Point stagePoint = Classes.MouseUtilities.GetMousePosition(this.designerCanvas);
+            if (this.copiedKeyFrameData != null && this.focusedControl == null && stagePoint.X >= 0 && stagePoint.Y >= 0 &&
+                stagePoint.X <= this.designerCanvas.ActualWidth && stagePoint.Y <= this.designerCanvas.ActualHeight)
+            {
+                e.Handled = true;
+                await this.TryResourcesAddElements(null);
+            }
+#if false // left out: inserts through Command/ChangeSource/childSelection of another version; TryResourcesAddElements (MainWindow.cs) does this job
             // A custom cursor set by Button_PreviewMouseMove shows that a drag is in progress.
             // Under the plain arrow, a release is an ordinary click and inserts nothing.
             if (Cursor != null && !Cursor.ToString().EndsWith("Arrow"))
             {
-                var data = keywordsInitialized?.GetData(DataFormats.StringFormat).ToString();
-                var dropPoint = childSelection(e.GetPosition(this.queryCache));
+                var data = copiedKeyFrameData?.GetData(DataFormats.StringFormat).ToString();
+                var dropPoint = childSelection(e.GetPosition(this.webControl));
 
                 if (dropPoint != null)
                 {
@@ -1060,19 +1069,19 @@ namespace Animator
                         element = FormatDatabase(data, new Point(dropPoint.X, dropPoint.Y));
 
                         #endregion
-                        element.Name = Properties.Resources.ElementVerschieben;
+                        element.Name = Properties.Resources.Elementverschieben;
 
                         #region Select Element
 
-                        propStoreList.SetElement(element);
+                        designerCanvas.SetElement(element);
 
-                        this.queryCache.InvalidateVisual();
+                        this.webControl.InvalidateVisual();
                         elV = SaveDockingPane(element.Id);
 
                         // Gives the stage time to create the new pane before it is selected.
                         // Without a parent panel, the pane is left unselected.
                         await Task.Delay(100);
-                        using (var selection = propStoreList.SelectionService.BeginSelection(true))
+                        using (var selection = designerCanvas.SelectionService.BeginSelection(true))
                         {
                             selection.Clear();
 
@@ -1091,7 +1100,7 @@ namespace Animator
                         #region Insert Element Part 2
                         ExtractActivator(element);
 
-                        using (var source = categoryList.ChangeSource())
+                        using (var source = elementViews.ChangeSource())
                         {
                             source.Add(elV);
                         }
@@ -1103,10 +1112,10 @@ namespace Animator
                         #region Remove Element
 
                         TestMemory(element);
-                        propStoreList.AddElement(elV);
+                        designerCanvas.AddElement(elV);
 
                         currentScene.Elements.Remove(element);
-                        using (var source = categoryList.ChangeSource())
+                        using (var source = elementViews.ChangeSource())
                         {
                             source.Remove(elV);
                         }
@@ -1118,20 +1127,22 @@ namespace Animator
 
             // Restores hit testing, which was turned off on press so that the panes under the
             // pointer do not swallow the drop. It runs even when nothing was dropped.
-            foreach (ElementView pane in categoryList)
+            foreach (ElementView pane in elementViews)
             {
                 pane.IsHitTestVisible = true;
             }
 
+#endif
         }
 
+#if false // left out: not wired; inserts through Command/ChangeSource/childSelection of another version (see TryResourcesAddElements)
         private async void gridMain_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             // Passing null makes DisableImage fall back to the data object taken by a toolbox
             // drag, so this path inserts only after such a drag.
             IDataObject data = DisableImage(null);
             var typeName = data != null ? data.GetData(DataFormats.UnicodeText).ToString() : null;
-            var dropPoint = childSelection(e.GetPosition(this.queryCache));
+            var dropPoint = childSelection(e.GetPosition(this.webControl));
 
             if (dropPoint != null && typeName != null)
             {
@@ -1145,17 +1156,17 @@ namespace Animator
                     element = FormatDatabase(typeName, new Point(dropPoint.X, dropPoint.Y));
 
                     #endregion
-                    element.Name = Properties.Resources.ElementVerschieben;
+                    element.Name = Properties.Resources.Elementverschieben;
 
                     #region Select Element
 
-                    propStoreList.SetElement(element);
+                    designerCanvas.SetElement(element);
 
-                    this.queryCache.InvalidateVisual();
+                    this.webControl.InvalidateVisual();
                     elV = SaveDockingPane(element.Id);
 
                     await Task.Delay(100);
-                    using (var selection = propStoreList.SelectionService.BeginSelection(true))
+                    using (var selection = designerCanvas.SelectionService.BeginSelection(true))
                     {
                         selection.Clear();
 
@@ -1174,7 +1185,7 @@ namespace Animator
                     #region Insert Element Part 2
                     ExtractActivator(element);
 
-                    using (var source = categoryList.ChangeSource())
+                    using (var source = elementViews.ChangeSource())
                     {
                         source.Add(elV);
                     }
@@ -1186,10 +1197,10 @@ namespace Animator
                     #region Remove Element
 
                     TestMemory(element);
-                    propStoreList.AddElement(elV);
+                    designerCanvas.AddElement(elV);
 
                     currentScene.Elements.Remove(element);
-                    using (var source = categoryList.ChangeSource())
+                    using (var source = elementViews.ChangeSource())
                     {
                         source.Remove(elV);
                     }
@@ -1198,6 +1209,7 @@ namespace Animator
             }
         }
 
+#endif
         /// <summary>
         /// Prefers the data from a real drag event. Otherwise it returns the data captured by the
         /// toolbox drag, or null when there is none.
@@ -1206,8 +1218,8 @@ namespace Animator
         {
             var data = drag?.Data;
 
-            if (data == null && keywordsInitialized != null)
-                data = keywordsInitialized;
+            if (data == null && copiedKeyFrameData != null)
+                data = copiedKeyFrameData;
 
             return data;
         }

@@ -57,7 +57,7 @@ namespace Animator
                     // The control is added to the panel before LoadData runs.
                     effectsPanel.Children.Add(control);
 
-                    control.LoadData(effect, effectHost);
+                    control.LoadData(effect, myTimeCursor);
                 }
             }
         }
@@ -194,7 +194,7 @@ namespace Animator
         {
             // Japanese program culture opens a separate support site. Every other culture opens
             // the general forum.
-            if (A5Model.Classes.A5Culture.Instance.ProgramCulture == A5Model.Classes.A5Culture.ProgramCultures.JA )
+            if (A5Model.Classes.A5Culture.Instance.ProgramCulture == A5Model.Classes.A5Culture.ProgramCultures.Japanese )
                 System.Diagnostics.Process.Start("https://jp-support.example/support");
             else
                 System.Diagnostics.Process.Start("http://forum.vendor.example/index.php");
@@ -404,7 +404,7 @@ namespace Animator
                 bool hasAnimations = false;
                 // Rows for animations win over rows for element groups. If any selected row is an
                 // animation, only those rows get a key frame, and the selected groups are ignored.
-                foreach (AnimationViewModel x in animationTree.SelectionService.CurrentSelection)
+                foreach (AnimationViewModel x in animationCollectionViewModel.SelectionService.CurrentSelection)
                 {
                     if (!x.IsElementGroup)
                     {
@@ -414,7 +414,7 @@ namespace Animator
 
                 if (hasAnimations)
                 {
-                    foreach (AnimationViewModel animationVM in animationTree.SelectionService.CurrentSelection)
+                    foreach (AnimationViewModel animationVM in animationCollectionViewModel.SelectionService.CurrentSelection)
                     {
                         if (animationVM.IsElementGroup)
                         {
@@ -430,7 +430,7 @@ namespace Animator
                     // This branch runs only when every selected row is an element group. Each
                     // group adds a key frame to every animation of its element in the current
                     // storyboard. With an empty selection, nothing is added.
-                    foreach (AnimationViewModel animationVM in animationTree.SelectionService.CurrentSelection)
+                    foreach (AnimationViewModel animationVM in animationCollectionViewModel.SelectionService.CurrentSelection)
                     {
                         if (!animationVM.IsElementGroup)
                             continue;

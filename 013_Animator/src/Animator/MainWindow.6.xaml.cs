@@ -33,7 +33,7 @@ namespace Animator
     {
       // Stepping back is enabled only when the playhead is at least one raster step past zero, so
       // a step can never go to a negative time.
-      e.CanExecute = this.activeLog.CurrentTime >= TimeSpan.FromMilliseconds((double)Model.Configuration.Instance.TimeRasterMillis);
+      e.CanExecute = this.myTimeCursor.CurrentTime >= TimeSpan.FromMilliseconds((double)Model.Configuration.Instance.TimeRasterMillis);
     }
 
     private void StepForward_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -48,7 +48,7 @@ namespace Animator
 
     private void MoveSelectionBy(double x, double y)
     {
-      var selection = this.propStoreList.SelectionService.CurrentSelection.OfType<View.ElementView>();
+      var selection = this.designerCanvas.SelectionService.CurrentSelection.OfType<View.ElementView>();
       if (selection.Count() == 0)
       {
         return;
@@ -91,7 +91,7 @@ namespace Animator
           maxBottom = elementTop + elementView.ActualHeight;
         }
       }
-      this.propStoreList.SetNewSelectionBounds(minLeft, minTop, maxRight, maxBottom);
+      this.designerCanvas.SetNewSelectionBounds(minLeft, minTop, maxRight, maxBottom);
       selection.First().CompleteDrag();
     }
 
@@ -132,11 +132,11 @@ namespace Animator
 
     private void Copy_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      using (new UndoBatch(Model.MyUndoRoot.Instance, Resources.Elementekopieren, true))
+      using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementekopieren, true))
       {
         if (this.CheckAssembly())
         {
-          WebBrowserExtensions.Copy(this.queryCache);
+          WebBrowserExtensions.Copy(this.webControl);
         }
         else
         {
@@ -151,7 +151,7 @@ namespace Animator
       // Maps each copied group's original id to its clone's id, so children copied with it can
       // point at the new group.
       Dictionary<Guid, Guid> groupIds = new Dictionary<Guid, Guid>();
-      using (IEnumerator<View.ElementView> enumerator = this.propStoreList.SelectionService.CurrentSelection.OfType<View.ElementView>().GetEnumerator())
+      using (IEnumerator<View.ElementView> enumerator = this.designerCanvas.SelectionService.CurrentSelection.OfType<View.ElementView>().GetEnumerator())
       {
         while (enumerator.MoveNext())
         {
@@ -189,16 +189,16 @@ namespace Animator
 
     private bool HasSelectedElements()
     {
-      return this.propStoreList.SelectionService != null && this.propStoreList.SelectionService.CurrentSelection.OfType<View.ElementView>().Count() > 0;
+      return this.designerCanvas.SelectionService != null && this.designerCanvas.SelectionService.CurrentSelection.OfType<View.ElementView>().Count() > 0;
     }
 
     private void CopyElementsWithAnimation_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      using (new UndoBatch(Model.MyUndoRoot.Instance, Resources.Elementekopieren, true))
+      using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementekopieren, true))
       {
         if (this.CheckAssembly())
         {
-          WebBrowserExtensions.Copy(this.queryCache);
+          WebBrowserExtensions.Copy(this.webControl);
         }
         else
         {
@@ -211,7 +211,7 @@ namespace Animator
     {
       List<Model.Animation> animations = new List<Model.Animation>();
       Dictionary<Guid, Guid> groupIds = new Dictionary<Guid, Guid>();
-      using (IEnumerator<View.ElementView> enumerator = this.propStoreList.SelectionService.CurrentSelection.OfType<View.ElementView>().GetEnumerator())
+      using (IEnumerator<View.ElementView> enumerator = this.designerCanvas.SelectionService.CurrentSelection.OfType<View.ElementView>().GetEnumerator())
       {
         while (enumerator.MoveNext())
         {
@@ -288,10 +288,10 @@ namespace Animator
     {
       if (this.CheckAssembly())
       {
-        WebBrowserExtensions.Cut(this.queryCache);
+        WebBrowserExtensions.Cut(this.webControl);
         return;
       }
-      using (new UndoBatch(Model.MyUndoRoot.Instance, Resources.Elementeausschneiden, true))
+      using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementeausschneiden, true))
       {
         this.CopyElementsToClipboard();
         this.RebuildXmlFile();
@@ -314,10 +314,10 @@ namespace Animator
     {
       if (this.CheckAssembly())
       {
-        WebBrowserExtensions.Paste(this.queryCache);
+        WebBrowserExtensions.Paste(this.webControl);
         return;
       }
-      using (new UndoBatch(Model.MyUndoRoot.Instance, Resources.Elementeeinfügen, true))
+      using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementeeinfügen, true))
       {
         // Paste checks formats in a fixed order: animations first, then keyframes, and plain
         // elements only when neither is present.
@@ -347,7 +347,7 @@ namespace Animator
       }
       IEnumerable<IGrouping<Model.AnimatableProperty, ClipKeyFrame>> grouped = from x in data
                                                                                group x by x.Property;
-      List<Model.Element> targets = (from x in this.propStoreList.SelectionService.CurrentSelection.OfType<View.ElementView>()
+      List<Model.Element> targets = (from x in this.designerCanvas.SelectionService.CurrentSelection.OfType<View.ElementView>()
                                      select x.Element).ToList();
       // With no element selected, keyframes go to the element owning the first selected keyframe.
       // With neither selected, nothing is pasted.
@@ -388,10 +388,10 @@ namespace Animator
         // The start value is taken at the current time, so the created animation begins from where
         // the element is now.
         object startValue = Classes.AnimationHelper.GetStartValueForSecondaryStoryboards(StaticTimePointer.CurrentTime, this.CurrentStoryboard, elem, animatableProperty);
-        Model.Animation animation = Classes.AnimationHelper.GetOrCreateAnimation(this.rootMessage, elem, item.Key.PropName, true, startValue);
+        Model.Animation animation = Classes.AnimationHelper.GetOrCreateAnimation(this.currentStoryboard, elem, item.Key.PropName, true, startValue);
         foreach (ClipKeyFrame clipKeyFrame in item)
         {
-          TimeSpan timeSpan = clipKeyFrame.KeyTime + this.activeLog.CurrentTime;
+          TimeSpan timeSpan = clipKeyFrame.KeyTime + this.myTimeCursor.CurrentTime;
           Model.KeyFrame existingKeyFrame = Classes.AnimationHelper.GetExistingKeyFrame(animation, timeSpan);
           // An existing keyframe at the target time is kept as is and is never overwritten by the
           // pasted one.
@@ -400,7 +400,7 @@ namespace Animator
             continue;
           }
           existingKeyFrame = Classes.AnimationHelper.GetOrCreateKeyFrame(animation, timeSpan, false);
-          clipKeyFrame.ToKeyFrame(existingKeyFrame, this.activeLog.CurrentTime);
+          clipKeyFrame.ToKeyFrame(existingKeyFrame, this.myTimeCursor.CurrentTime);
         }
       }
     }
@@ -453,7 +453,7 @@ namespace Animator
               ((Model.BezierPoint)startValue).MoveBy(offsetX, offsetY);
             }
           }
-          Model.Animation animation = Classes.AnimationHelper.GetOrCreateAnimation(this.rootMessage, clone, sourceAnimation.Property.PropName, true, startValue);
+          Model.Animation animation = Classes.AnimationHelper.GetOrCreateAnimation(this.currentStoryboard, clone, sourceAnimation.Property.PropName, true, startValue);
           // Effects carry settings beyond their keyframes, so those are copied from the source
           // effect as well.
           if (animation is Model.Effect effect)

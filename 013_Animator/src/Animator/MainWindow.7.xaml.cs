@@ -14,14 +14,8 @@ using Animator.Classes;
 using Animator.Interfaces;
 using Animator.Model;
 using Animator.Windows;
-using A5Core.Classes;
-using A5Core.Classes.Streaming;
-using A5Core.Media;
-using A5Core.Plugins;
 using A5Model.Classes;
-using A5Model.Files;
 using A5Model.Helper;
-using A5Model.Interfaces;
 using Animator.View;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
@@ -29,7 +23,6 @@ using MonitoredUndo;
 using MessageBox = A5Model.Classes.MessageBox;
 using MessageBoxImage = A5Model.Classes.MessageBoxImage;
 using MessageBoxResult = A5Model.Classes.MessageBoxResult;
-using A5Model.Serialization;
 
 namespace Animator
 {
@@ -52,7 +45,7 @@ namespace Animator
 
         private Point DeployStream(IEnumerable<Element> elements)
         {
-            Point minimum = new Point(propStoreList.Width, propStoreList.Height);
+            Point minimum = new Point(designerCanvas.Width, designerCanvas.Height);
 
             Point topLeft = new Point();
             foreach (var element in elements.Where(item => !item.IsGroup()).OrderBy(item => item.ZIndex))
@@ -79,7 +72,7 @@ namespace Animator
             else if (Clipboard.ContainsData(typeof(List<Element>).ToString()) || Clipboard.ContainsData(typeof(List<Animation>).ToString()))
                 e.CanExecute = true;
             else if (Clipboard.ContainsData("Animator_Key_Frame_List"))
-                e.CanExecute = rootMessage != null && currentScene != null;
+                e.CanExecute = currentStoryboard != null && currentScene != null;
         }
 
 
@@ -92,11 +85,11 @@ namespace Animator
                     Point position = (Point)firstColor.Tag;
                     return position;
                 }
-                return Mouse.GetPosition(propStoreList);
+                return Mouse.GetPosition(designerCanvas);
             }
             catch
             {
-                return Mouse.GetPosition(propStoreList);
+                return Mouse.GetPosition(designerCanvas);
             }
         }
         #endregion
@@ -129,6 +122,7 @@ namespace Animator
             {
                 return;
             }
+#if false // left out: new-project dialog and project factory of another version (NewProjectWindow, NameHelper, SetUp, ...)
 
             NewProjectWindow dialog = new NewProjectWindow();
             dialog.Projekttitel = StorageHelper.Instance.GetDefaultProjectName();
@@ -161,6 +155,10 @@ namespace Animator
             {
                 InitializeInformation();
             }
+#endif
+            this.HideWindow();
+            this.ListClient();
+            await this.CreateNewProject(true);
         }
 
         private void New_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -201,7 +199,7 @@ namespace Animator
                 }
                 currentProject.HasBeenSavedByUser = true;
                 StorageHelper.Instance.SaveProject(currentProject);
-                nextUserData = false;
+                hasPendingChanges = false;
             }
         }
 
@@ -217,6 +215,7 @@ namespace Animator
         /// </summary>
         private void SaveAs_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+#if false // left out: SaveHelper of another version; the project is saved with StorageHelper.SaveProject under the chosen name
             bool proceed = SaveHelper.ExportAnimator(this,
                                                      currentProject,
                                                      Licensing.Instance.IsDemo() ||
@@ -225,7 +224,25 @@ namespace Animator
             if (proceed)
             {
                 BatchBuildMenu();
-                nextUserData = false;
+                hasPendingChanges = false;
+            }
+#endif
+            Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
+            dialog.DefaultExt = Constants.ProjectFileEnding;
+            dialog.Filter = Constants.ProgramNameCommon + "|*" + Constants.ProjectFileEnding;
+            dialog.InitialDirectory = StorageHelper.Instance.ProjectHome;
+            dialog.FileName = currentProject.FileName;
+            bool proceed = dialog.ShowDialog(this) == true;
+            if (proceed)
+            {
+                currentProject.Directory = Path.GetDirectoryName(dialog.FileName);
+                currentProject.FileName = Path.GetFileName(dialog.FileName);
+                currentProject.HasBeenSavedByUser = true;
+                StorageHelper.Instance.SaveProject(currentProject);
+                Configuration.Instance.CurrentProjectFile = dialog.FileName;
+                Configuration.Instance.RecentProjects.NewOrUpdatePath(dialog.FileName, Animator.Properties.Resources.RecentProjectsDefaultGroupName);
+                BatchBuildMenu();
+                hasPendingChanges = false;
             }
         }
 
@@ -244,7 +261,7 @@ namespace Animator
 
         private void RebuildXmlFile()
         {
-            List<ISelectable> selection = new List<ISelectable>(propStoreList.SelectionService.CurrentSelection.OfType<ElementView>());
+            List<ISelectable> selection = new List<ISelectable>(designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>());
             foreach (var item in selection)
             {
                 ElementView view = (ElementView)item;
@@ -264,12 +281,12 @@ namespace Animator
             }
 
             // die Gesamtdauer neu berechnen
-            TimeSpan? maxDuration = rootMessage.Animations.Select(animation => (TimeSpan?)animation.Duration).Max();
+            TimeSpan? maxDuration = currentStoryboard.Animations.Select(animation => (TimeSpan?)animation.Duration).Max();
             if (maxDuration != null)
-                rootMessage.Duration = maxDuration.Value;
+                currentStoryboard.Duration = maxDuration.Value;
             else
             {
-                rootMessage.Duration = TimeSpan.Zero;
+                currentStoryboard.Duration = TimeSpan.Zero;
             }
         }
 
@@ -280,7 +297,7 @@ namespace Animator
 
         private bool ConnectComponent()
         {
-            return propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0;
+            return designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0;
         }
         #region BringForward
 
@@ -288,33 +305,33 @@ namespace Animator
         {
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Ebenenachvorne, true))
             {
-                IEnumerable<ElementView> selected = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().OrderByDescending(view => view.ZIndex);
+                IEnumerable<ElementView> selected = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().OrderByDescending(view => view.ZIndex);
                 foreach (ElementView selectedView in selected)
                 {
-                    int currentIndex = (int)rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
+                    int currentIndex = (int)currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
                     int newIndex = currentIndex + 1;
 
-                    foreach (ElementView view in categoryList)
+                    foreach (ElementView view in elementViews)
                     {
                         if (view == selectedView)
                         {
                             if (IsInRecordMode)
-                                AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", newIndex,
-                                                                 activeLog.CurrentTime);
+                                AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", newIndex,
+                                                                 myTimeCursor.CurrentTime);
                             else
-                                AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", newIndex,
-                                                                 activeLog.CurrentTime);
+                                AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", newIndex,
+                                                                 myTimeCursor.CurrentTime);
                         }
                         else
                         {
                             if (view.ZIndex == newIndex)
                             {
                                 if (IsInRecordMode)
-                                    AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", currentIndex,
-                                                                     activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", currentIndex,
+                                                                     myTimeCursor.CurrentTime);
                                 else
-                                    AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", currentIndex,
-                                                                     activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", currentIndex,
+                                                                     myTimeCursor.CurrentTime);
                             }
                         }
                     }
@@ -325,7 +342,7 @@ namespace Animator
 
         private void Order_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0;
+            e.CanExecute = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0;
         }
         #region BringToFront
 
@@ -334,20 +351,20 @@ namespace Animator
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Nachvornebringen, true))
             {
                 // die oberste ZIndex aller Elemente finen
-                int topIndex = SplitRegistry(activeLog.CurrentTime);
-                IEnumerable<ElementView> selected = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>();
+                int topIndex = SplitRegistry(myTimeCursor.CurrentTime);
+                IEnumerable<ElementView> selected = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>();
                 foreach (ElementView selectedView in selected)
                 {
-                    int currentIndex = (int)rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
-                    foreach (ElementView view in categoryList)
+                    int currentIndex = (int)currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
+                    foreach (ElementView view in elementViews)
                     {
                         if (view == selectedView)
                         {
                             // Element an die oberste Stelle setzen
                             if (IsInRecordMode)
-                                AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", topIndex, activeLog.CurrentTime);
+                                AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", topIndex, myTimeCursor.CurrentTime);
                             else
-                                AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", topIndex, activeLog.CurrentTime);
+                                AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", topIndex, myTimeCursor.CurrentTime);
                         }
                         else
                         {
@@ -355,9 +372,9 @@ namespace Animator
                             if (view.ZIndex > currentIndex)
                             {
                                 if (IsInRecordMode)
-                                    AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", view.ZIndex - 1, activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", view.ZIndex - 1, myTimeCursor.CurrentTime);
                                 else
-                                    AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", view.ZIndex - 1, activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", view.ZIndex - 1, myTimeCursor.CurrentTime);
                             }
                         }
                     }
@@ -371,30 +388,30 @@ namespace Animator
         {
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Ebenenachhinten, true))
             {
-                IEnumerable<ElementView> selected = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().OrderBy(view => view.ZIndex);
+                IEnumerable<ElementView> selected = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().OrderBy(view => view.ZIndex);
 
                 foreach (ElementView selectedView in selected)
                 {
-                    int currentIndex = (int)rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
+                    int currentIndex = (int)currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
                     int newIndex = currentIndex - 1;
 
-                    foreach (ElementView view in categoryList)
+                    foreach (ElementView view in elementViews)
                     {
                         if (view == selectedView)
                         {
                             if (IsInRecordMode)
-                                AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", newIndex, activeLog.CurrentTime);
+                                AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", newIndex, myTimeCursor.CurrentTime);
                             else
-                                AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", newIndex, activeLog.CurrentTime);
+                                AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", newIndex, myTimeCursor.CurrentTime);
                         }
                         else
                         {
                             if (view.ZIndex == newIndex)
                             {
                                 if (IsInRecordMode)
-                                    AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", currentIndex, activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", currentIndex, myTimeCursor.CurrentTime);
                                 else
-                                    AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", currentIndex, activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", currentIndex, myTimeCursor.CurrentTime);
                             }
                         }
                     }
@@ -405,9 +422,9 @@ namespace Animator
         private int SortComponent(TimeSpan time)
         {
             int minimum = int.MaxValue;
-            foreach (ElementView view in categoryList)
+            foreach (ElementView view in elementViews)
             {
-                int index = (int)rootMessage.GetPropertyValue(time, view.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
+                int index = (int)currentStoryboard.GetPropertyValue(time, view.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
                 if (index < minimum)
                     minimum = view.ZIndex;
             }
@@ -421,9 +438,9 @@ namespace Animator
         private int SplitRegistry(TimeSpan time)
         {
             int maximum = Int32.MinValue;
-            foreach (ElementView view in categoryList)
+            foreach (ElementView view in elementViews)
             {
-                int index = (int)rootMessage.GetPropertyValue(time, view.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
+                int index = (int)currentStoryboard.GetPropertyValue(time, view.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
                 if (index > maximum)
                     maximum = view.ZIndex;
             }
@@ -441,20 +458,20 @@ namespace Animator
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Nachhintenbringen, true))
             {
                 // die unterste ZIndex aller Elemente finen
-                int bottomIndex = SortComponent(activeLog.CurrentTime);
-                IEnumerable<ElementView> selected = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>();
+                int bottomIndex = SortComponent(myTimeCursor.CurrentTime);
+                IEnumerable<ElementView> selected = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>();
                 foreach (ElementView selectedView in selected)
                 {
-                    int currentIndex = (int)rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
-                    foreach (ElementView view in categoryList)
+                    int currentIndex = (int)currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedView.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
+                    foreach (ElementView view in elementViews)
                     {
                         if (view == selectedView)
                         {
                             // Element an die unterste Stelle setzen
                             if (IsInRecordMode)
-                                AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", bottomIndex, activeLog.CurrentTime);
+                                AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", bottomIndex, myTimeCursor.CurrentTime);
                             else
-                                AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", bottomIndex, activeLog.CurrentTime);
+                                AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", bottomIndex, myTimeCursor.CurrentTime);
                         }
                         else
                         {
@@ -462,9 +479,9 @@ namespace Animator
                             if (view.ZIndex < currentIndex)
                             {
                                 if (IsInRecordMode)
-                                    AnimationHelper.SetValueInRecordMode(rootMessage, view.Element, "ZIndex", view.ZIndex + 1, activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInRecordMode(currentStoryboard, view.Element, "ZIndex", view.ZIndex + 1, myTimeCursor.CurrentTime);
                                 else
-                                    AnimationHelper.SetValueInNormalMode(rootMessage, view.Element, "ZIndex", view.ZIndex + 1, activeLog.CurrentTime);
+                                    AnimationHelper.SetValueInNormalMode(currentStoryboard, view.Element, "ZIndex", view.ZIndex + 1, myTimeCursor.CurrentTime);
                             }
                         }
                     }
@@ -478,7 +495,7 @@ namespace Animator
         {
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Elementegruppieren, true))
             {
-                IEnumerable<ElementView> members = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => !view.Element.IsGroup());
+                IEnumerable<ElementView> members = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => !view.Element.IsGroup());
                 Rect bounds = UpdateFile(members);
                 var group = new ElementGroup();
                 group.Left = bounds.Left;
@@ -493,7 +510,7 @@ namespace Animator
                     member.Element.ParentId = group.Id;
                 }
                 ElementView groupView = SaveDockingPane(group.Id);
-                propStoreList.SelectionService.SelectItem(groupView);
+                designerCanvas.SelectionService.SelectItem(groupView);
             }
         }
         #endregion
@@ -521,7 +538,7 @@ namespace Animator
 
         private void Group_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            int count = (from view in propStoreList.SelectionService.CurrentSelection.OfType<ElementView>() where !view.Element.IsGroup() select view).Count();
+            int count = (from view in designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>() where !view.Element.IsGroup() select view).Count();
             e.CanExecute = (count > 1);
         }
         #region UnGroup
@@ -529,17 +546,17 @@ namespace Animator
         {
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Gruppierungauflösen, true))
             {
-                ElementView[] groups = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.IsGroup()).ToArray();
+                ElementView[] groups = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.IsGroup).ToArray();
                 foreach (ElementView item in groups)
                 {
                     ElementView groupView = item;
-                    IEnumerable<ElementView> children = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.ParentID == groupView.Element.Id);
+                    IEnumerable<ElementView> children = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.ParentID == groupView.Element.Id);
                     foreach (ElementView child in children)
                     {
                         child.ParentID = Guid.Empty;
                         child.Element.ParentId = Guid.Empty;
                     }
-                    propStoreList.SelectionService.RemoveFromSelection(groupView);
+                    designerCanvas.SelectionService.RemoveFromSelection(groupView);
                     ElementGroup group = (ElementGroup)groupView.Element;
                     currentScene.Elements.Remove(group);
                 }
@@ -548,7 +565,7 @@ namespace Animator
 
         private void UnGroup_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            IEnumerable<ElementView> groups = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.IsGroup());
+            IEnumerable<ElementView> groups = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.IsGroup);
             e.CanExecute = groups.Count() > 0;
         }
         #endregion
@@ -557,6 +574,7 @@ namespace Animator
 
         private void Export_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+#if false // left out: SaveHelper.ExportWeb of another version; StorageHelper.ExportProject does this job
             bool proceed = SaveHelper.ExportWeb(currentProject,
                                                 Licensing.Instance.IsDemo() ||
                                                 Licensing.Instance.ProgramVariant ==
@@ -564,6 +582,20 @@ namespace Animator
                                                 Licensing.Instance.GetCrippledRuntimeEnd(),
                                                 Licensing.Instance.IsDemo() ||
                                                 Licensing.Instance.IsFree());
+
+            if (proceed)
+            {
+                MessageWindow dialog = new MessageWindow(false, false, true, false, Constants.ProgramNameCommon, Animator.Properties.Resources.StatusText_Done);
+                dialog.ShowDialogAsChild(this);
+            }
+#endif
+            if (folderBrowserDialog == null) folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
+            bool proceed = folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+            if (proceed)
+                StorageHelper.Instance.ExportProject(folderBrowserDialog.SelectedPath, currentProject, "media",
+                                                     Licensing.Instance.GetCrippledRuntimeEnd(),
+                                                     Licensing.Instance.IsDemo() ||
+                                                     Licensing.Instance.IsFree());
 
             if (proceed)
             {
@@ -579,6 +611,7 @@ namespace Animator
 
         private async void ExportAsGif_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+#if false // left out: GIF pipeline of another version (SaveHelper, GifExport, Utils, LinkHelper, ...); ExportGifWindow does this job
             // first save project, as we export the project so far
             bool proceed = false;
             if (Licensing.Instance.IsDemo())
@@ -599,7 +632,7 @@ namespace Animator
 
             if (proceed)
             {
-                TimeSpan durationError = rootMessage.Duration;
+                TimeSpan durationError = currentStoryboard.Duration;
 
                 if (!GifExport.Instance.ShowHiddenElementsDuringExport)
                 {
@@ -620,7 +653,7 @@ namespace Animator
                         }
                         else
                         {
-                            AdvancesScene.SetBeginState(this, rootMessage, element, TimeSpan.FromMilliseconds(0));
+                            AdvancesScene.SetBeginState(this, currentStoryboard, element, TimeSpan.FromMilliseconds(0));
                         }
                     }
                 }
@@ -630,7 +663,7 @@ namespace Animator
                     IsInRecordMode = false;
 
                     //current duration could get reset for first scene, so we need to take a copy
-                    durationError = rootMessage.Duration;
+                    durationError = currentStoryboard.Duration;
 
                     BeginCurrentTime();
 
@@ -681,7 +714,7 @@ namespace Animator
                     while (time <= durationError)
                     {
                         ApplicationWindow.RenderDelegate render = Utils.Instance.CreateBitmap;
-                        rootMessage.CurrentTime = time;
+                        currentStoryboard.CurrentTime = time;
 
                         timerTick();
                         BitmapFrame messageRender = render(width, height);
@@ -727,6 +760,11 @@ namespace Animator
                     LinkHelper.HandleChain(Guid.Empty, linkState, null);
                 }
             }
+#endif
+            ExportGifWindow window = new ExportGifWindow(this);
+            window.Owner = this;
+            window.ShowDialog();
+            await Task.CompletedTask;
         }
 
 
@@ -742,8 +780,32 @@ namespace Animator
 
         private void ExportWebSiteX5_Executed(object sender, ExecutedRoutedEventArgs e) 
         {
+#if false // left out: SaveHelper.ExportWebSiteX5 of another version; the export of StorageHelper.ExportProject is zipped with UnregisterPciture
             
             bool proceed = SaveHelper.ExportWebSiteX5(currentProject, (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Demo)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Trial)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Free), Licensing.Instance.GetCrippledRuntimeEnd());
+            if (proceed)
+            {
+                MessageWindow dlg = new MessageWindow(false, false, true, false,Animator.Properties.Resources.ExportWebSiteX5, Animator.Properties.Resources.ExportWebSiteX5_Success);
+                dlg.ShowDialog();
+            }
+#endif
+            if (exportWX5Dialog == null)
+            {
+                exportWX5Dialog = new System.Windows.Forms.SaveFileDialog();
+                exportWX5Dialog.Filter = "ZIP|*.zip";
+            }
+            bool proceed = exportWX5Dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+            if (proceed)
+            {
+                string exportDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                StorageHelper.Instance.ExportProject(exportDir, currentProject, "media", Licensing.Instance.GetCrippledRuntimeEnd(),
+                    (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Demo)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Trial)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Free));
+                using (ZipOutputStream zipStream = new ZipOutputStream(File.Create(exportWX5Dialog.FileName)))
+                {
+                    UnregisterPciture(exportDir, zipStream, exportDir.Length + 1);
+                }
+                StorageHelper.RecursiveDelete(new DirectoryInfo(exportDir));
+            }
             if (proceed)
             {
                 MessageWindow dlg = new MessageWindow(false, false, true, false,Animator.Properties.Resources.ExportWebSiteX5, Animator.Properties.Resources.ExportWebSiteX5_Success);
@@ -833,9 +895,10 @@ namespace Animator
                 return;
             }
 
-            using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Scenelöschen, true))
+            using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Szenelöschen, true))
             {
-                currentProject.Scenes.Remove(currentScene);
+                // Switches to a neighbour scene first and numbers the pages again.
+                await DeleteCurrentScene();
             }
         }
 
@@ -881,22 +944,18 @@ namespace Animator
                 }
                 catch (ThreadAbortException)
                 {
-                    // Thread Exception kommen, wenn die Webverbindung abgebrochen wird
-                    // Wir fangen die Exceptions ab, da wird in diesem Fall den Verbindungstest
-                    // ignorieren wollen.
-                    return true;
+                    // Eine abgebrochene Prüfung gilt nicht als gültige Lizenz.
+                    return false;
                 }
                 catch (WebException)
                 {
-                    // Es consnnte kein verbindung hergestellt werden, das kann auch eine Ausnahme sein, wenn
-                    // die Verbindungeinfach lahmt oder abgebrochen wird
-                    return true;
+                    // Ohne Verbindung kann die Lizenz nicht bestätigt werden; das gilt als ungültig.
+                    return false;
                 }
                 catch (ApplicationException)
                 {
-                    // Wir fangen die Exceptions ab, da wird in diesem Fall den Verbindungstest
-                    // ignorieren wollen.
-                    return true;
+                    // Eine fehlgeschlagene Prüfung gilt als ungültig.
+                    return false;
                 }
             });
 

@@ -1,10 +1,5 @@
-using Animator.Action;
 using Animator.Events;
-using Animator.Extensions;
-using Animator.Handler;
 using Animator.Interfaces;
-using Animator.Manager;
-using Animator.Misc;
 using Animator.Model;
 using Animator.View;
 using MonitoredUndo;
@@ -36,51 +31,53 @@ namespace Animator
       }
     }
 
+#if false // built once: CurrentStoryboard_PropertyChanged of MainWindow.2 is kept
     private async void CurrentStoryboard_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       // Changes to the preview image are ignored. Redrawing the scene for them would probably
       // cause the image to be updated again.
       if ((e.PropertyName != "PreviewImage") && (e.PropertyName != "HasImage"))
       {
-        await this.DisplayScene(this.activeLog.CurrentTime);
+        await this.DisplayScene(this.myTimeCursor.CurrentTime);
         this.AddSymbol();
       }
     }
+#endif
 
     private async void OnElementChanged(object sender, EventArgs e)
     {
-      await this.DisplayScene(this.activeLog.CurrentTime);
+      await this.DisplayScene(this.myTimeCursor.CurrentTime);
       this.AddSymbol();
     }
 
     private async void OnAnimationChanged(object sender, EventArgs e)
     {
-      await this.DisplayScene(this.activeLog.CurrentTime);
+      await this.DisplayScene(this.myTimeCursor.CurrentTime);
       this.AddSymbol();
     }
 
-    private async Task<bool> SetCurrentStoryboard(Storyboard storyboard, bool clearSelection)
+    internal async Task<bool> SetCurrentStoryboard(Storyboard storyboard, bool clearSelection)
     {
       // Handlers on the previous storyboard are removed first. Otherwise a storyboard that is no
       // longer shown would still trigger redraws and list updates.
-      if (this.rootMessage != null)
+      if (this.currentStoryboard != null)
       {
         // Abmelden des "Handler" um auf Änderungen der CurrentStoryboard.Duration zu reagieren !
-        this.rootMessage.PropertyChanged -= this.CurrentStoryboard_PropertyChanged;
-        this.rootMessage.Animations.CollectionChanged -= this.Animations_CollectionChanged;
+        this.currentStoryboard.PropertyChanged -= this.CurrentStoryboard_PropertyChanged;
+        this.currentStoryboard.Animations.CollectionChanged -= this.Animations_CollectionChanged;
       }
-      // A null storyboard detaches and unloads the view model and returns false. rootMessage stays
+      // A null storyboard detaches and unloads the view model and returns false. currentStoryboard stays
       // null, so the next call skips unsubscribing.
       if (storyboard == null)
       {
-        this.propStoreList.CurrentStoryboard = null;
-        this.rootMessage = null;
-        if (this.categoryCache != null)
+        this.designerCanvas.CurrentStoryboard = null;
+        this.currentStoryboard = null;
+        if (this.animationCollectionViewModel != null)
         {
           // AniCollectionViewModel abmelden
-          this.categoryCache.SelectionService.ElementSelectionChanged -= this.Acvm_SelectionChanged;
-          this.categoryCache.Unload();
-          this.categoryCache = null;
+          this.animationCollectionViewModel.SelectionService.ElementSelectionChanged -= this.Acvm_SelectionChanged;
+          this.animationCollectionViewModel.Unload();
+          this.animationCollectionViewModel = null;
         }
         return false;
       }
@@ -91,44 +88,44 @@ namespace Animator
       {
         throw new Exception("Das Storyboard gehört nicht zur aktuellen Szene. Sb.Scene: " + storyboard.Scene?.Id.ToString() + ", currentScene: " + this.currentScene?.Id.ToString());
       }
-      this.rootMessage = storyboard;
-      this.propStoreList.CurrentStoryboard = this.rootMessage;
+      this.currentStoryboard = storyboard;
+      this.designerCanvas.CurrentStoryboard = this.currentStoryboard;
 
-      this.categoryCache = new AnimationCollectionViewModel();
-      this.categoryCache.LoadCollection(this.rootMessage, this.rootMessage.Animations, this.rootMessage.Scene);
-      this.categoryCache.SelectionService.ElementSelectionChanged += this.Acvm_SelectionChanged;
+      this.animationCollectionViewModel = new AnimationCollectionViewModel();
+      this.animationCollectionViewModel.LoadCollection(this.currentStoryboard, this.currentStoryboard.Animations, this.currentStoryboard.Scene);
+      this.animationCollectionViewModel.SelectionService.ElementSelectionChanged += this.Acvm_SelectionChanged;
 
-      ListCollectionView activityCount = this.categoryCache.GetListCollectionView();
+      ListCollectionView activityCount = this.animationCollectionViewModel.GetListCollectionView();
 
       this.lineCount.ItemsSource = activityCount;
       this.currentCaption.ItemsSource = activityCount;
-      this.ViewMethod();
-      this.FormatAssembly(this.propStoreList.SelectionService, this.currentScene, this.rootMessage, this.activeLog, this.queryCache);
+      this.propertiesControl.RemoveDependencies();
+      this.propertiesControl.InjectDependencies(this.designerCanvas.SelectionService, this.currentScene, this.currentStoryboard, this.myTimeCursor, this.webControl);
 
       if (clearSelection)
       {
-        await this.DisplayScene(this.activeLog.CurrentTime);
+        await this.DisplayScene(this.myTimeCursor.CurrentTime);
       }
 
       // Copies the selection before clearing it, because ClearSelection empties CurrentSelection.
       // Re-adding each element then raises selection events against the new storyboard's views.
       // This runs even when clearSelection is true, so the selection is kept either way.
-      System.Collections.Generic.List<ISelectable> oldSelection = new System.Collections.Generic.List<ISelectable>(this.propStoreList.SelectionService.CurrentSelection);
-      this.propStoreList.SelectionService.ClearSelection();
+      System.Collections.Generic.List<ISelectable> oldSelection = new System.Collections.Generic.List<ISelectable>(this.designerCanvas.SelectionService.CurrentSelection);
+      this.designerCanvas.SelectionService.ClearSelection();
       foreach (ISelectable el in oldSelection)
       {
-        this.propStoreList.SelectionService.AddToSelection(el);
+        this.designerCanvas.SelectionService.AddToSelection(el);
       }
 
       // Anmelden des "Handler" um auf Änderungen der RootElement.Duration zu reagieren !
-      this.rootMessage.PropertyChanged += this.CurrentStoryboard_PropertyChanged;
-      this.rootMessage.Animations.CollectionChanged += this.Animations_CollectionChanged;
+      this.currentStoryboard.PropertyChanged += this.CurrentStoryboard_PropertyChanged;
+      this.currentStoryboard.Animations.CollectionChanged += this.Animations_CollectionChanged;
 
       // The timeline end only grows, never shrinks. A 12 s storyboard on a 10 s timeline sets
       // TimeEnd to 12; an 8 s one leaves it at 10.
-      if (this.rootMessage.Duration > this.nextUri.TimeEnd)
+      if (this.currentStoryboard.Duration > this.nextUri.TimeEnd)
       {
-        this.nextUri.TimeEnd = this.rootMessage.Duration;
+        this.nextUri.TimeEnd = this.currentStoryboard.Duration;
         this.nextUri.ManualRefresh();
       }
       return true;
@@ -139,7 +136,7 @@ namespace Animator
       // Outside undo or redo, the scene is not redrawn; only the symbol display is refreshed.
       if (UndoService.Current[MyUndoRoot.Instance].IsUndoingOrRedoing)
       {
-        await this.DisplayScene(this.activeLog.CurrentTime);
+        await this.DisplayScene(this.myTimeCursor.CurrentTime);
       }
       this.AddSymbol();
     }
@@ -160,7 +157,7 @@ namespace Animator
           this.ExtractActivator(el);
         }
       }
-      await this.DisplayScene(this.activeLog.CurrentTime);
+      await this.DisplayScene(this.myTimeCursor.CurrentTime);
       this.AddSymbol();
     }
     #endregion Methoden

@@ -6,26 +6,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Forms;
-using A5Core.Model;
-using A5Core.Services;
 using A5Interfaces;
 using Animator.Classes;
-using Animator.Enums;
 using Animator.Events;
 using Animator.Interfaces;
 using Animator.Model;
-using Animator.Plausiblity;
 using Animator.View;
 using MonitoredUndo;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using A5Core.Helper;
 using Animator.Properties;
-using PixelLab.Wpf.Transitions;
-using Animator.Browser;
-using Animator.Events.Msg;
-using Animator.Helper;
-using Animator.Model.Commands;
 
 namespace Animator
 {
@@ -52,12 +41,12 @@ namespace Animator
                 Console.WriteLine(e.PropertyName);
                 if (e.PropertyName == "Left")
                 {
-                    var pos = rootMessage.GetResolvedPosition(activeLog.CurrentTime, selectedElement, true, false);
+                    var pos = currentStoryboard.GetResolvedPosition(myTimeCursor.CurrentTime, selectedElement, true, false);
                     var left = pos.X;
                     // Groups have no matching DOM element in the preview, so only the canvas view
                     // is updated for them.
                     if (!(selectedElement is ElementGroup))
-                        await queryCache.OrderToolbox(
+                        await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.left = '{(int) left}px'");
 
                     view.Left = left;
@@ -65,11 +54,11 @@ namespace Animator
                 }
                 else if (e.PropertyName == "Top")
                 {
-                    var pos = rootMessage.GetResolvedPosition(activeLog.CurrentTime, selectedElement, false, true);
+                    var pos = currentStoryboard.GetResolvedPosition(myTimeCursor.CurrentTime, selectedElement, false, true);
                     var top = pos.Y;
 
                     if (!(selectedElement is ElementGroup))
-                        await queryCache.OrderToolbox(
+                        await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.top = '{(int) top}px'");
 
                     view.Top = (top);
@@ -77,10 +66,10 @@ namespace Animator
                 }
                 else if (e.PropertyName == "Width")
                 {
-                    var val = (double) rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedElement,
+                    var val = (double) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
                         AnimatableProperties.Instance.GetPropertyByName("Width"));
                     if (!(selectedElement is ElementGroup))
-                        await queryCache.OrderToolbox(
+                        await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.width = '{(int) val}px'");
 
                     view.Width = (val);
@@ -95,10 +84,10 @@ namespace Animator
                 }
                 else if (e.PropertyName == "Height")
                 {
-                    var val = (double) rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedElement,
+                    var val = (double) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
                         AnimatableProperties.Instance.GetPropertyByName("Height"));
                     if (!(selectedElement is ElementGroup))
-                        await queryCache.OrderToolbox(
+                        await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.height = '{(int) val}px'");
 
 
@@ -112,7 +101,7 @@ namespace Animator
                 else if (e.PropertyName == "ZIndex")
                 {
                     if (!(selectedElement is ElementGroup))
-                        await queryCache.OrderToolbox(
+                        await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.zIndex = '{selectedElement.ZIndex}'");
 
                     view.ZIndex = selectedElement.ZIndex;
@@ -123,11 +112,11 @@ namespace Animator
                     {
                         // The preview shows the element only when the user flag and the animated
                         // Visible value are both true.
-                        var parentVisible = (bool) rootMessage.GetPropertyValue(activeLog.CurrentTime, selectedElement,
+                        var parentVisible = (bool) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
                             AnimatableProperties.Instance.GetPropertyByName("Visible"));
                         var visibility =
                             (selectedElement.IsVisibleInProg && parentVisible ? "block" : "none");
-                        await queryCache.OrderToolbox(
+                        await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.display = '{visibility}'");
                     }
 
@@ -139,12 +128,12 @@ namespace Animator
                 {
                     if (!(selectedElement is ElementGroup))
                     {
-                        // Entering edit mode disables hit testing on propStoreList so clicks reach
+                        // Entering edit mode disables hit testing on designerCanvas so clicks reach
                         // the content being edited; leaving edit mode does not restore it here.
                         if (selectedElement.IsInEditMode)
                         {
-                            activeOutput = true;
-                            propStoreList.IsHitTestVisible = false;
+                            isOutputActive = true;
+                            designerCanvas.IsHitTestVisible = false;
                         }
 
                         reloadHtml = true;
@@ -184,10 +173,10 @@ namespace Animator
                 // The HTML is built on every change, but it is only loaded when one of the
                 // branches above asked for a full reload; style-only edits go through single
                 // script calls instead.
-                var htmlInJs = ConnectLine(activeLog.CurrentTime);
+                var htmlInJs = ConnectLine(myTimeCursor.CurrentTime);
                 if (reloadHtml)
                 {
-                    await queryCache.DoLoadHTML(htmlInJs);
+                    await webControl.DoLoadHTML(htmlInJs);
                 }
             }
         }
@@ -198,15 +187,15 @@ namespace Animator
         /// </summary>
         private async void UpdateSelectedInnerHtml()
         {
-            if (propStoreList.SelectionService.CurrentSelection.Count != 1) return;
-            var elementView = propStoreList.SelectionService.CurrentSelection[0] as ElementView;
+            if (designerCanvas.SelectionService.CurrentSelection.Count != 1) return;
+            var elementView = designerCanvas.SelectionService.CurrentSelection[0] as ElementView;
             var element = elementView.Element;
             if (element != null)
             {
-                var innerHtml = await queryCache.DeployMemory(element.Id);
+                var innerHtml = await webControl.DeployMemory(element.Id);
                 if (IsInRecordMode)
-                    AnimationHelper.SetValueInRecordMode(rootMessage, element, "InnerHtml",
-                        innerHtml, activeLog.CurrentTime);
+                    AnimationHelper.SetValueInRecordMode(currentStoryboard, element, "InnerHtml",
+                        innerHtml, myTimeCursor.CurrentTime);
                 else
                     element.InnerHtml = innerHtml;
             }
@@ -215,15 +204,15 @@ namespace Animator
         private async void PlayTimer_OnTick(object sender, EventArgs e)
         {
             // Reaching or passing the animation's duration ends playback; otherwise the time is
-            // the wall-clock time elapsed since dataCache, e.g. 2.5 s after start gives a current
+            // the wall-clock time elapsed since lastClickTime, e.g. 2.5 s after start gives a current
             // time of 2.5 s.
-            if (activeLog.CurrentTime >= rootMessage.Duration)
+            if (myTimeCursor.CurrentTime >= currentStoryboard.Duration)
             {
-                await CopyOutline();
+                await StopPlaybackAsync();
             }
             else
             {
-                activeLog.CurrentTime = DateTime.Now - dataCache;
+                myTimeCursor.CurrentTime = DateTime.Now - lastClickTime;
             }
         }
 
@@ -252,19 +241,19 @@ namespace Animator
                     // labelled with the resource text.
                     using (var undoBatch = new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Inhaltbearbeiten, true))
                     {
-                        var innerHtml = await queryCache.DeployMemory(elem.Id);
+                        var innerHtml = await webControl.DeployMemory(elem.Id);
                         // Only the Normal state is animatable; the Hover and Pressed states store
                         // their HTML directly, without keyframes.
                         if (elementView.ButtonState == EButton.ButtonStates.Normal)
                         {
                             if (IsInRecordMode)
                                 AnimationHelper.SetValueInRecordMode(
-                                    rootMessage, elem, "InnerHtml", innerHtml,
-                                    activeLog.CurrentTime);
+                                    currentStoryboard, elem, "InnerHtml", innerHtml,
+                                    myTimeCursor.CurrentTime);
                             else
                                 AnimationHelper.SetValueInNormalMode(
-                                    rootMessage, elem, "InnerHtml", innerHtml,
-                                    activeLog.CurrentTime);
+                                    currentStoryboard, elem, "InnerHtml", innerHtml,
+                                    myTimeCursor.CurrentTime);
                         }
                         else
                         {
@@ -298,17 +287,17 @@ namespace Animator
                     {
                         using (var undoBatch = new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Inhaltbearbeiten, true))
                         {
-                            var innerHtml = await queryCache.DeployMemory(elem2.Id);
+                            var innerHtml = await webControl.DeployMemory(elem2.Id);
                             if (elem2.ThisState == EButton.ButtonStates.Normal)
                             {
                                 if (IsInRecordMode)
-                                    AnimationHelper.SetValueInRecordMode(rootMessage, elem2, "InnerHtml",
+                                    AnimationHelper.SetValueInRecordMode(currentStoryboard, elem2, "InnerHtml",
                                         innerHtml,
-                                        activeLog.CurrentTime);
+                                        myTimeCursor.CurrentTime);
                                 else
-                                    AnimationHelper.SetValueInNormalMode(rootMessage, elem2, "InnerHtml",
+                                    AnimationHelper.SetValueInNormalMode(currentStoryboard, elem2, "InnerHtml",
                                         innerHtml,
-                                        activeLog.CurrentTime);
+                                        myTimeCursor.CurrentTime);
                             }
                             else
                             {
@@ -327,10 +316,10 @@ namespace Animator
         /// </summary>
         private async Task<bool> StopPlaybackAsync()
         {
-            namesInitialized.Stop();
-            activeLog.CurrentTime = AnimationHelper.SnapTimeToRaster(activeLog.CurrentTime);
+            playTimer.Stop();
+            myTimeCursor.CurrentTime = AnimationHelper.SnapTimeToRaster(myTimeCursor.CurrentTime);
 
-            foreach (var elementView in categoryList)
+            foreach (var elementView in elementViews)
             {
                 // During editing, hidden elements use Hidden rather than Collapsed, so they keep
                 // their layout space on the canvas.
@@ -348,7 +337,7 @@ namespace Animator
 
             // The scene is redrawn only after all views are restored, so the preview matches the
             // snapped time.
-            await DisplayScene(activeLog.CurrentTime);
+            await DisplayScene(myTimeCursor.CurrentTime);
             return true;
         }
 
@@ -362,7 +351,7 @@ namespace Animator
 
             // The preview is moved through the page's moveElement function using the view's own
             // coordinates, not the animated position used in the property handler.
-            await queryCache.OrderToolbox(
+            await webControl.OrderToolbox(
                         $"moveElement('{view.Id}', '{view.Left}px', '{view.Top}px')");
             Canvas.SetLeft(view, view.Left);
             Canvas.SetTop(view, view.Top);

@@ -27,12 +27,12 @@ namespace Animator
             {
                 // Returning false here aborts the template before any project change or undo batch
                 // is started.
-                if (!this.UpdateMenu())
+                if (!await this.AskSaveProject())
                     return false;
                 this.HideWindow();
                 this.ListClient();
                 this.SearchControl();
-                await this.GenerateGroup(true);
+                await this.CreateNewProject(true);
                 // All project changes made by the template are grouped under one undo step; the
                 // finally block closes the batch even if the template or a scene switch throws.
                 UndoBatch undoBatch = new UndoBatch((ISupportsUndo)MyUndoRoot.Instance, Animator.Properties.Resources.VorlageAnwenden, true);
@@ -80,7 +80,7 @@ namespace Animator
                             // preview is extracted, because the preview is taken from what is
                             // currently rendered.
                             await this.SwitchScenes(scene);
-                            scene.PreviewImage = this.queryCache.ExtractGroup();
+                            scene.PreviewImage = this.webControl.ExtractGroup();
                         }
                         // Returns to the scene that was active before the template ran, so the
                         // user is not left on the last generated scene.
@@ -157,7 +157,7 @@ namespace Animator
             mainStoryboard.IsMainStoryboard = true;
             mainStoryboard.Name = Animator.Properties.Resources.Hauptzeitleiste;
             scene.Storyboards.Add(mainStoryboard);
-            this.categoryList = new List<ElementView>();
+            this.elementViews = new List<ElementView>();
             var globalsFunction = new JavaScriptFunction();
             // A globals section is created up front so every new project has a place for global
             // script variables.
@@ -171,7 +171,7 @@ namespace Animator
             this.BatchBuildMenu();
 
             this.versionMap.FunctionDoubleClicked += this.CtrlJSFunctionList_FunctionDoubleClicked;
-            this.messageHandle.ElementPropertiesChanged += new EventHandler(this.propertiesControl_ElementPropertiesChanged);
+            this.propertiesControl.ElementPropertiesChanged += new EventHandler(this.propertiesControl_ElementPropertiesChanged);
 
             if (string.IsNullOrEmpty(currentProject.Directory))
                 currentProject.Directory = StorageHelper.Instance.ProjectHomeTemp;
@@ -179,7 +179,7 @@ namespace Animator
             // Output files are copied with the restricted flag set for demo licences and the
             // WatJSEdit variant.
             StorageHelper.Instance.CopyOutputFilesToProject(currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.WatJSEdit);
-            this.queryCache.Project = this.currentProject;
+            this.webControl.Project = this.currentProject;
 
             await this.SetCurrentStoryboard(mainStoryboard, refreshView);
 
@@ -188,7 +188,7 @@ namespace Animator
             UndoService.Current[MyUndoRoot.Instance].Clear();
             UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.MainWindow_UndoStackChanged);
             UndoService.Current[MyUndoRoot.Instance].RedoStackChanged += new System.EventHandler(this.MainWindow_RedoStackChanged);
-            this.nextUserData = false;
+            this.hasPendingChanges = false;
             return true;
         }
 
@@ -200,7 +200,7 @@ namespace Animator
             if (e.PropertyName == "StageRect")
             {
                 this.UncheckBuilder();
-                await this.DisplayScene(this.activeLog.CurrentTime);
+                await this.DisplayScene(this.myTimeCursor.CurrentTime);
             }
         }
 
@@ -230,20 +230,20 @@ namespace Animator
                     UndoService.Current[MyUndoRoot.Instance].Clear();
                     UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.MainWindow_UndoStackChanged);
                     UndoService.Current[MyUndoRoot.Instance].RedoStackChanged += new System.EventHandler(this.MainWindow_RedoStackChanged);
-                    this.nextUserData = false;
+                    this.hasPendingChanges = false;
                     this.DataContext = (object)this.currentProject;
                     this.BatchBuildMenu();
                     this.currentProject.PropertyChanged += new PropertyChangedEventHandler(this.currentProject_PropertyChanged);
                     this.currentProject.JavaScriptProject.Functions.CollectionChanged += new NotifyCollectionChangedEventHandler(this.Functions_CollectionChanged);
-                    this.messageHandle.ElementPropertiesChanged += new EventHandler(this.propertiesControl_ElementPropertiesChanged);
-                    this.queryCache.Project = this.currentProject;
+                    this.propertiesControl.ElementPropertiesChanged += new EventHandler(this.propertiesControl_ElementPropertiesChanged);
+                    this.webControl.Project = this.currentProject;
 
                     // Walks scenes from last to first so that after rendering each preview the
                     // first scene is the one left displayed.
                     for (int index = this.currentProject.Scenes.Count - 1; index >= 0; --index)
                     {
                         await this.SwitchScenes(this.currentProject.Scenes[index]);
-                        this.currentProject.Scenes[index].PreviewImage = this.queryCache.ExtractGroup();
+                        this.currentProject.Scenes[index].PreviewImage = this.webControl.ExtractGroup();
                     }
                     // For these program variants, redirect events are reset to Unknown and all
                     // timed events are removed from each scene.
@@ -251,28 +251,28 @@ namespace Animator
                     {
                         foreach (Scene scene in this.currentProject.Scenes)
                         {
-                            if (scene.OnAnimationFinished == EventTypes.Redirect)
-                                scene.OnAnimationFinished = EventTypes.Unknown;
-                            if (scene.OnKeyDown == EventTypes.Redirect)
-                                scene.OnKeyDown = EventTypes.Unknown;
-                            if (scene.OnKeyPress == EventTypes.Redirect)
-                                scene.OnKeyPress = EventTypes.Unknown;
-                            if (scene.OnKeyUp == EventTypes.Redirect)
-                                scene.OnKeyUp = EventTypes.Unknown;
-                            if (scene.OnSceneLoad == EventTypes.Redirect)
-                                scene.OnSceneLoad = EventTypes.Unknown;
+                            if (scene.OnAnimationFinished == EventTypes.GoToUrl)
+                                scene.OnAnimationFinished = EventTypes.None;
+                            if (scene.OnKeyDown == EventTypes.GoToUrl)
+                                scene.OnKeyDown = EventTypes.None;
+                            if (scene.OnKeyPress == EventTypes.GoToUrl)
+                                scene.OnKeyPress = EventTypes.None;
+                            if (scene.OnKeyUp == EventTypes.GoToUrl)
+                                scene.OnKeyUp = EventTypes.None;
+                            if (scene.OnSceneLoad == EventTypes.GoToUrl)
+                                scene.OnSceneLoad = EventTypes.None;
                             foreach (Element element in scene.Elements)
                             {
-                                if (element.OnMouseClick == EventTypes.Redirect)
-                                    element.OnMouseClick = EventTypes.Unknown;
-                                if (element.OnMouseDown == EventTypes.Redirect)
-                                    element.OnMouseDown = EventTypes.Unknown;
-                                if (element.OnMouseOut == EventTypes.Redirect)
-                                    element.OnMouseOut = EventTypes.Unknown;
-                                if (element.OnMouseOver == EventTypes.Redirect)
-                                    element.OnMouseOver = EventTypes.Unknown;
-                                if (element.OnMouseUp == EventTypes.Redirect)
-                                    element.OnMouseUp = EventTypes.Unknown;
+                                if (element.OnMouseClick == EventTypes.GoToUrl)
+                                    element.OnMouseClick = EventTypes.None;
+                                if (element.OnMouseDown == EventTypes.GoToUrl)
+                                    element.OnMouseDown = EventTypes.None;
+                                if (element.OnMouseOut == EventTypes.GoToUrl)
+                                    element.OnMouseOut = EventTypes.None;
+                                if (element.OnMouseOver == EventTypes.GoToUrl)
+                                    element.OnMouseOver = EventTypes.None;
+                                if (element.OnMouseUp == EventTypes.GoToUrl)
+                                    element.OnMouseUp = EventTypes.None;
                             }
                             if (scene.TimeableEvents != null)
                             {
@@ -286,9 +286,9 @@ namespace Animator
                     // Rebuilds the key frame selection from the IsSelected flags stored on the key
                     // frames, discarding the previous selection.
                     this.keyFrameSelectionService.ClearSelection();
-                    if (this.rootMessage != null && this.rootMessage.Animations != null)
+                    if (this.currentStoryboard != null && this.currentStoryboard.Animations != null)
                     {
-                        foreach (Animation animation in this.rootMessage.Animations)
+                        foreach (Animation animation in this.currentStoryboard.Animations)
                         {
                             if (animation.KeyFrames != null)
                             {
@@ -327,7 +327,7 @@ namespace Animator
             this.lineInitialized.Text = scene.SceneName;
             this.reasonHandle.IsChecked = new bool?(scene.AutoStart);
             this.previousPath.IsChecked = new bool?(scene.BackgroundTransparent);
-            this.activeLog.CurrentTime = TimeSpan.Zero;
+            this.myTimeCursor.CurrentTime = TimeSpan.Zero;
             // The first storyboard is opened, so a scene must hold at least one storyboard.
             await this.SetCurrentStoryboard(scene.Storyboards[0], true);
             return true;

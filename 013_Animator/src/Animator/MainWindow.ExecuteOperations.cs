@@ -59,16 +59,16 @@ namespace Animator
             List<KeyFrame> keyFrames = new List<KeyFrame>(keyFrameSelectionService.CurrentSelection.OfType<KeyFrame>());
             // The new set is built from the selected keyframes of the root storyboard; the command
             // is only enabled when something is selected.
-            LiveAnimationSet newSet = LiveAnimationSet.FromStoryboard(rootMessage, keyFrames);
-            containerSet.Sets.Add(newSet);
+            LiveAnimationSet newSet = LiveAnimationSet.FromStoryboard(currentStoryboard, keyFrames);
+            customLiveAnimationSets.Sets.Add(newSet);
             // The back reference to the collection is what lets the delete command remove the set
             // from its owner.
-            newSet.Collection = containerSet;
+            newSet.Collection = customLiveAnimationSets;
 
             var saveDir = System.IO.Path.Combine(StorageHelper.GetDataDir(), "userLiveAnimations");
             // The whole container is written, not just the new set, so the saved file always
             // mirrors the in-memory collection.
-            StorageHelper.Instance.SaveLiveAnimationSet(containerSet, saveDir);
+            StorageHelper.Instance.SaveLiveAnimationSet(customLiveAnimationSets, saveDir);
             // The sidebar is opened before the user animations list is shown so the new set is
             // visible, and it is then focused for editing.
             if (Configuration.Instance.SideBarState != Configuration.DockingStates.SideBarOpen)
@@ -88,9 +88,9 @@ namespace Animator
         {
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.LiveAnimationanwende))
             {
-                foreach (ElementView elV in propStoreList.SelectionService.CurrentSelection.OfType<ElementView>())
+                foreach (ElementView elV in designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>())
                 {
-                    DoApplyLiveAnimationSet(rootMessage, elV, FocusedSet);
+                    DoApplyLiveAnimationSet(currentStoryboard, elV, FocusedSet);
                 }
             }
         }
@@ -131,13 +131,13 @@ namespace Animator
 
         private void ApplyFocusedLiveAnimation_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (FocusedSet != null && propStoreList.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0);
+            e.CanExecute = (FocusedSet != null && designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0);
         }
 
         // '#LA5#
         private void EditLiveAnimationName_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ListBox lb = FocusedSetControl.MyListBox;
+            ListBox lb = FocusedSetControl.listBox;
             // don't worry for setting focus... the edit textbox is visible already when clicked
             if (lb == null) return;
             // The edit box lives in the item template, so it is found by walking the visual tree
@@ -165,7 +165,7 @@ namespace Animator
             // set is gone from storage too.
             FocusedSet.Collection.Sets.Remove(FocusedSet);
             var saveDir = System.IO.Path.Combine(StorageHelper.GetDataDir(), "userLiveAnimations");
-            StorageHelper.Instance.SaveLiveAnimationSet(containerSet, saveDir);
+            StorageHelper.Instance.SaveLiveAnimationSet(customLiveAnimationSets, saveDir);
         }
 
         private void DeleteLiveAnimation_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -256,11 +256,11 @@ namespace Animator
                 else
                 {
                     // Apply Effect to all selected elements
-                    foreach (ElementView elV in propStoreList.SelectionService.CurrentSelection.OfType<ElementView>())
+                    foreach (ElementView elV in designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>())
                     {
                         // The start time comes from the active timeline position, so every
                         // selected element gets a keyframe at the same time.
-                        ApplyElementEffect(elV, FocusedEffectDescription, rootMessage, activeLog.CurrentTime);
+                        ApplyElementEffect(elV, FocusedEffectDescription, currentStoryboard, myTimeCursor.CurrentTime);
                     }
                 }
             }
@@ -288,7 +288,7 @@ namespace Animator
                 // display label and is not checked for uniqueness.
                 elToApplyEffect.Name = Animator.Properties.Resources.Hintergrund + currentEffectDescription.DisplayName + " #" + (currentScene.Elements.Count+1).ToString();
                 elToApplyEffect.Scene = currentScene;
-                elToApplyEffect.Storyboard = rootMessage;
+                elToApplyEffect.Storyboard = currentStoryboard;
                 // The background element carries an effect only, so it is placed far offscreen,
                 // kept at 10x10 and given a low ZIndex to stay out of sight and behind other
                 // elements.
@@ -304,13 +304,13 @@ namespace Animator
                 var eff = (Effect)Activator.CreateInstance(effectType);
                 eff.Element = elToApplyEffect;
                 eff.Name = currentEffectDescription.DisplayName;
-                eff.Storyboard = rootMessage;
-                rootMessage.Animations.Add(eff);
+                eff.Storyboard = currentStoryboard;
+                currentStoryboard.Animations.Add(eff);
 
                 // Create a KeyFrame
                 var keyf = new KeyFrame();
                 keyf.Animation = eff;
-                keyf.KeyTime = activeLog.CurrentTime;
+                keyf.KeyTime = myTimeCursor.CurrentTime;
                 // An effect is switched on by a single keyframe whose value is true at the start
                 // time.
                 keyf.KeyValue = true;
@@ -322,10 +322,10 @@ namespace Animator
                 AnimationHelper.AdjustPrevNextKeys(keyf, eff);
 
             // Select Background
-            propStoreList.SelectionService.ClearSelection();
+            designerCanvas.SelectionService.ClearSelection();
             // The selection is cleared first so that only the background element ends up selected.
             var backgroundEV = SaveDockingPane(elToApplyEffect.Id);
-            propStoreList.SelectionService.SelectItem(backgroundEV);
+            designerCanvas.SelectionService.SelectItem(backgroundEV);
         }
 
         public void ApplyElementEffect(ElementView elV, EffectDescription desc, Storyboard currentStoryboard, TimeSpan startTime)
@@ -365,9 +365,9 @@ namespace Animator
         private void ApplyFocusedEffect_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
             if (FocusedEffectDescription == null) { e.CanExecute = false; return; }
-            var elementViews = propStoreList.SelectionService.CurrentSelection.OfType<ElementView>();
+            var elementViews = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>();
            
-            e.CanExecute = CanApplyEffect(FocusedEffectDescription, elementViews, rootMessage);
+            e.CanExecute = CanApplyEffect(FocusedEffectDescription, elementViews, currentStoryboard);
         }
 
         public static bool CanApplyEffect(EffectDescription effeDesc, IEnumerable<ElementView> views, Storyboard currentStoryboard)

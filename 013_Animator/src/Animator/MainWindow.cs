@@ -31,13 +31,13 @@ namespace Animator
             if (e != null && e.Handled) { return false; }  // http://www.codeproject.com/Articles/37638/WPF-Drag-and-Drop-Enhancements
             if (e != null) { e.Handled = true; }
 
-            IDataObject d = GetDragData(e);
-            this.draggedElement = null;    // Verweis auf das "gezogene" Element
+            IDataObject d = DisableImage(e);
+            this.copiedKeyFrameData = null;    // Verweis auf das "gezogene" Element
             this.Cursor = Cursors.Arrow;
 
             try
             {
-                foreach (ElementView el in this.elements) { el.IsHitTestVisible = true; } // alle Elemente aktivieren
+                foreach (ElementView el in this.elementViews) { el.IsHitTestVisible = true; } // alle Elemente aktivieren
 
                 // Only the first format of the data object decides what gets added; any other
                 // formats it offers are ignored.
@@ -47,7 +47,7 @@ namespace Animator
                 // undo removes the new element together with its size, name and resource settings.
                 using (MonitoredUndo.UndoBatch undoBatch = new MonitoredUndo.UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementhinzufügen, true))
                 {
-                    Point p = Classes.MouseUtilities.GetMousePosition(this.elementsCanvasSlideManager);
+                    Point p = Classes.MouseUtilities.GetMousePosition(this.designerCanvas);
                     // Prüfen, ob ein Element anderen Typs hinzugefügt werden soll
                     string path = "";
                     bool imageFromPixabay = false;
@@ -178,7 +178,7 @@ namespace Animator
                                 return false;
                             }
 
-                            nel = this.AddElement("Animator.Model.ESVG", p);
+                            nel = this.FormatDatabase("Animator.Model.ESVG", p);
                             ESVG svg = (ESVG)nel;
                             svg.Width = 200;
                             // Height follows the SVG aspect ratio at a fixed width of 200; for
@@ -188,19 +188,19 @@ namespace Animator
                             svg.InnerHtml = svgInfo.CleanSVG;
                             // The count includes the element just added, so the first SVG in the
                             // project is named with the number 1.
-                            int num = this.myProject.GetAllElementsByType(nel.GetType()).Count;
+                            int num = this.currentProject.GetAllElementsByType(nel.GetType()).Count;
                             nel.Name = A5Model.Properties.Strings.ESVG + ' ' + num.ToString();
                         }
                         else
                         {
-                            nel = this.AddElement("Animator.Model.EImage", p);
+                            nel = this.FormatDatabase("Animator.Model.EImage", p);
 
-                            string sPath = this.myProject.AddResource(ProjectResource.Resourcetypes.Images, path);
+                            string sPath = this.currentProject.AddResource(ProjectResource.Resourcetypes.Image, path);
                             nel.BackgroundImagePath = sPath;
 
                             if (imageFromPixabay == true)
                             {
-                                int num = this.myProject.GetAllElementsByType(nel.GetType()).Count;
+                                int num = this.currentProject.GetAllElementsByType(nel.GetType()).Count;
                                 nel.Name = A5Model.Properties.Strings.EImage + ' ' + num.ToString();
                             }
                             else
@@ -231,17 +231,17 @@ namespace Animator
 
                         // Image and SVG elements need the scene redrawn at the current time before
                         // the new view is selected below.
-                        await this.ShowCurrentScene(activeLog.CurrentTime);
+                        await this.DisplayScene(myTimeCursor.CurrentTime);
                     }
                     else if (format == "Animator.Model.EVideo")
                     {
                         // im Fall eines Videoelements kann bereits ein vom Objekt vorgegebenes neues Element verwendet werden
                         if (nel == null)
                             // wenn es kein vorgegebenes neues Element gibt, muss jetzt eines erstellt und eingefügt werden
-                            nel = this.AddElement(format, p);
+                            nel = this.FormatDatabase(format, p);
 
                         // im MyUndoRoot werden Videos in zwei Versionen abgespeichert; Pfad zum Video sichern
-                        string file = this.myProject.AddResource(ProjectResource.Resourcetypes.Videos, path);
+                        string file = this.currentProject.AddResource(ProjectResource.Resourcetypes.Video, path);
                         // The resource path picks the element slot by its ending; an ending not
                         // listed here leaves the element without a file.
                         if (file.EndsWith(".ogg") | file.EndsWith(".ogv"))
@@ -254,7 +254,7 @@ namespace Animator
                         // im Fall eines Videoelements kann bereits ein vom Objekt vorgegebenes neues Element verwendet werden
                         if (nel == null)
                             // wenn es kein vorgegebenes neues Element gibt, muss jetzt eines erstellt und eingefügt werden
-                            nel = this.AddElement(format, p);
+                            nel = this.FormatDatabase(format, p);
 
                         var id = A5Model.Classes.YoutubeAPI.GetVideoIdFromURL(path);
                         // Tell YoutubeAPI to get the information for the Youtube video
@@ -267,10 +267,10 @@ namespace Animator
                         // im Fall eines Audioelements kann bereits ein vom Objekt vorgegebenes neues Element verwendet werden
                         if (nel == null)
                             // wenn es kein vorgegebenes neues Element gibt, muss jetzt eines erstellt und eingefügt werden
-                            nel = this.AddElement(format, p);
+                            nel = this.FormatDatabase(format, p);
 
                         // im MyUndoRoot werden Sounds in zwei Versionen abgespeichert; Pfad zum Sound sichern
-                        string file = this.myProject.AddResource(ProjectResource.Resourcetypes.Sounds, path);
+                        string file = this.currentProject.AddResource(ProjectResource.Resourcetypes.Audio, path);
                         // Sound files are sorted into the Ogg, MP3 or WAV slot by their ending; an
                         // ending not listed leaves every slot empty.
                         if (file.EndsWith(".ogg") | file.EndsWith(".ogv"))
@@ -298,7 +298,7 @@ namespace Animator
                             return false;
                         }
 
-                        nel = this.AddElement(format, p);
+                        nel = this.FormatDatabase(format, p);
 
                         ESVGSymbol svgSym = (ESVGSymbol)nel;
 
@@ -311,19 +311,19 @@ namespace Animator
                         // from that template and the geometry data.
                         svgSym.CreateInnerHtml(svgSym.GeometryData);
 
-                        await this.ShowCurrentScene(activeLog.CurrentTime);
+                        await this.DisplayScene(myTimeCursor.CurrentTime);
                     }
                     else
                     {// Zur Sicherheit neues Element erstellen, falls es nicht oben erstellt wurde
                         // Every format not handled above, such as AddOn drops, still gets a plain
                         // element, so nel is never null when the new view is created.
                         if (nel == null)
-                            nel = this.AddElement(format, p);
+                            nel = this.FormatDatabase(format, p);
                     }
 
                     // Element auswählen
-                    ElementView newview = this.CreateModel(nel.Id);
-                    this.elementsCanvasSlideManager.SelectionService.SelectItem(newview);
+                    ElementView newview = this.SaveDockingPane(nel.Id);
+                    this.designerCanvas.SelectionService.SelectItem(newview);
                 }
 
                 return true;
@@ -340,9 +340,9 @@ namespace Animator
                 // The pending element, start position and pressed button are reset even when a
                 // dialog is cancelled or an exception is thrown, so the next click starts from a
                 // clean state.
-                this.pendingElement = null;
+                this.copiedData = null;
                 this.dragStartPosition = null;
-                this.pressedButton = null;
+                this.focusedControl = null;
             }
         }
 
@@ -353,23 +353,23 @@ namespace Animator
             // A second click while an element is attached to the cursor places it; a click on the
             // same button that opened the popup attaches the pending element to the cursor
             // instead.
-            if (this.pressedButton == null && this.draggedElement != null)
+            if (this.focusedControl == null && this.copiedKeyFrameData != null)
             {
                 await this.TryResourcesAddElements(null);
             }
-            else if (this.pressedButton == (Control)sender)
+            else if (this.focusedControl == (Control)sender)
             {
-                this.draggedElement = this.pendingElement;
-                this.Cursor = this.CreateElementCursor(50, 50, Brushes.Gold, null, (Button)sender);
+                this.copiedKeyFrameData = this.copiedData;
+                this.Cursor = this.SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
             }
 
-            this.pressedButton = null;
-            this.pendingElement = null;
+            this.focusedControl = null;
+            this.copiedData = null;
         }
 
         private async void ElementsCanvas_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (this.draggedElement != null)
+            if (this.copiedKeyFrameData != null)
                 await this.TryResourcesAddElements(null);
         }
 
@@ -380,7 +380,7 @@ namespace Animator
 
         private async void ElementsCanvas_Drop(object data, DragEventArgs e)
         {
-            IDataObject d = GetDragData(e);
+            IDataObject d = DisableImage(e);
 
             e.Effects = DragDropEffects.None;
 

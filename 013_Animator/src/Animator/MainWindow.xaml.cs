@@ -7,12 +7,13 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using A5Interfaces;
 using Animator.CEF;
 using Animator.Classes;
-using Animator.Lic;
+using A5Model.AddOnLicensing;
 using Animator.Model;
 using Animator.View;
 using Animator.Windows;
@@ -264,7 +265,7 @@ namespace Animator
                     {
                         if (SplashScreen.Current != null)
                         {
-                            SplashScreen.Current.Dispatcher.Invoke(new Action(RegisterContext));
+                            SplashScreen.Current.Dispatcher.Invoke(new Action(BatchBuildPage));
                         }
                         System.Windows.Application.Current.Shutdown();
                     }
@@ -307,7 +308,7 @@ PreviewWatermark.Visibility = Licensing.Instance.IsDemo() ? Visibility.Visible :
         void Instance_LicenseChanged(object sender, EventArgs e)
         {
             BatchBuildMenu();
-            StorageHelper.Instance.CopyOutputFilesToProject(currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Professional);
+            StorageHelper.Instance.CopyOutputFilesToProject(currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Pro);
             // Server and AnimatorLight show the buy menu here.
             if (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Server ||
                 Licensing.Instance.ProgramVariant == Constants.ProgramVariants.AnimatorLight

@@ -1,8 +1,6 @@
 using A5Model.Classes;
-using A5Model.Elements;
 using System.Windows;
 using System.Windows.Controls;
-using A5Model.Animation;
 
 namespace Animator
 {

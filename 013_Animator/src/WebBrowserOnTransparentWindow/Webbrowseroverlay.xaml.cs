@@ -67,10 +67,10 @@ namespace WebBrowserOnTransparentWindow
             position = compositionTarget.TransformToDevice.Transform(position);
             size = compositionTarget.TransformToDevice.Transform(size);
 
-            var screenPosition = new WebAnimator.StoreStack.StreamStream(position);
-            WebAnimator.StoreStack.PrintSelection(ownerSource.Handle, ref screenPosition);
-            var screenSize = new WebAnimator.StoreStack.StreamStream(size);
-            WebAnimator.StoreStack.AddPlugin(((HwndSource)PresentationSource.FromVisual(this)).Handle, screenPosition.namesCollection, screenPosition.categoryCache, screenSize.namesCollection, screenSize.categoryCache, true);
+            var screenPosition = new WebAnimator.NativeMethods.POINT(position);
+            WebAnimator.NativeMethods.ClientToScreen(ownerSource.Handle, ref screenPosition);
+            var screenSize = new WebAnimator.NativeMethods.POINT(size);
+            WebAnimator.NativeMethods.MoveWindow(((HwndSource)PresentationSource.FromVisual(this)).Handle, screenPosition.X, screenPosition.Y, screenSize.X, screenSize.Y, true);
         }
     }
 }

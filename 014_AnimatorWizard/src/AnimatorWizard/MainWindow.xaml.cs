@@ -393,7 +393,7 @@ namespace AnimatorWizard
 				}
 
 				UpdateChecker updateChecker = new UpdateChecker();
-				await updateChecker.CheckForUpdateMessage(Licensing.Instance.GetInstallationDate(), Licensing.Instance.TrialDaysLeft, Licensing.Instance.ProgramVariant == Constants.ProgramVariants.InoashimozembogoWebAnimatorGo, Debugger.IsAttached);
+				await updateChecker.CheckForUpdateMessage(Licensing.Instance.GetInstallationDate(), Licensing.Instance.TrialDaysLeft, Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Wizard, Debugger.IsAttached);
 			}
 			catch (Exception ex)
 			{
@@ -467,7 +467,7 @@ namespace AnimatorWizard
 		{
 			UpdateChecker updateChecker = new UpdateChecker();
 			// A manual click passes true where the startup check passes Debugger.IsAttached.
-			await updateChecker.CheckForUpdateMessage(Licensing.Instance.GetInstallationDate(), Licensing.Instance.TrialDaysLeft, Licensing.Instance.ProgramVariant == Constants.ProgramVariants.InoashimozembogoWebAnimatorGo, true);
+			await updateChecker.CheckForUpdateMessage(Licensing.Instance.GetInstallationDate(), Licensing.Instance.TrialDaysLeft, Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Wizard, true);
 		}
 		#endregion "events form"
 	}

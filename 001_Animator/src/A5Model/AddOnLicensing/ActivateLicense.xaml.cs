@@ -25,7 +25,7 @@ namespace A5Model.AddOnLicensing
             this.ProductNr = productNr;
             this.MainVersionShort = mainVersionShort;
             InitializeComponent();
-            if (A5Model.Classes.A5Culture.Instance.ProgramCulture == A5Model.Classes.A5Culture.ProgramCultures.Japenese)
+            if (A5Model.Classes.A5Culture.Instance.ProgramCulture == A5Model.Classes.A5Culture.ProgramCultures.Japanese)
             {
                 labelFirstName.SetValue(Grid.RowProperty, 1);
                 textBoxFirstName.SetValue(Grid.RowProperty, 1);
@@ -141,7 +141,7 @@ namespace A5Model.AddOnLicensing
 
             ViewModel.Status = LicensingStrings.ACTI_Checking;
             ViewModel.IsWaiting = true;
-            var asyncHandle = client.ExecuteAsync(request, OnRegisterResponse);
+            var asyncHandle = client.ExecuteAsync(request, (response, handle) => OnRegisterResponse(response));
         }
 
 

@@ -66,7 +66,7 @@ namespace A5Model.Classes
                 Uri myUri = new Uri(url);
                 if (url.Contains("www.youtube.com/watch"))
                 {
-                    videoId = RestSharp.Contrib.HttpUtility.ParseQueryString(myUri.Query).Get("v");
+                    videoId = System.Web.HttpUtility.ParseQueryString(myUri.Query).Get("v");
                 }
                 else if (url.StartsWith("https://youtu.be"))
                 {

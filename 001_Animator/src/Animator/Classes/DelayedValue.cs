@@ -62,7 +62,31 @@ namespace Animator.Classes
             /// Wizard is 4, so TrialWizard is 40. TrialStd and TrialPro are fixed at 10 and 20
             /// rather than derived this way.
             /// </summary>
-            TrialWizard=Wizard*10
+            TrialWizard=Wizard*10,
+
+            // Variants that licensing and the editor test for, numbered on from TrialWizard.
+            Demo,
+            Personal,
+            StudentDemo,
+            JA_Dev,
+            Trial,
+            Try,
+            Basic,
+            Developer,
+            CLI,
+            WatJSEdit,
+            Server,
+            Cities,
+            AnimatorLight,
+            Ultimate,
+            UltimateDemo,
+            AffiliateSite,
+            ProMSI,
+            ProMSIMailPayPal,
+            ProSchuleDradatra,
+            WebAnimator,
+            Player,
+            Editor
         }
 
         public static string ProgramNameCommon = "WebAnimator";
@@ -91,5 +115,11 @@ namespace Animator.Classes
         public static string RegisterProductPath = "API/RegisterProduct";
         public static string CheckUpdatePath = "API/CheckUpdate";
         public static string ServerInfoPath = "API/ServerInfo";
+
+        /// <summary>
+        /// Marks a value still to be set, in the containers of
+        /// AnimationHelper.GetObjectsToSetValueInRecordMode.
+        /// </summary>
+        public static string ENDVALUE = "endvalue";
     }
 }

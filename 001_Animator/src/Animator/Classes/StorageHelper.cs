@@ -226,7 +226,7 @@ namespace Animator.Classes
             if (insertNap)
             {
                 string linkUrl = Constants.WebSiteUrl;
-                if (A5Model.Classes.A5Culture.Instance.ProgramCulture == A5Model.Classes.A5Culture.ProgramCultures.Japenese)
+                if (A5Model.Classes.A5Culture.Instance.ProgramCulture == A5Model.Classes.A5Culture.ProgramCultures.Japanese)
                     linkUrl = "http://distributor-jp.example/rd/wap/html";
                 string napme = string.Format(A5Model.Properties.Strings.NAPME, Constants.ProgramNameExact);
                 napCode = "<a href=\"" + linkUrl + "\" style=\"z-index:1000; font-family:Arial; position:absolute; color:white; background:black; opacity:0.6; font-size:11px; padding:3px;\">" + napme + "</a>";
@@ -361,6 +361,8 @@ namespace Animator.Classes
                 string oldmedFileName = m.Value;
                 string medFileName = Path.GetFileName(oldmedFileName);
                 string fn = Path.Combine(mediaDir, medFileName);
+                if (!File.Exists(fn))
+                    continue;
                 string newFileName = Path.Combine(resDir, medFileName);
                 File.Copy(fn, newFileName, true);
                 css = css.Replace(oldmedFileName, medFileName);

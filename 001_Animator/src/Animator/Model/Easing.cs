@@ -46,6 +46,12 @@ namespace Animator.Model
         ExecCustomFunction = 1,
         LoadScene = 2,
         LoadTimeLine = 3,
-        GoToUrl = 4
+        GoToUrl = 4,
+
+        // Kinds of trigger, used to order event lists.
+        MouseClick = 5,
+        AnimationFinished = 6,
+        Media = 7,
+        ClockReached = 8
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace Animator.Model
 {
     [Serializable]
-    public class JavaScriptFunction : ModelBase
+    public class JavaScriptFunction : ModelBase, MonitoredUndo.ISupportsUndo
     {
         private string name;
         private bool isGlobalsSection;
@@ -114,14 +114,15 @@ namespace Animator.Model
 
         public string WriteFunctionText(string projectNameExt)
         {
-            // Concatenation never yields null, so only a globals section with no body reaches this
-            // early return.
-            if (this.Text == null)
+            // A function with no body yields nothing.
+            if (this.Text_Body == null)
                 return "";
             string str1 = "";
+            // The body alone is written: the member header below wraps it, so the "function
+            // Name() {" wrapper of Text must not be nested inside it.
             // Splitting on the CR and LF characters separately leaves an empty entry between each
             // CRLF pair. Such entries and whitespace-only lines are dropped below.
-            string[] strArray = this.GetTextExt(projectNameExt).Split("\r\n".ToCharArray());
+            string[] strArray = this.Text_Body.Replace(Animator.Classes.Constants.ScriptClassName, projectNameExt).Split("\r\n".ToCharArray());
             if (strArray.Length != 0)
             {
                 if (!this.IsGlobalsSection)

@@ -495,14 +495,15 @@ namespace Animator.Model
 
                 // File with same name and different content already exists (check for available new name)
                 int i = 1;
-                // Each pass appends "1" to the current name, not the counter, so clashes give
-                // "logo1.png", then "logo11.png"; i is never increased.
+                // Each pass appends the counter to the original name, so clashes give
+                // "logo1.png", then "logo2.png".
+                var newFilename = System.IO.Path.GetFileNameWithoutExtension(targetPath);
+                var newFileExtension = System.IO.Path.GetExtension(targetPath);
                 while (System.IO.File.Exists(targetPath))
                 {
-                    var newFilename = System.IO.Path.GetFileNameWithoutExtension(targetPath);
-                    var newFileExtension = System.IO.Path.GetExtension(targetPath);
                     targetPath = System.IO.Path.Combine(StorageHelper.Instance.GetProjectMediaDir(this), newFilename + i + newFileExtension).ToLower();
                     fileName = System.IO.Path.GetFileName(targetPath);
+                    i++;
                 }
 
                 // Copy file
@@ -581,7 +582,7 @@ namespace Animator.Model
                     foreach (var animation in stb.Animations)
                     {
                         if (handledElements.Contains(animation.Element)) // prevent using width or height that was overwritten by scale, if this element has image also
-                            break;
+                            continue;
                         if (animation.Property == imageProp)
                         {
                             foreach (var frame in animation.KeyFrames)

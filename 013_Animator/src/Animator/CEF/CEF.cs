@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using A5;
 using System.Windows;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using A5.Commands.Stage;
 using CefSharp;
 using CefSharp.Wpf;
-using A5.UndoRedo;
 using Newtonsoft.Json;
-using A5.Loggers;
 using System.Windows.Threading;
 
 namespace Animator.CEF

@@ -300,7 +300,7 @@ namespace Animator.CEF
 
         internal async Task<bool?> PrintDisk(string js, object defaultValue = null)
         {
-            return (bool?)await DoExecuteJS(js, defaultValue);
+            return await DoExecuteJS(js, defaultValue) as bool?;
         }
 
         /// <summary>
@@ -388,6 +388,7 @@ namespace Animator.CEF
         public void SaveBitmapThumbnail(string filename, bool v)
         {
             BitmapSource bitmapSource = ExtractGroup();
+            if (bitmapSource == null) return;
             // save the snapshot to disk
             using (var filestream = new FileStream(filename, FileMode.Create))
             {

@@ -59,7 +59,7 @@ namespace Animator.Controls
         {
             // Creating the key frame and setting its value happen inside one batch, so a single
             // undo reverts both.
-            using (new MonitoredUndo.UndoBatch(MyUndoRoot.Instance, Resources.EffectOnOff, true))
+            using (new MonitoredUndo.UndoBatch(MyUndoRoot.Instance, Properties.Resources.EffectOnOff, true))
             {
                 KeyFrame k = AnimationHelper.GetOrCreateKeyFrame(CurrentEffect, this.TimePointer.CurrentTime, false);
                 k.KeyValue = this.checkBox.IsChecked;
@@ -69,7 +69,7 @@ namespace Animator.Controls
         private void buttonChoose_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = Resources.FileFilterImg;
+            dlg.Filter = Properties.Resources.FileFilterImg;
 
             // Show open file dialog box
             bool? result = dlg.ShowDialog();
@@ -80,11 +80,10 @@ namespace Animator.Controls
                     imageLeaf.Source = null;
                 }
 
-                // The stored name and the preview path both use this lowercased file name, so they
-                // point to the same file in the media directory.
-                string fileName = System.IO.Path.GetFileName(dlg.FileName).ToLower();
+                // The stored name and the preview path both use the file name the project gives
+                // the copy, so they point to the same file in the media directory.
                 string sourcePath = dlg.FileName.ToLower();
-                CurrentEffect.Storyboard.Project.AddResource(ProjectResource.Resourcetypes.Image, sourcePath);
+                string fileName = CurrentEffect.Storyboard.Project.AddResource(ProjectResource.Resourcetypes.Image, sourcePath);
                 
                 string fullPath = System.IO.Path.Combine(StorageHelper.Instance.GetProjectMediaDir(CurrentEffect.Storyboard.Project), fileName);
                 var image = new BitmapImage();

@@ -818,9 +818,11 @@ namespace Animator.Controls
             }
 
             ReformatParagraphs(reformatParagraphs);
-            // Keeps the model text in step. An edit on the header line renames the function from
-            // it.
-            _function.Text = UnregisterTemplate();
+            // Keeps the model text in step: the function keeps its body only, because its Text
+            // adds the header and closing lines again. An edit on the header line renames the
+            // function from it.
+            _function.Text = _function.IsGlobalsSection ? UnregisterTemplate() : string.Join("\r\n",
+                Document.Blocks.OfType<Paragraph>().Skip(1).Take(Math.Max(0, Document.Blocks.Count - 2)).Select(x => x.GetText()));
 
             // engage the first line
 			if (!_function.IsGlobalsSection)

@@ -257,7 +257,7 @@ namespace Animator.Controls
         {
             // Calls the page function through the static main window control rather than this
             // instance.
-            MainWindow.StaticWebControl.CallJavascriptFunction("", "MySetInnerHtml", new JSValue(elId.ToString()), new JSValue(html));  
+            MainWindow.StaticWebControl.AddPath(elId, html);  
         }
         protected override void OnJSConsoleMessageAdded(object sender, JSConsoleMessageEventArgs e)
         {

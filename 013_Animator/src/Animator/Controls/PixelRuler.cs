@@ -225,9 +225,9 @@ namespace Animator.Controls
             // label. In C#, -100 % 100 is 0, so ticks left of the stage are labelled too.
             if ((pen - remainder) % (100) == 0)
             {
-                dc.DrawLine(borderPen, new Point(adjust, 0), new Point(adjust, Height - 5));
+                dc.DrawLine(borderPen, new Point(adjust, 0), new Point(adjust, ActualHeight - 5));
                 var text = new FormattedText(howMany.ToString() ?? "", CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, 7, shadedBrush);
-                dc.DrawText(text, new Point(adjust + 1, Height - 12));
+                dc.DrawText(text, new Point(adjust + 1, ActualHeight - 12));
             }
             else
             {
@@ -240,7 +240,7 @@ namespace Animator.Controls
             var adjust = pen + borderPen.Thickness / 2;
             if ((pen - remainder) % (100) == 0)
             {
-                dc.DrawLine(borderPen, new Point(0, adjust), new Point(Width - 5, adjust));
+                dc.DrawLine(borderPen, new Point(0, adjust), new Point(ActualWidth - 5, adjust));
                 // The vertical ruler is narrow, so the label is stacked one character per line.
                 // For example, -100 becomes "-", "1", "0" and "0" on four lines.
                 var text = (howMany.ToString() ?? "");

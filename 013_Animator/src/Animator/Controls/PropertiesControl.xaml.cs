@@ -237,6 +237,8 @@ namespace Animator.Controls
 
 			_selectionService.ElementSelectionChanged -= selectionService_SelectionChanged;
 			_timePointer.CurrentTimeChanged -= timePointer_CurrentTimeChanged;
+			_activeScene.Elements.CollectionChanged -= Elements_CollectionChanged;
+			_mainStoryboard.Animations.CollectionChanged -= Animations_CollectionChanged;
 
 			foreach (Element el in _elements)
 			{
@@ -587,11 +589,11 @@ namespace Animator.Controls
 			SetControlAnimationState(userControlBackground.previousSession, IsAnimated(selection, "BackgroundImagePath"));
 
 			// Each border control is highlighted when any of its four sides is animated.
-			SetControlAnimationState(userControlBorder.categoryCache, IsAnimated(selection, "BorderStyleTop", "BorderStyleBottom", "BorderStyleLeft", "BorderStyleRight"));
-			SetControlAnimationState(userControlBorder.rootMessage, IsAnimated(selection, "BorderColorBottom", "BorderColorLeft", "BorderColorRight", "BorderColorTop"));
-			SetControlAnimationState(userControlBorder.dataHeader, IsAnimated(selection, "BorderWidthBottom", "BorderWidthLeft", "BorderWidthRight", "BorderWidthTop"));
-			SetControlAnimationState(userControlBorder.dataInstance, IsAnimated(selection, "PaddingLeft", "PaddingRight", "PaddingTop", "PaddingBottom"));
-			SetControlAnimationState(userControlBorder.activeOutput, IsAnimated(selection, "BorderRadiusTopLeft", "BorderRadiusTopRight", "BorderRadiusBottomLeft", "BorderRadiusBottomRight"));
+			SetControlAnimationState(userControlBorder.labelOption1, IsAnimated(selection, "BorderStyleTop", "BorderStyleBottom", "BorderStyleLeft", "BorderStyleRight"));
+			SetControlAnimationState(userControlBorder.labelOption2, IsAnimated(selection, "BorderColorBottom", "BorderColorLeft", "BorderColorRight", "BorderColorTop"));
+			SetControlAnimationState(userControlBorder.labelOption3, IsAnimated(selection, "BorderWidthBottom", "BorderWidthLeft", "BorderWidthRight", "BorderWidthTop"));
+			SetControlAnimationState(userControlBorder.labelOption4, IsAnimated(selection, "PaddingLeft", "PaddingRight", "PaddingTop", "PaddingBottom"));
+			SetControlAnimationState(userControlBorder.labelOption5, IsAnimated(selection, "BorderRadiusTopLeft", "BorderRadiusTopRight", "BorderRadiusBottomLeft", "BorderRadiusBottomRight"));
 
 			UpdateAnimationHighlight(selection, labelRotateX, "DrehungX");
 			UpdateAnimationHighlight(selection, labelRotateY, "DrehungY");
@@ -717,7 +719,6 @@ namespace Animator.Controls
 					if (!hasBezier && AnimationHelper.GetExistingAnimation(_mainStoryboard, ev.Element, "Bézier") != null)
 					{
 						hasBezier = true;
-						break;
 					}
 					if (ev.Element is ESVG)
 						hasSvg = true;
@@ -1210,6 +1211,8 @@ namespace Animator.Controls
 		/// <param name="upDown"></param>
 		private void LoadUpDownValue(string propName, IntegerUpDown upDown)
 		{
+			// The toolkit's spinner sits inside the up-down's template, not around it; without an
+			// enclosing spinner the up-down itself shows the mixed state.
 			var spinner = WpfHelper.TryFindParent<ButtonSpinner>(upDown);
 			double val;
 			bool isEqal = GetCommonDouble(out val, propName);
@@ -1218,8 +1221,7 @@ namespace Animator.Controls
 			else
 				upDown.Value = 0;
 
-			if (spinner != null)
-				SetValueState(spinner, isEqal);
+			SetValueState((Control)spinner ?? upDown, isEqal);
 		}
 
 		/// <param name="ctrl"></param>
@@ -2083,8 +2085,8 @@ namespace Animator.Controls
 		private void FillStyleElement_ImageSet(object sender, EventArgs e)
 		{
 			// The image is registered as a project resource before its path is saved on the
-			// selected elements.
-			_project.AddResource(ProjectResource.Resourcetypes.Image, userControlBackground.ImageSourcePath);
+			// selected elements; the name the project gives it is the one saved.
+			userControlBackground.ImagePath = _project.AddResource(ProjectResource.Resourcetypes.Image, userControlBackground.ImageSourcePath);
 			SaveChanges("BackgroundImagePath");
 		}
 

@@ -93,6 +93,44 @@ namespace Animator.Controls
       CleanRegistry();
     }
 
+    // the play head: drawn as a red line, set by a click or a drag on the ruler
+    public static readonly DependencyProperty CurrentTimeProperty = DependencyProperty.Register(
+      "CurrentTime", typeof(TimeSpan), typeof(TimeRuler),
+      new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TimeRuler)d).CleanRegistry()));
+
+    public TimeSpan CurrentTime
+    {
+      get { return (TimeSpan)GetValue(CurrentTimeProperty); }
+      set { SetValue(CurrentTimeProperty, value); }
+    }
+
+    protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+    {
+      base.OnMouseLeftButtonDown(e);
+      CaptureMouse();
+      SetTimeFromPosition(e.GetPosition(this).X);
+    }
+
+    protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+    {
+      base.OnMouseMove(e);
+      if (IsMouseCaptured)
+        SetTimeFromPosition(e.GetPosition(this).X);
+    }
+
+    protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+    {
+      base.OnMouseLeftButtonUp(e);
+      ReleaseMouseCapture();
+    }
+
+    // a position on the ruler, shifted by the scroll offset, never before zero
+    private void SetTimeFromPosition(double x)
+    {
+      TimeSpan time = (TimeSpan)converter.ConvertBack(Math.Max(0, x), typeof(TimeSpan), null, CultureInfo.InvariantCulture) + TimeOffset;
+      CurrentTime = AnimationHelper.SnapTimeToRaster(time);
+    }
+
     private void CleanRegistry()
     {
       // Update the timeline
@@ -157,6 +195,11 @@ namespace Animator.Controls
           // the actual line
           dc.DrawLine(pen, new Point(x, currentHeight), new Point(x, currentHeight - height));
         }
+
+        // the play head
+        double head = (double)converter.Convert(CurrentTime - TimeOffset, typeof(double), null, CultureInfo.InvariantCulture);
+        if (head >= 0 && head <= this.ActualWidth)
+          dc.DrawLine(new Pen(Brushes.Red, 2), new Point(head, 0), new Point(head, currentHeight));
       }
     }
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Animator.Model;
 using Animator.Windows;
 using MonitoredUndo;
-using A5Interfaces.Commands;
 
 namespace Animator.Controls
 {
@@ -24,8 +23,7 @@ namespace Animator.Controls
         public event EventHandler CloseRequested;
 
         /// <summary>
-        /// A double-click selects the timeline and then raises CloseRequested, which needs a
-        /// subscriber or the call throws.
+        /// A double-click selects the timeline and then raises CloseRequested.
         /// </summary>
         private void ListBox_MouseDoubleClick_1(object sender, MouseButtonEventArgs e)
         {
@@ -35,7 +33,7 @@ namespace Animator.Controls
             TimelineEditorViewModel viewModel = this.DataContext as TimelineEditorViewModel;
             viewModel.SelectedTimeline = item;
 
-            CloseRequested(this, new EventArgs());
+            CloseRequested?.Invoke(this, new EventArgs());
         }
 
         private void buttonRename_Click_1(object sender, RoutedEventArgs e)

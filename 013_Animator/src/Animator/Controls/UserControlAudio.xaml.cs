@@ -128,6 +128,8 @@ namespace Animator.Controls
                 if (value == timePointer)
                     return;
 
+                if (timePointer != null)
+                    timePointer.CurrentTimeChanged -= new EventHandler(timePointer_CurrentTimeChanged);
                 timePointer = value;
 
                 if (timePointer != null)

@@ -18,7 +18,7 @@ namespace Animator.Pixabay
 {
     public partial class ImageBrowser : Window
     {
-        private string Url = "https://imagecache.example";
+        private string Url = Properties.Settings.Default.PixabayCacheServerUrl;
         private string Resource = "PixabayCache/api/Cache";
     
         public bool BrowseVectorGraphics { get; set; } = false;

@@ -3355,5 +3355,83 @@ namespace Animator.Properties {
                 return ResourceManager.GetString("Wiederholennichtmögl", resourceCulture);
             }
         }
+        
+        public static string DongleNotFoundLongText {
+            get {
+                return ResourceManager.GetString("DongleNotFoundLongText", resourceCulture);
+            }
+        }
+        
+        public static string ImagesPlaychangeIconSVG {
+            get {
+                return ResourceManager.GetString("ImagesPlaychangeIconSVG", resourceCulture);
+            }
+        }
+        
+        public static string IsDemo {
+            get {
+                return ResourceManager.GetString("IsDemo", resourceCulture);
+            }
+        }
+        
+        public static string MainWindowUpdateIcons {
+            get {
+                return ResourceManager.GetString("MainWindowUpdateIcons", resourceCulture);
+            }
+        }
+        
+        public static string MainWindowUpdateIconsFinished {
+            get {
+                return ResourceManager.GetString("MainWindowUpdateIconsFinished", resourceCulture);
+            }
+        }
+        
+        public static string MainWindowUpdatePluginFinished {
+            get {
+                return ResourceManager.GetString("MainWindowUpdatePluginFinished", resourceCulture);
+            }
+        }
+        
+        public static string MainWindowUpdatePlugins {
+            get {
+                return ResourceManager.GetString("MainWindowUpdatePlugins", resourceCulture);
+            }
+        }
+        
+        public static string NewProject {
+            get {
+                return ResourceManager.GetString("NewProject", resourceCulture);
+            }
+        }
+        
+        public static string ProjectResolutionAutomatic1 {
+            get {
+                return ResourceManager.GetString("ProjectResolutionAutomatic1", resourceCulture);
+            }
+        }
+        
+        public static string ProjectResolutionAutomatic2 {
+            get {
+                return ResourceManager.GetString("ProjectResolutionAutomatic2", resourceCulture);
+            }
+        }
+        
+        public static string RecentProjectsDefaultGroupName {
+            get {
+                return ResourceManager.GetString("RecentProjectsDefaultGroupName", resourceCulture);
+            }
+        }
+        
+        public static string SaveProject {
+            get {
+                return ResourceManager.GetString("SaveProject", resourceCulture);
+            }
+        }
+        
+        public static string _Name {
+            get {
+                return ResourceManager.GetString("_Name", resourceCulture);
+            }
+        }
     }
 }

@@ -84,6 +84,8 @@ namespace Animator.View
             // In record mode, or when a Left keyframe already exists at this time, only the value
             // at this time is set. Otherwise all Left keyframes are collected to be shifted as a
             // group.
+            namesCollection = null;
+            logInstance = null;
             if (MainWindow.StaticIsInRecordMode || hasLeft)
                 namesCollection = AnimationHelper.GetObjectsToSetValueInRecordMode(this.MotionPathPoint.MotionPath.Storyboard, this.MotionPathPoint.MotionPath.ElementView.Element, "Left", "endvalue", this.MotionPathPoint.Time);
             else
@@ -106,6 +108,8 @@ namespace Animator.View
                 hasTop = kf != null;
             }
 
+            categoryCache = null;
+            rootMessage = null;
             if (MainWindow.StaticIsInRecordMode || hasTop)
                 categoryCache = AnimationHelper.GetObjectsToSetValueInRecordMode(this.MotionPathPoint.MotionPath.Storyboard, this.MotionPathPoint.MotionPath.ElementView.Element, "Top", "endvalue", this.MotionPathPoint.Time);
             else
@@ -133,7 +137,7 @@ namespace Animator.View
                 foreach (DelayedValueContainer d in namesCollection)
                 {
                     // Only containers tagged "endvalue" take the new position.
-                    if (d.Value != "endvalue")
+                    if (!Equals(d.Value, "endvalue"))
                         continue;
 
                     if (d.TargetObject is Element)
@@ -149,7 +153,7 @@ namespace Animator.View
                 double newY = Math.Round(this.MotionPathPoint.Top + e.VerticalChange - dataHeader / 2);
                 foreach (DelayedValueContainer d in categoryCache)
                 {
-                    if (d.Value != "endvalue")
+                    if (!Equals(d.Value, "endvalue"))
                         continue;
 
                     if (d.TargetObject is Element)

@@ -227,8 +227,9 @@ namespace Animator.View
             {
                 foreach (Animation animation in e.NewItems)
                 {
-                    // Animations are matched only by property name here, unlike in CreatePoints,
-                    // which also checks that the animation belongs to this element.
+                    // Only animations of this element are tracked, as in CreatePoints.
+                    if (animation.Element != elementView.Element)
+                        continue;
                     if (animation.Property.PropName == "Left")
                     {
                         leftAnimation = animation;
@@ -245,9 +246,8 @@ namespace Animator.View
             {
                 foreach (Animation animation in e.OldItems)
                 {
-                    // Whatever the removed item is, the currently tracked Left animation is what
-                    // gets unhooked.
-                    if (animation.Property.PropName == "Left")
+                    // Only the removal of the tracked animation itself unhooks it.
+                    if (animation == leftAnimation)
                     {
                         if (leftAnimation != null)
                         {
@@ -255,7 +255,7 @@ namespace Animator.View
                             leftAnimation = null;
                         }
                     }
-                    if (animation.Property.PropName == "Top")
+                    if (animation == topAnimation)
                     {
                         if (topAnimation != null)
                         {

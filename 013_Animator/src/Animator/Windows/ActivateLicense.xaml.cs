@@ -87,10 +87,10 @@ namespace Animator.Windows
                 ViewModel.Input.Email = ViewModel.Email;
                 ViewModel.Input.Vorname = ViewModel.Vorname;
                 ViewModel.Input.Nachname = ViewModel.Nachname;
-                ViewModel.Input.Save();
+                ViewModel.Input.Save(Animator.Classes.Constants.ProgramNameExact);
                 ViewModel.Status = Properties.Resources.ACTI_Checking;
                 ViewModel.IsWaiting = true;
-                var asyncHandle = client.ExecuteAsync(request, IncreaseRegistry);
+                var asyncHandle = client.ExecuteAsync(request, (response, handle) => IncreaseRegistry(response));
             }
         } // End of: DeployMemory()
 
@@ -172,7 +172,7 @@ namespace Animator.Windows
                 ViewModel.Status = Properties.Resources.ACTI_ERROR + AddPath(content);
                 ViewModel.ButtonOkText = Properties.Resources.ACTI_CHECK;
             }
-            ViewModel.Input.Save();
+            ViewModel.Input.Save(Animator.Classes.Constants.ProgramNameExact);
             ViewModel.IsWaiting = false;
         }
 

@@ -1,6 +1,5 @@
 using Animator.Classes;
-using Animator.Helper;
-using Animator.Lic;
+using A5Model.AddOnLicensing;
 using Animator.Windows;
 using System;
 using System.ComponentModel;
@@ -29,7 +28,7 @@ namespace Animator.Windows
         public ActivateLicenseViewModel()
         {
             Status = "";
-            Input = LicenseInput.Load();
+            Input = LicenseInput.Load(ProgramNameExact);
 
             // A stored unlock result is discarded when licensing reports the program cannot start
             // or runs as the Demo or AffiliateSite variant. The entered fields are still restored

@@ -1,6 +1,5 @@
 using Animator.Controls;
 using Animator.Model;
-using A5;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

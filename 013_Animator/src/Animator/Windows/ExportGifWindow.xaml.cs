@@ -35,7 +35,7 @@ namespace Animator.Windows
         /// Without an owner there is nothing to export from here, so the dialog only reports
         /// success and leaves the export to whoever showed it.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private async void Button_Click(object sender, RoutedEventArgs e)
         {
             if (mainWindow == null)
             {
@@ -44,7 +44,7 @@ namespace Animator.Windows
             }
             else
             {
-                ShowTemplate();
+                await ShowTemplate();
             }
         }
 
@@ -57,7 +57,7 @@ namespace Animator.Windows
 
         }
 
-        private void ShowTemplate()
+        private async System.Threading.Tasks.Task ShowTemplate()
         {
             int numFPS = numFps.Value != null ? numFps.Value.Value : 25;
 
@@ -98,7 +98,7 @@ namespace Animator.Windows
                 // Switching scenes rebuilds the displayed content, so it is skipped when the scene
                 // is already current.
                 if (mainWindow.currentScene != wannabeScene)
-                    mainWindow.SwitchScenes(wannabeScene);
+                    await mainWindow.SwitchScenes(wannabeScene);
 
                 Storyboard storyboard = wannabeScene.FindMainStoryboard();
 
@@ -107,23 +107,24 @@ namespace Animator.Windows
                 if (storyboard == null)
                     continue;
 
-                mainWindow.SwitchStoryboard(storyboard);
+                await mainWindow.SetCurrentStoryboard(storyboard, true);
 
                 TimeSpan currentTime = TimeSpan.Zero;
                 while (true)
                 {
                     // Each frame is rendered by moving the shared view to a time point and then
                     // capturing it, so scenes must be exported one after another on this thread.
-                    mainWindow.DisplayScene(currentTime);
+                    await mainWindow.DisplayScene(currentTime);
 
                     string file = System.IO.Path.GetTempFileName();
                     MainWindow.StaticWebControl.SaveBitmapThumbnail(file, true);
                     // The image is disposed before deletion because it keeps the temp file locked
                     // while open.
-                    using (System.Drawing.Image image = System.Drawing.Image.FromFile(file))
-                    {
-                        enc.AddFrame(image);
-                    }
+                    if (new FileInfo(file).Length > 0)
+                        using (System.Drawing.Image image = System.Drawing.Image.FromFile(file))
+                        {
+                            enc.AddFrame(image);
+                        }
                     File.Delete(file);
 
                     // The frame is captured before the check, so every storyboard yields at least
@@ -158,9 +159,9 @@ namespace Animator.Windows
             get { return buttonRepeat.IsChecked == true; }
         }
 
-        private void buttonExport_Click(object sender, RoutedEventArgs e)
+        private async void buttonExport_Click(object sender, RoutedEventArgs e)
         {
-            ShowTemplate();
+            await ShowTemplate();
         }
 
         private void buttonSelectFile_Click(object sender, RoutedEventArgs e)

@@ -72,7 +72,7 @@ namespace Animator.Windows
             if (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Trial ||
                 Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Try)
                 t = " " + Properties.Resources.TRIAL_INFO;
-            Title = Constants.ProgramNameExact + Constants.Version + t;
+            Title = Constants.ProgramNameExact + " " + Constants.Version + t;
         }
 
         private void SceneWindow_Closed(object sender, EventArgs e)

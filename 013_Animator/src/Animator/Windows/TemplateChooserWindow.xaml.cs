@@ -94,7 +94,7 @@ namespace Animator.Windows
 			if (oldTemplates.Any())
 			{
 				var oldTemplateList = string.Join("\r\n", oldTemplates.OrderBy(x => x.FullInfoName).Select(x => "- " + x.FullInfoName));
-				var message = string.Format(Resources.WARN_OldTemplates, oldTemplateList);
+				var message = string.Format(Properties.Resources.WARN_OldTemplates, oldTemplateList);
 
 				MessageWindow messageWindow = new MessageWindow(false, false, true, false, Constants.ProgramNameCommon, message);
 				messageWindow.ShowDialog();

@@ -13,5 +13,9 @@ namespace A5Model.Model.GoogleWebFontApi
         /// Google web font.
         /// </summary>
         Google,
+        /// <summary>
+        /// Web font the user chose to load.
+        /// </summary>
+        User,
     }
 }

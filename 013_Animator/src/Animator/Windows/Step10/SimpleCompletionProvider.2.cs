@@ -9,7 +9,7 @@ namespace Animator.Windows.Step10 {
     /// <summary>
     /// Represents the CompletionProvider for SimpleCompletionProvider.
     /// </summary>
-    public class SimpleCompletionProvider : CompletionProviderBase {
+    public partial class SimpleCompletionProvider : CompletionProviderBase {
         
         /// <summary>
         /// Returns whether a session can be started by this completion provider.
@@ -321,9 +321,6 @@ namespace Animator.Windows.Step10 {
                 session.Items.Add(new CompletionItem("encodeURIComponent", new CommonImageSourceProvider(CommonImage.Method)));
                 session.Items.Add(new CompletionItem("escape", new CommonImageSourceProvider(CommonImage.Method)));
                 session.Items.Add(new CompletionItem("unescape", new CommonImageSourceProvider(CommonImage.Method)));
-                session.Items.Add(new CompletionItem("setTimeout", new CommonImageSourceProvider(CommonImage.Method)));
-                session.Items.Add(new CompletionItem("setTimeout", new CommonImageSourceProvider(CommonImage.Method)));
-                session.Items.Add(new CompletionItem("setTimeout", new CommonImageSourceProvider(CommonImage.Method)));
                 // String is added after the functions and away from the other built-in types.
                 // Sorting before the list opens still places it in alphabetical order with
                 // everything else.

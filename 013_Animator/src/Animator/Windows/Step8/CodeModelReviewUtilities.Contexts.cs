@@ -1,4 +1,3 @@
-using Animator.Windows.Step2;
 
 namespace Animator.Windows.Step8 {
 	/// <summary>

@@ -1,0 +1,195 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Animator.Events;
+using Animator.Interfaces;
+using Animator.Model;
+
+namespace Animator.View
+{
+    /// <summary>
+    /// Keeps the selected items of a designer (element views on the stage, rows of the timeline,
+    /// key frames). Every change raises SelectionChanged and ElementSelectionChanged with the
+    /// items added and removed. When the owner is a DesignerCanvas, model elements given to it
+    /// are resolved to their views.
+    /// </summary>
+    public class SelectionService
+    {
+        private readonly object owner;
+        private readonly List<ISelectable> currentSelection = new List<ISelectable>();
+        private EButton.ButtonStates currentState = EButton.ButtonStates.Normal;
+        private object primarySelection;
+        private SelectionBatch openBatch;
+
+        public event EventHandler<ListChangedEventArgs> SelectionChanged;
+        public event EventHandler<ListChangedEventArgs> ElementSelectionChanged;
+        public event EventHandler ButtonStateChanged;
+
+        public SelectionService(object owner)
+        {
+            this.owner = owner;
+        }
+
+        public List<ISelectable> CurrentSelection
+        {
+            get { return currentSelection; }
+        }
+
+        /// <summary>
+        /// The model elements of the selected element views.
+        /// </summary>
+        public IEnumerable<Element> SelectedElements
+        {
+            get { return currentSelection.OfType<ElementView>().Select(v => v.Element).ToList(); }
+        }
+
+        /// <summary>
+        /// The item the user selected last; null when nothing is selected.
+        /// </summary>
+        public object PrimarySelection
+        {
+            get { return primarySelection; }
+            set { primarySelection = value; }
+        }
+
+        /// <summary>
+        /// The button state shown by the selected views. Setting it switches every selected view.
+        /// </summary>
+        public EButton.ButtonStates CurrentState
+        {
+            get { return currentState; }
+            set
+            {
+                if (currentState == value) return;
+                currentState = value;
+                foreach (ElementView view in currentSelection.OfType<ElementView>())
+                    view.ButtonState = value;
+                ButtonStateChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void SelectItem(object item)
+        {
+            ISelectable selectable = Resolve(item);
+            if (selectable == null) return;
+            List<ISelectable> removed = currentSelection.Where(x => x != selectable).ToList();
+            foreach (ISelectable x in removed)
+            {
+                x.IsSelected = false;
+                currentSelection.Remove(x);
+            }
+            bool added = !currentSelection.Contains(selectable);
+            if (added)
+            {
+                currentSelection.Add(selectable);
+                selectable.IsSelected = true;
+            }
+            primarySelection = item;
+            OnChanged(added ? new[] { selectable } : null, removed);
+        }
+
+        public void AddToSelection(object item)
+        {
+            ISelectable selectable = Resolve(item);
+            if (selectable == null || !selectable.CanSelect || currentSelection.Contains(selectable)) return;
+            currentSelection.Add(selectable);
+            selectable.IsSelected = true;
+            if (primarySelection == null) primarySelection = item;
+            OnChanged(new[] { selectable }, null);
+        }
+
+        public void RemoveFromSelection(object item)
+        {
+            ISelectable selectable = Resolve(item);
+            if (selectable == null || !currentSelection.Remove(selectable)) return;
+            selectable.IsSelected = false;
+            if (primarySelection == item || primarySelection == selectable) primarySelection = currentSelection.FirstOrDefault();
+            OnChanged(null, new[] { selectable });
+        }
+
+        public void ClearSelection()
+        {
+            if (currentSelection.Count == 0) return;
+            List<ISelectable> removed = new List<ISelectable>(currentSelection);
+            currentSelection.Clear();
+            foreach (ISelectable x in removed) x.IsSelected = false;
+            primarySelection = null;
+            OnChanged(null, removed);
+        }
+
+        public void SetSelectedComponents(IEnumerable<Element> elements)
+        {
+            using (SelectionBatch batch = BeginSelection(true))
+            {
+                batch.Clear();
+                foreach (Element el in elements) batch.Add(Resolve(el));
+            }
+        }
+
+        /// <summary>
+        /// Collects several changes; the events are raised once, when the batch is disposed.
+        /// </summary>
+        public SelectionBatch BeginSelection(bool raiseEvents)
+        {
+            openBatch = new SelectionBatch(this, raiseEvents);
+            return openBatch;
+        }
+
+        private ISelectable Resolve(object item)
+        {
+            if (item is Element && owner is DesignerCanvas)
+                return ((DesignerCanvas)owner).GetElementView(((Element)item).Id);
+            return item as ISelectable;
+        }
+
+        private void OnChanged(IList added, IList removed)
+        {
+            if (openBatch != null) return;
+            ListChangedEventArgs args = new ListChangedEventArgs(added, removed);
+            SelectionChanged?.Invoke(this, args);
+            ElementSelectionChanged?.Invoke(this, args);
+        }
+
+        public class SelectionBatch : IDisposable
+        {
+            private readonly SelectionService service;
+            private readonly bool raiseEvents;
+            private readonly List<ISelectable> added = new List<ISelectable>();
+            private readonly List<ISelectable> removed = new List<ISelectable>();
+
+            internal SelectionBatch(SelectionService service, bool raiseEvents)
+            {
+                this.service = service;
+                this.raiseEvents = raiseEvents;
+            }
+
+            public void Clear()
+            {
+                foreach (ISelectable x in service.currentSelection)
+                {
+                    x.IsSelected = false;
+                    removed.Add(x);
+                }
+                service.currentSelection.Clear();
+                service.primarySelection = null;
+            }
+
+            public void Add(ISelectable item)
+            {
+                if (item == null || !item.CanSelect || service.currentSelection.Contains(item)) return;
+                service.currentSelection.Add(item);
+                item.IsSelected = true;
+                if (service.primarySelection == null) service.primarySelection = item;
+                added.Add(item);
+            }
+
+            public void Dispose()
+            {
+                service.openBatch = null;
+                if (raiseEvents && (added.Count > 0 || removed.Count > 0))
+                    service.OnChanged(added, removed);
+            }
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Animator.Tests
+{
+    public class TemplatesATests
+    {
+        /// <summary>
+        /// 002 writes its wizard state with DiskModel.Save and reads it back with DiskModel.Load:
+        /// the format (matched by size), every slide with its captions, and the first slide selected.
+        /// </summary>
+        [Fact]
+        public void ZoomRotate_DiskModelSaveThenLoadRestoresTheWizard()
+        {
+            var vm = new TemplateZoomRotate.WizardWindowViewModel();
+            vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.SuperBanner;
+            var slide = new TemplateZoomRotate.Slide { SourceFileName = new Uri(@"C:\pics\a.jpg"), DisplayDuration = 7, KlickURL = "example.org" };
+            slide.Overlays.Add(new TemplateZoomRotate.Overlay { Text = "one", Font = "Georgia", FontSize = 14, ForeColor = "#ff112233", BackColor = "#ff445566", KlickURL = "x.org/1", Alignment = "LeftTop" });
+            slide.Overlays.Add(new TemplateZoomRotate.Overlay { Text = "two" });
+            vm.SlideShow.Slides.Add(slide);
+            vm.SlideShow.Slides.Add(new TemplateZoomRotate.Slide { SourceFileName = new Uri(@"C:\pics\b.png") });
+
+            string file = Path.GetTempFileName();
+            try
+            {
+                new TemplateZoomRotate.DiskModel().Save(file, vm);
+                var loaded = new TemplateZoomRotate.WizardWindowViewModel();
+                new TemplateZoomRotate.DiskModel().Load(File.ReadAllText(file), loaded);
+
+                Assert.Same(loaded.FormatChooserViewModel.SuperBanner, loaded.FormatChooserViewModel.SelectedFormat);
+                Assert.Equal(2, loaded.SlideShow.Slides.Count);
+                var back = loaded.SlideShow.Slides[0];
+                Assert.Same(back, loaded.SlideShow.SelectedSlide);
+                Assert.Equal(new object[] { slide.SourceFileName, 7, "example.org", 2 },
+                    new object[] { back.SourceFileName, back.DisplayDuration, back.KlickURL, back.Overlays.Count });
+                var o = back.Overlays[0];
+                Assert.Equal(new object[] { "one", "Georgia", 14.0, "#ff112233", "#ff445566", "x.org/1", "LeftTop" },
+                    new object[] { o.Text, o.Font, o.FontSize, o.ForeColor, o.BackColor, o.KlickURL, o.Alignment });
+                Assert.Equal("Arial", back.Overlays[1].Font);
+                Assert.Equal(new Uri(@"C:\pics\b.png"), loaded.SlideShow.Slides[1].SourceFileName);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
