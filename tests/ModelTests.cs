@@ -108,6 +108,51 @@ namespace Animator.Tests
         }
 
         [Fact]
+        public void GetResolvedPosition_FollowsTheBezierPath()
+        {
+            var storyboard = new Storyboard();
+            var element = new Element { Left = 7, Top = 7 };
+            var bezier = AnimationHelper.GetOrCreateAnimation(storyboard, element, AnimationHelper.BEZIERPOINT);
+            var start = new BezierPoint();
+            start.SetValuesRaw(0, 0, 0, 0, 0, 50);
+            var end = new BezierPoint();
+            end.SetValuesRaw(100, 0, 100, 50, 100, 0);
+            AnimationHelper.GetOrCreateKeyFrame(bezier, TimeSpan.Zero).KeyValue = start;
+            AnimationHelper.GetOrCreateKeyFrame(bezier, TimeSpan.FromSeconds(2)).KeyValue = end;
+
+            var pos = storyboard.GetResolvedPosition(TimeSpan.FromSeconds(1), element, true, true);
+            Assert.Equal(50.0, pos.X, 6);
+            Assert.Equal(37.5, pos.Y, 6);
+            // Without resolving, Left is the element's own value.
+            Assert.Equal(7.0, (double)storyboard.GetPropertyValue(TimeSpan.FromSeconds(1), element, Prop("Left")), 6);
+        }
+
+        [Fact]
+        public void SetValueInRecordMode_MovesFromTheStartValueToTheNewKeyFrame()
+        {
+            var storyboard = new Storyboard { IsMainStoryboard = true };
+            var element = new Element { Top = 10 };
+
+            AnimationHelper.SetValueInRecordMode(storyboard, element, "Top", 50.0, TimeSpan.FromSeconds(1));
+
+            Assert.Equal(10.0, element.Top);
+            Assert.Equal(30.0, (double)storyboard.GetPropertyValue(TimeSpan.FromSeconds(0.5), element, Prop("Top")), 6);
+            Assert.Equal(50.0, (double)storyboard.GetPropertyValue(TimeSpan.FromSeconds(3), element, Prop("Top")), 6);
+        }
+
+        [Fact]
+        public void SetValueInNormalMode_XYWH_ShiftsElementAndKeyFrames()
+        {
+            var storyboard = LeftAnimation(out Element element, out Animation animation);
+
+            AnimationHelper.SetValueInNormalMode_Sonderlocke_XYWH(storyboard, element, "Left", 60.0, TimeSpan.FromSeconds(2));
+
+            Assert.Equal(-30.0, element.Left);
+            Assert.Equal(-40.0, (double)animation.KeyFrames[0].KeyValue);
+            Assert.Equal(60.0, (double)animation.KeyFrames[1].KeyValue);
+        }
+
+        [Fact]
         public void PropertyChange_IsUndoneAndRedone()
         {
             UndoRoot root = UndoService.Current[MyUndoRoot.Instance];

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using A5Model.ViewModel;
+using TemplateBackgroundEffect;
 
 namespace TemplateMovingBackground
 {

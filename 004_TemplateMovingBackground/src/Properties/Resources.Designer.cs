@@ -66,33 +66,6 @@ namespace TemplateMovingBackground.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Querformat.
-        /// </summary>
-        public static string FormatLandscape {
-            get {
-                return ResourceManager.GetString("FormatLandscape", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Hochformat.
-        /// </summary>
-        public static string FormatPortrait {
-            get {
-                return ResourceManager.GetString("FormatPortrait", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Quadrat.
-        /// </summary>
-        public static string FormatSquare {
-            get {
-                return ResourceManager.GetString("FormatSquare", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Slideshow.
         /// </summary>
         public static string GroupName {

@@ -206,6 +206,24 @@ namespace Animator
         }
 
         /// <summary>
+        /// Checks again that the stored unlock code belongs to this machine and to the running
+        /// variant. A demo, a missing or foreign code, or any failure of the check is invalid.
+        /// </summary>
+        public bool LicenseKeyIsValid(bool showMessageBox)
+        {
+            try
+            {
+                ProgramVariants variant = GetLicensedVariant();
+                return !IsDemo(variant) && variant == this.ProgramVariant;
+            }
+            catch (Exception e)
+            {
+                Logger.LogError(e, showMessageBox);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Unlocks a demo installation. Stores given unlock code as final license key.
         /// </summary>
         /// <param name="unlockCode"></param>

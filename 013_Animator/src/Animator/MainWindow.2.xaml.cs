@@ -469,8 +469,12 @@ namespace Animator
                 // its recent-projects entry are removed.
                 if (obj != null && !string.IsNullOrEmpty(obj.Directory)) {
                     string oldFile = string.IsNullOrEmpty(obj.FileName) ? null : Path.Combine(obj.Directory, obj.FileName);
+                    string oldStorageDir = oldFile == null ? null : StorageHelper.Instance.GetProjectStorageDir(obj);
                     obj.FileName = StorageHelper.CreateFileName(obj.Name) + Constants.ProjectFileEnding;
                     string newFile = Path.Combine(obj.Directory, obj.FileName);
+                    // The media and runtime folder is named after the file, so it goes along.
+                    if (oldStorageDir != null)
+                        StorageHelper.CopyDirectory(oldStorageDir, StorageHelper.Instance.GetProjectStorageDir(obj));
                     if (oldFile != null && oldFile != newFile) {
                         if (File.Exists(oldFile)) File.Delete(oldFile);
                         Configuration.Instance.RecentProjects.RemovePath(oldFile);
@@ -492,7 +496,7 @@ namespace Animator
             // Centers the design canvas in the viewport; the vertical offset also includes the
             // timeline ruler height.
             if (!double.IsNaN(webControl.ActualWidth) && !double.IsNaN(sessionMap.ActualWidth) &&
-                !double.IsNaN(webControl.ActualWidth) && !double.IsNaN(sessionMap.ActualHeight))
+                !double.IsNaN(webControl.ActualHeight) && !double.IsNaN(sessionMap.ActualHeight))
             {
                 double halfViewportWidth = (webControl.ActualWidth - sessionMap.ActualWidth) / 2;
                 double halfViewportHeight = (webControl.ActualHeight - sessionMap.ActualHeight + nextUri.Height) / 2;
@@ -564,13 +568,14 @@ namespace Animator
                     PlayImage.Source = (ImageSource)(new ImageSourceConverter()).ConvertFromString(Animator.Properties.Resources.ImagesPlaychangeIconSVG);
                     PlayImage.Source.Freeze();
                 }
-                // Detaching the clock resets the timeline, so the playhead, the ruler and its end
-                // time all start from zero for the new scene.
+                // Detaching the clock resets the timeline, so the playhead and the ruler start from
+                // zero for the new scene; the ruler shows at least 100 s, or the whole storyboard.
                 myTimeCursor.Clock = null;
 
                 myTimeCursor.CurrentTime = TimeSpan.Zero;
                 nextUri.CurrentTime = TimeSpan.Zero;
-                nextUri.TimeEnd = TimeSpan.Zero;
+                nextUri.TimeEnd = currentStoryboard != null && currentStoryboard.Duration > TimeSpan.FromSeconds(100) ? currentStoryboard.Duration : TimeSpan.FromSeconds(100);
+                nextUri.ManualRefresh();
 
                 // The stage has the size of the project's stage rectangle, e.g. 1920 x 1080.
                 double heightRatio = currentScene.Project.StageRect.Height;

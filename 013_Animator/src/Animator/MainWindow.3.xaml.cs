@@ -147,10 +147,10 @@ namespace Animator
 
         private async void elV_IsInEditModeChanging(object sender, EventArgs e)
         {
-            if (!webControl.disposedValue && webControl.IsInitialized)
+            if (!webControl.IsDisposed && webControl.IsInitialized)
             {
-                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
-                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
+                await webControl.DoExecuteJS("executeAniFunction('hideEditingAssistant()');");
+                await webControl.DoExecuteJS("executeAniFunction('hideEditingStartIcon()');");
             }
         }
 
@@ -162,8 +162,8 @@ namespace Animator
             if (elem == null) return;
             if (elem.IsInEditMode)
             {
-                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingAssistant()');");
-                await webControl.ExecuteAsyncJs("executeAniFunction('hideEditingStartIcon()');");
+                await webControl.DoExecuteJS("executeAniFunction('hideEditingAssistant()');");
+                await webControl.DoExecuteJS("executeAniFunction('hideEditingStartIcon()');");
             }
         }
         private void elV_ButtonStateChanged(object sender, ButtonStateEventArgs e)
@@ -391,12 +391,11 @@ namespace Animator
                                 bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
                                 var bzAni = AnimationHelper.GetExistingAnimation(currentStoryboard, elem, AnimationHelper.BEZIERPOINT);
                                 var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
-                                // Both lookups ask for the key value before the current time, so
-                                // StartDir (-10,-10) and EndDir (+10,+10) are set together or not
-                                // at all.
+                                // A key value before the current time gives the point a StartDir
+                                // (-10,-10), one after it an EndDir (+10,+10).
                                 if (prevBzKv != null)
                                     bezierPoint.StartDir = new Point(bezierPoint.Pos.X - 10, bezierPoint.Pos.Y - 10);
-                                var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
+                                var bzKv = AnimationHelper.GetExistingKeyValueAfter(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                 if (bzKv != null)
                                     bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
                                 if (element.TargetObject is KeyFrame)
@@ -454,7 +453,7 @@ namespace Animator
                                     var prevBzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                     if (prevBzKv != null)
                                         bezierPoint.StartDir = new Point(bezierPoint.Pos.X - 10, bezierPoint.Pos.Y - 10);
-                                    var bzKv = AnimationHelper.GetExistingKeyValueBefore(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
+                                    var bzKv = AnimationHelper.GetExistingKeyValueAfter(bzAni, this.myTimeCursor.CurrentTime) as BezierPoint;
                                     if (bzKv != null)
                                         bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
                                     if (element.TargetObject is KeyFrame)

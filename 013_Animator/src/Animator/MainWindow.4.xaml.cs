@@ -770,6 +770,9 @@ namespace Animator
             pane.ResizeCompleted += OnTransformCompleted;
             pane.ButtonStateChanging += new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanging);
             pane.ButtonStateChanged += new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanged);
+            // Content edited in the browser is written back when edit mode or the button state is left.
+            pane.IsInEditModeChanging += ElementView_OnEditContentChanged;
+            pane.ButtonStateChanging += ElementView_OnButtonStateChanged;
 
             designerCanvas.AddElement(pane);
             elementViews.Add(pane);
@@ -814,6 +817,8 @@ namespace Animator
                 pane.ResizeCompleted -= OnTransformCompleted;
                 pane.ButtonStateChanging -= new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanging);
                 pane.ButtonStateChanged -= new EventHandler<ButtonStateEventArgs>(elV_ButtonStateChanged);
+                pane.IsInEditModeChanging -= ElementView_OnEditContentChanged;
+                pane.ButtonStateChanging -= ElementView_OnButtonStateChanged;
             }
         }
 

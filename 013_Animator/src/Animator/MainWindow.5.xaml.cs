@@ -145,6 +145,7 @@ namespace Animator
             this.CommandBindings.Add(new CommandBinding(ToggleSceneBarCommand, ToggleSceneBarCommand_Executed, ToggleSceneBarCommand_Enabled));
             this.CommandBindings.Add(new CommandBinding(ToggleLiveAnimationCommand, ToggleLiveAnimationCommand_Executed, ToggleLiveAnimationCommand_Enabled));
             this.CommandBindings.Add(new CommandBinding(ToggleEffectsCommand, ToggleEffectsCommand_Executed, ToggleEffectsCommand_Enabled));
+            this.CommandBindings.Add(new CommandBinding(ToggleSideBarCommand, ToggleSideBarCommand_Executed, ToggleSideBarCommand_Enabled));
 
             this.CommandBindings.Add(new CommandBinding(OpenForum, OpenForum_Executed, OpenForum_Enabled));
 
@@ -209,7 +210,7 @@ namespace Animator
         {
             // The first argument 0 is the same one Preview and PreviewAll use. The second argument
             // is the index of the current scene in the project's scene list.
-            StartPreview(0, currentProject.Scenes.IndexOf(currentScene));
+            PreviewCommand(0, currentProject.Scenes.IndexOf(currentScene));
         }
 
         private void PreviewAll_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -224,7 +225,7 @@ namespace Animator
 
         private void PreviewAll_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            StartPreview(0);
+            PreviewCommand(0);
         }
 
         private void PreviewAllGsap_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -238,7 +239,7 @@ namespace Animator
         private void PreviewAllGsap_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             //Start html5 gsap previewer
-            StartPreview(0, null, true);
+            PreviewCommand(0, null, true);
         }
 
         private void ConvertToBezierPath_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -421,7 +422,7 @@ namespace Animator
                         }
                         else
                         {
-                            BatchAddKeyFrame(animationVM.Animation);
+                            QuoteDirectory(animationVM.Animation);
                         }
                     }
                 }
@@ -438,7 +439,7 @@ namespace Animator
                         foreach (Animation x in currentStoryboard.Animations)
                         {
                             if (x.Element == animationVM.Element)
-                                BatchAddKeyFrame(x);
+                                QuoteDirectory(x);
                         }
                     }
                 }
@@ -456,7 +457,7 @@ namespace Animator
 
         private void Preview_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            StartPreview(0);
+            PreviewCommand(0);
         }
 
         private void Preview_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -468,7 +469,7 @@ namespace Animator
         {
             // The argument picks which preview target is used. Preview uses 0, and the three
             // browser commands use 1, 2 and 3.
-            StartPreview(1);
+            PreviewCommand(1);
         }
 
         private void PreviewBrowser1_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -478,7 +479,7 @@ namespace Animator
 
         private void PreviewBrowser2_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            StartPreview(2);
+            PreviewCommand(2);
         }
 
         private void PreviewBrowser2_Enabled(object sender, CanExecuteRoutedEventArgs e)
@@ -488,7 +489,7 @@ namespace Animator
 
         private void PreviewBrowser3_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            StartPreview(3);
+            PreviewCommand(3);
         }
 
         private void PreviewBrowser3_Enabled(object sender, CanExecuteRoutedEventArgs e)

@@ -353,7 +353,7 @@ namespace Animator
       // With neither selected, nothing is pasted.
       if (!targets.Any())
       {
-        Model.Element element = this.keyFrameSelectionService?.CurrentSelection?.OfType<Model.KeyFrame>().Select(x => x.GetElement()).FirstOrDefault();
+        Model.Element element = this.keyFrameSelectionService?.CurrentSelection?.OfType<Model.KeyFrame>().Select(x => x.Animation?.Element).FirstOrDefault();
         if (element != null)
         {
           targets.Add(element);

@@ -20,9 +20,9 @@ using Animator.View;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using MonitoredUndo;
-using MessageBox = A5Model.Classes.MessageBox;
-using MessageBoxImage = A5Model.Classes.MessageBoxImage;
-using MessageBoxResult = A5Model.Classes.MessageBoxResult;
+using MessageBox = System.Windows.MessageBox;
+using MessageBoxImage = System.Windows.MessageBoxImage;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace Animator
 {
@@ -235,10 +235,19 @@ namespace Animator
             bool proceed = dialog.ShowDialog(this) == true;
             if (proceed)
             {
+                // The media and runtime folder goes with the project to its new place.
+                string oldStorageDir = StorageHelper.Instance.GetProjectStorageDir(currentProject);
                 currentProject.Directory = Path.GetDirectoryName(dialog.FileName);
                 currentProject.FileName = Path.GetFileName(dialog.FileName);
+                StorageHelper.CopyDirectory(oldStorageDir, StorageHelper.Instance.GetProjectStorageDir(currentProject));
                 currentProject.HasBeenSavedByUser = true;
                 StorageHelper.Instance.SaveProject(currentProject);
+                // The project folder is new, so it gets the runtime files, restricted as before
+                // for demo and free versions.
+                StorageHelper.Instance.CopyOutputFilesToProject(currentProject,
+                                                                Licensing.Instance.IsDemo() ||
+                                                                Licensing.Instance.ProgramVariant ==
+                                                                Constants.ProgramVariants.Free);
                 Configuration.Instance.CurrentProjectFile = dialog.FileName;
                 Configuration.Instance.RecentProjects.NewOrUpdatePath(dialog.FileName, Animator.Properties.Resources.RecentProjectsDefaultGroupName);
                 BatchBuildMenu();
@@ -426,7 +435,7 @@ namespace Animator
             {
                 int index = (int)currentStoryboard.GetPropertyValue(time, view.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
                 if (index < minimum)
-                    minimum = view.ZIndex;
+                    minimum = index;
             }
             if (minimum == Int32.MaxValue)
             {
@@ -442,7 +451,7 @@ namespace Animator
             {
                 int index = (int)currentStoryboard.GetPropertyValue(time, view.Element, AnimatableProperties.Instance.GetPropertyByName("ZIndex"));
                 if (index > maximum)
-                    maximum = view.ZIndex;
+                    maximum = index;
             }
             if (maximum < 0)
             {
@@ -550,7 +559,7 @@ namespace Animator
                 foreach (ElementView item in groups)
                 {
                     ElementView groupView = item;
-                    IEnumerable<ElementView> children = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => view.ParentID == groupView.Element.Id);
+                    IEnumerable<ElementView> children = elementViews.Where(view => view.ParentID == groupView.Element.Id).ToList();
                     foreach (ElementView child in children)
                     {
                         child.ParentID = Guid.Empty;

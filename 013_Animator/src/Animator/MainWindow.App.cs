@@ -126,9 +126,10 @@ namespace Animator
             int counter = 0;
             string freeName;
             // Tries the base name with increasing counters until AllocateOutline returns false;
-            // the name it returned last becomes the project name.
+            // the free name it returned then becomes the project name ("name", "name 1", ...).
             while (this.AllocateOutline(StorageHelper.Instance.ProjectHomeTemp, projectName, counter++, out freeName))
-                projectName = freeName;
+            {
+            }
             this.currentProject = new Project();
             this.currentProject.Name = freeName;
             // A new project always starts with an 800 x 600 stage.

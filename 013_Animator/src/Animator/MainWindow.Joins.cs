@@ -55,7 +55,6 @@ namespace Animator
             if (!isFirstActivation) return;
             isFirstActivation = false;
 
-            this.CommandBindings.Add(new CommandBinding(ToggleSideBarCommand, ToggleSideBarCommand_Executed, ToggleSideBarCommand_Enabled));
             Licensing.Instance.LicenseChanged += Instance_LicenseChanged;
             UpdateFeatureVisibility();
             LoadAddOns();
@@ -68,9 +67,25 @@ namespace Animator
             liveAnimationsControl.LiveUserCollection = customLiveAnimationSets;
 
             webControl.ImageTaken += webControl_ImageTaken;
+            // playTimer_Tick (constructor) follows the ruler; PlayTimer_OnTick moves the time on.
+            playTimer.Tick += PlayTimer_OnTick;
             versionMap.FunctionDoubleClicked += CtrlJSFunctionList_FunctionDoubleClicked;
 
-            await GenerateGroup(false);
+            // The very first project lives in the temporary project folder until the user saves it.
+            if (await GenerateGroup(false))
+            {
+                if (string.IsNullOrEmpty(currentProject.Directory))
+                    currentProject.Directory = StorageHelper.Instance.ProjectHomeTemp;
+                // Like a new project, the first one starts with an 800 x 600 stage.
+                if (currentProject.StageRect.Width <= 0 || currentProject.StageRect.Height <= 0)
+                    currentProject.StageRect = new Rect(0.0, 0.0, 800.0, 600.0);
+                UndoService.Current[MyUndoRoot.Instance].Clear();
+                hasPendingChanges = false;
+                StorageHelper.Instance.SaveProject(currentProject);
+                StorageHelper.Instance.CopyOutputFilesToProject(currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.WatJSEdit);
+                ConnectSolution(currentProject);
+                await DisplayScene(myTimeCursor.CurrentTime);
+            }
             UncheckBuilder();
         }
 
@@ -78,14 +93,12 @@ namespace Animator
         /// Asks to save changes; keeps the window open when the user cancels. The window geometry
         /// and the configuration are saved for the next start.
         /// </summary>
-        private async void MainWindow_Closing(object sender, CancelEventArgs e)
+        private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
-            if (isInitialized && hasPendingChanges && !isClosingConfirmed)
+            // AskSaveProject asks synchronously; its task is already complete here.
+            if (isInitialized && !AskSaveProject().Result)
             {
                 e.Cancel = true;
-                if (!await AskSaveProject()) return;
-                isClosingConfirmed = true;
-                Close();
                 return;
             }
             if (playTimer.IsEnabled) playTimer.Stop();
@@ -94,16 +107,14 @@ namespace Animator
             Licensing.Instance.LicenseChanged -= Instance_LicenseChanged;
         }
 
-        private bool isClosingConfirmed;
-
         /// <summary>
         /// Closes the splash screen; runs on the splash screen's dispatcher before the program
         /// shuts down.
         /// </summary>
         private void BatchBuildPage()
         {
-            if (SplashScreen.Current != null)
-                SplashScreen.Current.Close();
+            if (Animator.Windows.SplashScreen.Current != null)
+                Animator.Windows.SplashScreen.Current.Close();
         }
 
         /// <summary>
@@ -115,7 +126,7 @@ namespace Animator
             if (currentProject == null || !hasPendingChanges)
                 return Task.FromResult(true);
 
-            MessageWindow ask = new MessageWindow(true, true, true, false, Constants.ProgramNameCommon, Properties.Resources.SaveProject);
+            MessageWindow ask = new MessageWindow(true, true, false, true, Constants.ProgramNameCommon, Properties.Resources.SaveProject);
             ask.ShowDialogAsChild(this);
             if (ask.Result == MessageBoxResult.Yes)
             {
@@ -329,6 +340,16 @@ namespace Animator
 
         #region Elements and effects
 
+        /// <summary>
+        /// The buy menu of the demo opens the licence activation, as the splash screen does.
+        /// </summary>
+        private void menuBuy_Click(object sender, RoutedEventArgs e)
+        {
+            ActivateLicense dialog = new ActivateLicense();
+            dialog.Owner = this;
+            dialog.ShowDialog();
+        }
+
         private void buttonAddFunction_Click(object sender, RoutedEventArgs e)
         {
             versionMap.AddFunction();
@@ -347,6 +368,14 @@ namespace Animator
             }
             keywordsList.SelectedItem = scene;
             await SwitchScenes(scene);
+        }
+
+        /// <summary>
+        /// Shows the normal, hover or pressed state of the selected buttons on the stage.
+        /// </summary>
+        private void buttonState_Click(object sender, RoutedEventArgs e)
+        {
+            designerCanvas.SelectionService.CurrentState = (EButton.ButtonStates)Enum.Parse(typeof(EButton.ButtonStates), ((FrameworkElement)sender).Tag.ToString());
         }
 
         private void ShowEffectTab()

@@ -401,6 +401,21 @@ namespace Animator
 
                     e.Handled = true;
                 }
+                else if (d.GetDataPresent("Animator.Model.LiveAnimationSet"))
+                {
+                    // A live animation set dropped on the stage is applied to the selected elements.
+                    LiveAnimationSet set = (LiveAnimationSet)d.GetData("Animator.Model.LiveAnimationSet");
+                    using (MonitoredUndo.UndoBatch undoBatch = new MonitoredUndo.UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.LiveAnimationanwende, true))
+                    {
+                        foreach (object item in this.designerCanvas.SelectionService.CurrentSelection)
+                        {
+                            if (item is ElementView)
+                                DoApplyLiveAnimationSet(this.currentStoryboard, (ElementView)item, set);
+                        }
+                    }
+
+                    e.Handled = true;
+                }
                 else if (((DataObject)d).GetFormats()[0].StartsWith("Animator.Model."))
                 {
                     // Hinzufügen eines neuen Elements

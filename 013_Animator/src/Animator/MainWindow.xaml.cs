@@ -14,6 +14,7 @@ using A5Interfaces;
 using Animator.CEF;
 using Animator.Classes;
 using A5Model.AddOnLicensing;
+using Animator.Lic;
 using Animator.Model;
 using Animator.View;
 using Animator.Windows;
@@ -36,7 +37,7 @@ namespace Animator
         private AnimationCollectionViewModel animationCollectionViewModel = null;
 
         private Storyboard currentStoryboard;
-        private List<ElementView> elementViews;
+        private List<ElementView> elementViews = new List<ElementView>();
         private LiveAnimationSetCollection liveAnimationSets;
         private LiveAnimationSetCollection customLiveAnimationSets;
         private TimeToPositionConverter timeConverter;

@@ -7,13 +7,10 @@ using Animator;
 using Animator.Windows;
 using AnimatorWizard.ViewModels;
 using A5Interfaces;
-using A5Injection;
-using A5Interfaces.TemplateParameters;
 using Animator.Model;
 using System.Windows.Input;
 using System.IO;
 using AnimatorWizard.Strings;
-using Animator.Model.StoryboardParts;
 using System.Collections.Generic;
 using AnimatorWizard.Controls;
 using System.Windows.Threading;
@@ -73,6 +70,9 @@ namespace AnimatorWizard
 			ViewModel = new MainWindowViewModel();
 			ViewModel.PropertyChanged += new PropertyChangedEventHandler(ViewModel_PropertyChanged);
 
+			// the template's Can methods change with its input: the buttons ask them again
+			m_PfuschEnableCheckTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Background, M_PfuschEnableCheckTimer_Tick, Dispatcher);
+
 			App.SplashScreen.SplashInfo(100, Animator.Properties.Resources.Einstellungenwerdenü);
 			SelectPciture();
 		}
@@ -80,6 +80,7 @@ namespace AnimatorWizard
 		#region "members"
 
 		ITemplate_3 currentFilter;
+		DispatcherTimer m_PfuschEnableCheckTimer;
 
 		#endregion members
 
@@ -287,12 +288,12 @@ namespace AnimatorWizard
 				if (ViewModel.ProjectSelection_New == true)
 				{
 					// load empty project
-					IncreaseMenuItem(ViewModel.TemplateSelectionViewModel.Template, (string)null);
+					IncreaseMenuItem(ViewModel.selectedTemplate, (string)null);
 				}
 				else
 				{
 					// load template with content
-					IncreaseMenuItem(ViewModel.TemplateSelectionViewModel.Template, ViewModel.ProjectJson);
+					IncreaseMenuItem(ViewModel.selectedTemplate, ViewModel.ProjectJson);
 				}
 			}
 			// do not load same VIEW again
@@ -305,6 +306,8 @@ namespace AnimatorWizard
 		{
 			if (currentFilter != null)
 			{
+				currentFilter.WizardFinish -= currentFilter_WizardFinish;
+				currentFilter.WizardCancel -= currentFilter_WizardCancel;
 				currentFilter.DisposeWindow();
 				currentFilter = null;
 			}
@@ -313,11 +316,19 @@ namespace AnimatorWizard
 		private void IncreaseMenuItem(ITemplate_3 currentFilter, string file)
 		{
 			// The field is set from the parameter of the same name, so "this." is needed.
+			bool newTemplate = this.currentFilter != currentFilter;
 			this.currentFilter = currentFilter;
-			this.currentFilter.Project = ViewModel.Project;
+			// a wizard template is also an ITemplate, which holds the project
+			((ITemplate)this.currentFilter).Project = ViewModel.Project;
 
 			Window window = this.currentFilter.GetWindow(file);
-			this.currentFilter.SetWizardMode(true);
+			// once per loaded window, so that the template's handlers do not stack
+			if (newTemplate)
+			{
+				this.currentFilter.SetWizardMode(true);
+				this.currentFilter.WizardFinish += currentFilter_WizardFinish;
+				this.currentFilter.WizardCancel += currentFilter_WizardCancel;
+			}
 
 			object userControlTemp = window.Content;
 			// The content is cleared from the template window first, because an element cannot
@@ -325,6 +336,17 @@ namespace AnimatorWizard
 			window.Content = null;
 			gridContent.Content = userControlTemp;
 			gridContent.DataContext = window.DataContext;
+		}
+
+		// the template's OK leads to the export, its cancel back to the template choice
+		void currentFilter_WizardFinish(object sender, EventArgs e)
+		{
+			ViewModel.CurrentMainStep = MainWindowViewModel.MainSteps.Export;
+		}
+
+		void currentFilter_WizardCancel(object sender, EventArgs e)
+		{
+			ViewModel.CurrentMainStep = MainWindowViewModel.MainSteps.ChooseTemplate;
 		}
 
 		#endregion "Wizard 3"

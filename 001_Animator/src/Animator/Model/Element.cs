@@ -1213,6 +1213,10 @@ namespace Animator.Model
         {
             // Edit mode is a state of the editor session, not of the document.
             isInEditMode = false;
+            // As in Scene.DoAfterLoad: the loaded transition is swapped for the shared instance
+            // with the same DisplayName, because transitions are compared by reference.
+            if (OnMouseClickTransition != null)
+                OnMouseClickTransition = TransitionCollection.Instance.GetTransitionByDisplayName(OnMouseClickTransition.DisplayName);
         }
 
         #endregion

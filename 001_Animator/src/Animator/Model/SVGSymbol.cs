@@ -9,7 +9,20 @@ namespace Animator.Model
     [Serializable]
     public class SVGSymbol
     {
+        private readonly string name;
+
+        public SVGSymbol(string name, string svg)
+        {
+            this.name = name;
+            SVG = svg;
+        }
+
         /// <summary>SVG code of the symbol.</summary>
         public string SVG { get; set; }
+
+        public override string ToString()
+        {
+            return name;
+        }
     }
 }

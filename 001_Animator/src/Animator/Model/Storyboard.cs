@@ -98,11 +98,11 @@ namespace Animator.Model
 
         private Project project;
         /// <summary>
-        /// Project containing this storyboard
+        /// Project containing this storyboard; unless set, the project of its scene
         /// </summary>
         public Project Project
         {
-            get { return project; }
+            get { return project ?? (scene != null ? scene.Project : null); }
             set
             {
                 if (project == value) return;

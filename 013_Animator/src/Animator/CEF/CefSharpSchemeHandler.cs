@@ -33,7 +33,7 @@ namespace Animator.CEF
                 string projectDir = ProjectDir;
                 string path = projectDir == null ? null : Path.GetFullPath(Path.Combine(projectDir, fileName));
                 // Only files inside the project folder are served.
-                if (path != null && path.StartsWith(Path.GetFullPath(projectDir), StringComparison.OrdinalIgnoreCase) && File.Exists(path))
+                if (path != null && path.StartsWith(Path.GetFullPath(projectDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) && File.Exists(path))
                 {
                     Stream = new MemoryStream(File.ReadAllBytes(path));
                     MimeType = GetMimeType(Path.GetExtension(path));

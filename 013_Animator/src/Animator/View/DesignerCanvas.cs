@@ -20,7 +20,8 @@ namespace Animator.View
     }
 
     /// <summary>
-    /// The stage: holds the element views, their selection (with rubber band), and the help lines.
+    /// The stage: holds the element views, their selection (with rubber band), the help lines and
+    /// the raster.
     /// The main window forwards its preview mouse events to ExtractGroup (left down), DeployMemory
     /// (move), AddPath (left up) and IncreaseRegistry (right up), so a help line can be dragged
     /// from a ruler onto the stage and removed with a right click.
@@ -48,6 +49,18 @@ namespace Animator.View
         public SelectionService SelectionService
         {
             get { return selectionService; }
+        }
+
+        /// <summary>
+        /// Shows the raster of Configuration.RasterSize pixels on the stage.
+        /// </summary>
+        public static readonly DependencyProperty ShowRasterProperty = DependencyProperty.Register(
+            "ShowRaster", typeof(bool), typeof(DesignerCanvas), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+
+        public bool ShowRaster
+        {
+            get { return (bool)GetValue(ShowRasterProperty); }
+            set { SetValue(ShowRasterProperty, value); }
         }
 
         public Storyboard CurrentStoryboard { get; set; }
@@ -235,6 +248,15 @@ namespace Animator.View
         protected override void OnRender(DrawingContext dc)
         {
             base.OnRender(dc);
+            int raster = Configuration.Instance.RasterSize;
+            if (ShowRaster && raster > 1)
+            {
+                Pen rasterPen = new Pen(new SolidColorBrush(Color.FromArgb(0x40, 0x80, 0x80, 0x80)), 1);
+                for (double x = raster; x < ActualWidth; x += raster)
+                    dc.DrawLine(rasterPen, new Point(x + 0.5, 0), new Point(x + 0.5, ActualHeight));
+                for (double y = raster; y < ActualHeight; y += raster)
+                    dc.DrawLine(rasterPen, new Point(0, y + 0.5), new Point(ActualWidth, y + 0.5));
+            }
             Pen helplinePen = new Pen(Brushes.DeepSkyBlue, 1);
             foreach (Helpline h in helplines.Concat(pendingHelpline == null ? new Helpline[0] : new[] { pendingHelpline }))
             {
@@ -251,12 +273,15 @@ namespace Animator.View
         }
 
         /// <summary>
-        /// While a view is in edit mode the empty stage lets the mouse through to the browser.
+        /// While a view is in edit mode the empty stage lets the mouse through to the browser; when
+        /// the last view leaves edit mode the stage takes the mouse again.
         /// </summary>
         private void View_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsInEditMode")
-                Background = Children.OfType<ElementView>().Any(v => v.IsInEditMode) ? null : Brushes.Transparent;
+            if (e.PropertyName != "IsInEditMode") return;
+            bool editing = Children.OfType<ElementView>().Any(v => v.IsInEditMode);
+            Background = editing ? null : Brushes.Transparent;
+            if (!editing) IsHitTestVisible = true;
         }
     }
 }

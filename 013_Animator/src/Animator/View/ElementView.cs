@@ -72,9 +72,21 @@ namespace Animator.View
             set { parentID = value; }
         }
 
-        public double Left { get; set; }
+        /// <summary>
+        /// The position on the stage; the same value as Canvas.Left, so code that places the view
+        /// through the canvas and code that uses Left see one position.
+        /// </summary>
+        public double Left
+        {
+            get { double left = Canvas.GetLeft(this); return double.IsNaN(left) ? 0 : left; }
+            set { Canvas.SetLeft(this, value); }
+        }
 
-        public double Top { get; set; }
+        public double Top
+        {
+            get { double top = Canvas.GetTop(this); return double.IsNaN(top) ? 0 : top; }
+            set { Canvas.SetTop(this, value); }
+        }
 
         public int ZIndex
         {
@@ -145,6 +157,9 @@ namespace Animator.View
                 ButtonStateEventArgs args = new ButtonStateEventArgs(buttonState, value);
                 ButtonStateChanging?.Invoke(this, args);
                 buttonState = value;
+                // The button shows the same state in the editor.
+                EButton button = element as EButton;
+                if (button != null) button.CurrentButtonState = value;
                 OnPropertyChanged("ButtonState");
                 ButtonStateChanged?.Invoke(this, args);
             }

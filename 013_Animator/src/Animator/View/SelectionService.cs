@@ -54,7 +54,7 @@ namespace Animator.View
         }
 
         /// <summary>
-        /// The button state shown by the selected views. Setting it switches every selected view.
+        /// The button state shown by the selected views. Setting it switches every selected button.
         /// </summary>
         public EButton.ButtonStates CurrentState
         {
@@ -63,7 +63,7 @@ namespace Animator.View
             {
                 if (currentState == value) return;
                 currentState = value;
-                foreach (ElementView view in currentSelection.OfType<ElementView>())
+                foreach (ElementView view in currentSelection.OfType<ElementView>().Where(v => v.Element is EButton))
                     view.ButtonState = value;
                 ButtonStateChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -73,30 +73,47 @@ namespace Animator.View
         {
             ISelectable selectable = Resolve(item);
             if (selectable == null) return;
-            List<ISelectable> removed = currentSelection.Where(x => x != selectable).ToList();
+            List<ISelectable> wanted = WithGroupMembers(selectable);
+            List<ISelectable> removed = currentSelection.Where(x => !wanted.Contains(x)).ToList();
             foreach (ISelectable x in removed)
             {
                 x.IsSelected = false;
                 currentSelection.Remove(x);
             }
-            bool added = !currentSelection.Contains(selectable);
-            if (added)
+            List<ISelectable> added = wanted.Where(x => !currentSelection.Contains(x)).ToList();
+            foreach (ISelectable x in added)
             {
-                currentSelection.Add(selectable);
-                selectable.IsSelected = true;
+                currentSelection.Add(x);
+                x.IsSelected = true;
             }
             primarySelection = item;
-            OnChanged(added ? new[] { selectable } : null, removed);
+            OnChanged(added, removed);
         }
 
         public void AddToSelection(object item)
         {
             ISelectable selectable = Resolve(item);
             if (selectable == null || !selectable.CanSelect || currentSelection.Contains(selectable)) return;
-            currentSelection.Add(selectable);
-            selectable.IsSelected = true;
+            List<ISelectable> added = WithGroupMembers(selectable).Where(x => !currentSelection.Contains(x)).ToList();
+            foreach (ISelectable x in added)
+            {
+                currentSelection.Add(x);
+                x.IsSelected = true;
+            }
             if (primarySelection == null) primarySelection = item;
-            OnChanged(new[] { selectable }, null);
+            OnChanged(added, null);
+        }
+
+        /// <summary>
+        /// A group view comes with the views of its members, so they move and change together.
+        /// </summary>
+        private static List<ISelectable> WithGroupMembers(ISelectable selectable)
+        {
+            List<ISelectable> result = new List<ISelectable> { selectable };
+            ElementView view = selectable as ElementView;
+            if (view != null && view.IsGroup)
+                result.AddRange(view.SubViews);
+            return result;
         }
 
         public void RemoveFromSelection(object item)

@@ -12,5 +12,17 @@ namespace AnimatorWizard.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LastUpdateMessage {
+            get {
+                return ((string)(this["LastUpdateMessage"]));
+            }
+            set {
+                this["LastUpdateMessage"] = value;
+            }
+        }
     }
 }

@@ -267,7 +267,7 @@ namespace AnimatorWizard.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 1. Enter Content.
+        ///   Looks up a localized string similar to 3. Enter Content.
         /// </summary>
         public static string MainStepButton_EnterContent {
             get {
@@ -285,7 +285,7 @@ namespace AnimatorWizard.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 0. Project Selection.
+        ///   Looks up a localized string similar to 1. Project Selection.
         /// </summary>
         public static string MainStepButton_ProjectSelection {
             get {
@@ -303,7 +303,7 @@ namespace AnimatorWizard.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 1. Enter Content.
+        ///   Looks up a localized string similar to 3. Enter Content.
         /// </summary>
         public static string MainStepCaption_EnterContent {
             get {
@@ -312,7 +312,7 @@ namespace AnimatorWizard.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 5. Export.
+        ///   Looks up a localized string similar to 4. Export.
         /// </summary>
         public static string MainStepCaption_Export {
             get {
@@ -321,7 +321,7 @@ namespace AnimatorWizard.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 0. Project Selection.
+        ///   Looks up a localized string similar to 1. Project Selection.
         /// </summary>
         public static string MainStepCaption_ProjectSelection {
             get {
@@ -419,8 +419,7 @@ namespace AnimatorWizard.Strings {
         /// <summary>
         ///   Looks up a localized string similar to The project is opening. Please wait...
         ///
-        ///You can continue working on it with the 3rd step see the following button &apos;3. Choose Template&apos;.
-        ///.
+        ///You can continue working on it with the 2nd step, see the button &apos;2. Choose Template&apos;..
         /// </summary>
         public static string StatusText_Running {
             get {
@@ -501,7 +500,7 @@ namespace AnimatorWizard.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Animatorreg Wizard File (.awzj)|*.awzj.
+        ///   Looks up a localized string similar to Animatorreg Wizard File (*.waw)|*.waw.
         /// </summary>
         public static string WizardFileFilter {
             get {
