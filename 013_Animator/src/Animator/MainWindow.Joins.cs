@@ -39,9 +39,18 @@ namespace Animator
 
         private Project projectWithStageHandler;
 
+        /// <summary>
+        /// The scenes of the current project, sorted by page number, for the scene list.
+        /// </summary>
         private CollectionViewSource viewSource
         {
-            get { return (CollectionViewSource)FindResource("viewSource"); }
+            get
+            {
+                CollectionViewSource scenes = (CollectionViewSource)FindResource("viewSource");
+                if (currentProject != null && scenes.Source != currentProject.Scenes)
+                    scenes.Source = currentProject.Scenes;
+                return scenes;
+            }
         }
 
         #region Start and close
@@ -177,6 +186,8 @@ namespace Animator
         private void ConnectSolution(Project project)
         {
             webControl.Project = project;
+            viewSource.Source = project.Scenes;
+            keywordsList.SelectedItem = currentScene;
             propertiesControl.RemoveProject();
             propertiesControl.SetProject(project);
 
@@ -204,6 +215,8 @@ namespace Animator
         {
             foreach (Element element in currentScene.Elements)
                 ExtractActivator(element);
+            // The scene list shows the scene being built; its fields are bound to the selection.
+            keywordsList.SelectedItem = currentScene;
             if (!string.IsNullOrEmpty(currentScene.BackgroundColor))
                 nextName.SelectedColor = (Color)ColorConverter.ConvertFromString(currentScene.BackgroundColor);
             await SetCurrentStoryboard(currentScene.FindMainStoryboard() ?? currentScene.Storyboards[0], true);

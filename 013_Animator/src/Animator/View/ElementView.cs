@@ -303,6 +303,8 @@ namespace Animator.View
         internal void OnResizing()
         {
             Resizing?.Invoke(this, EventArgs.Empty);
+            DesignerCanvas designer = Parent as DesignerCanvas;
+            if (designer != null) designer.RefreshSelectionBounds();
         }
 
         internal void OnResizeCompleted()
