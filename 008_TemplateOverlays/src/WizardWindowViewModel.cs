@@ -127,7 +127,7 @@ namespace TemplateOverlays
         }
         private bool CanAddOverlay() { return this.SlideShow != null && this.SlideShow.SelectedSlide != null; }
 
-        public ICommand DeleteOverlay { get { return Commands.GetOrCreateCommand(() => DeleteOverlay, DoDeleteOverlay, CanDeleteOverlay); } }
+        public ICommand DeleteOverlay { get { return Commands.GetOrCreateCommand(() => DeleteOverlay, DoDeleteOverlay, CanChangeOverlayImage); } }
         private void DoDeleteOverlay()
         {
             Slide slide = this.SlideShow.SelectedSlide;
@@ -141,8 +141,6 @@ namespace TemplateOverlays
             else
                 slide.SelectedOverlay = null;
         }
-        private bool CanDeleteOverlay() { return CanChangeOverlayImage(); }
-
         public ICommand MoveOverlayUp { get { return Commands.GetOrCreateCommand(() => MoveOverlayUp, DoMoveOverlayUp, CanMoveOverlayUp); } }
         private void DoMoveOverlayUp()
         {

@@ -753,7 +753,7 @@ namespace TemplateSlideShow
                         i++;
                         continue;
                     }
-                    AnimationHelper.AddKeyFrameToAnimation(animationDone, minDurationInScene);
+                    AnimationHelper.GetOrCreateKeyFrame(animationDone, minDurationInScene, true);
                 }
                 // Only scenes with no finish action are chained. Each one jumps instantly to the
                 // next scene, and the last jumps to the first.

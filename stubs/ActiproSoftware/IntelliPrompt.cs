@@ -64,10 +64,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     {
         public CommonImageSourceProvider(CommonImage image)
         {
-            Image = image;
         }
-
-        public CommonImage Image { get; }
     }
 
     public class CompletionItem
@@ -81,17 +78,11 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
         public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider, string autoCompletePreText, string autoCompletePostText)
         {
             Text = text;
-            ImageSourceProvider = imageSourceProvider;
-            DescriptionProvider = descriptionProvider;
             AutoCompletePreText = autoCompletePreText;
             AutoCompletePostText = autoCompletePostText;
         }
 
         public string Text { get; }
-
-        public IImageSourceProvider ImageSourceProvider { get; }
-
-        public IContentProvider DescriptionProvider { get; }
 
         public string AutoCompletePreText { get; }
 

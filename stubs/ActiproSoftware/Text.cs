@@ -224,10 +224,7 @@ namespace ActiproSoftware.Text.Tagging.Implementation
     {
         public TextViewTaggerProvider(Type taggerType)
         {
-            TaggerType = taggerType;
         }
-
-        public Type TaggerType { get; }
     }
 
     /// <summary>Marks matching delimiters; the stand-in's text box shows no highlights.</summary>
@@ -255,10 +252,7 @@ namespace ActiproSoftware.Text.Analysis.Implementation
     {
         public StructureMatchResult(TextSnapshotRange snapshotRange)
         {
-            SnapshotRange = snapshotRange;
         }
-
-        public TextSnapshotRange SnapshotRange { get; }
 
         public bool IsSource { get; set; }
 

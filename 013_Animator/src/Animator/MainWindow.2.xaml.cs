@@ -823,7 +823,7 @@ namespace Animator
             if (currentProject != null)
             {
                 propertiesControl.RemoveDependencies();
-                SearchControl();
+                keyFrameSelectionService.ClearSelection();
                 while (UndoService.Current[MyUndoRoot.Instance].IsInBatch) UndoService.Current[MyUndoRoot.Instance].EndChangeSetBatch();
                 UndoService.Current[MyUndoRoot.Instance].Clear();
                 UndoService.Current[MyUndoRoot.Instance].UndoStackChanged -= new EventHandler(MainWindow_UndoStackChanged);
@@ -1105,7 +1105,7 @@ namespace Animator
         }
 
         private void QuoteDirectory(Animation animation) {
-            AnimationHelper.AddKeyFrameToAnimation(animation, myTimeCursor.CurrentTime);
+            AnimationHelper.GetOrCreateKeyFrame(animation, myTimeCursor.CurrentTime, true);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Animator
                     return false;
                 this.HideWindow();
                 this.ListClient();
-                this.SearchControl();
+                this.keyFrameSelectionService.ClearSelection();
                 await this.CreateNewProject(true);
                 // All project changes made by the template are grouped under one undo step; the
                 // finally block closes the batch even if the template or a scene switch throws.

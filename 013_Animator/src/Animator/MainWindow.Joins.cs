@@ -201,14 +201,6 @@ namespace Animator
         }
 
         /// <summary>
-        /// Forgets the key frame selection of the project being closed.
-        /// </summary>
-        private void SearchControl()
-        {
-            keyFrameSelectionService.ClearSelection();
-        }
-
-        /// <summary>
         /// Builds the views of the current scene and opens its main storyboard.
         /// </summary>
         private async Task<AnimationCollectionViewModel> BuildScreen()

@@ -38,7 +38,7 @@ namespace A5Model.Classes
         {
             try
             {
-                var client = new RestClient("https://www.googleapis.com");
+                var client = new RestClient(System.Configuration.ConfigurationManager.AppSettings["YoutubeApiUrl"] ?? "https://www.googleapis.com");
                 var request = new RestRequest($"youtube/v3/videos?id={videoId}&key={googleApiKey}&part=snippet&fields=items/snippet/thumbnails", RestSharp.Method.GET);
                 request.RequestFormat = DataFormat.Json;
                 var jsonResponse = await client.ExecuteTaskAsync(request);

@@ -160,14 +160,6 @@ namespace Animator.Classes
         }
 
         /// <summary>
-        /// Adds a keyframe at that time holding the animation's current value there.
-        /// </summary>
-        public static void AddKeyFrameToAnimation(Animation animation, TimeSpan time)
-        {
-            GetOrCreateKeyFrame(animation, time, true);
-        }
-
-        /// <summary>
         /// Value of the animation at that time, as a keyframe can hold it: a point computed on a
         /// Bézier path becomes a point of its own.
         /// </summary>
