@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
+using A5Model.ClipboardClasses;
+using Animator.Classes;
 using Animator.Model;
 using Animator.View;
 using Xunit;
@@ -32,6 +38,35 @@ namespace Animator.Tests
             viewModel.Width = 1280;
             viewModel.Height = 720;
             Assert.Equal("HD", viewModel.SelectedResolution.Name);
+        }
+
+        /// <summary>
+        /// Copy key frames (MainWindow.6): the clipboard keeps each key's time relative to the
+        /// earliest copied key, and the copy survives the serialisation the clipboard uses.
+        /// </summary>
+        [Fact]
+        public void ClipKeyFrame_KeepsRelativeTimeValueAndEasingThroughTheClipboard()
+        {
+            var storyboard = new Storyboard();
+            var element = new Element();
+            var animation = AnimationHelper.GetOrCreateAnimation(storyboard, element, "Left");
+            KeyFrame source = AnimationHelper.GetOrCreateKeyFrame(animation, TimeSpan.FromSeconds(3.5));
+            source.KeyValue = 40.0;
+            source.TimingFunction = new EasingItem("Ease In/Out", Easing.EasingType.EaseInOut);
+
+            var copied = new List<ClipKeyFrame> { new ClipKeyFrame(source, TimeSpan.FromSeconds(2)) };
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, copied);
+            stream.Position = 0;
+            ClipKeyFrame pasted = ((List<ClipKeyFrame>)formatter.Deserialize(stream))[0];
+
+            Assert.Equal(TimeSpan.FromSeconds(1.5), pasted.KeyTime);
+            Assert.Equal("Left", pasted.Property.PropName);
+            KeyFrame target = AnimationHelper.GetOrCreateKeyFrame(animation, TimeSpan.FromSeconds(11.5));
+            pasted.ToKeyFrame(target, TimeSpan.FromSeconds(10));
+            Assert.Equal(40.0, (double)target.KeyValue);
+            Assert.Equal("Ease In/Out", target.TimingFunction.Name);
         }
     }
 }

@@ -45,5 +45,38 @@ namespace Animator.Tests
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// 004 saves the texts' display time (read by GetResult) and reads every field back.
+        /// </summary>
+        [Fact]
+        public void MovingBackground_DiskModelSaveThenLoadKeepsTexts()
+        {
+            var vm = new TemplateMovingBackground.WizardWindowViewModel();
+            vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.Skyscraper;
+            var slide = new TemplateMovingBackground.Slide { SourceFileName = new Uri(@"C:\pics\a.jpg"), KlickURL = "example.org" };
+            slide.Overlays.Add(new TemplateMovingBackground.Overlay { Text = "one", Font = "Georgia", FontSize = 14, ForeColor = "#ff112233", KlickURL = "x.org/1", DisplayDuration = 8 });
+            vm.SlideShow.Slides.Add(slide);
+
+            string file = Path.GetTempFileName();
+            try
+            {
+                new TemplateMovingBackground.DiskModel().Save(file, vm);
+                var loaded = new TemplateMovingBackground.WizardWindowViewModel();
+                new TemplateMovingBackground.DiskModel().Load(File.ReadAllText(file), loaded);
+
+                Assert.Same(loaded.FormatChooserViewModel.Skyscraper, loaded.FormatChooserViewModel.SelectedFormat);
+                var back = Assert.Single(loaded.SlideShow.Slides);
+                Assert.Same(back, loaded.SlideShow.SelectedSlide);
+                Assert.Equal(new object[] { slide.SourceFileName, "example.org" }, new object[] { back.SourceFileName, back.KlickURL });
+                var o = Assert.Single(back.Overlays);
+                Assert.Equal(new object[] { "one", "Georgia", 14.0, "#ff112233", "x.org/1", 8 },
+                    new object[] { o.Text, o.Font, o.FontSize, o.ForeColor, o.KlickURL, o.DisplayDuration });
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

@@ -192,8 +192,8 @@ namespace Animator
         }
 
         /// <summary>
-        /// The progress bar is hidden only after the update finishes; an exception from the update
-        /// skips hiding it.
+        /// Template menu: opens the template chooser with a saved settings file and applies the
+        /// chosen template.
         /// </summary>
         private async void loader_Click(object sender, RoutedEventArgs e)
         {

@@ -180,14 +180,23 @@ namespace Animator
         #region Project and scene
 
         /// <summary>
-        /// Hands the project to the panels that show it: the preview browser, the properties
-        /// panel and the stage size.
+        /// Hands the project to the panels that show it: the preview browser, the scene lists, the
+        /// properties panel and the stage size.
         /// </summary>
         private void ConnectSolution(Project project)
         {
             webControl.Project = project;
             viewSource.Source = project.Scenes;
             keywordsList.SelectedItem = currentScene;
+            // A scene set up without SwitchScenes (CreateNewProject) gets its lists and the time
+            // pointer at zero here, as a scene switch gives them.
+            if (currentScene != null && currentScene.Project == project)
+            {
+                storyboardLink.ItemsSource = currentScene.Storyboards;
+                ElementTree.ItemsSource = currentScene.Elements;
+                TimelineElementTree.ItemsSource = currentScene.Elements;
+                myTimeCursor.CurrentTime = TimeSpan.Zero;
+            }
             propertiesControl.RemoveProject();
             propertiesControl.SetProject(project);
 

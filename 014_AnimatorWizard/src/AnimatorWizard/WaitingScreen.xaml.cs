@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using AnimatorWizard.ViewModels;
 
 namespace AnimatorWizard
 {
@@ -11,12 +10,6 @@ namespace AnimatorWizard
         public WaitingScreen()
         {
             InitializeComponent();
-        }
-
-        public MainWindowViewModel ViewModel
-        {
-            get { return DataContext as MainWindowViewModel; }
-            set { DataContext = value; }
         }
     }
 }

@@ -28,8 +28,8 @@ namespace Animator.Classes
         /// <param name="mediaFolder">Folder of the media beside the page (preview "media/"); the script keeps the project's "media/" names, which ExportProject rewrites.</param>
         /// <param name="resFolder">Folder of the runtime files beside the page ("" for the preview).</param>
         /// <param name="crippledRuntimeEnd">Run end from the licensing; the runtime does not play the page after it.</param>
-        /// <param name="browserNumber">Browser the preview opens; the script is the same for every browser.</param>
-        public static string CreateStageJS(Project project, bool debug, string mediaFolder, string resFolder, string crippledRuntimeEnd, int? browserNumber = null)
+        /// <param name="startSceneIndex">Index in project.Scenes of the scene the page starts with (preview of the current scene); else the scene with the lowest PageNo.</param>
+        public static string CreateStageJS(Project project, bool debug, string mediaFolder, string resFolder, string crippledRuntimeEnd, int? startSceneIndex = null)
         {
             string cls = Constants.ScriptClassName;
             StringBuilder script = new StringBuilder();
@@ -67,7 +67,7 @@ namespace Animator.Classes
                 data["UnsupportedImage"] = "media/" + project.UnsupImage;
             data["Debug"] = debug;
             data["RuntimeEnd"] = crippledRuntimeEnd;
-            Scene startScene = project.Scenes.OrderBy(s => s.PageNo).FirstOrDefault();
+            Scene startScene = (startSceneIndex.HasValue ? project.Scenes.ElementAtOrDefault(startSceneIndex.Value) : null) ?? project.Scenes.OrderBy(s => s.PageNo).FirstOrDefault();
             data["StartScene"] = startScene != null ? startScene.IdExt : null;
             data["Scenes"] = project.Scenes.Select(s => SceneData(s)).ToList();
 

@@ -6,8 +6,9 @@ namespace Animator.Controls
 {
     /// <summary>
     /// YouTube element panel; its DataContext is the EYoutube element. The address typed in gives
-    /// the element its video id. In standalone mode (the video source dialog) every keystroke is
-    /// taken at once, so the dialog can enable its OK button.
+    /// the element its video id: in the properties panel when the box loses the focus, in
+    /// standalone mode (the video source dialog) at every keystroke, so the dialog can enable its
+    /// OK button.
     /// </summary>
     public partial class UserControlYoutube : UserControl
     {
@@ -32,6 +33,13 @@ namespace Animator.Controls
             if (binding != null)
                 binding.UpdateSource();
             youtube.VideoId = A5Model.Classes.YoutubeAPI.GetVideoIdFromURL(textBoxVideoUrl.Text);
+        }
+
+        private void textBoxVideoUrl_LostFocus(object sender, System.Windows.RoutedEventArgs e)
+        {
+            EYoutube youtube = DataContext as EYoutube;
+            if (youtube != null && !isStandalone)
+                youtube.VideoId = A5Model.Classes.YoutubeAPI.GetVideoIdFromURL(textBoxVideoUrl.Text);
         }
     }
 }

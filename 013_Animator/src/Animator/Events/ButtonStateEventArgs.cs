@@ -8,13 +8,14 @@ namespace Animator.Events
     /// </summary>
     public class ButtonStateEventArgs : EventArgs
     {
-        public ButtonStateEventArgs(EButton.ButtonStates oldState, EButton.ButtonStates newState)
+        public ButtonStateEventArgs(EButton.ButtonStates oldState)
         {
             OldState = oldState;
-            NewState = newState;
         }
 
+        /// <summary>
+        /// The state the button shows before the change.
+        /// </summary>
         public EButton.ButtonStates OldState { get; private set; }
-        public EButton.ButtonStates NewState { get; private set; }
     }
 }

@@ -29,12 +29,9 @@ namespace Animator.View
 
         public SelectionModes Mode { get; set; }
 
-        public Storyboard Storyboard { get; private set; }
-
         public void LoadCollection(Storyboard storyboard, ObservableCollection<Animation> animations, Scene scene)
         {
             Unload();
-            Storyboard = storyboard;
             this.animations = animations;
             this.scene = scene;
             animations.CollectionChanged += Source_CollectionChanged;

@@ -154,7 +154,7 @@ namespace Animator.View
             set
             {
                 if (buttonState == value) return;
-                ButtonStateEventArgs args = new ButtonStateEventArgs(buttonState, value);
+                ButtonStateEventArgs args = new ButtonStateEventArgs(buttonState);
                 ButtonStateChanging?.Invoke(this, args);
                 buttonState = value;
                 // The button shows the same state in the editor.

@@ -47,8 +47,6 @@ namespace Animator.View
         public EventListViewModel(EventTargetTypes targetType, Scene scene, Element element)
         {
             this.element = element;
-            TargetType = targetType;
-            Scene = scene;
             Events = new ObservableCollection<EventViewModel>();
             TriggerTypes = new ObservableCollection<TriggerType>();
             foreach (string trigger in Triggers)
@@ -59,10 +57,6 @@ namespace Animator.View
                     TriggerTypes.Add(new TriggerType(trigger));
             }
         }
-
-        public EventTargetTypes TargetType { get; private set; }
-
-        public Scene Scene { get; private set; }
 
         public ObservableCollection<EventViewModel> Events { get; private set; }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Animator.Events;
@@ -10,8 +9,7 @@ namespace Animator.View
 {
     /// <summary>
     /// Keeps the selected items of a designer (element views on the stage, rows of the timeline,
-    /// key frames). Every change raises SelectionChanged and ElementSelectionChanged with the
-    /// items added and removed. When the owner is a DesignerCanvas, model elements given to it
+    /// key frames). Every change raises SelectionChanged and ElementSelectionChanged. When the owner is a DesignerCanvas, model elements given to it
     /// are resolved to their views.
     /// </summary>
     public class SelectionService
@@ -19,7 +17,6 @@ namespace Animator.View
         private readonly object owner;
         private readonly List<ISelectable> currentSelection = new List<ISelectable>();
         private EButton.ButtonStates currentState = EButton.ButtonStates.Normal;
-        private object primarySelection;
         private SelectionBatch openBatch;
 
         public event EventHandler<ListChangedEventArgs> SelectionChanged;
@@ -34,23 +31,6 @@ namespace Animator.View
         public List<ISelectable> CurrentSelection
         {
             get { return currentSelection; }
-        }
-
-        /// <summary>
-        /// The model elements of the selected element views.
-        /// </summary>
-        public IEnumerable<Element> SelectedElements
-        {
-            get { return currentSelection.OfType<ElementView>().Select(v => v.Element).ToList(); }
-        }
-
-        /// <summary>
-        /// The item the user selected last; null when nothing is selected.
-        /// </summary>
-        public object PrimarySelection
-        {
-            get { return primarySelection; }
-            set { primarySelection = value; }
         }
 
         /// <summary>
@@ -86,8 +66,7 @@ namespace Animator.View
                 currentSelection.Add(x);
                 x.IsSelected = true;
             }
-            primarySelection = item;
-            OnChanged(added, removed);
+            OnChanged();
         }
 
         public void AddToSelection(object item)
@@ -100,8 +79,7 @@ namespace Animator.View
                 currentSelection.Add(x);
                 x.IsSelected = true;
             }
-            if (primarySelection == null) primarySelection = item;
-            OnChanged(added, null);
+            OnChanged();
         }
 
         /// <summary>
@@ -121,8 +99,7 @@ namespace Animator.View
             ISelectable selectable = Resolve(item);
             if (selectable == null || !currentSelection.Remove(selectable)) return;
             selectable.IsSelected = false;
-            if (primarySelection == item || primarySelection == selectable) primarySelection = currentSelection.FirstOrDefault();
-            OnChanged(null, new[] { selectable });
+            OnChanged();
         }
 
         public void ClearSelection()
@@ -131,8 +108,7 @@ namespace Animator.View
             List<ISelectable> removed = new List<ISelectable>(currentSelection);
             currentSelection.Clear();
             foreach (ISelectable x in removed) x.IsSelected = false;
-            primarySelection = null;
-            OnChanged(null, removed);
+            OnChanged();
         }
 
         public void SetSelectedComponents(IEnumerable<Element> elements)
@@ -160,10 +136,10 @@ namespace Animator.View
             return item as ISelectable;
         }
 
-        private void OnChanged(IList added, IList removed)
+        private void OnChanged()
         {
             if (openBatch != null) return;
-            ListChangedEventArgs args = new ListChangedEventArgs(added, removed);
+            ListChangedEventArgs args = new ListChangedEventArgs();
             SelectionChanged?.Invoke(this, args);
             ElementSelectionChanged?.Invoke(this, args);
         }
@@ -189,7 +165,6 @@ namespace Animator.View
                     removed.Add(x);
                 }
                 service.currentSelection.Clear();
-                service.primarySelection = null;
             }
 
             public void Add(ISelectable item)
@@ -197,7 +172,6 @@ namespace Animator.View
                 if (item == null || !item.CanSelect || service.currentSelection.Contains(item)) return;
                 service.currentSelection.Add(item);
                 item.IsSelected = true;
-                if (service.primarySelection == null) service.primarySelection = item;
                 added.Add(item);
             }
 
@@ -205,7 +179,7 @@ namespace Animator.View
             {
                 service.openBatch = null;
                 if (raiseEvents && (added.Count > 0 || removed.Count > 0))
-                    service.OnChanged(added, removed);
+                    service.OnChanged();
             }
         }
     }
