@@ -41,6 +41,16 @@ namespace Animator.Tests
         }
 
         /// <summary>
+        /// An event's Action list (View/EventListViewModel) offers only the actions the export writes.
+        /// </summary>
+        [Fact]
+        public void EventViewModel_OffersOnlyTheActionsTheExportWrites()
+        {
+            Assert.Equal(new[] { EventTypes.ExecCustomFunction, EventTypes.LoadScene, EventTypes.LoadTimeLine, EventTypes.GoToUrl },
+                new EventViewModel(new Element(), "OnMouseClick").Actions);
+        }
+
+        /// <summary>
         /// Copy key frames (MainWindow.6): the clipboard keeps each key's time relative to the
         /// earliest copied key, and the copy survives the serialisation the clipboard uses.
         /// </summary>

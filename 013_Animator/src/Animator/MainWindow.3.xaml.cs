@@ -37,22 +37,23 @@ namespace Animator
         #region RuntimeEmulator
         private void RunEmulator(int? BrowserNumber = null, bool testMode = false)
         {
+            string stagejs;
             if (testMode)
             {
-                HtmlExtern.CreateStageJS(currentProject, Debugger.IsAttached, "media/",
+                stagejs = HtmlExtern.CreateStageJS(currentProject, Debugger.IsAttached, "media/",
                     Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject)), Licensing.Instance.GetCrippledRuntimeEnd());
             }
             else
             {
-                string stagejs = HtmlExtern.CreateStageJS(currentProject, Debugger.IsAttached, "media/", "",
+                stagejs = HtmlExtern.CreateStageJS(currentProject, Debugger.IsAttached, "media/", "",
                         Licensing.Instance.GetCrippledRuntimeEnd(), BrowserNumber);
-                File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), Constants.AnimationScriptFileName), stagejs);
-                string centercss = HtmlExtern.CreateCSS(currentProject);
-                File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), "ani.css"), centercss);
-
-                string hostHtml = HtmlExtern.CreateHostPage(currentProject, "", StorageHelper.Instance.GetProjectStorageDir(currentProject));
-                File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html"), hostHtml);
             }
+            File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), Constants.AnimationScriptFileName), stagejs);
+            string centercss = HtmlExtern.CreateCSS(currentProject);
+            File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), "ani.css"), centercss);
+
+            string hostHtml = HtmlExtern.CreateHostPage(currentProject, "", StorageHelper.Instance.GetProjectStorageDir(currentProject));
+            File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html"), hostHtml);
         }
         private void PreviewCommand(int butNr, int? butNr2 = null, bool async = false)
         {

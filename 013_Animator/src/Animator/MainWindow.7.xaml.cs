@@ -801,7 +801,8 @@ namespace Animator
             if (exportWX5Dialog == null)
             {
                 exportWX5Dialog = new System.Windows.Forms.SaveFileDialog();
-                exportWX5Dialog.Filter = "ZIP|*.zip";
+                exportWX5Dialog.DefaultExt = Constants.WX5ExportFileEnding;
+                exportWX5Dialog.Filter = Animator.Properties.Resources.FileFilterWAX5;
             }
             bool proceed = exportWX5Dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK;
             if (proceed)

@@ -89,7 +89,8 @@ namespace Animator.Classes
                 css.Append("width: 100%; }\r\n");
             else
                 css.Append(string.Format(CultureInfo.InvariantCulture, "width: {0}px; height: {1}px; }}\r\n", Round(project.StageRect.Width), Round(project.StageRect.Height)));
-            foreach (Effect effect in project.Scenes.SelectMany(s => s.Storyboards).SelectMany(sb => sb.Animations).OfType<Effect>())
+            // An effect that gives no stage object (a clouds effect without its image) gets no classes either.
+            foreach (Effect effect in project.Scenes.SelectMany(s => s.Storyboards).SelectMany(sb => sb.Animations).OfType<Effect>().Where(e => !e.HasStageObject() || !string.IsNullOrWhiteSpace(e.GetStageObjectHtml())))
                 css.Append(effect.CreateCSSClasses()).Append("\r\n");
             return css.ToString();
         }
@@ -110,6 +111,7 @@ namespace Animator.Classes
             html.Append("<title>").Append(WebUtility.HtmlEncode(project.Name ?? "")).Append("</title>\r\n");
             html.Append("<link rel=\"stylesheet\" href=\"").Append(resFolder).Append(A5Model.Model.JSLibs.WACSS.Name).Append("\">\r\n");
             html.Append("<link rel=\"stylesheet\" href=\"").Append(resFolder).Append("ani.css").Append(Stamp(resDir, "ani.css")).Append("\">\r\n");
+            html.Append(WebFontLinks(project.Scenes));
             foreach (A5Model.Model.JSLibs lib in new[] { A5Model.Model.JSLibs.Modernizr, A5Model.Model.JSLibs.Jquery_3_3_1, A5Model.Model.JSLibs.SpinJS, A5Model.Model.JSLibs.JQ_Textualizer, A5Model.Model.JSLibs.WAJS })
                 html.Append("<script src=\"").Append(resFolder).Append(lib.Name).Append("\"></script>\r\n");
             html.Append("</head>\r\n<body>\r\n");
@@ -117,6 +119,18 @@ namespace Animator.Classes
             html.Append("<script src=\"").Append(resFolder).Append(Constants.AnimationScriptFileName).Append(Stamp(resDir, Constants.AnimationScriptFileName)).Append("\"></script>\r\n");
             html.Append("</body>\r\n</html>\r\n");
             return html.ToString();
+        }
+
+        /// <summary>
+        /// The stylesheet links of the web fonts (WebFontManager) that the scenes' elements use, as
+        /// their font or at a keyframe.
+        /// </summary>
+        internal static string WebFontLinks(IEnumerable<Scene> scenes)
+        {
+            List<object> used = scenes.SelectMany(s => s.Elements).Select(e => (object)e.FontFamily).Concat(scenes.SelectMany(s => s.Storyboards).SelectMany(sb => sb.Animations)
+                .Where(a => a.Property != null && a.Property.PropName == "FontFamily").SelectMany(a => a.KeyFrames).Select(k => k.KeyValue)).ToList();
+            return string.Concat(A5Model.Model.GoogleWebFontApi.WebFontManager.Instance.AllFonts.Where(f => used.Contains(f.Name))
+                .Select(f => A5Model.Model.GoogleWebFontApi.GWFApi.GetStylesheet(f, string.Join(",", f.Variants), string.Join(",", f.Subsets)) + "\r\n"));
         }
 
         #region Scenes

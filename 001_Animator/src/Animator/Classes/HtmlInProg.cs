@@ -44,6 +44,7 @@ namespace Animator.Classes
             html.Append(".wa-image, .wa-geometry { background-size: 100% 100%; background-repeat: no-repeat; }\r\n");
             html.Append(".wa-video, .wa-youtube { border: none; background-color: #000; }\r\n");
             html.Append("</style>\r\n");
+            html.Append(HtmlExtern.WebFontLinks(new[] { scene }));
             // The editor calls functions of the page by name; a function the page lacks is skipped.
             html.Append("<script>\r\nfunction executeAniFunction(call) {\r\n    var name = call.replace(/\\(.*$/, '');\r\n    if (typeof window[name] === 'function') window[name]();\r\n}\r\n</script>\r\n");
             html.Append("</head>\r\n<body id=\"hover\" tabindex=\"1\" style=\"min-height: 100%;\">\r\n<div id=\"app\">\r\n");

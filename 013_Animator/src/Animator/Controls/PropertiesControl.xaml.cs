@@ -1990,6 +1990,9 @@ namespace Animator.Controls
 			if (e.AddedItems != null && e.AddedItems.Count > 0 && ((FontViewModel)e.AddedItems[0]).IsLoadMoreDummy)
 			{
 				var window = new WebFontLoaderWindow();
+				// The fonts chosen there (OK) are offered from then on, before the load-more entry.
+				FontCollectionViewModel fonts = (FontCollectionViewModel)this.FindResource("FontCollectionViewModelKey");
+				window.Closed += (s, a) => A5Model.Model.GoogleWebFontApi.WebFontManager.Instance.AllFonts.ForEach(f => fonts.GetViewModelForWebFont(f.Name));
 				window.Show();
 				if (_lastFontSelection != null)
 					comboBox_FontFamily.SelectedItem = _lastFontSelection;

@@ -119,7 +119,7 @@ namespace Animator.View
 
         public IEnumerable<EventTypes> Actions
         {
-            get { return Enum.GetValues(typeof(EventTypes)).Cast<EventTypes>().Where(x => x != EventTypes.None); }
+            get { return new[] { EventTypes.ExecCustomFunction, EventTypes.LoadScene, EventTypes.LoadTimeLine, EventTypes.GoToUrl }; }
         }
 
         public EventTypes Action
