@@ -150,14 +150,16 @@ namespace MonitoredUndo
             try
             {
                 set.Undo();
+                // The stacks' events are raised while IsUndoingOrRedoing is still true, so their
+                // handlers can tell an undo or redo from a new change.
+                redoStack.Add(set);
+                UndoStackChanged?.Invoke(this, EventArgs.Empty);
+                RedoStackChanged?.Invoke(this, EventArgs.Empty);
             }
             finally
             {
                 IsUndoingOrRedoing = false;
             }
-            redoStack.Add(set);
-            UndoStackChanged?.Invoke(this, EventArgs.Empty);
-            RedoStackChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public void Redo()
@@ -170,14 +172,14 @@ namespace MonitoredUndo
             try
             {
                 set.Redo();
+                undoStack.Add(set);
+                UndoStackChanged?.Invoke(this, EventArgs.Empty);
+                RedoStackChanged?.Invoke(this, EventArgs.Empty);
             }
             finally
             {
                 IsUndoingOrRedoing = false;
             }
-            undoStack.Add(set);
-            UndoStackChanged?.Invoke(this, EventArgs.Empty);
-            RedoStackChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Forgets the history, and the changes gathered so far by an open batch.</summary>

@@ -317,6 +317,7 @@ namespace Animator
             // The undo and redo handlers are attached here and removed in ListClient, so each
             // project lifetime adds them once.
             UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new EventHandler(MainWindow_UndoStackChanged);
+            UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new EventHandler(OnModelChanged);
             UndoService.Current[MyUndoRoot.Instance].RedoStackChanged += new EventHandler(MainWindow_RedoStackChanged);
             #endregion
 
@@ -616,6 +617,7 @@ namespace Animator
 
                 currentScene.Elements.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Elements_CollectionChanged);
                 storyboardLink.ItemsSource = currentScene.Storyboards;
+                storyboardLink.SelectedItem = currentStoryboard;
 
                 ElementTree.ItemsSource = currentScene.Elements;
                 TimelineElementTree.ItemsSource = currentScene.Elements;
@@ -714,7 +716,7 @@ namespace Animator
 #endif
         }
 
-        private void CurrentStoryboard_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private async void CurrentStoryboard_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Duration")
             {
@@ -735,6 +737,13 @@ namespace Animator
                     nextUri.TimeEnd = maxDuration;
                     nextUri.ManualRefresh();
                 }
+            }
+            // Changes to the preview image are ignored. Redrawing the scene for them would probably
+            // cause the image to be updated again.
+            if ((e.PropertyName != "PreviewImage") && (e.PropertyName != "HasImage"))
+            {
+                await this.DisplayScene(this.myTimeCursor.CurrentTime);
+                this.AddSymbol();
             }
         }
 
@@ -827,6 +836,7 @@ namespace Animator
                 while (UndoService.Current[MyUndoRoot.Instance].IsInBatch) UndoService.Current[MyUndoRoot.Instance].EndChangeSetBatch();
                 UndoService.Current[MyUndoRoot.Instance].Clear();
                 UndoService.Current[MyUndoRoot.Instance].UndoStackChanged -= new EventHandler(MainWindow_UndoStackChanged);
+                UndoService.Current[MyUndoRoot.Instance].UndoStackChanged -= new EventHandler(OnModelChanged);
                 UndoService.Current[MyUndoRoot.Instance].RedoStackChanged -= new EventHandler(MainWindow_RedoStackChanged);
                 hasPendingChanges = false;
                 this.DataContext = null;

@@ -1128,6 +1128,7 @@ namespace Animator
                     }).Execute();
                 }
             }
+#endif
 
 
             // Restores hit testing, which was turned off on press so that the panes under the
@@ -1137,7 +1138,6 @@ namespace Animator
                 pane.IsHitTestVisible = true;
             }
 
-#endif
         }
 
 #if false // left out: not wired; inserts through Command/ChangeSource/childSelection of another version (see TryResourcesAddElements)

@@ -31,19 +31,6 @@ namespace Animator
       }
     }
 
-#if false // built once: CurrentStoryboard_PropertyChanged of MainWindow.2 is kept
-    private async void CurrentStoryboard_PropertyChanged(object sender, PropertyChangedEventArgs e)
-    {
-      // Changes to the preview image are ignored. Redrawing the scene for them would probably
-      // cause the image to be updated again.
-      if ((e.PropertyName != "PreviewImage") && (e.PropertyName != "HasImage"))
-      {
-        await this.DisplayScene(this.myTimeCursor.CurrentTime);
-        this.AddSymbol();
-      }
-    }
-#endif
-
     private async void OnElementChanged(object sender, EventArgs e)
     {
       await this.DisplayScene(this.myTimeCursor.CurrentTime);
@@ -90,6 +77,7 @@ namespace Animator
       }
       this.currentStoryboard = storyboard;
       this.designerCanvas.CurrentStoryboard = this.currentStoryboard;
+      this.storyboardLink.SelectedItem = this.currentStoryboard;
 
       this.animationCollectionViewModel = new AnimationCollectionViewModel();
       this.animationCollectionViewModel.LoadCollection(this.currentStoryboard, this.currentStoryboard.Animations, this.currentStoryboard.Scene);

@@ -188,6 +188,7 @@ namespace Animator
             // cannot be undone.
             UndoService.Current[MyUndoRoot.Instance].Clear();
             UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.MainWindow_UndoStackChanged);
+            UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.OnModelChanged);
             UndoService.Current[MyUndoRoot.Instance].RedoStackChanged += new System.EventHandler(this.MainWindow_RedoStackChanged);
             this.hasPendingChanges = false;
             return true;
@@ -230,6 +231,7 @@ namespace Animator
 
                     UndoService.Current[MyUndoRoot.Instance].Clear();
                     UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.MainWindow_UndoStackChanged);
+                    UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.OnModelChanged);
                     UndoService.Current[MyUndoRoot.Instance].RedoStackChanged += new System.EventHandler(this.MainWindow_RedoStackChanged);
                     this.hasPendingChanges = false;
                     this.DataContext = (object)this.currentProject;

@@ -234,7 +234,7 @@ namespace Animator
 
         private void ToggleEffectsCommand_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = true;
+            e.CanExecute = Lic.ProgramFeatures.HasEffects;
         }
 
         #endregion

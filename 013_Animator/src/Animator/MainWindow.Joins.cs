@@ -57,7 +57,8 @@ namespace Animator
 
         /// <summary>
         /// Runs once when the window is shown: licence changes, add-ons, template menu, easing
-        /// menu, live animations, then the very first project.
+        /// menu, live animations, then the very first project, or the project file given on the
+        /// command line.
         /// </summary>
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
@@ -96,6 +97,9 @@ namespace Animator
                 await DisplayScene(myTimeCursor.CurrentTime);
             }
             UncheckBuilder();
+            // A project file given on the command line replaces the very first project.
+            if (App.StartupArgs != null && App.StartupArgs.Length > 0 && App.StartupArgs[0].EndsWith(Constants.ProjectFileEnding, StringComparison.OrdinalIgnoreCase))
+                await OpenProjectFile(App.StartupArgs[0]);
         }
 
         /// <summary>
@@ -289,11 +293,16 @@ namespace Animator
 
         /// <summary>
         /// The time pointer moved: outside playback the views take their place at the new time
-        /// and the stage is rendered again.
+        /// and the stage is rendered again; during playback the stage shows the scene at that time.
         /// </summary>
         private async void OnCurrentTimeChanged(object sender, EventArgs e)
         {
-            if (playTimer.IsEnabled || currentStoryboard == null) return;
+            if (currentStoryboard == null) return;
+            if (playTimer.IsEnabled)
+            {
+                await RenderSceneAsync(myTimeCursor.CurrentTime);
+                return;
+            }
             foreach (ElementView view in elementViews)
                 EnableStream(view, SelectStore(view.Id));
             await DisplayScene(myTimeCursor.CurrentTime);

@@ -284,8 +284,9 @@ namespace Animator
         }
 
         /// <summary>
-        /// Each feature flag maps directly to the visibility of one control. Call this again
-        /// whenever the licence edition can change.
+        /// Each feature flag maps directly to the visibility of one control; the effects flag caps the
+        /// View > Effects setting that the effects tab is bound to. Call this again whenever the
+        /// licence edition can change.
         /// </summary>
         private void UpdateFeatureVisibility()
         {
@@ -294,7 +295,7 @@ namespace Animator
             btnAddAudio.Visibility = ProgramFeatures.GetVisibility(ProgramFeatures.HasAudioElement);
             btnAddVideo.Visibility = ProgramFeatures.GetVisibility(ProgramFeatures.HasVideoElement);
             menuNewLiveAnimation.Visibility = ProgramFeatures.GetVisibility(ProgramFeatures.HasCustomLiveAnimations);
-            tabEffects.Visibility = ProgramFeatures.GetVisibility(ProgramFeatures.HasEffects);
+            Model.Configuration.Instance.EffectBarVisible &= ProgramFeatures.HasEffects;
             menuBuy.Visibility = Licensing.Instance.IsDemo() ? Visibility.Visible : Visibility.Collapsed;
 PreviewWatermark.Visibility = Licensing.Instance.IsDemo() ? Visibility.Visible : Visibility.Collapsed;
             // With a debugger attached the watermark is always shown, whatever the licence.
