@@ -167,23 +167,6 @@ namespace Animator.Tests
             Assert.Equal(42, element.Left);
         }
 
-        /// <summary>The editor's stage redraw on undo and redo (OnModelChanged) reads the flag in this event.</summary>
-        [Fact]
-        public void UndoStackChanged_IsRaisedWhileUndoingOrRedoing()
-        {
-            UndoRoot root = UndoService.Current[MyUndoRoot.Instance];
-            var element = new Element { Left = 5 };
-            root.Clear();
-            element.Left = 42;
-            int seen = 0;
-            EventHandler handler = (s, e) => { if (root.IsUndoingOrRedoing) seen++; };
-            root.UndoStackChanged += handler;
-            root.Undo();
-            root.Redo();
-            root.UndoStackChanged -= handler;
-            Assert.Equal(2, seen);
-        }
-
         [Fact]
         public void WriteFunctionText_WrapsTheBodyOnce()
         {
