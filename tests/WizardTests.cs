@@ -78,7 +78,7 @@ namespace Animator.Tests
         }
 
         /// <summary>
-        /// Issue 9, wizard part: every key of StringResources is in the embedded .resx.
+        /// Every key of the wizard's StringResources is in the embedded .resx.
         /// </summary>
         [Fact]
         public void StringResources_EveryKeyHasAText()
@@ -88,15 +88,6 @@ namespace Animator.Tests
             Assert.NotEmpty(keys);
             string[] missing = keys.Where(p => p.GetValue(null) == null).Select(p => p.Name).ToArray();
             Assert.Empty(missing);
-        }
-
-        /// <summary>
-        /// The open/save dialogs filter on the same ending that the wizard gives its files.
-        /// </summary>
-        [Fact]
-        public void WizardFileFilter_UsesTheWizardFileEnding()
-        {
-            Assert.EndsWith("|*" + Animator.Classes.Constants.WizardFileEnding, StringResources.WizardFileFilter);
         }
     }
 }

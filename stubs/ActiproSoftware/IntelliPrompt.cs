@@ -52,10 +52,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     {
         protected CompletionProviderBase(string key)
         {
-            Key = key;
         }
-
-        public string Key { get; }
 
         public abstract bool RequestSession(IEditorView view, bool canCommitWithoutPopup);
     }

@@ -79,13 +79,7 @@ namespace ActiproSoftware.Text
     {
         public TextSnapshotRange(ITextSnapshot snapshot, int startOffset, int endOffset)
         {
-            Snapshot = snapshot;
-            TextRange = new TextRange(startOffset, endOffset);
         }
-
-        public ITextSnapshot Snapshot { get; }
-
-        public TextRange TextRange { get; }
     }
 
     public interface ISyntaxLanguage
@@ -160,24 +154,6 @@ namespace ActiproSoftware.Text.Lexing
     }
 }
 
-namespace ActiproSoftware.Text.Parsing
-{
-    /// <summary>A node of a parse tree.</summary>
-    public interface IAstNode
-    {
-    }
-}
-
-namespace ActiproSoftware.Text.Parsing.LLParser
-{
-    using ActiproSoftware.Text.Parsing;
-
-    public interface ILLParseData
-    {
-        IAstNode Ast { get; }
-    }
-}
-
 namespace ActiproSoftware.Text.Implementation
 {
     using System.Collections.Generic;
@@ -191,10 +167,7 @@ namespace ActiproSoftware.Text.Implementation
 
         public SyntaxLanguage(string key)
         {
-            Key = key;
         }
-
-        public string Key { get; }
 
         public void RegisterService<T>(T service) where T : class
         {
@@ -267,16 +240,13 @@ namespace ActiproSoftware.Text.Analysis.Implementation
     {
         public StructureMatchResultSet(StructureMatchResultCollection results)
         {
-            Results = results;
         }
-
-        public StructureMatchResultCollection Results { get; }
     }
 
-    /// <summary>Finds the bracket that matches the one at (or just before) an offset, by counting brackets in the text.</summary>
+    /// <summary>The base of a language's matcher; the stand-in editor shows no matches, so it finds none.</summary>
     public class StructureMatcher
     {
-        public bool CanMatchSquareBraces { get; set; } = true;
+        public bool CanMatchSquareBraces { get; set; }
 
         public int OpenCurlyBraceTokenId { get; set; }
 
@@ -288,77 +258,7 @@ namespace ActiproSoftware.Text.Analysis.Implementation
 
         public virtual IStructureMatchResultSet Match(TextSnapshotOffset snapshotOffset, IStructureMatchOptions options)
         {
-            StructureMatchResultCollection results = new StructureMatchResultCollection();
-            if (snapshotOffset.IsDeleted)
-                return new StructureMatchResultSet(results);
-            string text = snapshotOffset.Snapshot.Text;
-            int at = snapshotOffset.Offset;
-            string brackets = CanMatchSquareBraces ? "(){}[]" : "(){}";
-            if (at >= text.Length || brackets.IndexOf(text[at]) < 0)
-                at--;
-            if (at < 0 || brackets.IndexOf(text[at]) < 0)
-                return new StructureMatchResultSet(results);
-
-            int kind = brackets.IndexOf(text[at]);
-            char open = brackets[kind & ~1];
-            char close = brackets[kind | 1];
-            int step = (kind & 1) == 0 ? 1 : -1;
-            int depth = 0;
-            for (int i = at; i >= 0 && i < text.Length; i += step)
-            {
-                if (text[i] == open)
-                    depth += step;
-                else if (text[i] == close)
-                    depth -= step;
-                if (depth == 0)
-                {
-                    results.Add(Result(snapshotOffset.Snapshot, at, true));
-                    results.Add(Result(snapshotOffset.Snapshot, i, false));
-                    break;
-                }
-            }
-            return new StructureMatchResultSet(results);
+            return new StructureMatchResultSet(new StructureMatchResultCollection());
         }
-
-        private static StructureMatchResult Result(ITextSnapshot snapshot, int offset, bool isSource)
-        {
-            return new StructureMatchResult(new TextSnapshotRange(snapshot, offset, offset + 1))
-            {
-                IsSource = isSource,
-                NavigationSnapshotOffset = new TextSnapshotOffset(snapshot, offset)
-            };
-        }
-    }
-}
-
-namespace ActiproSoftware.Text.Searching
-{
-    /// <summary>Keeps the namespace that BookmarkInfo.cs imports; no type of it is used.</summary>
-    internal static class NamespaceDoc
-    {
-    }
-}
-
-namespace ActiproSoftware.Text.RegularExpressions
-{
-    /// <summary>Keeps the namespace that BookmarkInfo.cs imports; no type of it is used.</summary>
-    internal static class NamespaceDoc
-    {
-    }
-}
-
-namespace ActiproSoftware.Windows.Input
-{
-    /// <summary>Keeps the namespace that BookmarkInfo.cs imports; no type of it is used.</summary>
-    internal static class NamespaceDoc
-    {
-    }
-}
-
-namespace ActiproSoftware.Windows.Controls.Docking
-{
-    /// <summary>Keeps the namespace that MainWindow.3 imports; no type of it is used.</summary>
-    internal static class NamespaceDoc
-    {
     }
 }

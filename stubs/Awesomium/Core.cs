@@ -4,7 +4,6 @@
 // blank white page.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace Awesomium.Core
@@ -79,38 +78,23 @@ namespace Awesomium.Core
         }
     }
 
-    /// <summary>A script value: undefined, a number or a string.</summary>
+    /// <summary>A script value; the stand-in runs no script, so every value is undefined.</summary>
     public struct JSValue
     {
-        private readonly object value;
-
-        public JSValue(string value)
-        {
-            this.value = value;
-        }
-
         internal static JSValue Undefined
         {
             get { return default(JSValue); }
         }
 
-        /// <summary>The number; for a string, the number it starts with (so "120px" gives 120); 0 otherwise.</summary>
+        /// <summary>Undefined as a number: 0.</summary>
         public double ToDouble()
         {
-            string text = value as string;
-            if (text == null)
-                return 0;
-            text = text.Trim();
-            int length = 0;
-            while (length < text.Length && (char.IsDigit(text[length]) || text[length] == '.' || (length == 0 && (text[0] == '-' || text[0] == '+'))))
-                length++;
-            double number;
-            return double.TryParse(text.Substring(0, length), NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : 0;
+            return 0;
         }
 
         public override string ToString()
         {
-            return value == null ? "undefined" : value.ToString();
+            return "undefined";
         }
     }
 
@@ -190,15 +174,12 @@ namespace Awesomium.Core
         public ResourceRequest Request { get; }
     }
 
-    /// <summary>Answers a resource request with the content of a file.</summary>
+    /// <summary>Answers a resource request with the content of a file; the stand-in asks for no resources, so it keeps nothing.</summary>
     public class ResourceResponse
     {
         public ResourceResponse(string filePath)
         {
-            FilePath = filePath;
         }
-
-        internal string FilePath { get; }
     }
 
     /// <summary>Returns the response for a request, or null to leave it to the engine.</summary>

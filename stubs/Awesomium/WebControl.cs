@@ -25,10 +25,10 @@ namespace Awesomium.Windows.Controls
         /// <summary>Raised on a right click; the stand-in has no page menu to show either way.</summary>
         public event EventHandler<Core.ContextMenuEventArgs> ShowContextMenu;
 
+        public event EventHandler LoadCompleted;
+
 #pragma warning disable CS0067 // raised by a page's script or resources, which the stand-in never has
         public event EventHandler<JavascriptDialogEventArgs> ShowJavascriptDialog;
-
-        public event EventHandler LoadCompleted;
 
         /// <summary>Asked for the resources a page needs; the stand-in loads none, so it is never raised.</summary>
         public event ResourceRequestEventHandler ResourceRequest;

@@ -1,6 +1,6 @@
 // Stand-in for CefSharp (the Chromium browser engine), written from its callers in this
-// solution (not the vendor's code). It has no engine: it keeps the settings, registered schemes
-// and handlers it is given, and evaluates no script.
+// solution (not the vendor's code). It has no engine: it starts nothing, keeps no registered
+// scheme, and evaluates no script.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,27 +10,22 @@ namespace CefSharp
 {
     public static class Cef
     {
-        /// <summary>Takes the settings; the stand-in has no engine to start and always succeeds.</summary>
+        /// <summary>The stand-in has no engine to start and always succeeds.</summary>
         public static bool Initialize(CefSettings settings)
         {
-            Settings = settings;
             return true;
         }
-
-        internal static CefSettings Settings { get; private set; }
     }
 
     public class CefSettings
     {
-        internal readonly List<CefCustomScheme> Schemes = new List<CefCustomScheme>();
-
         public bool MultiThreadedMessageLoop { get; set; }
 
         public IDictionary<string, string> CefCommandLineArgs { get; } = new Dictionary<string, string>();
 
+        /// <summary>The stand-in loads no pages through a scheme, so it keeps none.</summary>
         public void RegisterScheme(CefCustomScheme scheme)
         {
-            Schemes.Add(scheme);
         }
     }
 

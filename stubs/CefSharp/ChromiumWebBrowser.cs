@@ -2,7 +2,6 @@
 // solution (not the vendor's code). A plain white surface: Load reports loading and then loaded,
 // as a browser does, but no page is rendered and no script runs.
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -12,8 +11,6 @@ namespace CefSharp.Wpf
 {
     public class ChromiumWebBrowser : Control, IWebBrowser
     {
-        private readonly Dictionary<string, object> jsObjects = new Dictionary<string, object>();
-
         public ChromiumWebBrowser()
         {
             Background = Brushes.White;
@@ -42,10 +39,9 @@ namespace CefSharp.Wpf
 
         public double ZoomLevel { get; set; }
 
-        /// <summary>Keeps the object under its script name; no script can reach it.</summary>
+        /// <summary>No script runs, so nothing can reach the object; it is not kept.</summary>
         public void RegisterJsObject(string name, object objectToBind, BindingOptions options)
         {
-            jsObjects[name] = objectToBind;
         }
 
         /// <summary>Raises LoadingStateChanged with IsLoading true now and false once the dispatcher is free.</summary>

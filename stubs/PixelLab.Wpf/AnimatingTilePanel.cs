@@ -159,14 +159,6 @@ namespace PixelLab.Wpf
     }
 }
 
-namespace PixelLab.Wpf.Transitions
-{
-    /// <summary>Keeps the namespace that MainWindow.9 imports; no type of it is used.</summary>
-    internal static class NamespaceDoc
-    {
-    }
-}
-
 namespace PixelLab.Common
 {
     /// <summary>Keeps the namespace that MainWindow.3 imports; no type of it is used.</summary>

@@ -4,11 +4,3 @@ using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
 [assembly: XmlnsPrefix("http://schemas.xceed.com/wpf/xaml/toolkit", "xctk")]
-
-namespace Xceed.Wpf.Toolkit.PropertyGrid
-{
-    /// <summary>Keeps the namespace that MainWindow.9 imports; no type of it is used.</summary>
-    internal static class NamespaceDoc
-    {
-    }
-}
