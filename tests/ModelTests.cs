@@ -53,6 +53,18 @@ namespace Animator.Tests
         }
 
         [Fact]
+        public void GetPropertyValue_ReadsCustomEasingPointsWithYDownwards()
+        {
+            var storyboard = LeftAnimation(out Element element, out Animation animation);
+            // Ease In Cubic as the editor stores it (1000 grid, y downwards): cubic-bezier(0.55, 0.05, 0.675, 0.19).
+            animation.KeyFrames[1].TimingFunction = new EasingItem("Ease In Cubic", new System.Drawing.Point(550, 950), new System.Drawing.Point(675, 810));
+
+            // An ease-in at a quarter of the time is well short of a quarter of the way (about 3.7 %).
+            double value = (double)storyboard.GetPropertyValue(TimeSpan.FromSeconds(0.5), element, Prop("Left"));
+            Assert.InRange(value, 3.5, 4.0);
+        }
+
+        [Fact]
         public void GetPropertyValue_KeyFrameWithoutValueHoldsTheValueReached()
         {
             var storyboard = LeftAnimation(out Element element, out Animation animation);

@@ -64,12 +64,12 @@ namespace Animator
             easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseIn, Easing.EasingType.EaseIn));
             easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOut, Easing.EasingType.EaseOut));
             easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOut, Easing.EasingType.EaseInOut));
-            // The cubic presets are given as two Bezier control points; the first four use
-            // predefined types instead.
-            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInCubic, new System.Drawing.Point(550, 50), new System.Drawing.Point(675, 190)));
-            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOutCubic, new System.Drawing.Point(215, 610), new System.Drawing.Point(355, 1000)));
-            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutCubic, new System.Drawing.Point(645, 45), new System.Drawing.Point(355, 1000)));
-            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutBack, new System.Drawing.Point(680, -550), new System.Drawing.Point(265, 1550)));
+            // The cubic presets are given as two Bezier control points on the curve editor's grid
+            // (y downwards); the first four use predefined types instead.
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInCubic, new System.Drawing.Point(550, 950), new System.Drawing.Point(675, 810)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseOutCubic, new System.Drawing.Point(215, 390), new System.Drawing.Point(355, 0)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutCubic, new System.Drawing.Point(645, 955), new System.Drawing.Point(355, 0)));
+            easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseInOutBack, new System.Drawing.Point(680, 1550), new System.Drawing.Point(265, -550)));
 
             // The user easings file is optional; if it cannot be read, the error is logged and the
             // list stays empty, so the menu still shows the presets.

@@ -140,7 +140,16 @@ namespace Animator
         }
         else
         {
-          this.CopyElementsToClipboard();
+          // The copies are no change of the document: no undo step, the project stays unchanged.
+          Model.MyUndoRoot.IsCopying = true;
+          try
+          {
+            this.CopyElementsToClipboard();
+          }
+          finally
+          {
+            Model.MyUndoRoot.IsCopying = false;
+          }
         }
       }
     }
@@ -202,7 +211,16 @@ namespace Animator
         }
         else
         {
-          this.CopyElementsWithAnimationsToClipboard();
+          // The copies are no change of the document: no undo step, the project stays unchanged.
+          Model.MyUndoRoot.IsCopying = true;
+          try
+          {
+            this.CopyElementsWithAnimationsToClipboard();
+          }
+          finally
+          {
+            Model.MyUndoRoot.IsCopying = false;
+          }
         }
       }
     }

@@ -238,8 +238,10 @@ namespace Animator
         private void nextName_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
         {
             if (currentScene == null || !e.NewValue.HasValue) return;
-            string color = e.NewValue.Value.ToString();
-            if (currentScene.BackgroundColor != color)
+            // Stored as "#RRGGBB", as PropertiesControl.SetColorValue stores colours; written only
+            // when it is another colour than the scene's.
+            string color = "#" + e.NewValue.Value.ToString().Substring(3);
+            if (string.IsNullOrEmpty(currentScene.BackgroundColor) || (Color)ColorConverter.ConvertFromString(currentScene.BackgroundColor) != (Color)ColorConverter.ConvertFromString(color))
                 currentScene.BackgroundColor = color;
         }
 

@@ -124,7 +124,7 @@ namespace Animator.Model
         #region ISupportsUndo Members
         public object GetUndoRoot()
         {
-            return MyUndoRoot.Instance;
+            return MyUndoRoot.IsCopying ? null : MyUndoRoot.Instance;
         }
         #endregion
 

@@ -1227,7 +1227,7 @@ namespace Animator.Model
         /// </summary>
         public object GetUndoRoot()
         {
-            return MyUndoRoot.Instance;
+            return MyUndoRoot.IsCopying ? null : MyUndoRoot.Instance;
         }
         #endregion
 

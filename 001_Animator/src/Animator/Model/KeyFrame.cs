@@ -200,7 +200,7 @@ namespace Animator.Model
 
         public object GetUndoRoot()
         {
-            return (object)MyUndoRoot.Instance;
+            return MyUndoRoot.IsCopying ? null : (object)MyUndoRoot.Instance;
         }
 
         public override string ToString()

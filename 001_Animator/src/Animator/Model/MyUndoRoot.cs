@@ -24,6 +24,13 @@ namespace Animator.Model
             }
         }
 
+        /// <summary>
+        /// While true, elements, animations and key frames name no undo root, so their changes are
+        /// not recorded: Copy sets it while it makes the copies for the clipboard, which change no
+        /// document.
+        /// </summary>
+        public static bool IsCopying { get; set; }
+
         public object GetUndoRoot()
         {
             return (object)this;

@@ -339,7 +339,7 @@ namespace Animator.Controls
 			udRotateZ.Value = 0;
 
 			/*Element Opacity*/
-			tbDeckkaft.Value = 100;
+			tbDeckkaft.Value = 1;
 			SetValueState(tbDeckkaft, false);
 
 			InitializeSelection(selectionService);
