@@ -11,8 +11,9 @@ namespace A5Model.Classes
     public static class WebClientExtensions
     {
         /// <summary>
-        /// Reads the response in 1 KB chunks, decoding each with the client's encoding, and reports
-        /// each chunk's text with the percentage. Progress may be null.
+        /// Reads the response in 1 KB chunks, decoding them with one decoder of the client's
+        /// encoding so a character split between chunks stays whole, and reports each chunk's
+        /// text with the percentage. Progress may be null.
         /// </summary>
         public static async Task<string> DownloadStringTaskAsyncEx(this WebClient wc, string url
             , IProgress<DownloadStringTaskAsyncExProgress> progress)
@@ -29,6 +30,8 @@ namespace A5Model.Classes
                 int.TryParse(wc.ResponseHeaders[HttpResponseHeader.ContentLength], out totalSize);
                 //  reporting progress
                 var buffer = new byte[1024];
+                var decoder = wc.Encoding.GetDecoder();
+                var charBuffer = new char[wc.Encoding.GetMaxCharCount(buffer.Length)];
 
                 while (true)
                 {
@@ -36,12 +39,13 @@ namespace A5Model.Classes
 
                     if (read == 0)
                     {
+                        result += new string(charBuffer, 0, decoder.GetChars(buffer, 0, 0, charBuffer, 0, true));
                         await Task.Yield();
                         break; // download finished
                     }
 
                     //  getting our string
-                    var data = wc.Encoding.GetString(buffer, 0, read);
+                    var data = new string(charBuffer, 0, decoder.GetChars(buffer, 0, read, charBuffer, 0));
 
                     totalRead += read;
 
