@@ -96,6 +96,10 @@ namespace Animator.Classes
                         foundChild = (T)child;
                         break;
                     }
+
+                    // recursively drill down the tree
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 }
                 else
                 {
