@@ -779,10 +779,11 @@ namespace Animator.Model
         /// </summary>
         public Scene DeepClone()
         {
-            // Starts from the shallow copy, then replaces Elements and Storyboards with new
-            // collections. TimeableEvents stays the collection copied from the source. The new
+            // Starts from the shallow copy, then replaces Elements, Storyboards and TimeableEvents
+            // with new collections. TimeableEvents gets a new collection holding the same events. The new
             // collections are assigned through setters and are not hooked for undo here.
             Scene clone = this.CreateClone(this);
+            clone.TimeableEvents = new ObservableCollection<TimeableEvent>(this.TimeableEvents);
 
             clone.Elements = new ObservableCollection<Element>();
             Dictionary<Element, Element> elMapping = new Dictionary<Element, Element>();
