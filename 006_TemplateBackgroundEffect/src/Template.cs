@@ -361,7 +361,7 @@ namespace TemplateBackgroundEffect
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return width;
+		return parseFloat(width);
    }
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
@@ -369,7 +369,7 @@ namespace TemplateBackgroundEffect
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return height;
+		return parseFloat(height);
    }
  // -->
 </script>
