@@ -129,9 +129,11 @@ namespace TemplateFloatingImage
         { 
              // Reads into a separate instance, dm. This instance is left unchanged.
              DiskModel dm = JsonConvert.DeserializeObject<DiskModel>(json);
-             // Width and height must match exactly. With no match, FirstOrDefault yields null and
-             // IsLandscape keeps its previous value.
-             vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+             // Width and height must match exactly. With no match, FirstOrDefault yields null, and
+             // the current format and IsLandscape keep their previous values.
+             var format = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+             if (format != null)
+                 vm.FormatChooserViewModel.SelectedFormat = format;
              vm.SlideShow.KlickURL = dm.KlickURL;
              vm.SlideShow.BackgroundImage = dm.BackgroundImage;
              vm.SlideShow.FloatingImage = dm.FloatingImage;
