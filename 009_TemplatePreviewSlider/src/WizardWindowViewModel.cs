@@ -298,8 +298,8 @@ namespace TemplatePreviewSlider
             get { return Commands.GetOrCreateCommand(() => DeleteOverlay, DoDeleteOverlay, CanDeleteOverlay); }
         }
         /// <summary>
-        /// Same neighbour rule as slide deletion, except that when the last overlay is removed the
-        /// previous selection is left untouched rather than cleared.
+        /// Same neighbour rule as slide deletion: when the last overlay is removed the selection
+        /// is cleared.
         /// </summary>
         private void DoDeleteOverlay()
         {
@@ -310,6 +310,8 @@ namespace TemplatePreviewSlider
                 SlideShow.SelectedSlide.SelectedOverlay = SlideShow.SelectedSlide.Overlays[si];
             else if (si - 1 >= 0 && SlideShow.SelectedSlide.Overlays.Count > si - 1)
                 SlideShow.SelectedSlide.SelectedOverlay = SlideShow.SelectedSlide.Overlays[si - 1];
+            else
+                SlideShow.SelectedSlide.SelectedOverlay = null;
         }
         private Boolean CanDeleteOverlay()
         {
