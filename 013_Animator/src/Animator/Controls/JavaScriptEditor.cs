@@ -114,7 +114,8 @@ namespace Animator.Controls
 								this.Selection.Text.Contains('(') ||
 								this.Selection.Text.Contains(')')
 							)
-							&& (e.Key == Key.Delete || e.Key == Key.Back))
+							&& !(e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down)
+							&& !(e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control))
 						{
 							e.Handled = true;
 							return;
@@ -457,6 +458,7 @@ namespace Animator.Controls
             int len = FUNCTION.Length; //FUNCTION
 
 			int start = paraF1.IndexOf('(', FUNCTION.Length);//function's name start at 9
+			if (start < 0) return "";
 			int end = paraF1.IndexOf(')', start);
 			
             int lower = start + 1;
