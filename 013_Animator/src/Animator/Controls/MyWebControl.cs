@@ -120,7 +120,7 @@ namespace Animator.Controls
         {
             BitmapSource bm = GetBitmapImageWait(waitForDomready);
             // An empty name skips the write, but the page is still waited for and rendered.
-            if (filename != string.Empty)
+            if (filename != string.Empty && bm != null)
                 using (var fileStream = new FileStream(filename, FileMode.Create))
                 {
                     PngBitmapEncoder encoder = new PngBitmapEncoder();
