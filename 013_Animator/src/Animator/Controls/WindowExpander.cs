@@ -31,8 +31,10 @@ namespace Animator.Controls
                 if (contentPresenter != null)
                 {
                     // The template must already be applied here, or the presenter has no children
-                    // and GetChild throws.
-                    UIElement element = VisualTreeHelper.GetChild(contentPresenter, 0) as UIElement;
+                    // and no element is found.
+                    UIElement element = VisualTreeHelper.GetChildrenCount(contentPresenter) > 0
+                                            ? VisualTreeHelper.GetChild(contentPresenter, 0) as UIElement
+                                            : null;
                     if (element != null)
                     {
                         var resizeMoveThumb = Template.FindName("PART_DragThumb", this) as DragThumb;
