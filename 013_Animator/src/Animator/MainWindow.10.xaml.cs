@@ -75,8 +75,8 @@ namespace Animator
                             else if (container.TargetObject is KeyFrame)
                                 point = ((KeyFrame)container.TargetObject).KeyValue as BezierPoint;
 
-                            // With no existing point a new one is built. It is stored only when
-                            // the target is a keyframe; an Element target gets nothing written.
+                            // With no existing point a new one is built and stored in the
+                            // keyframe or as the element's start point.
                             if (point == null)
                             {
                                 BezierPoint newPoint = new BezierPoint();
@@ -96,6 +96,13 @@ namespace Animator
 
                                 if (container.TargetObject is KeyFrame)
                                     ((KeyFrame)container.TargetObject).KeyValue = newPoint;
+                                else if (container.TargetObject is Element)
+                                {
+                                    if (currentStoryboard.IsMainStoryboard)
+                                        AnimationHelper.SetObjectPropertyByName(element, "BezierStart", newPoint);
+                                    else
+                                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, element, "Bézier", newPoint);
+                                }
                             }
                             else
                             {
