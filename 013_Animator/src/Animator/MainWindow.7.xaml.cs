@@ -704,7 +704,7 @@ namespace Animator
 
                 NodeEditor.Instance.CurrentNode = null;
 
-                double ratio = GifExport.Instance.Fps / fpsValue;
+                double ratio = GifExport.Instance.Fps;
 
                 string[] oldFiles = Directory.GetFiles(workingDir, "*.*");
 
