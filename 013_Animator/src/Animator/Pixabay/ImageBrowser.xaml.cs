@@ -272,11 +272,18 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
-            await SaveServer(row.webformatURL, row);
+            try
+            {
+                await SaveServer(row.webformatURL, row);
 
-            // Closing the dialog with true tells the caller that DownloadedImage holds the saved
-            // file. If SaveServer throws, this line is never reached.
-            this.DialogResult = true;
+                // Closing the dialog with true tells the caller that DownloadedImage holds the saved
+                // file. If SaveServer throws, this line is never reached.
+                this.DialogResult = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
+            }
         }
 
         private async void useMedium_Click(object sender, RoutedEventArgs e)
@@ -284,9 +291,16 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
-            await SaveServer(row.largeImageURL, row);
+            try
+            {
+                await SaveServer(row.largeImageURL, row);
 
-            this.DialogResult = true;
+                this.DialogResult = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
+            }
         }
 
         private async void useLarge_Click(object sender, RoutedEventArgs e)
@@ -294,9 +308,16 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
-            await SaveServer(row.fullHDURL, row);
+            try
+            {
+                await SaveServer(row.fullHDURL, row);
 
-            this.DialogResult = true;
+                this.DialogResult = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
+            }
         }
 
         private async void useSVG_Click(object sender, RoutedEventArgs e)
@@ -304,9 +325,16 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var rows = button?.DataContext as Hit;
 
-            await SaveServer(rows.vectorURL, rows);
+            try
+            {
+                await SaveServer(rows.vectorURL, rows);
 
-            this.DialogResult = true;
+                this.DialogResult = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
+            }
         }
 
         private void textBoxQuery_KeyUp(object sender, KeyEventArgs e)
