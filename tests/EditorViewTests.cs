@@ -34,6 +34,14 @@ namespace Animator.Tests
             Assert.Null(viewModel.SelectedResolution);
             Assert.Equal(new Rect(0, 0, 1000, 1080), project.StageRect);
 
+            // A stage changed elsewhere to another size no preset has still updates the shown size.
+            var changed = new List<string>();
+            viewModel.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            project.StageRect = new Rect(0, 0, 900, 700);
+            Assert.Equal(new[] { 900, 700 }, new[] { viewModel.Width, viewModel.Height });
+            Assert.Contains("Width", changed);
+            Assert.Contains("Height", changed);
+
             // Typing the other side of a preset selects it again.
             viewModel.Width = 1280;
             viewModel.Height = 720;

@@ -73,6 +73,12 @@ namespace Animator.View
             height = (int)this.project.StageRect.Height;
             Resolution resolution = FindResolution(this.width, this.height);
             this.SelectedResolution = resolution;
+
+            if (propertyChanged != null)
+            {
+               propertyChanged(this, new PropertyChangedEventArgs("Width"));
+               propertyChanged(this, new PropertyChangedEventArgs("Height"));
+            }
          }
       }
 
