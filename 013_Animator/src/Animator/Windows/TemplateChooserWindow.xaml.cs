@@ -70,7 +70,15 @@ namespace Animator.Windows
 			TemplateTypeMatcher matcher = new TemplateTypeMatcher();
 			
 			string jsonText = File.ReadAllText(fileName, Encoding.UTF8);
-			matcher.settings = JsonConvert.DeserializeObject<DiskModelBase>(jsonText);
+			try
+			{
+				matcher.settings = JsonConvert.DeserializeObject<DiskModelBase>(jsonText);
+			}
+			catch (JsonException)
+			{
+				return;
+			}
+			if (matcher.settings == null || matcher.settings.TypeName == null) return;
 			TemplateViewModel item = this.ViewModel.TemplateViewModels.Where(matcher.Matches).FirstOrDefault();
 			if (item != null)
 			{
