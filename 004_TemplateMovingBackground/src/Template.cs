@@ -55,7 +55,7 @@ namespace TemplateMovingBackground
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return width;
+		return parseFloat(width);
    }
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
@@ -63,7 +63,7 @@ namespace TemplateMovingBackground
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return height;
+		return parseFloat(height);
    }
  // -->
 </script>

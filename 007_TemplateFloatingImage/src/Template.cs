@@ -144,7 +144,7 @@ namespace TemplateFloatingImage
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return width;
+		return parseFloat(width);
    }
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
@@ -152,7 +152,7 @@ namespace TemplateFloatingImage
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return height;
+		return parseFloat(height);
    }
  // -->
 </script>

@@ -1064,7 +1064,7 @@ namespace TemplatePreviewSlider
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return width;
+		return parseFloat(width);
    }
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
@@ -1072,7 +1072,7 @@ namespace TemplatePreviewSlider
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return height;
+		return parseFloat(height);
    }
  // -->
 </script>

@@ -895,7 +895,7 @@ namespace TemplateTransText
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return width;
+		return parseFloat(width);
    }
    function measureHeight(fontSize, fontName) {
 		var test = document.getElementById(""Test"");
@@ -903,7 +903,7 @@ namespace TemplateTransText
         test.style.fontFamily = fontName;
 		var height = (test.clientHeight + 1) + ""px"";
 		var width = (test.clientWidth + 1) + ""px"";
-		return height;
+		return parseFloat(height);
    }
  // -->
 </script>
