@@ -39,6 +39,14 @@ namespace Animator.Tests
                     new object[] { o.Text, o.Font, o.FontSize, o.ForeColor, o.BackColor, o.KlickURL, o.Alignment });
                 Assert.Equal("Arial", back.Overlays[1].Font);
                 Assert.Equal(new Uri(@"C:\pics\b.png"), loaded.SlideShow.Slides[1].SourceFileName);
+
+                // A stored size that no format has keeps the current format, so the wizard saves again.
+                var json = File.ReadAllText(file);
+                var size = vm.FormatChooserViewModel.SuperBanner.Size;
+                var unlisted = new TemplateZoomRotate.WizardWindowViewModel();
+                new TemplateZoomRotate.DiskModel().Load(json.Replace($"\"{size.Width},{size.Height}\"", "\"1,1\""), unlisted);
+                Assert.Same(unlisted.FormatChooserViewModel.LargeRect, unlisted.FormatChooserViewModel.SelectedFormat);
+                new TemplateZoomRotate.DiskModel().Save(file, unlisted);
             }
             finally
             {

@@ -50,11 +50,13 @@ namespace TemplateZoomRotate
         {
             DiskModel dm = Newtonsoft.Json.JsonConvert.DeserializeObject<DiskModel>(json);
 
-             // When no format has the stored size, FirstOrDefault gives null, SelectedFormat
-             // becomes null, and IsLandscape keeps its previous value.
-             vm.FormatChooserViewModel.SelectedFormat =
+             // When no format has the stored size, FirstOrDefault gives null, and the current
+             // format and IsLandscape keep their previous values.
+             var format =
                 vm.FormatChooserViewModel.AllFormats.Where<Format>(f => f.Size.Width == dm.dFormat.Width 
                     && f.Size.Height == dm.dFormat.Height).FirstOrDefault<Format>();
+             if (format != null)
+                 vm.FormatChooserViewModel.SelectedFormat = format;
 
             // Loaded slides are appended after any slides already in the show. Nothing is cleared
             // here.

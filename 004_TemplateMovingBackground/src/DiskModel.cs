@@ -46,8 +46,10 @@ namespace TemplateMovingBackground
         {
             DiskModel dm = Newtonsoft.Json.JsonConvert.DeserializeObject<DiskModel>(json);
 
-            vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width
+            var format = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width
                 && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+            if (format != null)
+                vm.FormatChooserViewModel.SelectedFormat = format;
 
             foreach (DSlide dslide in dm.dSlides)
             {

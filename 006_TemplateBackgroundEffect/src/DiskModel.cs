@@ -119,11 +119,13 @@ namespace TemplateBackgroundEffect
         public  void Load(string json, WizardWindowViewModel vm)
         {
 
-            // If no listed format has the saved width and height, SelectedFormat becomes null.
+            // If no listed format has the saved width and height, the current format stays.
             DiskModel dm = Newtonsoft.Json.JsonConvert.DeserializeObject<DiskModel>(json);
 
             //FormatChooserViewModel
-            vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+            var format = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+            if (format != null)
+                vm.FormatChooserViewModel.SelectedFormat = format;
 
             //SildeShow
             vm.SlideShow.KlickURL = dm.KlickURL;

@@ -53,8 +53,8 @@ namespace TemplateOverlays
         }
 
         /// <summary>
-        /// The format is matched by exact width and height; if none matches, SelectedFormat becomes
-        /// null. Loaded slides are added after any slides the show already holds, and the first
+        /// The format is matched by exact width and height; if none matches, the current format
+        /// stays. Loaded slides are added after any slides the show already holds, and the first
         /// slide in the show is then selected.
         /// </summary>
         public void Load(string json, WizardWindowViewModel vm)
@@ -64,7 +64,9 @@ namespace TemplateOverlays
 
             // Sets the values in the WizardWindowViewModel
 
-            vm.FormatChooserViewModel.SelectedFormat = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+            var format = vm.FormatChooserViewModel.AllFormats.Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+            if (format != null)
+                vm.FormatChooserViewModel.SelectedFormat = format;
             vm.SlideShow.KlickURL = dm.KlickURL;
             vm.SlideShow.SourceFileName = dm.SourceFileName;
 

@@ -166,10 +166,12 @@ namespace TemplateTransText
     public void Load(string json, FormatChooserViewModel formatChooserViewModel, SlideShow slideShow)
     {
       DiskModel dm = JsonConvert.DeserializeObject<DiskModel>(json);
-      // If no format has the saved size, SelectedFormat becomes null and IsLandscape keeps its
-      // previous value.
-      formatChooserViewModel.SelectedFormat = formatChooserViewModel.AllFormats
+      // If no format has the saved size, the current format and IsLandscape keep their previous
+      // values.
+      var format = formatChooserViewModel.AllFormats
         .Where(f => f.Size.Width == dm.dFormat.Width && f.Size.Height == dm.dFormat.Height).FirstOrDefault();
+      if (format != null)
+        formatChooserViewModel.SelectedFormat = format;
       foreach(DSlide ds in dm.dSlides)
       {
         Slide slide = ds.ToSlide();
