@@ -178,6 +178,8 @@ namespace TemplateBackgroundEffect
                 SlideShow.SelectedOverlay = SlideShow.Overlays[idx];
             else if (idx - 1 >= 0 && SlideShow.Overlays.Count > idx - 1)
                 SlideShow.SelectedOverlay = SlideShow.Overlays[idx - 1];
+            else
+                SlideShow.SelectedOverlay = null;
         }
         private bool CanDeleteOverlay() { return SlideShow != null && SlideShow.Overlays != null && SlideShow.SelectedOverlay != null; }
 

@@ -130,6 +130,8 @@ namespace TemplateFloatingImage
                 SlideShow.SelectedOverlay = SlideShow.Overlays[idx];
             else if (idx - 1 >= 0 && SlideShow.Overlays.Count > idx - 1)
                 SlideShow.SelectedOverlay = SlideShow.Overlays[idx - 1];
+            else
+                SlideShow.SelectedOverlay = null;
         }
         private bool CanDeleteOverlay() { return SlideShow != null && SlideShow.Overlays != null && SlideShow.SelectedOverlay != null; }
 

@@ -354,12 +354,13 @@ namespace TemplateTransText
             int m_index = SlideShow.SelectedSlide.Overlays.IndexOf(SlideShow.SelectedSlide.SelectedOverlay);
             SlideShow.SelectedSlide.Overlays.Remove(SlideShow.SelectedSlide.SelectedOverlay);
 
-            // Same rule as for slides, but when the last overlay is removed the selection is not
-            // cleared here.
+            // Same rule as for slides: when the last overlay is removed the selection is cleared.
             if (SlideShow.SelectedSlide.Overlays.Count > m_index)
                 SlideShow.SelectedSlide.SelectedOverlay = SlideShow.SelectedSlide.Overlays[m_index];
             else if (m_index - 1 >= 0 && SlideShow.SelectedSlide.Overlays.Count > m_index - 1)
                 SlideShow.SelectedSlide.SelectedOverlay = SlideShow.SelectedSlide.Overlays[m_index - 1];
+            else
+                SlideShow.SelectedSlide.SelectedOverlay = null;
         }
         private bool CanDeleteOverlay()
         {
