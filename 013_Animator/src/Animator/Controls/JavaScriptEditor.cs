@@ -165,7 +165,8 @@ namespace Animator.Controls
 								this.Selection.Text.Contains('(') ||
 								this.Selection.Text.Contains(')')
 							)
-							&& (e.Key == Key.Delete || e.Key == Key.Back))
+							&& !(e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down)
+							&& !(e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control))
 						{
 							e.Handled = true;
 							return;
