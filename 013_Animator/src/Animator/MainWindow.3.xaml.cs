@@ -376,7 +376,7 @@ namespace Animator
                         var prevColor = element.Value;
                         // For a Bézier target, the point already stored on the element or keyframe
                         // has its position moved. A new point is built only when none exists, and
-                        // it is stored only when the target is a keyframe.
+                        // it is stored in the keyframe or as the element's start point.
                         if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE)
                         {
                             BezierPoint bezierPoint = null;
@@ -401,6 +401,8 @@ namespace Animator
                                     bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
                                 if (element.TargetObject is KeyFrame)
                                     ((KeyFrame)element.TargetObject).KeyValue = bezierPoint;
+                                else if (element.TargetObject is Element)
+                                    AnimationHelper.SetObjectPropertyByName(element.TargetObject, "BezierStart", bezierPoint);
                             }
                             else if (bezierPoint != null)
                                 bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
@@ -459,6 +461,8 @@ namespace Animator
                                         bezierPoint.EndDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
                                     if (element.TargetObject is KeyFrame)
                                         ((KeyFrame)element.TargetObject).KeyValue = bezierPoint;
+                                    else if (element.TargetObject is Element)
+                                        AnimationHelper.SetObjectPropertyByName(element.TargetObject, "BezierStart", bezierPoint);
                                 }
                                 else if (bezierPoint != null)
                                     bezierPoint.Pos = new Point(Math.Round(elementView.Left, 0), Math.Round(elementView.Top, 0));
