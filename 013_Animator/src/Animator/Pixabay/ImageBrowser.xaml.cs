@@ -130,8 +130,7 @@ namespace Animator.Pixabay
 
         private async void listBoxPages_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // This handler has no catch. A failed page request escapes the async void method
-            // instead of being logged like a search.
+            // A failed page request is logged like a search.
             try
             {
                 gridBusy.Visibility = Visibility.Visible;
@@ -163,6 +162,10 @@ namespace Animator.Pixabay
                     // request returned no hits.
                     VisualTreeHelperEx.FindDescendantByType<ScrollViewer>(itemsImages)?.ScrollToTop();
                 }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, true, "Can't get information from server. Please try again later.");
             }
             finally
             {
