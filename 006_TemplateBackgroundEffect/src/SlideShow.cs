@@ -78,14 +78,14 @@ namespace TemplateBackgroundEffect
             }
         }
 
-        Overlay selectedOverrlay;
+        Overlay selectedOverlay;
         public Overlay SelectedOverlay
         {
-            get { return selectedOverrlay; }
+            get { return selectedOverlay; }
             set
             {
-                if (selectedOverrlay == value) return;
-                selectedOverrlay = value;
+                if (selectedOverlay == value) return;
+                selectedOverlay = value;
 
                 // Needs Overlays to be non-null. A null value clears every IsSelected flag, and so
                 // does a value not in the collection, which is still stored.

@@ -92,19 +92,19 @@ namespace TemplateFloatingImage
             }
         }
         
-        private Overlay selectedOverrlay;
+        private Overlay selectedOverlay;
         public Overlay SelectedOverlay
         {
             get
             {
-                return selectedOverrlay;
+                return selectedOverlay;
             }
             set
             {
-                if (selectedOverrlay == value)
+                if (selectedOverlay == value)
                     return;
                 
-                selectedOverrlay = value;
+                selectedOverlay = value;
 
                 // Exactly the chosen overlay ends up with IsSelected true. Null clears them all. A
                 // value that is not in Overlays also clears them all, yet is still kept here. The
