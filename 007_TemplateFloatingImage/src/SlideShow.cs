@@ -42,22 +42,22 @@ namespace TemplateFloatingImage
             }
         }
 
-        private Uri floadtingImage;
+        private Uri floatingImage;
         public Uri FloatingImage
         {
-            get { return floadtingImage; }
+            get { return floatingImage; }
             set
             {
-                if (floadtingImage == value)
+                if (floatingImage == value)
                     return;
-                floadtingImage = value;
+                floatingImage = value;
                 if (PropertyChanged != null)
                     PropertyChanged(this, new PropertyChangedEventArgs("FloatingImage"));
                 // A new floating picture is measured and overwrites ImagePixelSize. Null keeps the
                 // old size. FloatingImage is raised before this step, so its listeners still see
                 // the previous size.
-                if (floadtingImage != null)
-                    ImagePixelSize = ImageHelper.GetImagePixelSize(floadtingImage.OriginalString);
+                if (floatingImage != null)
+                    ImagePixelSize = ImageHelper.GetImagePixelSize(floatingImage.OriginalString);
             }
         }
 
