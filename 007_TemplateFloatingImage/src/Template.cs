@@ -480,11 +480,11 @@ namespace TemplateFloatingImage
 			animFTop.Storyboard = mainStoryboard;
 			mainStoryboard.Animations.Add(animFTop);
 
-			Animation animFWith = new Animation();
-			animFWith.Element = imgFloating;
-			animFWith.Property = AnimatableProperties.Instance.GetPropertyByName("Width");
-			animFWith.Storyboard = mainStoryboard;
-			mainStoryboard.Animations.Add(animFWith);
+			Animation animFWidth = new Animation();
+			animFWidth.Element = imgFloating;
+			animFWidth.Property = AnimatableProperties.Instance.GetPropertyByName("Width");
+			animFWidth.Storyboard = mainStoryboard;
+			mainStoryboard.Animations.Add(animFWidth);
 
 			Animation animFHeight = new Animation();
 			animFHeight.Element = imgFloating;
@@ -496,7 +496,7 @@ namespace TemplateFloatingImage
 			kFloatingLeft.KeyValue = win.ViewModel.FormatChooserViewModel.SelectedFormat.Size.Width / 2 - floatingImagesize.Width / 2;
 			KeyFrame kFloatingTop = AnimationHelper.GetOrCreateKeyFrame(animFTop, spanStart + slideinDuration, true);
 			kFloatingTop.KeyValue = win.ViewModel.FormatChooserViewModel.SelectedFormat.Size.Height / 2 - floatingImagesize.Height / 2;
-			KeyFrame kFloatingWidth = AnimationHelper.GetOrCreateKeyFrame(animFWith, spanStart + slideinDuration, true);
+			KeyFrame kFloatingWidth = AnimationHelper.GetOrCreateKeyFrame(animFWidth, spanStart + slideinDuration, true);
 			kFloatingWidth.KeyValue = floatingImagesize.Width;
 			KeyFrame kFloatingHeight = AnimationHelper.GetOrCreateKeyFrame(animFHeight, spanStart + slideinDuration, true);
 			kFloatingHeight.KeyValue = floatingImagesize.Height;
