@@ -259,7 +259,7 @@ namespace TemplatePreviewSlider
         /// </summary>
         private void DoAddOverlay()
         {
-            Overlay lastSelectedIOverlay=null;
+            Overlay lastSelectedOverlay=null;
             // If several overlays are flagged, all are cleared and the last one in list order is
             // the style source.
             foreach (var i in SlideShow.SelectedSlide.Overlays)
@@ -267,7 +267,7 @@ namespace TemplatePreviewSlider
                 if (i.IsSelected)
                 {
                     i.IsSelected = false;
-                    lastSelectedIOverlay = i;
+                    lastSelectedOverlay = i;
                 }
             }
 
@@ -275,14 +275,14 @@ namespace TemplatePreviewSlider
             o.Text = "Text";
             o.IsSelected = true;
             o.Alignment = "LeftTop";
-            if (lastSelectedIOverlay != null)
+            if (lastSelectedOverlay != null)
             {
-                o.Font = lastSelectedIOverlay.Font;
-                o.FontSize = lastSelectedIOverlay.FontSize;
-                o.ForeColor = lastSelectedIOverlay.ForeColor;
-                o.KlickURL = lastSelectedIOverlay.KlickURL;
-                o.BackColor = lastSelectedIOverlay.BackColor;
-                o.Alignment = lastSelectedIOverlay.Alignment;
+                o.Font = lastSelectedOverlay.Font;
+                o.FontSize = lastSelectedOverlay.FontSize;
+                o.ForeColor = lastSelectedOverlay.ForeColor;
+                o.KlickURL = lastSelectedOverlay.KlickURL;
+                o.BackColor = lastSelectedOverlay.BackColor;
+                o.Alignment = lastSelectedOverlay.Alignment;
             }
             SlideShow.SelectedSlide.Overlays.Add(o);
             SlideShow.SelectedSlide.SelectedOverlay = o;
