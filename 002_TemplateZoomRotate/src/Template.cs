@@ -105,11 +105,11 @@ namespace TemplateZoomRotate
 
 			// Invariant culture keeps the decimal point a dot; a comma from a local culture would
 			// split the size into two arguments.
-			var valUrl = webView.ExecuteJavascriptWithResult("measureWidth(" + fontSize.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", '" + escapedFontName + "')");
-			var valVal = webView.ExecuteJavascriptWithResult("measureHeight(" + fontSize.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", '" + escapedFontName + "')");
+			var widthValue = webView.ExecuteJavascriptWithResult("measureWidth(" + fontSize.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", '" + escapedFontName + "')");
+			var heightValue = webView.ExecuteJavascriptWithResult("measureHeight(" + fontSize.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", '" + escapedFontName + "')");
 
             // The width is padded by 10 percent; the height is used as measured.
-            Size size = new Size(valUrl.ToDouble() * 1.1, valVal.ToDouble());
+            Size size = new Size(widthValue.ToDouble() * 1.1, heightValue.ToDouble());
 			return size;
 		}
 
