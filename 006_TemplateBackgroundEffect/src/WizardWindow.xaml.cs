@@ -65,8 +65,8 @@ namespace TemplateBackgroundEffect
     {
       // Only clicks whose source has this window as an ancestor close the last opened colour
       // picker.
-      WizardWindow una = WpfHelper.TryFindParent<WizardWindow>((DependencyObject)e.OriginalSource);
-      if (una != null)
+      WizardWindow window = WpfHelper.TryFindParent<WizardWindow>((DependencyObject)e.OriginalSource);
+      if (window != null)
       {
         if (lastOpenedColorPicker != null && lastOpenedColorPicker.IsOpen)
           lastOpenedColorPicker.IsOpen = false;
