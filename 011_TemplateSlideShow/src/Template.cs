@@ -184,7 +184,7 @@ namespace TemplateSlideShow
             // an empty list is returned.
             foreach (Slide slide in win.ViewModel.Slides.OrderBy((slide) => slide.SortNum))
             {
-                int nextSortNum = 1;
+                int zIndex = 1;
                 // Slide image files and thumbnails are recorded here so CleanUp removes them
                 // later.
                 tempFiles.Add(slide.ThumbName);
@@ -211,7 +211,7 @@ namespace TemplateSlideShow
                 image.Top = (project.StageRect.Height / 2d) - (slide.ResultingSize.Height / 2d);
                 image.Width = slide.ResultingSize.Width;
                 image.Height = slide.ResultingSize.Height;
-                image.ZIndex = nextSortNum++;
+                image.ZIndex = zIndex++;
                 s.Elements.Add(image);
                 // The Left and Top animations are registered without key frames.
                 // GIFExportDoPrepare later looks up this image's Left animation and adds a key
@@ -258,7 +258,7 @@ namespace TemplateSlideShow
                 // Resting opacity. The hover storyboards below fade between this 0.2 and full
                 // opacity, so both values must match.
                 Prev.Opacity = 0.2;
-                Prev.ZIndex = nextSortNum++;
+                Prev.ZIndex = zIndex++;
                 Prev.OnMouseClick = EventTypes.LoadScene;
                 Prev.OnMouseClickTransDuration = 1000;
                 Prev.OnMouseClickTransition = Animator.Model.TransitionCollection.Instance.GetTransitionByDisplayName(A5Model.Properties.Strings.TransLeft);
@@ -393,7 +393,7 @@ namespace TemplateSlideShow
                 Next.Width = bitmap.Width;
                 Next.Height = bitmap.Height;
                 Next.Opacity = 0.2;
-                Next.ZIndex = nextSortNum++;
+                Next.ZIndex = zIndex++;
                 Next.OnMouseClick = EventTypes.LoadScene;
                 Next.OnMouseClickTransDuration = 1000;
                 Next.OnMouseClickTransition = Animator.Model.TransitionCollection.Instance.GetTransitionByDisplayName(A5Model.Properties.Strings.TransRight);
@@ -514,7 +514,7 @@ namespace TemplateSlideShow
                     title.Top = project.StageRect.Height;
                     // The title is inserted into the HTML as it is, without escaping.
                     title.InnerHtml = "<div style=\"margin-left:10px\">" + slide.Title + "</div>";
-                    title.ZIndex = nextSortNum++;
+                    title.ZIndex = zIndex++;
                     s.Elements.Add(title);
                     Animation Left1 = new Animation();
                     Left1.Element = title;
