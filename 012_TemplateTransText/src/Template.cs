@@ -357,9 +357,9 @@ namespace TemplateTransText
 
         private void CreateOverlays(Scene scene, Storyboard sb, Slide slide, IEnumerable<Overlay> overlays, string align, ref int zIndex, ref TimeSpan slideStart, WizardWindowViewModel viewModel)
         {
-            // gsik totals height plus spacer for every overlay in the group. It is used below to
-            // centre or bottom-align the whole stack.
-            double gsik = 0;
+            // totalHeight adds up height plus spacer for every overlay in the group. It is used
+            // below to centre or bottom-align the whole stack.
+            double totalHeight = 0;
             double spacer = 4;
             List<Element> elements = new List<Element>();
             Dictionary<Element, double> durations = new Dictionary<Element, double>();
@@ -395,7 +395,7 @@ namespace TemplateTransText
                 em.FontFamily = ov.Font;
                 em.FontSize = ov.FontSize;
 
-                gsik = gsik + spacer + em.Height;
+                totalHeight = totalHeight + spacer + em.Height;
                 // Left and Center groups start one box width off the left edge. Right groups start
                 // just past the stage's right edge.
                 if (align.StartsWith("Left"))
@@ -429,14 +429,14 @@ namespace TemplateTransText
             else if (align.EndsWith("Middle"))
             {
                 // The stack is centred as a block. For example, on a 400-high stage with two
-                // 30-high boxes, gsik is 68 and the first box sits at 166.
-                top = project.StageRect.Height / 2 - gsik / 2;
+                // 30-high boxes, totalHeight is 68 and the first box sits at 166.
+                top = project.StageRect.Height / 2 - totalHeight / 2;
             }
             else if (align.EndsWith("Bottom"))
             {
-                // The stack ends flush with the bottom, including the trailing spacer. With gsik
-                // 68 on a 400 stage, the first box's top is 332.
-                top = project.StageRect.Height - gsik;
+                // The stack ends flush with the bottom, including the trailing spacer. With
+                // totalHeight 68 on a 400 stage, the first box's top is 332.
+                top = project.StageRect.Height - totalHeight;
             }
             foreach (Element em in elements)
             {
