@@ -277,11 +277,11 @@ namespace TemplateTransText
             for (int i = 0; i < count; i++)
             {
                 StripeInfo info = new StripeInfo();
-                Image ck = Image.FromFile(source.OriginalString);
+                Image sourceImage = Image.FromFile(source.OriginalString);
                 Image img = new Bitmap((int)size.Width, (int)size.Height);
                 using (Graphics g = Graphics.FromImage(img))
                 {
-                    g.DrawImage(ck, 0, 0, (int)img.Width, (int)img.Height);
+                    g.DrawImage(sourceImage, 0, 0, (int)img.Width, (int)img.Height);
                 }
 
                 // Band height is floored. The last band takes the rest, so for a height of 301 and
@@ -830,11 +830,11 @@ namespace TemplateTransText
         /// </summary>
         private string CreateSlideImage(Uri source, Size size)
         {
-            Image ck = Image.FromFile(source.OriginalString);
+            Image sourceImage = Image.FromFile(source.OriginalString);
             Image img = new Bitmap((int)size.Width, (int)size.Height);
             using (Graphics g = Graphics.FromImage(img))
             {
-                g.DrawImage(ck, 0, 0, (int)img.Width, (int)img.Height);
+                g.DrawImage(sourceImage, 0, 0, (int)img.Width, (int)img.Height);
             }
             string filename = Path.GetTempPath() + Guid.NewGuid();
             img.Save(filename);
@@ -851,11 +851,11 @@ namespace TemplateTransText
             for (int i = 0; i < count; i++)
             {
                 StripeInfo info = new StripeInfo();
-                Image ck = Image.FromFile(source.OriginalString);
+                Image sourceImage = Image.FromFile(source.OriginalString);
                 Image img = new Bitmap((int)size.Width, (int)size.Height);
                 using (Graphics g = Graphics.FromImage(img))
                 {
-                    g.DrawImage(ck, 0, 0, (int)img.Width, (int)img.Height);
+                    g.DrawImage(sourceImage, 0, 0, (int)img.Width, (int)img.Height);
                 }
 
                 int w = (int)img.Width / count;
