@@ -501,8 +501,8 @@ namespace TemplateMovingBackground
 
                 TimeSpan duration = currentSlideTime;
 
-                var ticks = duration.TotalSeconds;
-                var estimatedPixelsMove = ticks * speed;
+                var seconds = duration.TotalSeconds;
+                var estimatedPixelsMove = seconds * speed;
 
                 // Portrait pans horizontally, landscape vertically; the distance is the overflow
                 // past the stage on that axis.
@@ -513,7 +513,7 @@ namespace TemplateMovingBackground
 
                 // No panning when the image does not overflow or the slide has no overlays (zero
                 // duration), which also keeps the division below away from zero.
-                if (scrollDistance > 0 && ticks > 0)
+                if (scrollDistance > 0 && seconds > 0)
                 {
                     Animation keyframeAni;
                     if (this.win.ViewModel.FormatChooserViewModel.IsLandscape)  // scroll vertical
@@ -527,7 +527,7 @@ namespace TemplateMovingBackground
                     var keyframesCount = Math.Max(1, (int)Math.Round(estimatedPixelsMove / scrollDistance));
                     // Leg length is rounded to 0.1 s, so the last keyframe can miss the scene end.
                     // 10 s over 3 legs gives 3.3 s legs ending at 9.9 s; over 2 legs, 5.0 s each.
-                    var keyframeDist = Math.Round(ticks / keyframesCount, 1);
+                    var keyframeDist = Math.Round(seconds / keyframesCount, 1);
                     var mini = false;
                     for (var x = 1; x < keyframesCount + 1; x++)
                     {
