@@ -317,12 +317,12 @@ namespace TemplateMovingBackground
                 scene.AutoStart = true;
                 scene.BackgroundColor = "#ffffff";
 
-                var g = new Animator.Model.Storyboard();
-                g.Project = project;
-                g.IsMainStoryboard = true;
-                g.Name = Properties.Resources.Hauptzeitleiste;
-                g.Scene = scene;
-                scene.Storyboards.Add(g);
+                var mainStoryboard = new Animator.Model.Storyboard();
+                mainStoryboard.Project = project;
+                mainStoryboard.IsMainStoryboard = true;
+                mainStoryboard.Name = Properties.Resources.Hauptzeitleiste;
+                mainStoryboard.Scene = scene;
+                scene.Storyboards.Add(mainStoryboard);
 
                 var size = A5Model.Helper.ImageHelper.GetImagePixelSize(slide.SourceFileName.OriginalString);
                 var sourceFilename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(slide.SourceFileName.OriginalString));
@@ -374,7 +374,7 @@ namespace TemplateMovingBackground
 
                 scene.Elements.Add(foilElement);
 
-                var foilAnimation = AnimationHelper.GetOrCreateAnimation(g, foilElement, "Opacity");
+                var foilAnimation = AnimationHelper.GetOrCreateAnimation(mainStoryboard, foilElement, "Opacity");
 
                 var currentSlideTime = TimeSpan.Zero;
                 foreach (var overlay in slide.Overlays)
@@ -433,7 +433,7 @@ namespace TemplateMovingBackground
                     var textEnd = currentSlideTime + TimeSpan.FromSeconds(overlay.DisplayDuration);
 
 
-                    var opacityAni = AnimationHelper.GetOrCreateAnimation(g, textElement, "Opacity");
+                    var opacityAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, textElement, "Opacity");
 
                     var startkeyframe = AnimationHelper.GetOrCreateKeyFrame(opacityAni, currentSlideTime);
                     // Fade in over 0.7 s, hold, then fade out over the last 0.7 s. Example: start
@@ -454,7 +454,7 @@ namespace TemplateMovingBackground
                         // 0.6 s and settles at 0.7 s. Example: stage 800, estimated width 300
                         // gives 280 then 250.
                         textElement.Left = -textElement.Width;
-                        var leftAni = AnimationHelper.GetOrCreateAnimation(g, textElement, "Left");
+                        var leftAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, textElement, "Left");
 
                         var leftStartkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime);
                         var leftsmallopacitykeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.6));
@@ -471,7 +471,7 @@ namespace TemplateMovingBackground
                         // far above the stage and drops in the same way along Top.
                         textElement.Top = -textElement.Width;
                         textElement.DrehungZ = 90;
-                        var leftAni = AnimationHelper.GetOrCreateAnimation(g, textElement, "Top");
+                        var leftAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, textElement, "Top");
                         var leftStartkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime);
                         var leftsmallopacitykeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.6));
                         leftsmallopacitykeyframe.KeyValue = (project.StageRect.Height / 2) - (estimatedSize.Height / 2) + 30;
@@ -517,9 +517,9 @@ namespace TemplateMovingBackground
                 {
                     Animation keyframeAni;
                     if (this.win.ViewModel.FormatChooserViewModel.IsLandscape)  // scroll vertical
-                        keyframeAni = AnimationHelper.GetOrCreateAnimation(g, imgElement, "Top");
+                        keyframeAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, imgElement, "Top");
                     else
-                        keyframeAni = AnimationHelper.GetOrCreateAnimation(g, imgElement, "Left");
+                        keyframeAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, imgElement, "Left");
 
                     var frame0 = AnimationHelper.GetOrCreateKeyFrame(keyframeAni, TimeSpan.Zero);
                     // Number of one-way panning legs at 70 px/s, at least one. Example: 10 s of
