@@ -46,8 +46,8 @@ namespace TemplateOverlays
 
 
             // Serialize the DiskModel with JSON
-            var dataToSend = Newtonsoft.Json.JsonConvert.SerializeObject(this);
-            System.IO.File.WriteAllText(filename, dataToSend, Encoding.UTF8);
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(this);
+            System.IO.File.WriteAllText(filename, json, Encoding.UTF8);
 
 
         }
