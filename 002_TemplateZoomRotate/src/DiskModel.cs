@@ -88,14 +88,14 @@ namespace TemplateZoomRotate
 
             public static List<DOverlay> DOverlayFromOverlays(System.Collections.ObjectModel.ObservableCollection<Overlay> overlays)
             {
-                List<DOverlay> retI = new List<DOverlay>();
+                List<DOverlay> dOverlays = new List<DOverlay>();
 
                 foreach (Overlay ov in overlays)
                 {
-                    retI.Add(DOverlay.FromOverlay(ov));
+                    dOverlays.Add(DOverlay.FromOverlay(ov));
                 }
 
-                return retI;
+                return dOverlays;
             }
 
             public Slide ToSlide()
