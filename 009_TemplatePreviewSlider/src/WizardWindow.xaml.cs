@@ -73,8 +73,8 @@ namespace TemplatePreviewSlider
         private void wizardWindow_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
 
-            var p = Animator.Classes.WpfHelper.TryFindParent<WizardWindow>(e.OriginalSource as System.Windows.DependencyObject);
-            if (p != null)
+            var window = Animator.Classes.WpfHelper.TryFindParent<WizardWindow>(e.OriginalSource as System.Windows.DependencyObject);
+            if (window != null)
             {
                 if (lastOpenedColorPicker != null && lastOpenedColorPicker.IsOpen)
                     lastOpenedColorPicker.IsOpen = false;
