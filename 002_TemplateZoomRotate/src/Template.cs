@@ -425,14 +425,14 @@ namespace TemplateZoomRotate
 				SlideElements elements = new SlideElements() { ImageElement = image, SpotOnElement = spotOn, SpotOffElement = spotOff };
 				createdElements.Add(slide, elements);
 
-				double margin = 5;
-				double margin2 = 5;
-				double margin3 = 10;
+				double bottomMargin = 5;
+				double overlayGap = 5;
+				double leftMargin = 10;
 
 				// Captions stack upward from 5 px above the view bottom with the last caption
 				// lowest, so the list is walked backwards. E.g. view height 450 and captions 30
 				// high: the last one rests at 450 - 5 - (5 + 30) = 410, the one before at 375.
-				double top = viewRect.Height - margin;
+				double top = viewRect.Height - bottomMargin;
 
 				for (int j = slide.Overlays.Count - 1; j >= 0; j--)
 				{
@@ -442,7 +442,7 @@ namespace TemplateZoomRotate
 					// the font size as horizontal padding.
 					double textHeight = textSize.Height + 10;
 
-					top -= margin2 + textHeight;
+					top -= overlayGap + textHeight;
 
 					Animator.Model.ETextBox textBox = new Animator.Model.ETextBox();
 					textBox.Name = overlay.Text;
@@ -464,7 +464,7 @@ namespace TemplateZoomRotate
 					textBox.FontFamily = overlay.Font;
 					textBox.FontSize = overlay.FontSize;
 					textBox.FillStyle = Animator.Model.FillStyles.Color;
-					textBox.Left = margin3;
+					textBox.Left = leftMargin;
 					// Starts just above the stage, out of view, and slides down to FinalRect.Top
 					// when its slide is shown.
 					textBox.Top = -textHeight;
@@ -490,7 +490,7 @@ namespace TemplateZoomRotate
 
 					// OverlayElements therefore holds captions from bottom to top, and their entry
 					// animations stagger in that order.
-					elements.OverlayElements.Add(new OverlayElements() { Overlay = overlay, Element = textBox, FinalRect = new Rect(margin3, top, textSize.Width + overlay.FontSize, textHeight) });
+					elements.OverlayElements.Add(new OverlayElements() { Overlay = overlay, Element = textBox, FinalRect = new Rect(leftMargin, top, textSize.Width + overlay.FontSize, textHeight) });
 				}
 
 				slideIndex++;

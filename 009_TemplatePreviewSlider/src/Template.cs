@@ -328,10 +328,10 @@ namespace TemplatePreviewSlider
 
                 // Overlays are placed from the bottom of the stage upward, starting with the last
                 // one, so the first overlay ends up at the top of the stack.
-                double top = 5;
-                double spotMargin = 5;
+                double bottomMargin = 5;
+                double overlayGap = 5;
                 double leftMargin = 10;
-                double maxBottom = r.Height - top;
+                double maxBottom = r.Height - bottomMargin;
 
                 for (int i = slide.Overlays.Count - 1; i >= 0; i--)
                 {
@@ -340,7 +340,7 @@ namespace TemplatePreviewSlider
                     double height = textSize.Height + 10;
                     // maxBottom becomes the final top of this overlay; each overlay uses its
                     // height plus a 5 pixel gap.
-                    maxBottom -= spotMargin + height;
+                    maxBottom -= overlayGap + height;
 
                     ETextBox el = new ETextBox();
                     el.Name = ov.Text;
