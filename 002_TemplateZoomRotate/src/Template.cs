@@ -627,8 +627,8 @@ namespace TemplateZoomRotate
 					TimeSpan overlayTimespan = TimeSpan.FromSeconds(0.1);
 					foreach (OverlayElements overlayElement in overlayElements)
 					{
-						Animator.Model.Animation overlayTop = Animator.Classes.AnimationHelper.GetOrCreateAnimation(storyBoard, overlayElement.Element as Animator.Model.Element, "Top", true, overlayElement.Element.Top);
-						Animator.Model.Animation overlayOpacity = Animator.Classes.AnimationHelper.GetOrCreateAnimation(storyBoard, overlayElement.Element as Animator.Model.Element, "Opacity", true, 0.0);
+						Animator.Model.Animation overlayTop = Animator.Classes.AnimationHelper.GetOrCreateAnimation(storyBoard, overlayElement.Element, "Top", true, overlayElement.Element.Top);
+						Animator.Model.Animation overlayOpacity = Animator.Classes.AnimationHelper.GetOrCreateAnimation(storyBoard, overlayElement.Element, "Opacity", true, 0.0);
 
 						if (storyBoard == storyBoardOn)
 						{

@@ -586,7 +586,7 @@ namespace TemplateMovingBackground
                     model.Load(templateSettingsJson, this.win.ViewModel);
                 }
             }
-            return win as Window;
+            return win;
         }
 
         public bool GetWizardMode()

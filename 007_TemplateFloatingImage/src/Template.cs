@@ -248,7 +248,7 @@ namespace TemplateFloatingImage
 				if (slideDir == SlideDirections.FromBottom)
 					slideDir = SlideDirections.FromLeft;
 				else
-					slideDir = (SlideDirections)slideDir + 1;
+					slideDir = slideDir + 1;
 			}
 			return result;
 		}

@@ -823,7 +823,7 @@ namespace TemplatePreviewSlider
                     if (i == colCount - 1)
                         width = drawnImg.Width - (colCount - 1) * width;
 
-                    int blockHeight = (int)drawnImg.Height / rowCount;
+                    int blockHeight = drawnImg.Height / rowCount;
                     int height = blockHeight;
                     if (rowNr == rowCount - 1)
                         height = drawnImg.Height - (rowCount - 1) * height;
@@ -1118,7 +1118,7 @@ namespace TemplatePreviewSlider
             bi.EndInit();
 
             PngBitmapEncoder encoder = new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create((System.Windows.Media.Imaging.BitmapSource)bi));
+            encoder.Frames.Add(BitmapFrame.Create(bi));
             // The PNG is always re-encoded from the pack resource and overwrites any file already
             // at this path.
             using (FileStream f = new FileStream(filename, FileMode.Create))

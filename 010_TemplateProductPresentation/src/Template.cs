@@ -207,8 +207,8 @@ namespace TemplateProductPresentation
         scene.Storyboards.Add(stb_Main);
 
         int zIndex = win.ViewModel.Products.Count * 3 + 1;
-        double maxPixWidth = (double)win.ViewModel.SizeLimitWidth;
-        double maxPixHeight = (double)win.ViewModel.SizeLimitHeight;
+        double maxPixWidth = win.ViewModel.SizeLimitWidth;
+        double maxPixHeight = win.ViewModel.SizeLimitHeight;
 
         if (!win.ViewModel.UseSizeLimits)
         {

@@ -149,7 +149,7 @@ namespace TemplateSlideShow
         public IEnumerable ShowTemplateDialog(string templateSettingsJson)
         {
             GetWindow(templateSettingsJson);
-            ((Window)win).ShowDialog();
+            win.ShowDialog();
             if (win.Result != MessageBoxResult.OK)
                 return null;
             else

@@ -281,15 +281,15 @@ namespace TemplateTransText
                 Image img = new Bitmap((int)size.Width, (int)size.Height);
                 using (Graphics g = Graphics.FromImage(img))
                 {
-                    g.DrawImage(sourceImage, 0, 0, (int)img.Width, (int)img.Height);
+                    g.DrawImage(sourceImage, 0, 0, img.Width, img.Height);
                 }
 
                 // Band height is floored. The last band takes the rest, so for a height of 301 and
                 // count 3 the bands are 100, 100 and 101.
-                int h = (int)img.Height / count;
+                int h = img.Height / count;
                 int yScaled = h;
                 if (i == count - 1)
-                    yScaled = (int)img.Height - (count - 1) * yScaled;
+                    yScaled = img.Height - (count - 1) * yScaled;
 
                 Bitmap teil = new Bitmap(img.Width, yScaled);
                 using (Graphics gO = Graphics.FromImage(teil))
@@ -834,7 +834,7 @@ namespace TemplateTransText
             Image img = new Bitmap((int)size.Width, (int)size.Height);
             using (Graphics g = Graphics.FromImage(img))
             {
-                g.DrawImage(sourceImage, 0, 0, (int)img.Width, (int)img.Height);
+                g.DrawImage(sourceImage, 0, 0, img.Width, img.Height);
             }
             string filename = Path.GetTempPath() + Guid.NewGuid();
             img.Save(filename);
@@ -855,15 +855,15 @@ namespace TemplateTransText
                 Image img = new Bitmap((int)size.Width, (int)size.Height);
                 using (Graphics g = Graphics.FromImage(img))
                 {
-                    g.DrawImage(sourceImage, 0, 0, (int)img.Width, (int)img.Height);
+                    g.DrawImage(sourceImage, 0, 0, img.Width, img.Height);
                 }
 
-                int w = (int)img.Width / count;
+                int w = img.Width / count;
                 int xScaled = w;
                 if (i == count - 1)
-                    xScaled = (int)img.Width - (count - 1) * xScaled;
+                    xScaled = img.Width - (count - 1) * xScaled;
                 
-                Bitmap teil = new Bitmap(xScaled, (int)img.Height);
+                Bitmap teil = new Bitmap(xScaled, img.Height);
                 using (Graphics gO = Graphics.FromImage(teil))
                 {
                     gO.DrawImageUnscaled(img, -i * w, 0, img.Width, img.Height);
