@@ -806,8 +806,6 @@ namespace TemplatePreviewSlider
             {
                 for (int i = 0; i < colCount; i++)
                 {
-                    StripeInfo info = new StripeInfo();
-
                     System.Drawing.Image img = System.Drawing.Image.FromFile(source.OriginalString);
 
                     System.Drawing.Image drawnImg = new System.Drawing.Bitmap((int)size.Width, (int)size.Height);
@@ -999,8 +997,6 @@ namespace TemplatePreviewSlider
 
             for (int i = 0; i < count; i++)
             {
-                StripeInfo info = new StripeInfo();
-
                 System.Drawing.Image img = System.Drawing.Image.FromFile(source.OriginalString);
 
                 System.Drawing.Image drawnImg = new System.Drawing.Bitmap((int)size.Width, (int)size.Height);

@@ -179,7 +179,6 @@ namespace TemplateSlideShow
             List<EImage> btnNext = new List<EImage>();
             List<EImage> btnPrev = new List<EImage>();
 
-            int i = 0;
             // With no slides the loop body never runs, the linking loop below is skipped too, and
             // an empty list is returned.
             foreach (Slide slide in win.ViewModel.Slides.OrderBy((slide) => slide.SortNum))
@@ -549,8 +548,6 @@ namespace TemplateSlideShow
                 }
 
                 Scenes.Add(s);
-
-                i++;
             }
 
             // Links the buttons in a loop. The first previous button goes to the last scene, and

@@ -276,7 +276,6 @@ namespace TemplateTransText
             List<StripeInfo> res = new List<StripeInfo>();
             for (int i = 0; i < count; i++)
             {
-                StripeInfo info = new StripeInfo();
                 Image sourceImage = Image.FromFile(source.OriginalString);
                 Image img = new Bitmap((int)size.Width, (int)size.Height);
                 using (Graphics g = Graphics.FromImage(img))
@@ -850,7 +849,6 @@ namespace TemplateTransText
             List<StripeInfo> res = new List<StripeInfo>();
             for (int i = 0; i < count; i++)
             {
-                StripeInfo info = new StripeInfo();
                 Image sourceImage = Image.FromFile(source.OriginalString);
                 Image img = new Bitmap((int)size.Width, (int)size.Height);
                 using (Graphics g = Graphics.FromImage(img))

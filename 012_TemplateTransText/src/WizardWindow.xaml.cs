@@ -371,7 +371,6 @@ namespace TemplateTransText
         public ICommand NavPrevSlide { get { return Commands.GetOrCreateCommand(() => NavPrevSlide, () => DoNavPrevSlide(), () => CanNavPrevSlide()); } }
         private void DoNavPrevSlide()
         {
-            Slide sel = SlideShow.SelectedSlide;
             int m_index = SlideShow.Slides.IndexOf(SlideShow.SelectedSlide);
            
             // CanNavPrevSlide ensures the index is above zero, so index minus one is valid.
@@ -386,7 +385,6 @@ namespace TemplateTransText
         public ICommand NavNextSlide { get { return Commands.GetOrCreateCommand(() => NavNextSlide, () => DoNavNextSlide(), () => CanNavNextSlide()); } }
         private void DoNavNextSlide()
         {
-            Slide sel = SlideShow.SelectedSlide;
             int m_index = SlideShow.Slides.IndexOf(SlideShow.SelectedSlide);
 
             // CanNavNextSlide ensures a following slide exists.
