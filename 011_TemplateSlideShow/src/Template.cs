@@ -574,8 +574,7 @@ namespace TemplateSlideShow
                 n++;
             }
 
-            IEnumerable ret = Scenes;
-            return ret;
+            return Scenes;
         }
 
         #endregion
