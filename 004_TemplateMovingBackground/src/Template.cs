@@ -457,8 +457,8 @@ namespace TemplateMovingBackground
                         var leftAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, textElement, "Left");
 
                         var leftStartkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime);
-                        var leftsmallopacitykeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.6));
-                        leftsmallopacitykeyframe.KeyValue = (project.StageRect.Width / 2) - (estimatedSize.Width / 2) + 30;
+                        var leftOvershootkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.6));
+                        leftOvershootkeyframe.KeyValue = (project.StageRect.Width / 2) - (estimatedSize.Width / 2) + 30;
 
                         var leftEndkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.7));
                         leftEndkeyframe.KeyValue = (project.StageRect.Width / 2) - (estimatedSize.Width / 2);
@@ -471,12 +471,12 @@ namespace TemplateMovingBackground
                         // far above the stage and drops in the same way along Top.
                         textElement.Top = -textElement.Width;
                         textElement.DrehungZ = 90;
-                        var leftAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, textElement, "Top");
-                        var leftStartkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime);
-                        var leftsmallopacitykeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.6));
-                        leftsmallopacitykeyframe.KeyValue = (project.StageRect.Height / 2) - (estimatedSize.Height / 2) + 30;
-                        var leftEndkeyframe = AnimationHelper.GetOrCreateKeyFrame(leftAni, currentSlideTime + TimeSpan.FromSeconds(.7));
-                        leftEndkeyframe.KeyValue = (project.StageRect.Height / 2) - (estimatedSize.Height / 2);
+                        var topAni = AnimationHelper.GetOrCreateAnimation(mainStoryboard, textElement, "Top");
+                        var topStartkeyframe = AnimationHelper.GetOrCreateKeyFrame(topAni, currentSlideTime);
+                        var topOvershootkeyframe = AnimationHelper.GetOrCreateKeyFrame(topAni, currentSlideTime + TimeSpan.FromSeconds(.6));
+                        topOvershootkeyframe.KeyValue = (project.StageRect.Height / 2) - (estimatedSize.Height / 2) + 30;
+                        var topEndkeyframe = AnimationHelper.GetOrCreateKeyFrame(topAni, currentSlideTime + TimeSpan.FromSeconds(.7));
+                        topEndkeyframe.KeyValue = (project.StageRect.Height / 2) - (estimatedSize.Height / 2);
                     }
 
 
