@@ -102,13 +102,13 @@ namespace TemplateFloatingImage
 			}
 			if (formatViewModel.IsLandscape)
 			{
-				// In landscape, boxTop holds the running x position, not a top.
-				double boxTop = rect.X;
+				// In landscape, boxLeft holds the running x position.
+				double boxLeft = rect.X;
 				foreach (Overlay overlay in overlays)
 				{
 					Rect rectOverlay = result[overlay];
-					rectOverlay.X = boxTop;
-					boxTop += rectOverlay.Width + overlay.Margin.Right * 2;
+					rectOverlay.X = boxLeft;
+					boxLeft += rectOverlay.Width + overlay.Margin.Right * 2;
 					// Each caption is centered vertically on the row's middle line.
 					rectOverlay.Y = rect.Top + rect.Height / 2 - rectOverlay.Height / 2;
 					result[overlay] = rectOverlay;
