@@ -21,20 +21,20 @@ namespace Animator.View
         /// Containers from the record-mode helper for Left and Top. Only values at the dragged
         /// point's time are rewritten through these.
         /// </summary>
-        private List<DelayedValueContainer> namesCollection;
-        private List<DelayedValueContainer> categoryCache;
+        private List<DelayedValueContainer> leftContainers;
+        private List<DelayedValueContainer> topContainers;
         /// <summary>
         /// Every Left and Top keyframe on the path, shifted together so the whole path moves by the
         /// drag offset.
         /// </summary>
-        private List<KeyFrame> logInstance;
-        private List<KeyFrame> rootMessage;
+        private List<KeyFrame> leftKeyFrames;
+        private List<KeyFrame> topKeyFrames;
 
         /// <summary>
         /// Element width and height at the point's time, captured once at drag start.
         /// </summary>
-        private double categoryList;
-        private double dataHeader;
+        private double startWidth;
+        private double startHeight;
         public MotionKeyPointThumb()
         {
             this.DragStarted += new DragStartedEventHandler(MotionKeyPointThumb_DragStarted);
@@ -69,8 +69,8 @@ namespace Animator.View
             UndoService.Current[MyUndoRoot.Instance].BeginChangeSetBatch("Move key frame", true);
 
             // Get the current width and height from the MotionPathPoint
-             categoryList = (double)this.MotionPathPoint.MotionPath.Storyboard.GetPropertyValue(this.MotionPathPoint.Time, this.MotionPathPoint.MotionPath.ElementView.Element, this.MotionPathPoint.MotionPath.apWidth);
-             dataHeader = (double)this.MotionPathPoint.MotionPath.Storyboard.GetPropertyValue(this.MotionPathPoint.Time, this.MotionPathPoint.MotionPath.ElementView.Element, this.MotionPathPoint.MotionPath.apHeight);
+             startWidth = (double)this.MotionPathPoint.MotionPath.Storyboard.GetPropertyValue(this.MotionPathPoint.Time, this.MotionPathPoint.MotionPath.ElementView.Element, this.MotionPathPoint.MotionPath.apWidth);
+             startHeight = (double)this.MotionPathPoint.MotionPath.Storyboard.GetPropertyValue(this.MotionPathPoint.Time, this.MotionPathPoint.MotionPath.ElementView.Element, this.MotionPathPoint.MotionPath.apHeight);
 
             //X
             bool hasLeft = false;
@@ -84,17 +84,17 @@ namespace Animator.View
             // In record mode, or when a Left keyframe already exists at this time, only the value
             // at this time is set. Otherwise all Left keyframes are collected to be shifted as a
             // group.
-            namesCollection = null;
-            logInstance = null;
+            leftContainers = null;
+            leftKeyFrames = null;
             if (MainWindow.StaticIsInRecordMode || hasLeft)
-                namesCollection = AnimationHelper.GetObjectsToSetValueInRecordMode(this.MotionPathPoint.MotionPath.Storyboard, this.MotionPathPoint.MotionPath.ElementView.Element, "Left", "endvalue", this.MotionPathPoint.Time);
+                leftContainers = AnimationHelper.GetObjectsToSetValueInRecordMode(this.MotionPathPoint.MotionPath.Storyboard, this.MotionPathPoint.MotionPath.ElementView.Element, "Left", "endvalue", this.MotionPathPoint.Time);
             else
             {
-                logInstance = new List<KeyFrame>();
+                leftKeyFrames = new List<KeyFrame>();
                 foreach (MotionPathPoint p in this.MotionPathPoint.MotionPath.Points)
                 {
                     if (p.LeftKeyFrame != null)
-                        logInstance.Add(p.LeftKeyFrame);
+                        leftKeyFrames.Add(p.LeftKeyFrame);
                 }
             }
 
@@ -108,17 +108,17 @@ namespace Animator.View
                 hasTop = kf != null;
             }
 
-            categoryCache = null;
-            rootMessage = null;
+            topContainers = null;
+            topKeyFrames = null;
             if (MainWindow.StaticIsInRecordMode || hasTop)
-                categoryCache = AnimationHelper.GetObjectsToSetValueInRecordMode(this.MotionPathPoint.MotionPath.Storyboard, this.MotionPathPoint.MotionPath.ElementView.Element, "Top", "endvalue", this.MotionPathPoint.Time);
+                topContainers = AnimationHelper.GetObjectsToSetValueInRecordMode(this.MotionPathPoint.MotionPath.Storyboard, this.MotionPathPoint.MotionPath.ElementView.Element, "Top", "endvalue", this.MotionPathPoint.Time);
             else
             {
-                rootMessage = new List<KeyFrame>();
+                topKeyFrames = new List<KeyFrame>();
                 foreach (MotionPathPoint p in this.MotionPathPoint.MotionPath.Points)
                 {
                     if (p.TopKeyFrame != null)
-                        rootMessage.Add(p.TopKeyFrame);
+                        topKeyFrames.Add(p.TopKeyFrame);
                 }
             }
         }
@@ -129,12 +129,12 @@ namespace Animator.View
                 return;
       
             // X
-            if (namesCollection != null)
+            if (leftContainers != null)
             {
                 // Converts the centre to the element's left edge. For example, point at 200, drag
                 // +10 and width 100 gives round(200 + 10 - 50) = 160.
-                double newX = Math.Round(this.MotionPathPoint.Left + e.HorizontalChange - categoryList / 2);
-                foreach (DelayedValueContainer d in namesCollection)
+                double newX = Math.Round(this.MotionPathPoint.Left + e.HorizontalChange - startWidth / 2);
+                foreach (DelayedValueContainer d in leftContainers)
                 {
                     // Only containers tagged "endvalue" take the new position.
                     if (!Equals(d.Value, "endvalue"))
@@ -148,10 +148,10 @@ namespace Animator.View
             }
 
             // Y
-            if (categoryCache != null)
+            if (topContainers != null)
             {
-                double newY = Math.Round(this.MotionPathPoint.Top + e.VerticalChange - dataHeader / 2);
-                foreach (DelayedValueContainer d in categoryCache)
+                double newY = Math.Round(this.MotionPathPoint.Top + e.VerticalChange - startHeight / 2);
+                foreach (DelayedValueContainer d in topContainers)
                 {
                     if (!Equals(d.Value, "endvalue"))
                         continue;
@@ -171,9 +171,9 @@ namespace Animator.View
                 if (this.MotionPathPoint.LeftKeyFrame == null)
                     this.MotionPathPoint.MotionPath.ElementView.Element.Left = Math.Round(this.MotionPathPoint.MotionPath.ElementView.Element.Left + e.HorizontalChange);
 
-                if (logInstance != null)
+                if (leftKeyFrames != null)
                 {
-                    foreach (KeyFrame kf in logInstance)
+                    foreach (KeyFrame kf in leftKeyFrames)
                     {
                         // Keyframes with no value are left as they are. Non-null values are cast
                         // to double.
@@ -187,9 +187,9 @@ namespace Animator.View
                 if (this.MotionPathPoint.TopKeyFrame == null)
                     this.MotionPathPoint.MotionPath.ElementView.Element.Top = Math.Round(this.MotionPathPoint.MotionPath.ElementView.Element.Top + e.VerticalChange);
 
-                if (rootMessage != null)
+                if (topKeyFrames != null)
                 {
-                    foreach (KeyFrame kf in rootMessage)
+                    foreach (KeyFrame kf in topKeyFrames)
                     {
                         if (kf.KeyValue != null)
                             kf.KeyValue = Math.Round((double)kf.KeyValue + e.VerticalChange);
