@@ -47,7 +47,7 @@ namespace Animator.Controls
 
         public int CountLines()
         {
-            string rich = UnregisterTemplate();
+            string rich = GetPlainText();
             string[] lines = rich.Split(new String[] { "\r\n" }, StringSplitOptions.None);
             return (lines.Length - 1);              // 返回行数
         }
@@ -573,7 +573,7 @@ namespace Animator.Controls
             _isLoading = false;
         }
         // Get current plaintext
-        private string UnregisterTemplate()
+        private string GetPlainText()
         {
             TextRange textRange = new TextRange(
                Document.ContentStart,
@@ -824,7 +824,7 @@ namespace Animator.Controls
             // Keeps the model text in step: the function keeps its body only, because its Text
             // adds the header and closing lines again. An edit on the header line renames the
             // function from it.
-            _function.Text = _function.IsGlobalsSection ? UnregisterTemplate() : string.Join("\r\n",
+            _function.Text = _function.IsGlobalsSection ? GetPlainText() : string.Join("\r\n",
                 Document.Blocks.OfType<Paragraph>().Skip(1).Take(Math.Max(0, Document.Blocks.Count - 2)).Select(x => x.GetText()));
 
             // engage the first line
