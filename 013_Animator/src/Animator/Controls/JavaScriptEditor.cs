@@ -837,7 +837,7 @@ namespace Animator.Controls
 		/// Replaces the selection with text, but not when the caret is on the header or closing
 		/// line.
 		/// </summary>
-		internal void CopyDomain(string text)
+		internal void ReplaceSelection(string text)
 		{
 			if (text == null) return;
 			if (CaretInFirstLine()) return;
