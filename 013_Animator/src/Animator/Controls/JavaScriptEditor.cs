@@ -20,8 +20,8 @@ namespace Animator.Controls
 	/// </summary>
 	public class JavaScriptEditor : Xceed.Wpf.Toolkit.RichTextBox
 	{
-        private bool _autoIndentOnEnter;
-        public bool DisableAddingWhiteSpacesOnEnter { get { return _autoIndentOnEnter; } set { _autoIndentOnEnter = value; } }
+        private bool _disableAddingWhiteSpacesOnEnter;
+        public bool DisableAddingWhiteSpacesOnEnter { get { return _disableAddingWhiteSpacesOnEnter; } set { _disableAddingWhiteSpacesOnEnter = value; } }
 
 		public JavaScriptEditor()
 		{
