@@ -339,7 +339,7 @@ namespace Animator.Controls
 					{
 						e.Handled = true;
 					}
-					else if (CaretColumnPosition() == 1 && e.Key == Key.Back)
+					else if (CaretLineIndex() == 1 && e.Key == Key.Back)
 					{
 						if (this.CaretPosition.IsAtLineStartPosition) e.Handled = true;
 						else e.Handled = false;
@@ -405,7 +405,7 @@ namespace Animator.Controls
 		/// holds how many lines it actually moved (zero or negative). Negating it gives the caret's
 		/// zero-based line index.
 		/// </summary>
-		private int CaretColumnPosition()
+		private int CaretLineIndex()
 		{
 			int maxScanDistance = int.MaxValue;
 			int lineOffset;
