@@ -78,7 +78,6 @@ namespace Animator.Controls
 
 				if (CaretInFirstLine())
 				{
-					Run run = this.CaretPosition.Parent as Run;
 					int caretsPosition = CaretAbsolutePosition(this.CaretPosition.Paragraph);
 
 					Paragraph para1 = this.Document.Blocks.First() as Paragraph;
@@ -267,8 +266,6 @@ namespace Animator.Controls
 					else
 					{
 						// allow edit
-						int keyCode = KeyInterop.VirtualKeyFromKey(e.Key);
-						char charKey = (char)keyCode;
 
 						if (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Down)
 						{
@@ -282,8 +279,6 @@ namespace Animator.Controls
 				else if (CaretInLastLine())
 				{
 					// only remain movement function
-					int keyCode = KeyInterop.VirtualKeyFromKey(e.Key);
-					char charKey = (char)keyCode;
 
 					// The closing line is read-only. Up is the only way out of it, since Down
 					// would stay on the last line.
@@ -460,7 +455,6 @@ namespace Animator.Controls
 
 			int start = paraF1.IndexOf('(', FUNCTION.Length);//function's name start at 9
 			if (start < 0) return "";
-			int end = paraF1.IndexOf(')', start);
 			
             int lower = start + 1;
             if (lower - len - 1 > 0)
