@@ -98,7 +98,7 @@ namespace Animator.Controls
         }
 
         /// <summary>
-        /// CommonParent must be found before the first draw, because OrderToolbox returns early
+        /// CommonParent must be found before the first draw, because DrawRuler returns early
         /// without it. The adorner is created only once the element has an adorner layer.
         /// </summary>
         private void PixelRuler_Loaded(object sender, RoutedEventArgs e)
@@ -106,7 +106,7 @@ namespace Animator.Controls
             // The nearest Grid ancestor serves as the shared reference frame for the ruler, the
             // stage and the designer.
             CommonParent = WpfHelper.TryFindParent<Grid>(this);
-            OrderToolbox();
+            DrawRuler();
 
             var layer = AdornerLayer.GetAdornerLayer(this);
             layer.SnapsToDevicePixels = true;
@@ -138,7 +138,7 @@ namespace Animator.Controls
         /// </summary>
         public void ManualRefresh()
         {
-            OrderToolbox();
+            DrawRuler();
             if (PixelRulerAdorner != null)
                 PixelRulerAdorner.InvalidateVisual();
         }
@@ -151,14 +151,14 @@ namespace Animator.Controls
 
         private void PixelRuler_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            OrderToolbox();
+            DrawRuler();
         }
 
         /// <summary>
         /// This rebuilds the whole ruler as one DrawingVisual in the collection. It does nothing in
         /// the designer, and it does nothing before Loaded has found CommonParent.
         /// </summary>
-        private void OrderToolbox()
+        private void DrawRuler()
         {
             try
             {
@@ -264,7 +264,7 @@ namespace Animator.Controls
         }
 
         /// <summary>
-        /// The collection holds only the single DrawingVisual built by OrderToolbox.
+        /// The collection holds only the single DrawingVisual built by DrawRuler.
         /// </summary>
         protected override Visual GetVisualChild(int index)
         {
