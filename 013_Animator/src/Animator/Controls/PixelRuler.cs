@@ -190,13 +190,13 @@ namespace Animator.Controls
                         {
                             // The third argument is the distance from the stage origin. It is
                             // negative left of the stage, so labels read -100, -200 and so on.
-                            PrintDisk(dc, remainder, i, i - remainder);
+                            DrawHorizontalTick(dc, remainder, i, i - remainder);
                         }
                         // This walks right from the stage origin. The origin tick is drawn again
                         // here, at the same spot as the first loop's first tick.
                         for (int i = remainder; i < ActualWidth; i += 10)
                         {
-                            PrintDisk(dc, remainder, i, i - remainder);
+                            DrawHorizontalTick(dc, remainder, i, i - remainder);
                         }
                     }
                     else
@@ -204,11 +204,11 @@ namespace Animator.Controls
                         int remainder = (int)stageOrigin.Y - (int)origin.Y;
                         for (int i = remainder; i >= 0; i -= 10)
                         {
-                            ExtractGroup(dc, remainder, i, i - remainder);
+                            DrawVerticalTick(dc, remainder, i, i - remainder);
                         }
                         for (int i = remainder; i < ActualHeight; i += 10)
                         {
-                            ExtractGroup(dc, remainder, i, i - remainder);
+                            DrawVerticalTick(dc, remainder, i, i - remainder);
                         }
                     }
                 }
@@ -216,7 +216,7 @@ namespace Animator.Controls
             catch (Exception) { }
         }
 
-        private void PrintDisk(DrawingContext dc, int remainder, int pen, int howMany)
+        private void DrawHorizontalTick(DrawingContext dc, int remainder, int pen, int howMany)
         {
             // Half the pen width is added so a 1-pixel line lands on one device pixel instead of
             // straddling two.
@@ -235,7 +235,7 @@ namespace Animator.Controls
             }
         }
 
-        private void ExtractGroup(DrawingContext dc, int remainder, int pen, int howMany)
+        private void DrawVerticalTick(DrawingContext dc, int remainder, int pen, int howMany)
         {
             var adjust = pen + borderPen.Thickness / 2;
             if ((pen - remainder) % (100) == 0)
