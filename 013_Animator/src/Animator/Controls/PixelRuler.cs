@@ -216,17 +216,17 @@ namespace Animator.Controls
             catch (Exception) { }
         }
 
-        private void DrawHorizontalTick(DrawingContext dc, int remainder, int pen, int howMany)
+        private void DrawHorizontalTick(DrawingContext dc, int remainder, int position, int distance)
         {
             // Half the pen width is added so a 1-pixel line lands on one device pixel instead of
             // straddling two.
-            var adjust = pen + borderPen.Thickness / 2;
+            var adjust = position + borderPen.Thickness / 2;
             // Every tenth tick, each 100 pixels from the stage origin, gets a long line and a
             // label. In C#, -100 % 100 is 0, so ticks left of the stage are labelled too.
-            if ((pen - remainder) % (100) == 0)
+            if ((position - remainder) % (100) == 0)
             {
                 dc.DrawLine(borderPen, new Point(adjust, 0), new Point(adjust, ActualHeight - 5));
-                var text = new FormattedText(howMany.ToString() ?? "", CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, 7, shadedBrush);
+                var text = new FormattedText(distance.ToString() ?? "", CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, 7, shadedBrush);
                 dc.DrawText(text, new Point(adjust + 1, ActualHeight - 12));
             }
             else
@@ -235,15 +235,15 @@ namespace Animator.Controls
             }
         }
 
-        private void DrawVerticalTick(DrawingContext dc, int remainder, int pen, int howMany)
+        private void DrawVerticalTick(DrawingContext dc, int remainder, int position, int distance)
         {
-            var adjust = pen + borderPen.Thickness / 2;
-            if ((pen - remainder) % (100) == 0)
+            var adjust = position + borderPen.Thickness / 2;
+            if ((position - remainder) % (100) == 0)
             {
                 dc.DrawLine(borderPen, new Point(0, adjust), new Point(ActualWidth - 5, adjust));
                 // The vertical ruler is narrow, so the label is stacked one character per line.
                 // For example, -100 becomes "-", "1", "0" and "0" on four lines.
-                var text = (howMany.ToString() ?? "");
+                var text = (distance.ToString() ?? "");
                 var items = "";
                 for (int i = 0; i < text.Length; i++)
                 {
