@@ -305,92 +305,92 @@ namespace Animator.Controls
             Point ruleOrigin = pixelRuler.TransformToAncestor(pixelRuler.CommonParent).Transform(new Point(0, 0));
             Point stageOrigin = pixelRuler.StageElement.TransformToAncestor(pixelRuler.CommonParent).Transform(new Point(0, 0));
             var guidlineSet = new GuidelineSet();
-            Point? section = null;
-            Point? image = null;
-            Point? common = null;
-            Point? properties = null;
-            Point? sample = null;
-            Point? pointTo = null;
-            var remainder = (int)stageOrigin.X - (int)ruleOrigin.X;
-            var handle = (int)stageOrigin.Y - (int)ruleOrigin.Y;
+            Point? nearEdgeStart = null;
+            Point? nearEdgeEnd = null;
+            Point? centreStart = null;
+            Point? centreEnd = null;
+            Point? farEdgeStart = null;
+            Point? farEdgeEnd = null;
+            var offsetX = (int)stageOrigin.X - (int)ruleOrigin.X;
+            var offsetY = (int)stageOrigin.Y - (int)ruleOrigin.Y;
             if (pixelRuler.IsHorizontal)
             {
                 // The selection's left edge is rounded to the nearest pixel by adding 0.5 and
-                // truncating. For example, with remainder 35, Left 10.6 and Width 20.9, the left
+                // truncating. For example, with offsetX 35, Left 10.6 and Width 20.9, the left
                 // edge is 46, the right edge is 66 and the centre is 56.
-                var method = remainder + (int)(pixelRuler.Designer.SelectionBounds.Left + 0.5);
-                var touchBinding = method + (int)(pixelRuler.Designer.SelectionBounds.Width);
-                var paint = method + (touchBinding - method) / 2;
+                var leftEdge = offsetX + (int)(pixelRuler.Designer.SelectionBounds.Left + 0.5);
+                var rightEdge = leftEdge + (int)(pixelRuler.Designer.SelectionBounds.Width);
+                var centreX = leftEdge + (rightEdge - leftEdge) / 2;
                 // Each edge or centre line is drawn only if it falls within the ruler's length.
-                if (method >= 0 && method <= pixelRuler.ActualWidth)
+                if (leftEdge >= 0 && leftEdge <= pixelRuler.ActualWidth)
                 {
-                    section = new Point(method, 0);
-                    image = new Point(method, ActualHeight);
+                    nearEdgeStart = new Point(leftEdge, 0);
+                    nearEdgeEnd = new Point(leftEdge, ActualHeight);
                 }
-                if (paint >= 0 && paint <= pixelRuler.ActualWidth)
+                if (centreX >= 0 && centreX <= pixelRuler.ActualWidth)
                 {
-                    common = new Point(paint, 0);
-                    properties = new Point(paint, ActualHeight);
+                    centreStart = new Point(centreX, 0);
+                    centreEnd = new Point(centreX, ActualHeight);
                 }
-                if (touchBinding >= 0 && touchBinding <= pixelRuler.ActualWidth)
+                if (rightEdge >= 0 && rightEdge <= pixelRuler.ActualWidth)
                 {
-                    sample = new Point(touchBinding, 0);
-                    pointTo = new Point(touchBinding, ActualHeight);
+                    farEdgeStart = new Point(rightEdge, 0);
+                    farEdgeEnd = new Point(rightEdge, ActualHeight);
                 }
             }
             else
             {
                 // Here Top and Height are truncated, without the 0.5 rounding used for Left.
-                var engage = handle + (int)(pixelRuler.Designer.SelectionBounds.Top);
-                var notificationMessage = engage + (int)(pixelRuler.Designer.SelectionBounds.Height);
-                var subMessages = engage + (notificationMessage - engage) / 2;
-                if (engage >= 0 && engage <= pixelRuler.ActualHeight)
+                var topEdge = offsetY + (int)(pixelRuler.Designer.SelectionBounds.Top);
+                var bottomEdge = topEdge + (int)(pixelRuler.Designer.SelectionBounds.Height);
+                var centreY = topEdge + (bottomEdge - topEdge) / 2;
+                if (topEdge >= 0 && topEdge <= pixelRuler.ActualHeight)
                 {
-                    section = new Point(0, engage);
-                    image = new Point(ActualWidth, engage);
+                    nearEdgeStart = new Point(0, topEdge);
+                    nearEdgeEnd = new Point(ActualWidth, topEdge);
                 }
-                if (subMessages >= 0 && subMessages <= pixelRuler.ActualHeight)
+                if (centreY >= 0 && centreY <= pixelRuler.ActualHeight)
                 {
-                    common = new Point(0, subMessages);
-                    properties = new Point(ActualWidth, subMessages);
+                    centreStart = new Point(0, centreY);
+                    centreEnd = new Point(ActualWidth, centreY);
                 }
-                if (notificationMessage >= 0 && notificationMessage <= pixelRuler.ActualHeight)
+                if (bottomEdge >= 0 && bottomEdge <= pixelRuler.ActualHeight)
                 {
-                    sample = new Point(0, notificationMessage);
-                    pointTo = new Point(ActualWidth, notificationMessage);
+                    farEdgeStart = new Point(0, bottomEdge);
+                    farEdgeEnd = new Point(ActualWidth, bottomEdge);
                 }
             }
-            if (section != null)
+            if (nearEdgeStart != null)
             {
                 // Adding 0.5 puts a guideline through the pixel centre, so the 1-pixel green line
                 // snaps to a single pixel row or column. Both axes are added for each end point.
-                guidlineSet.GuidelinesX.Add(section.Value.X + 0.5);
-                guidlineSet.GuidelinesY.Add(section.Value.Y + 0.5);
+                guidlineSet.GuidelinesX.Add(nearEdgeStart.Value.X + 0.5);
+                guidlineSet.GuidelinesY.Add(nearEdgeStart.Value.Y + 0.5);
             }
-            if (image != null)
+            if (nearEdgeEnd != null)
             {
-                guidlineSet.GuidelinesX.Add(image.Value.X + 0.5);
-                guidlineSet.GuidelinesY.Add(image.Value.Y + 0.5);
+                guidlineSet.GuidelinesX.Add(nearEdgeEnd.Value.X + 0.5);
+                guidlineSet.GuidelinesY.Add(nearEdgeEnd.Value.Y + 0.5);
             }
-            if (common != null)
+            if (centreStart != null)
             {
-                guidlineSet.GuidelinesX.Add(common.Value.X + 0.5);
-                guidlineSet.GuidelinesY.Add(common.Value.Y + 0.5);
+                guidlineSet.GuidelinesX.Add(centreStart.Value.X + 0.5);
+                guidlineSet.GuidelinesY.Add(centreStart.Value.Y + 0.5);
             }
-            if (properties != null)
+            if (centreEnd != null)
             {
-                guidlineSet.GuidelinesX.Add(properties.Value.X + 0.5);
-                guidlineSet.GuidelinesY.Add(properties.Value.Y + 0.5);
+                guidlineSet.GuidelinesX.Add(centreEnd.Value.X + 0.5);
+                guidlineSet.GuidelinesY.Add(centreEnd.Value.Y + 0.5);
             }
-            if (sample != null)
+            if (farEdgeStart != null)
             {
-                guidlineSet.GuidelinesX.Add(sample.Value.X + 0.5);
-                guidlineSet.GuidelinesY.Add(sample.Value.Y + 0.5);
+                guidlineSet.GuidelinesX.Add(farEdgeStart.Value.X + 0.5);
+                guidlineSet.GuidelinesY.Add(farEdgeStart.Value.Y + 0.5);
             }
-            if (pointTo != null)
+            if (farEdgeEnd != null)
             {
-                guidlineSet.GuidelinesX.Add(pointTo.Value.X + 0.5);
-                guidlineSet.GuidelinesY.Add(pointTo.Value.Y + 0.5);
+                guidlineSet.GuidelinesX.Add(farEdgeEnd.Value.X + 0.5);
+                guidlineSet.GuidelinesY.Add(farEdgeEnd.Value.Y + 0.5);
             }
             if (helplines != null)
             {
@@ -400,11 +400,11 @@ namespace Animator.Controls
                     // ruler marks only horizontal ones, by their Y.
                     if (pixelRuler.IsHorizontal && !helpline.IsHorizontal)
                     {
-                        guidlineSet.GuidelinesX.Add(remainder + helpline.Start.X + 0.5);
+                        guidlineSet.GuidelinesX.Add(offsetX + helpline.Start.X + 0.5);
                     } 
                     else if (!pixelRuler.IsHorizontal && helpline.IsHorizontal)
                     {
-                        guidlineSet.GuidelinesY.Add(handle + helpline.Start.Y + 0.5);
+                        guidlineSet.GuidelinesY.Add(offsetY + helpline.Start.Y + 0.5);
                     }
                 }
             }
@@ -412,12 +412,12 @@ namespace Animator.Controls
             // this method.
             dc.PushGuidelineSet(guidlineSet);
             base.OnRender(dc);
-            if (section != null && image != null)
-                dc.DrawLine(GreenPen, section.Value, image.Value);
-            if (common != null && properties != null)
-                dc.DrawLine(GreenPen, common.Value, properties.Value);
-            if (sample != null && pointTo != null)
-                dc.DrawLine(GreenPen, sample.Value, pointTo.Value);
+            if (nearEdgeStart != null && nearEdgeEnd != null)
+                dc.DrawLine(GreenPen, nearEdgeStart.Value, nearEdgeEnd.Value);
+            if (centreStart != null && centreEnd != null)
+                dc.DrawLine(GreenPen, centreStart.Value, centreEnd.Value);
+            if (farEdgeStart != null && farEdgeEnd != null)
+                dc.DrawLine(GreenPen, farEdgeStart.Value, farEdgeEnd.Value);
             if (helplines != null)
             {
                 foreach (var helpline in helplines)
@@ -425,19 +425,19 @@ namespace Animator.Controls
                     if (pixelRuler.IsHorizontal && !helpline.IsHorizontal)
                     {
                         Point begin = pixelRuler.Designer.TransformToAncestor(pixelRuler.CommonParent).Transform(helpline.Start);
-                        double device = remainder + helpline.Start.X;
+                        double rulerPosition = offsetX + helpline.Start.X;
                         // The line is drawn only while it lies before the ruler's far end and the
                         // help line's start, mapped into the shared parent, has a positive
                         // coordinate.
-                        if (device < pixelRuler.ActualWidth && begin.X > 0)
-                            dc.DrawLine(GreenPen, new Point(remainder + helpline.Start.X, 0), new Point(remainder + helpline.Start.X, ActualHeight + 1));
+                        if (rulerPosition < pixelRuler.ActualWidth && begin.X > 0)
+                            dc.DrawLine(GreenPen, new Point(offsetX + helpline.Start.X, 0), new Point(offsetX + helpline.Start.X, ActualHeight + 1));
                     }
                     else if (!pixelRuler.IsHorizontal && helpline.IsHorizontal)
                     {
                         Point begin = pixelRuler.Designer.TransformToAncestor(pixelRuler.CommonParent).Transform(helpline.Start);
-                        double device = handle + helpline.Start.Y;
-                        if (device < pixelRuler.ActualHeight && begin.Y > 0)
-                            dc.DrawLine(GreenPen, new Point(0, handle + helpline.Start.Y), new Point(ActualWidth + 1, handle + helpline.Start.Y));
+                        double rulerPosition = offsetY + helpline.Start.Y;
+                        if (rulerPosition < pixelRuler.ActualHeight && begin.Y > 0)
+                            dc.DrawLine(GreenPen, new Point(0, offsetY + helpline.Start.Y), new Point(ActualWidth + 1, offsetY + helpline.Start.Y));
                     }
                 }
             }
