@@ -54,7 +54,7 @@ namespace Animator.Controls
         void Designer_HelplinesChanged(object sender, HelplineEventArgs e)
         {
             if (PixelRulerAdorner != null)
-                PixelRulerAdorner.BatchBuildVector(e == null ? null : e.Helplines);
+                PixelRulerAdorner.SetHelplines(e == null ? null : e.Helplines);
         }
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace Animator.Controls
         /// <summary>
         /// A null list keeps the previous help lines, but a redraw is still requested.
         /// </summary>
-        internal void BatchBuildVector(IEnumerable<Helpline> helplines)
+        internal void SetHelplines(IEnumerable<Helpline> helplines)
         {
             if (helplines != null)
                 this.helplines = helplines;
