@@ -105,7 +105,7 @@ namespace Animator.Windows
 			}
 		}
 
-		private void IncreaseGroup(WebFont webFont, string variant, string subset)
+		private void ShowFontPreview(WebFont webFont, string variant, string subset)
 		{
 			try
 			{
@@ -128,7 +128,7 @@ namespace Animator.Windows
 			WebFont item = this.fontListbox.SelectedItem as WebFont;
 			if (item == null) return;
 
-			this.IncreaseGroup(item, item.Variants[0], item.Subsets[0]);
+			this.ShowFontPreview(item, item.Variants[0], item.Subsets[0]);
 		}
 
 		private void CheckBox_MouseEnter(object sender, MouseEventArgs e)
