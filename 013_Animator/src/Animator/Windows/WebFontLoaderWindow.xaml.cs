@@ -59,7 +59,7 @@ namespace Animator.Windows
 </html>";
 
 
-		private WebFont hoverFilter = null;
+		private WebFont hoveredFont = null;
 
 		private WebBrowserOnTransparentWindow.WebBrowserOverlay webBrowserOnTransparentWindow = null;
 
@@ -136,7 +136,7 @@ namespace Animator.Windows
 			if (sender is CheckBox cb)
 				if (cb.DataContext is WebFont webFont)
 				{
-					this.hoverFilter = webFont;
+					this.hoveredFont = webFont;
 					this.fontListbox.SelectedItem = webFont;
 				}
 
