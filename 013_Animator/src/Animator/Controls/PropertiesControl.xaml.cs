@@ -37,7 +37,7 @@ namespace Animator.Controls
 		/// <summary>
 		/// Subscriptions made here are tracked so RemoveDependencies can unhook them.
 		/// </summary>
-		private List<ObservableCollection<KeyFrame>> _queries;
+		private List<ObservableCollection<KeyFrame>> _keyFrameCollections;
 		private List<KeyFrame> _keyFrames;
 		private List<Element> _elements;
 		private ColorConverter _colorConverter;
@@ -66,7 +66,7 @@ namespace Animator.Controls
 			this.InitializeComponent();
 
 			_colorConverter = new ColorConverter();
-			_queries = new List<ObservableCollection<KeyFrame>>();
+			_keyFrameCollections = new List<ObservableCollection<KeyFrame>>();
 			_elements = new List<Element>();
 			_keyFrames = new List<KeyFrame>();
 
@@ -252,11 +252,11 @@ namespace Animator.Controls
 			}
 			_keyFrames.Clear();
 
-			foreach (ObservableCollection<KeyFrame> kfs in _queries)
+			foreach (ObservableCollection<KeyFrame> kfs in _keyFrameCollections)
 			{
 				kfs.CollectionChanged -= KeyFrames_CollectionChanged;
 			}
-			_queries.Clear();
+			_keyFrameCollections.Clear();
 
 			_isDependenciesInjected = false;
 
@@ -305,7 +305,7 @@ namespace Animator.Controls
 			foreach (Animation animation in storyboard.Animations)
 			{
 				animation.KeyFrames.CollectionChanged += KeyFrames_CollectionChanged;
-				_queries.Add(animation.KeyFrames);
+				_keyFrameCollections.Add(animation.KeyFrames);
 				foreach (KeyFrame kf in animation.KeyFrames)
 				{
 					kf.PropertyChanged += kf_PropertyChanged; //removed in RemoveDependencies()
@@ -385,7 +385,7 @@ namespace Animator.Controls
 				foreach (Animation animation in e.NewItems)
 				{
 					animation.KeyFrames.CollectionChanged += KeyFrames_CollectionChanged;
-					_queries.Add(animation.KeyFrames);
+					_keyFrameCollections.Add(animation.KeyFrames);
 				}
 			}
 
@@ -394,7 +394,7 @@ namespace Animator.Controls
 				foreach (Animation animation in e.OldItems)
 				{
 					animation.KeyFrames.CollectionChanged -= KeyFrames_CollectionChanged;
-					_queries.Remove(animation.KeyFrames);
+					_keyFrameCollections.Remove(animation.KeyFrames);
 				}
 			}
 		}
