@@ -1076,12 +1076,12 @@ namespace Animator.Controls
 		#endregion
 
 
-		#region private int OrderGroup
+		#region private int GetEventTypeSortOrder
 
 		/// <summary>Sort order of an event type</summary>
 		/// <param name="eventType"></param>
 		/// <returns></returns>
-		private int OrderGroup(EventTypes eventType)
+		private int GetEventTypeSortOrder(EventTypes eventType)
 		{
 			// None sorts last with 4, after ClockReached with 3. Unlisted types share 0 with
 			// MouseClick.
