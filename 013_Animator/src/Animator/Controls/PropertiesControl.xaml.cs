@@ -2140,7 +2140,7 @@ namespace Animator.Controls
 		/// <param name="scene"></param>
 		/// <param name="bookmarkName"></param>
 		/// <returns></returns>
-		private bool ViewBookmark(Scene scene, string bookmarkName)
+		private bool HasBookmark(Scene scene, string bookmarkName)
 		{
 			foreach (Storyboard sb in scene.Storyboards)
 			{
