@@ -21,7 +21,7 @@ namespace Animator.Windows
 		public TemplateChooserViewModel()
 		{
 			WindowTitle = Resources.ChooseTemplate;
-			CleanRegistry();
+			LoadTemplates();
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
@@ -69,7 +69,7 @@ namespace Animator.Windows
 			get { return this.SelectedTemplate != null; }
 		}
 
-		private void CleanRegistry()
+		private void LoadTemplates()
 		{
 			this.TemplateViewModels = new ObservableCollection<TemplateViewModel>();
 			foreach (ITemplate template in TemplateContainer.Instance.Templates)
