@@ -39,7 +39,7 @@ namespace Animator.Controls
         {
           timeOffset = value;
           // Only a changed offset triggers a redraw; setting the same value again does nothing.
-          CleanRegistry();
+          Redraw();
         }
       }
     }
@@ -59,7 +59,7 @@ namespace Animator.Controls
       typeface = new Typeface("Segoe UI Semibold");
       FontSize = 9;
 
-      CleanRegistry();
+      Redraw();
 
       // Before layout ActualWidth is 0, so ticks only show up after this handler redraws at the
       // real size.
@@ -84,19 +84,19 @@ namespace Animator.Controls
     // on size changed
     private void TimeRuler_SizeChanged(object sender, SizeChangedEventArgs e)
     {
-      CleanRegistry();
+      Redraw();
     }
 
     // has no dependency property so manual update needed
     public void ManualRefresh()
     {
-      CleanRegistry();
+      Redraw();
     }
 
     // the play head: drawn as a red line, set by a click or a drag on the ruler
     public static readonly DependencyProperty CurrentTimeProperty = DependencyProperty.Register(
       "CurrentTime", typeof(TimeSpan), typeof(TimeRuler),
-      new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TimeRuler)d).CleanRegistry()));
+      new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TimeRuler)d).Redraw()));
 
     public TimeSpan CurrentTime
     {
@@ -131,7 +131,7 @@ namespace Animator.Controls
       CurrentTime = AnimationHelper.SnapTimeToRaster(time);
     }
 
-    private void CleanRegistry()
+    private void Redraw()
     {
       // Update the timeline
       DrawingVisual visual = new DrawingVisual();
