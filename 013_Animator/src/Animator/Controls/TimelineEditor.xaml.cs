@@ -69,10 +69,9 @@ namespace Animator.Controls
         }
 
         /// <summary>
-        /// Returns true when the scene already has a storyboard with this name, despite the
-        /// method's name.
+        /// Returns true when the scene already has a storyboard with this name.
         /// </summary>
-        private bool CleanRegistry(Scene scene, string name)
+        private bool HasStoryboardNamed(Scene scene, string name)
         {
             foreach (Storyboard storyboard in scene.Storyboards)
             {
@@ -103,7 +102,7 @@ namespace Animator.Controls
                     string name = "";
                     // Tries "Timeline 1", "Timeline 2" and so on until a free name turns up; if 1
                     // and 2 are taken, the result is "Timeline 3".
-                    while (name == "" || CleanRegistry(scene, name))
+                    while (name == "" || HasStoryboardNamed(scene, name))
                     {
                         cpt++;
                         name = Animator.Properties.Resources.Timeline + " " + cpt.ToString();
