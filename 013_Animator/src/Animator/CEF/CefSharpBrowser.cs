@@ -208,7 +208,7 @@ namespace Animator.CEF
             }
             CurrentContent.Instance.SetCurrentHtml(html);
             // This completes only after the whole page has finished loading.
-            return await CleanRegistry("current.html");
+            return await LoadPage("current.html");
         }
 
         #endregion Messages
@@ -216,11 +216,11 @@ namespace Animator.CEF
         #region Beavior
 
         /// <summary>
-        /// Cleans the registry.
+        /// Loads the page and completes when loading stops.
         /// </summary>
         /// <param name="pageName">Name of the page.</param>
         /// <returns></returns>
-        private Task<bool> CleanRegistry(string pageName = null)
+        private Task<bool> LoadPage(string pageName = null)
         {
             var completionSource = new TaskCompletionSource<bool>();
             var start = string.Format("custom://cefsharp/{0}", pageName);
