@@ -298,7 +298,7 @@ namespace Animator.CEF
             return DoExecuteJS(js, defaultValue);
         }
 
-        internal async Task<bool?> PrintDisk(string js, object defaultValue = null)
+        internal async Task<bool?> DoExecuteJSAsBool(string js, object defaultValue = null)
         {
             return await DoExecuteJS(js, defaultValue) as bool?;
         }
@@ -402,7 +402,7 @@ namespace Animator.CEF
         {
             // This is true only when the script returns boolean true. The Guid needs no escaping,
             // but the value is escaped to fit inside a single-quoted literal.
-            return (await PrintDisk(String.Format("MySetInnerHtml('{0}', '{1}')", selectID, EscapeJsString(value)))) == true;
+            return (await DoExecuteJSAsBool(String.Format("MySetInnerHtml('{0}', '{1}')", selectID, EscapeJsString(value)))) == true;
         }
 
         private static string EscapeJsString(string value)

@@ -529,13 +529,13 @@ namespace Animator.Controls
 			if (_isSelectionChanged) return;
 			if (!IsTextInEditMode()) return;
 
-			btBold.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"bold\");", null);
-			btItalic.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"italic\");", null);
-			btUnderline.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"underline\");", null);
-			btTextAlignLeft.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"justifyleft\");", null);
-			btTextAlignRight.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"justifyright\");", null);
-			btTextAlignCenter.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"justifycenter\");", null);
-			btTextAlignJustify.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"justifyfull\");", null);
+			btBold.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"bold\");", null);
+			btItalic.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"italic\");", null);
+			btUnderline.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"underline\");", null);
+			btTextAlignLeft.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"justifyleft\");", null);
+			btTextAlignRight.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"justifyright\");", null);
+			btTextAlignCenter.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"justifycenter\");", null);
+			btTextAlignJustify.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"justifyfull\");", null);
 
 			object fontResult = await _browser.OrderToolbox("document.queryCommandValue(\"fontname\");", null);
 			// The font name can come back wrapped in single quotes; trimming them lets it match a
@@ -1946,7 +1946,7 @@ namespace Animator.Controls
 			if (IsTextInEditMode())
 			{
 				await _browser.OrderToolbox("document.execCommand(\"Bold\", false, true);", null);
-				btBold.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"bold\");", null);
+				btBold.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"bold\");", null);
 
 			}
 			else
@@ -1960,7 +1960,7 @@ namespace Animator.Controls
 			if (IsTextInEditMode())
 			{
 				await _browser.OrderToolbox("document.execCommand(\"Italic\", false, true);", null);
-				btItalic.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"italic\");", null);
+				btItalic.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"italic\");", null);
 
 			}
 			else
@@ -1974,7 +1974,7 @@ namespace Animator.Controls
 			if (IsTextInEditMode())
 			{
 				await _browser.OrderToolbox("document.execCommand(\"Underline\", false, true);", null);
-				btUnderline.IsChecked = await _browser.PrintDisk("document.queryCommandState(\"underline\");", null);
+				btUnderline.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"underline\");", null);
 
 			}
 			else
