@@ -398,7 +398,7 @@ namespace Animator.CEF
             }
         }
 
-        internal async Task<bool> AddPath(Guid selectID, string value)
+        internal async Task<bool> SetInnerHtml(Guid selectID, string value)
         {
             // This is true only when the script returns boolean true. The Guid needs no escaping,
             // but the value is escaped to fit inside a single-quoted literal.

@@ -257,7 +257,7 @@ namespace Animator.Controls
         {
             // Calls the page function through the static main window control rather than this
             // instance.
-            MainWindow.StaticWebControl.AddPath(elId, html);  
+            MainWindow.StaticWebControl.SetInnerHtml(elId, html);  
         }
         protected override void OnJSConsoleMessageAdded(object sender, JSConsoleMessageEventArgs e)
         {
