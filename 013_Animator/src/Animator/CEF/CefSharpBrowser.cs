@@ -430,7 +430,7 @@ namespace Animator.CEF
             return sb.ToString();
         }
 
-        internal void IncreaseRegistry()
+        internal void OpenDevTools()
         {
             // This opens the Chromium developer tools for this browser.
             CefSharp.WebBrowserExtensions.ShowDevTools(this);
