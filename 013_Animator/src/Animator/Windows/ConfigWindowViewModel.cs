@@ -78,20 +78,20 @@ namespace Animator.Windows
             {
                 if (_useBrowser0 == value) return;
                 _useBrowser0 = value;
-                // Clearing the other flags runs their setters. Their AddPath calls do nothing
+                // Clearing the other flags runs their setters. Their EnsureOneBrowserSelected calls do nothing
                 // because this flag is already true.
                 if (value) { UseBrowser1 = false; UseBrowser2 = false; UseBrowser3 = false; }
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UseBrowser0)));
-                AddPath(0);
+                EnsureOneBrowserSelected(0);
             }
         }
 
         /// <summary>
         /// Keeps one flag set. When a setter clears the last true flag, index i is selected again.
-        /// For example, with only UseBrowser2 true, setting it false makes AddPath(2) set it back
+        /// For example, with only UseBrowser2 true, setting it false makes EnsureOneBrowserSelected(2) set it back
         /// to true.
         /// </summary>
-        private void AddPath(int i)
+        private void EnsureOneBrowserSelected(int i)
         {
             if (UseBrowser0 == false && UseBrowser1 == false && UseBrowser2 == false && UseBrowser3 == false)
             {
@@ -111,7 +111,7 @@ namespace Animator.Windows
                 _useBrowser1 = value;
                 if (value) { UseBrowser0 = false; UseBrowser2 = false; UseBrowser3 = false; }
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UseBrowser1)));
-                AddPath(1);
+                EnsureOneBrowserSelected(1);
             }
         }
 
@@ -124,7 +124,7 @@ namespace Animator.Windows
                 _useBrowser2 = value;
                 if (value) { UseBrowser0 = false; UseBrowser1 = false; UseBrowser3 = false; }
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UseBrowser2)));
-                AddPath(2);
+                EnsureOneBrowserSelected(2);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Animator.Windows
                 _useBrowser3 = value;
                 if (value) { UseBrowser0 = false; UseBrowser1 = false; UseBrowser2 = false; }
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UseBrowser3)));
-                AddPath(3);
+                EnsureOneBrowserSelected(3);
             }
         }
 
