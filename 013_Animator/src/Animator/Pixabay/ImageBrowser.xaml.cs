@@ -199,7 +199,7 @@ namespace Animator.Pixabay
             }
         }
 
-        private async Task SaveServer(string url, Hit container)
+        private async Task DownloadImage(string url, Hit container)
         {
             try
             {
@@ -277,10 +277,10 @@ namespace Animator.Pixabay
 
             try
             {
-                await SaveServer(row.webformatURL, row);
+                await DownloadImage(row.webformatURL, row);
 
                 // Closing the dialog with true tells the caller that DownloadedImage holds the saved
-                // file. If SaveServer throws, this line is never reached.
+                // file. If DownloadImage throws, this line is never reached.
                 this.DialogResult = true;
             }
             catch (Exception ex)
@@ -296,7 +296,7 @@ namespace Animator.Pixabay
 
             try
             {
-                await SaveServer(row.largeImageURL, row);
+                await DownloadImage(row.largeImageURL, row);
 
                 this.DialogResult = true;
             }
@@ -313,7 +313,7 @@ namespace Animator.Pixabay
 
             try
             {
-                await SaveServer(row.fullHDURL, row);
+                await DownloadImage(row.fullHDURL, row);
 
                 this.DialogResult = true;
             }
@@ -330,7 +330,7 @@ namespace Animator.Pixabay
 
             try
             {
-                await SaveServer(rows.vectorURL, rows);
+                await DownloadImage(rows.vectorURL, rows);
 
                 this.DialogResult = true;
             }
