@@ -326,11 +326,11 @@ namespace Animator.Pixabay
         private async void useSVG_Click(object sender, RoutedEventArgs e)
         {
             var button = sender as Button;
-            var rows = button?.DataContext as Hit;
+            var row = button?.DataContext as Hit;
 
             try
             {
-                await DownloadImage(rows.vectorURL, rows);
+                await DownloadImage(row.vectorURL, row);
 
                 this.DialogResult = true;
             }
