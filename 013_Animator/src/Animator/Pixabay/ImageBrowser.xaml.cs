@@ -49,7 +49,7 @@ namespace Animator.Pixabay
 
         private async void buttonQuery_Click(object sender, RoutedEventArgs e)
         {
-            await ShowDialog();
+            await Search();
         }
 
         private async void radioPhoto_Click(object sender, RoutedEventArgs e)
@@ -58,10 +58,10 @@ namespace Animator.Pixabay
             // EnableAction, so results fetched before the switch keep the old type.
             BrowseVectorGraphics = radioVector.IsChecked == true;
 
-            await ShowDialog();
+            await Search();
         }
 
-        async Task ShowDialog()
+        async Task Search()
         {
             try
             {
