@@ -55,7 +55,7 @@ namespace Animator.Pixabay
         private async void radioPhoto_Click(object sender, RoutedEventArgs e)
         {
             // A photo/vector switch runs a new search at once. Hits only get their SVG flag in
-            // EnableAction, so results fetched before the switch keep the old type.
+            // PrepareHits, so results fetched before the switch keep the old type.
             BrowseVectorGraphics = radioVector.IsChecked == true;
 
             await Search();
@@ -104,9 +104,9 @@ namespace Animator.Pixabay
                         page++;
                     }
                
-                    // EnableAction has to run before the list is bound. The template binds UseURL
+                    // PrepareHits has to run before the list is bound. The template binds UseURL
                     // and BrowseVectorGraphics as soon as the items are shown.
-                    EnableAction(container);
+                    PrepareHits(container);
 
 
                     itemsImages.ItemsSource = container;
@@ -152,7 +152,7 @@ namespace Animator.Pixabay
 
                         if (container != null)
                         {
-                            EnableAction(container);
+                            PrepareHits(container);
 
                             itemsImages.ItemsSource = container;
                         }
@@ -173,7 +173,7 @@ namespace Animator.Pixabay
             }
         }
 
-        void EnableAction(List<Hit> container)
+        void PrepareHits(List<Hit> container)
         {
             // Flags are only ever set to true here, never reset. This is fine because every search
             // or page creates new Hit objects.
