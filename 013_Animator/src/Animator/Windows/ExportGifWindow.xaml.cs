@@ -44,7 +44,7 @@ namespace Animator.Windows
             }
             else
             {
-                await ShowTemplate();
+                await ExportGif();
             }
         }
 
@@ -57,7 +57,7 @@ namespace Animator.Windows
 
         }
 
-        private async System.Threading.Tasks.Task ShowTemplate()
+        private async System.Threading.Tasks.Task ExportGif()
         {
             int numFPS = numFps.Value != null ? numFps.Value.Value : 25;
 
@@ -161,7 +161,7 @@ namespace Animator.Windows
 
         private async void buttonExport_Click(object sender, RoutedEventArgs e)
         {
-            await ShowTemplate();
+            await ExportGif();
         }
 
         private void buttonSelectFile_Click(object sender, RoutedEventArgs e)
