@@ -27,7 +27,7 @@ namespace Animator.Windows
         public ExportGifWindow()
         {
             InitializeComponent();
-            goceans.Height = new GridLength(0);
+            currentSceneRow.Height = new GridLength(0);
             Topmost = true;
         }
 
