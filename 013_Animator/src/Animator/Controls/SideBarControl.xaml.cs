@@ -10,7 +10,7 @@ namespace Animator.Controls {
 
         public void OpenUserLiveAnimations() {
             // The live section is expanded before the animations are opened.
-            this.Minimize();
+            this.ExpandLiveSection();
             this.lac.OpenUserLiveAnimations();
         }
 
@@ -29,9 +29,9 @@ namespace Animator.Controls {
 
         private void GroupBoxLive_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.Minimize();
+            this.ExpandLiveSection();
         }
-        private void Minimize()
+        private void ExpandLiveSection()
         {
             // Star heights share space by ratio, so 1* beside 0* gives the live section all the
             // height and the effects row none.
