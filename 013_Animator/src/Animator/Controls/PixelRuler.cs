@@ -63,7 +63,7 @@ namespace Animator.Controls
         private void PixelRuler_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
-                Designer.OrderToolbox(IsHorizontal);
+                Designer.StartHelpline(IsHorizontal);
         }
 
         /// <summary>

@@ -144,7 +144,7 @@ namespace Animator.View
         /// A click on a ruler: a new help line of that direction follows the mouse until the
         /// button is released.
         /// </summary>
-        public void OrderToolbox(bool isHorizontal)
+        public void StartHelpline(bool isHorizontal)
         {
             pendingHelpline = new Helpline { IsHorizontal = isHorizontal, Start = Mouse.GetPosition(this) };
         }
