@@ -18,7 +18,7 @@ namespace Animator.Windows
         /// the selected item.
         /// </summary>
         private event EventHandler OnBezierChange;
-        private BindingList<EasingItem> _namesCollection = new BindingList<EasingItem>();
+        private BindingList<EasingItem> _easings = new BindingList<EasingItem>();
         public EasingItem Selected = null;
         /// <summary>
         /// Kept false while the figure is loaded from an item, so setting its points does not write
@@ -40,8 +40,8 @@ namespace Animator.Windows
             this.groupBoxEasing.IsEnabled = false;
             this.btnRemove.IsEnabled = false;
             this.btApply.IsEnabled = false;
-            foreach (EasingItem item in usereasings) this._namesCollection.Add(item);
-            this.listBox.ItemsSource = this._namesCollection;
+            foreach (EasingItem item in usereasings) this._easings.Add(item);
+            this.listBox.ItemsSource = this._easings;
             this.listBox.DisplayMemberPath = "Name";
             // The event gets its handler before the descriptors hook it, because AddValueChanged
             // takes the delegate value at the time of the call.
@@ -111,7 +111,7 @@ namespace Animator.Windows
         public List<EasingItem> GetEasings()
         {
             List<EasingItem> r = new List<EasingItem>();
-            foreach (EasingItem item in this._namesCollection) r.Add(item);
+            foreach (EasingItem item in this._easings) r.Add(item);
             return r;
         }
 
@@ -180,7 +180,7 @@ namespace Animator.Windows
         {
             if (this.listBox.SelectedItem != null)
             {
-                this._namesCollection.Remove((EasingItem)this.listBox.SelectedItem);
+                this._easings.Remove((EasingItem)this.listBox.SelectedItem);
             }
         }
 
@@ -189,7 +189,7 @@ namespace Animator.Windows
             // The default points (200, 800) and (800, 200) are the stored-scale form of the Reset
             // points (100, 400) and (400, 100).
             Model.EasingItem easing = new EasingItem(Animator.Properties.Resources.NewEasing, new Point(200, 800), new Point(800, 200));
-            this._namesCollection.Add(easing);
+            this._easings.Add(easing);
             // Selecting the new item loads it into the editor straight away.
             this.listBox.SelectedItem = easing;
         }
