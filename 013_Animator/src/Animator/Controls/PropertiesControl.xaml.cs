@@ -582,11 +582,11 @@ namespace Animator.Controls
 			UpdateAnimationHighlight(selection, labelHeight, "Height");
 			UpdateAnimationHighlight(selection, labelZIndex, "ZIndex");
 
-			SetControlAnimationState(userControlBackground.queryCache, IsAnimated(selection, "BackgroundColor"));
-			SetControlAnimationState(userControlBackground.filterAvailable, IsAnimated(selection, "GradientColor1"));
-			SetControlAnimationState(userControlBackground.colorPosition, IsAnimated(selection, "GradientColor2"));
-			SetControlAnimationState(userControlBackground.variableDisposed, IsAnimated(selection, "GradientAngle"));
-			SetControlAnimationState(userControlBackground.previousSession, IsAnimated(selection, "BackgroundImagePath"));
+			SetControlAnimationState(userControlBackground.labelColor, IsAnimated(selection, "BackgroundColor"));
+			SetControlAnimationState(userControlBackground.labelGradientColor1, IsAnimated(selection, "GradientColor1"));
+			SetControlAnimationState(userControlBackground.labelGradientColor2, IsAnimated(selection, "GradientColor2"));
+			SetControlAnimationState(userControlBackground.labelGradientAngle, IsAnimated(selection, "GradientAngle"));
+			SetControlAnimationState(userControlBackground.labelImage, IsAnimated(selection, "BackgroundImagePath"));
 
 			// Each border control is highlighted when any of its four sides is animated.
 			SetControlAnimationState(userControlBorder.labelOption1, IsAnimated(selection, "BorderStyleTop", "BorderStyleBottom", "BorderStyleLeft", "BorderStyleRight"));
