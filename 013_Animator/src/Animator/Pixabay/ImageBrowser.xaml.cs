@@ -31,7 +31,7 @@ namespace Animator.Pixabay
 
             // Set the initial animating values for attraction and dampening.
             itemsImages.SetValue(AnimatingPanel.AttractionProperty, (double)8);
-            itemsImages.SetValue(AnimatingPanel.DampeningProperty, (double)0.2);
+            itemsImages.SetValue(AnimatingPanel.DampeningProperty, 0.2);
             itemsImages.SetValue(AnimatingPanel.VariationProperty, (double)1);
 
             Loaded += ImageBrowser_Loaded;
