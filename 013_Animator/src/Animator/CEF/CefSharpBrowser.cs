@@ -317,9 +317,7 @@ namespace Animator.CEF
             // Chromium zoom levels are powers of 1.2, so the percentage maps to log base 1.2 of
             // the scale factor. For example, 144% gives 2, 100% gives 0, and 50% gives about -3.8.
             // A percentage of 0 gives negative infinity, and a negative one gives NaN.
-            var newPercentage = Math.Log((percentage / 100), 1.2);
-
-            ZoomLevel = newPercentage;
+            ZoomLevel = Math.Log((percentage / 100), 1.2);
         }
 
         /// <summary>

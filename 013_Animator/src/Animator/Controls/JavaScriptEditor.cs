@@ -406,9 +406,7 @@ namespace Animator.Controls
 			int lineOffset;
 			this.CaretPosition.GetLineStartPosition(-maxScanDistance, out lineOffset);
 
-			int columnPosition = - lineOffset;
-
-			return columnPosition;
+			return -lineOffset;
 			
 		}
 		
