@@ -223,7 +223,7 @@ namespace Animator.CEF
         private Task<bool> LoadPage(string pageName = null)
         {
             var completionSource = new TaskCompletionSource<bool>();
-            var start = string.Format("custom://cefsharp/{0}", pageName);
+            var url = string.Format("custom://cefsharp/{0}", pageName);
 
             EventHandler<LoadingStateChangedEventArgs> handler = null;
             // The handler removes itself once loading stops, so later loads cannot complete this
@@ -245,7 +245,7 @@ namespace Animator.CEF
             // load next finishes.
             if (!string.IsNullOrEmpty(pageName))
             {
-                Load(start);
+                Load(url);
             }
             return completionSource.Task;
         }
