@@ -59,7 +59,7 @@ namespace Animator.Tests
         }
 
         /// <summary>
-        /// Copy key frames (MainWindow.6): the clipboard keeps each key's time relative to the
+        /// Copy key frames (MainWindow.Clipboard): the clipboard keeps each key's time relative to the
         /// earliest copied key, and the copy survives the serialisation the clipboard uses.
         /// </summary>
         [Fact]

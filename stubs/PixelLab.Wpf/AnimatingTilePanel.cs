@@ -161,7 +161,7 @@ namespace PixelLab.Wpf
 
 namespace PixelLab.Common
 {
-    /// <summary>Keeps the namespace that MainWindow.3 imports; no type of it is used.</summary>
+    /// <summary>Keeps the namespace that MainWindow.PreviewAndDrag imports; no type of it is used.</summary>
     internal static class NamespaceDoc
     {
     }

@@ -30,7 +30,7 @@ namespace Animator
         public static System.Windows.Input.RoutedCommand ToggleSideBarCommand = new System.Windows.Input.RoutedCommand();
 
         // "A key exists at the current time" for Left, Top, Bézier, Width and Height; set when a
-        // resize starts (MainWindow.4) and read when it completes (MainWindow.10).
+        // resize starts (MainWindow.ResizeAndElementViews) and read when it completes (MainWindow.TransformCompleted).
         private bool namesToken;
         private bool managerCache;
         private bool currentVersion;

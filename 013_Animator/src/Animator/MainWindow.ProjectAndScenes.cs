@@ -631,7 +631,7 @@ namespace Animator
         private void Storyboards_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)                                     // Fires when a storyboard is added or deleted
         {
             OnStoryboardsChanged(e);
-#if false // left out: another version's storyboard model (TimeStart/TimeEnd, PropertyValue, KeyFrameType); OnStoryboardsChanged (MainWindow.8) does this job
+#if false // left out: another version's storyboard model (TimeStart/TimeEnd, PropertyValue, KeyFrameType); OnStoryboardsChanged (MainWindow.ModelChanges) does this job
             // Ignores storyboard changes once isInitialized is set; this flag is also set at the
             // end of GenerateGroup.
             if (isInitialized)
@@ -710,7 +710,7 @@ namespace Animator
         private void Animations_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             OnAnimationChanged(sender, e);
-#if false // CopyImage/CleanDatabase are declared nowhere; OnAnimationChanged (MainWindow.8) redraws the stage
+#if false // CopyImage/CleanDatabase are declared nowhere; OnAnimationChanged (MainWindow.ModelChanges) redraws the stage
             CopyImage();
             CleanDatabase(false);
 #endif
@@ -898,7 +898,7 @@ namespace Animator
             }
         }
 
-#if false // built once: Elements_CollectionChanged of MainWindow.8 (views through ExtractActivator/TestMemory) is kept; this copy needs connector types of another version
+#if false // built once: Elements_CollectionChanged of MainWindow.ModelChanges (views through ExtractActivator/TestMemory) is kept; this copy needs connector types of another version
         private void Elements_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) // Fires when a element is added or deleted
         {
             switch (e.Action) {
@@ -999,7 +999,7 @@ namespace Animator
         }
 #endif
 
-#if false // left out: numeric boxes of another version (A5Controls); ExtractActivator wires Element_OnPropertyChanged (MainWindow.9) instead
+#if false // left out: numeric boxes of another version (A5Controls); ExtractActivator wires Element_OnPropertyChanged (MainWindow.ElementSync) instead
         private void element_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             Element element = AllocateBitmap(sender);

@@ -336,7 +336,7 @@ namespace Animator
             webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.height = '{1}px'", elV.Id, (int)elV.Height), null);
         }
 
-#if false // left out: needs members of another version (GetFrame, SetAnimation, Testlog, ...); OnTransformCompleted (MainWindow.10) does this job
+#if false // left out: needs members of another version (GetFrame, SetAnimation, Testlog, ...); OnTransformCompleted (MainWindow.TransformCompleted) does this job
         /// <summary>
         /// Writes the new geometry back. Elements with values collected in record mode get
         /// keyframes, and the first value is replaced by the current property value. Elements
