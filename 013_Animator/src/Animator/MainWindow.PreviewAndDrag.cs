@@ -193,9 +193,9 @@ namespace Animator
             // by the total offset at drop time; value-container lists hold targets written
             // directly with the live position while dragging; the rect table keeps each element's
             // bounds at drag start.
-            keyFrameCache1 = new Dictionary<Element, List<KeyFrame>>();
-            keyFrameCache2 = new Dictionary<Element, List<KeyFrame>>();
-            keyFrameCache3 = new Dictionary<Element, List<KeyFrame>>();
+            leftKeyFrames = new Dictionary<Element, List<KeyFrame>>();
+            topKeyFrames = new Dictionary<Element, List<KeyFrame>>();
+            bezierKeyFrames = new Dictionary<Element, List<KeyFrame>>();
             delayedValues1 = new Dictionary<Element, List<DelayedValueContainer>>();
             delayedValues2 = new Dictionary<Element, List<DelayedValueContainer>>();
             delayedValues3 = new Dictionary<Element, List<DelayedValueContainer>>();
@@ -251,11 +251,11 @@ namespace Animator
                 }
                 else
                 {
-                    this.keyFrameCache1.Add(elem, new List<KeyFrame>());
+                    this.leftKeyFrames.Add(elem, new List<KeyFrame>());
                     this.elementBounds.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
                     if (lefAni != null)
                     {
-                        this.keyFrameCache1[elem].AddRange(lefAni.KeyFrames);
+                        this.leftKeyFrames[elem].AddRange(lefAni.KeyFrames);
                     }
                 }
 
@@ -279,14 +279,14 @@ namespace Animator
                 }
                 else
                 {
-                    this.keyFrameCache2.Add(elem, new List<KeyFrame>());
+                    this.topKeyFrames.Add(elem, new List<KeyFrame>());
                     // Left and Top can take different paths, so the start rect is added only once,
                     // by whichever branch first needs it.
                     if (!this.elementBounds.ContainsKey(elem))
                         this.elementBounds.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
                     if (topAni != null)
                     {
-                        this.keyFrameCache2[elem].AddRange(topAni.KeyFrames);
+                        this.topKeyFrames[elem].AddRange(topAni.KeyFrames);
                     }
                 }
 
@@ -318,12 +318,12 @@ namespace Animator
                     }
                     else
                     {
-                        this.keyFrameCache3.Add(elem, new List<KeyFrame>());
+                        this.bezierKeyFrames.Add(elem, new List<KeyFrame>());
                         if (!this.elementBounds.ContainsKey(elem))
                             this.elementBounds.Add(elem, new Rect(elemView.Left, elemView.Top, elemView.Width, elemView.Height));
                         if (bzAni != null)
                         {
-                            keyFrameCache3[elem].AddRange(bzAni.KeyFrames);
+                            bezierKeyFrames[elem].AddRange(bzAni.KeyFrames);
                         }
                     }
                 }
@@ -502,11 +502,11 @@ namespace Animator
                 // and on the main storyboard the element's BezierStart, is shifted by the drag
                 // delta. For example, a start at (100,50) and a drop at (130,45) shifts every
                 // point by (+30,-5).
-                if (this.elementBounds.ContainsKey(elem) && this.keyFrameCache3.ContainsKey(elem))
+                if (this.elementBounds.ContainsKey(elem) && this.bezierKeyFrames.ContainsKey(elem))
                 {
                     double differenceX = elementView.Left - this.elementBounds[elem].Left;
                     double differenceY = elementView.Top - this.elementBounds[elem].Top;
-                    foreach (KeyFrame kf in this.keyFrameCache3[elem])
+                    foreach (KeyFrame kf in this.bezierKeyFrames[elem])
                     {
                         if (kf.KeyValue is BezierPoint)
                         {
@@ -521,10 +521,10 @@ namespace Animator
                 }
                 else
                 {
-                    if (this.elementBounds.ContainsKey(elem) && this.keyFrameCache1.ContainsKey(elem))
+                    if (this.elementBounds.ContainsKey(elem) && this.leftKeyFrames.ContainsKey(elem))
                     {
                         double differenceX = elementView.Left - this.elementBounds[elem].Left;
-                        foreach (KeyFrame kf in this.keyFrameCache1[elem])
+                        foreach (KeyFrame kf in this.leftKeyFrames[elem])
                             if (kf.KeyValue != null) kf.KeyValue = (double)kf.KeyValue + differenceX;
                         // Only the main storyboard moves the element's base Left; other
                         // storyboards change nothing but their keyframes.
@@ -534,10 +534,10 @@ namespace Animator
                             elem.Left = Math.Round((double)elem.Left, 0);
                         }
                     }
-                    if (this.elementBounds.ContainsKey(elem) && this.keyFrameCache2.ContainsKey(elem))
+                    if (this.elementBounds.ContainsKey(elem) && this.topKeyFrames.ContainsKey(elem))
                     {
                         double differenceY = elementView.Top - this.elementBounds[elem].Top;
-                        foreach (KeyFrame kf in this.keyFrameCache2[elem])
+                        foreach (KeyFrame kf in this.topKeyFrames[elem])
                             if (kf.KeyValue != null) kf.KeyValue = (double)kf.KeyValue + differenceY;
                         if (this.currentStoryboard.IsMainStoryboard)
                         {
@@ -549,9 +549,9 @@ namespace Animator
             }
             // Only the offset tables are cleared. The record-mode tables stay until the next drag
             // start replaces them.
-            keyFrameCache3 = null;
-            keyFrameCache1 = null;
-            keyFrameCache2 = null;
+            bezierKeyFrames = null;
+            leftKeyFrames = null;
+            topKeyFrames = null;
             elementBounds = null;
 
             UndoService.Current[Model.MyUndoRoot.Instance].EndChangeSetBatch();

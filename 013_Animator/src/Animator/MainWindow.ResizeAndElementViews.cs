@@ -40,11 +40,11 @@ namespace Animator
         private void elV_ResizeStarted(object sender, EventArgs e)
         {
             UndoService.Current[MyUndoRoot.Instance].BeginChangeSetBatch(Properties.Resources.Größeändern, true);
-            keyFrameCache1 = new Dictionary<Element, List<KeyFrame>>();
-            keyFrameCache2 = new Dictionary<Element, List<KeyFrame>>();
-            keyFrameCache3 = new Dictionary<Element, List<KeyFrame>>();
-            keyFrameCache4 = new Dictionary<Element, List<KeyFrame>>();
-            keyFrameCache5 = new Dictionary<Element, List<KeyFrame>>();
+            leftKeyFrames = new Dictionary<Element, List<KeyFrame>>();
+            topKeyFrames = new Dictionary<Element, List<KeyFrame>>();
+            bezierKeyFrames = new Dictionary<Element, List<KeyFrame>>();
+            widthKeyFrames = new Dictionary<Element, List<KeyFrame>>();
+            heightKeyFrames = new Dictionary<Element, List<KeyFrame>>();
 
             delayedValues1 = new Dictionary<Element, List<DelayedValueContainer>>();
             delayedValues2 = new Dictionary<Element, List<DelayedValueContainer>>();
@@ -173,12 +173,12 @@ namespace Animator
                 }
                 else
                 {
-                    keyFrameCache1.Add(renderObject, new List<KeyFrame>());
-                    keyFrameCache2.Add(renderObject, new List<KeyFrame>());
+                    leftKeyFrames.Add(renderObject, new List<KeyFrame>());
+                    topKeyFrames.Add(renderObject, new List<KeyFrame>());
                     if (animBezier != null)
-                        keyFrameCache3.Add(renderObject, new List<KeyFrame>());
-                    keyFrameCache4.Add(renderObject, new List<KeyFrame>());
-                    keyFrameCache5.Add(renderObject, new List<KeyFrame>());
+                        bezierKeyFrames.Add(renderObject, new List<KeyFrame>());
+                    widthKeyFrames.Add(renderObject, new List<KeyFrame>());
+                    heightKeyFrames.Add(renderObject, new List<KeyFrame>());
 
 
                     #region Left
@@ -198,12 +198,12 @@ namespace Animator
                         var key = AnimationHelper.GetExistingKeyFrame(animLeft, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            keyFrameCache1[renderObject].Add(key);
+                            leftKeyFrames[renderObject].Add(key);
                             namesToken = true;
                         }
                         else
                         {
-                            keyFrameCache1[renderObject].AddRange(animLeft.KeyFrames);
+                            leftKeyFrames[renderObject].AddRange(animLeft.KeyFrames);
                             namesToken = false;
                         }
                     }
@@ -224,12 +224,12 @@ namespace Animator
                         var key = AnimationHelper.GetExistingKeyFrame(animTop, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            keyFrameCache2[renderObject].Add(key);
+                            topKeyFrames[renderObject].Add(key);
                             managerCache = true;
                         }
                         else
                         {
-                            keyFrameCache2[renderObject].AddRange(animTop.KeyFrames);
+                            topKeyFrames[renderObject].AddRange(animTop.KeyFrames);
                             managerCache = false;
                         }
                     }
@@ -251,12 +251,12 @@ namespace Animator
                         var key = AnimationHelper.GetExistingKeyFrame(animBezier, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            keyFrameCache3[renderObject].Add(key);
+                            bezierKeyFrames[renderObject].Add(key);
                             currentVersion = true;
                         }
                         else
                         {
-                            keyFrameCache3[renderObject].AddRange(animBezier.KeyFrames);
+                            bezierKeyFrames[renderObject].AddRange(animBezier.KeyFrames);
                             currentVersion = false;
                         }
                     }
@@ -278,12 +278,12 @@ namespace Animator
                         var key = AnimationHelper.GetExistingKeyFrame(animWidth, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            keyFrameCache4[renderObject].Add(key);
+                            widthKeyFrames[renderObject].Add(key);
                             currentNames = true;
                         }
                         else
                         {
-                            keyFrameCache4[renderObject].AddRange(animWidth.KeyFrames);
+                            widthKeyFrames[renderObject].AddRange(animWidth.KeyFrames);
                             currentNames = false;
                         }
                     }
@@ -304,12 +304,12 @@ namespace Animator
                         var key = AnimationHelper.GetExistingKeyFrame(animHeight, myTimeCursor.CurrentTime);
                         if (key != null && key.KeyValue != null)
                         {
-                            keyFrameCache5[renderObject].Add(key);
+                            heightKeyFrames[renderObject].Add(key);
                             logHeader = true;
                         }
                         else
                         {
-                            keyFrameCache5[renderObject].AddRange(animHeight.KeyFrames);
+                            heightKeyFrames[renderObject].AddRange(animHeight.KeyFrames);
                             logHeader = false;
                         }
                     }
@@ -549,7 +549,7 @@ namespace Animator
             #region Kind Of Template
             if (namesToken && IsInRecordMode)
             {
-                foreach (var element in keyFrameCache1)
+                foreach (var element in leftKeyFrames)
                 {
                     bool widthChanged, leftChanged;
                     widthChanged = leftChanged = false;
@@ -582,7 +582,7 @@ namespace Animator
 
                         // The Width key is matched to the Left key by time. Without a match, value
                         // is null and the write of its KeyValue below dereferences it.
-                        var value = keyFrameCache4[element.Key].FirstOrDefault(v => v.Time == key.Time);
+                        var value = widthKeyFrames[element.Key].FirstOrDefault(v => v.Time == key.Time);
                         var currentWidth = (double)designerCanvas.GetPropertyValue(myTimeCursor.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
                         if (value != null && value.KeyValue is double oldWidth && !runAction)
                         {
@@ -618,7 +618,7 @@ namespace Animator
 
             if (currentVersion && IsInRecordMode)
             {
-                foreach (var element in keyFrameCache3)
+                foreach (var element in bezierKeyFrames)
                 {
                     var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element.Key, "Bézier");
 

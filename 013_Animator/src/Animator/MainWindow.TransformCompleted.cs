@@ -125,7 +125,7 @@ namespace Animator
                         // The change is measured against the size stored in elementBounds, so that
                         // entry has to describe the element as it was before the move or resize.
                         double widthDelta = view.Width - elementBounds[element].Width;
-                        foreach (KeyFrame keyFrame in keyFrameCache4[element])
+                        foreach (KeyFrame keyFrame in widthKeyFrames[element])
                         {
                             if (keyFrame.KeyValue != null)
                                 keyFrame.KeyValue = Math.Max(10d, (double)keyFrame.KeyValue + widthDelta);
@@ -133,7 +133,7 @@ namespace Animator
 
                         // The start value is shifted only when that flag is false or when there
                         // are no keyframes to shift.
-                        if (!currentNames || keyFrameCache4[element].Count == 0)
+                        if (!currentNames || widthKeyFrames[element].Count == 0)
                         {
                             // On the main storyboard the element's own property holds the start
                             // value; on any other storyboard it is kept as a hidden start
@@ -153,13 +153,13 @@ namespace Animator
                     if (!TryUpdateCurrentKeyFrame(element, "Height", view.Height))
                     {
                         double heightDelta = view.Height - elementBounds[element].Height;
-                        foreach (KeyFrame keyFrame in keyFrameCache5[element])
+                        foreach (KeyFrame keyFrame in heightKeyFrames[element])
                         {
                             if (keyFrame.KeyValue != null)
                                 keyFrame.KeyValue = Math.Max(10d, (double)keyFrame.KeyValue + heightDelta);
                         }
 
-                        if (!logHeader || keyFrameCache5[element].Count == 0)
+                        if (!logHeader || heightKeyFrames[element].Count == 0)
                         {
                             if (currentStoryboard.IsMainStoryboard)
                             {
@@ -181,7 +181,7 @@ namespace Animator
                         double deltaX = view.Left - elementBounds[element].Left;
                         double deltaY = view.Top - elementBounds[element].Top;
 
-                        foreach (KeyFrame keyFrame in keyFrameCache3[element])
+                        foreach (KeyFrame keyFrame in bezierKeyFrames[element])
                         {
                             if (keyFrame.KeyValue != null)
                             {
@@ -212,7 +212,7 @@ namespace Animator
                         if (!TryUpdateCurrentKeyFrame(element, "Left", view.Left))
                         {
                             double leftDelta = view.Left - elementBounds[element].Left;
-                            foreach (KeyFrame keyFrame in keyFrameCache1[element])
+                            foreach (KeyFrame keyFrame in leftKeyFrames[element])
                             {
                                 if (keyFrame.KeyValue != null)
                                     keyFrame.KeyValue = (double)keyFrame.KeyValue + leftDelta;
@@ -235,7 +235,7 @@ namespace Animator
                         if (!TryUpdateCurrentKeyFrame(element, "Top", view.Top))
                         {
                             double topDelta = view.Top - elementBounds[element].Top;
-                            foreach (KeyFrame keyFrame in keyFrameCache2[element])
+                            foreach (KeyFrame keyFrame in topKeyFrames[element])
                             {
                                 if (keyFrame.KeyValue != null)
                                     keyFrame.KeyValue = (double)keyFrame.KeyValue + topDelta;
@@ -279,11 +279,11 @@ namespace Animator
 
             // These per-transform maps are cleared once every element has been handled. The next
             // transform has to fill them again before this handler runs.
-            keyFrameCache1 = null;
-            keyFrameCache2 = null;
-            keyFrameCache3 = null;
-            keyFrameCache4 = null;
-            keyFrameCache5 = null;
+            leftKeyFrames = null;
+            topKeyFrames = null;
+            bezierKeyFrames = null;
+            widthKeyFrames = null;
+            heightKeyFrames = null;
             elementBounds = null;
 
             // Ends the undo batch, so all the changes above undo together as one step, including

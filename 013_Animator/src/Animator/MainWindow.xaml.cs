@@ -55,11 +55,11 @@ namespace Animator
         private Dictionary<string, Assembly> dynamicManagedAssemblies;
         public static bool StaticIsInRecordMode;
         private DateTime lastClickTime;
-        private Dictionary<Element, List<KeyFrame>> keyFrameCache1;
-        private Dictionary<Element, List<KeyFrame>> keyFrameCache2;
-        private Dictionary<Element, List<KeyFrame>> keyFrameCache3;
-        private Dictionary<Element, List<KeyFrame>> keyFrameCache4;
-        private Dictionary<Element, List<KeyFrame>> keyFrameCache5;
+        private Dictionary<Element, List<KeyFrame>> leftKeyFrames;
+        private Dictionary<Element, List<KeyFrame>> topKeyFrames;
+        private Dictionary<Element, List<KeyFrame>> bezierKeyFrames;
+        private Dictionary<Element, List<KeyFrame>> widthKeyFrames;
+        private Dictionary<Element, List<KeyFrame>> heightKeyFrames;
         private Dictionary<Element, List<DelayedValueContainer>> delayedValues1;
         private Dictionary<Element, List<DelayedValueContainer>> delayedValues2;
         private Dictionary<Element, List<DelayedValueContainer>> delayedValues3;
