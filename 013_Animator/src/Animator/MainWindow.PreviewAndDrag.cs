@@ -196,9 +196,9 @@ namespace Animator
             leftKeyFrames = new Dictionary<Element, List<KeyFrame>>();
             topKeyFrames = new Dictionary<Element, List<KeyFrame>>();
             bezierKeyFrames = new Dictionary<Element, List<KeyFrame>>();
-            delayedValues1 = new Dictionary<Element, List<DelayedValueContainer>>();
-            delayedValues2 = new Dictionary<Element, List<DelayedValueContainer>>();
-            delayedValues3 = new Dictionary<Element, List<DelayedValueContainer>>();
+            leftDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
+            topDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
+            bezierDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
             elementBounds = new Dictionary<Element, Rect>();
 
             foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
@@ -245,9 +245,9 @@ namespace Animator
                     // Adding null first and then replacing it means a second entry for the same
                     // element, such as a duplicate in the selection, throws here instead of being
                     // overwritten without notice.
-                    this.delayedValues1.Add(elem, null);
+                    this.leftDelayedValues.Add(elem, null);
                     List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Left", "endvalue", this.myTimeCursor.CurrentTime);
-                    this.delayedValues1[elem] = des;
+                    this.leftDelayedValues[elem] = des;
                 }
                 else
                 {
@@ -273,9 +273,9 @@ namespace Animator
                 }
                 if ((this.IsInRecordMode || outputMode) && !isBZ)
                 {
-                    this.delayedValues2.Add(elem, null);
+                    this.topDelayedValues.Add(elem, null);
                     List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Top", "endvalue", this.myTimeCursor.CurrentTime);
-                    this.delayedValues2[elem] = des;
+                    this.topDelayedValues[elem] = des;
                 }
                 else
                 {
@@ -312,9 +312,9 @@ namespace Animator
                     outputMode2 = (currKf != null);
                     if ((this.IsInRecordMode || outputMode2) && !isBZ)
                     {
-                        this.delayedValues3.Add(elem, null);
+                        this.bezierDelayedValues.Add(elem, null);
                         List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem as Element, "Bézier", "endvalue", this.myTimeCursor.CurrentTime);
-                        this.delayedValues3[elem] = des;
+                        this.bezierDelayedValues[elem] = des;
                     }
                     else
                     {
@@ -346,9 +346,9 @@ namespace Animator
                     elem = ((EButton)elem).CurrentButton;
                 }
 
-                if (this.delayedValues1.ContainsKey(elem) && this.delayedValues1[elem].Count > 0)
+                if (this.leftDelayedValues.ContainsKey(elem) && this.leftDelayedValues[elem].Count > 0)
                 {
-                    foreach (DelayedValueContainer element in this.delayedValues1[elem])
+                    foreach (DelayedValueContainer element in this.leftDelayedValues[elem])
                     {
                         var prevColor = element.Value;
                         // A container whose value is the ENDVALUE marker stands for "use the
@@ -359,9 +359,9 @@ namespace Animator
                         else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
                     }
                 }
-                if (this.delayedValues2.ContainsKey(elem) && this.delayedValues2[elem].Count > 0)
+                if (this.topDelayedValues.ContainsKey(elem) && this.topDelayedValues[elem].Count > 0)
                 {
-                    foreach (DelayedValueContainer element in this.delayedValues2[elem])
+                    foreach (DelayedValueContainer element in this.topDelayedValues[elem])
                     {
                         var prevColor = element.Value;
                         if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE) prevColor = elementView.Top;
@@ -369,9 +369,9 @@ namespace Animator
                         else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
                     }
                 }
-                if (this.delayedValues3.ContainsKey(elem) && this.delayedValues3[elem].Count > 0)
+                if (this.bezierDelayedValues.ContainsKey(elem) && this.bezierDelayedValues[elem].Count > 0)
                 {
-                    foreach (DelayedValueContainer element in this.delayedValues3[elem])
+                    foreach (DelayedValueContainer element in this.bezierDelayedValues[elem])
                     {
                         var prevColor = element.Value;
                         // For a Bézier target, the point already stored on the element or keyframe
@@ -431,11 +431,11 @@ namespace Animator
 
                 // Elements with Bézier record-mode targets skip the Left/Top record-mode write
                 // entirely, so a Bézier drag does not also write rounded Left/Top values here.
-                if (this.delayedValues3.ContainsKey(elem) && this.delayedValues3[elem].Count > 0)
+                if (this.bezierDelayedValues.ContainsKey(elem) && this.bezierDelayedValues[elem].Count > 0)
                 {
-                    if (this.delayedValues3.ContainsKey(elem))
+                    if (this.bezierDelayedValues.ContainsKey(elem))
                     {
-                        foreach (DelayedValueContainer element in this.delayedValues3[elem])
+                        foreach (DelayedValueContainer element in this.bezierDelayedValues[elem])
                         {
                             var prevColor = element.Value;
                             // This compares against the literal "endvalue", while Dragging
@@ -472,9 +472,9 @@ namespace Animator
                 }
                 else
                 {
-                    if (this.delayedValues1.ContainsKey(elem))
+                    if (this.leftDelayedValues.ContainsKey(elem))
                     {
-                        foreach (DelayedValueContainer element in this.delayedValues1[elem])
+                        foreach (DelayedValueContainer element in this.leftDelayedValues[elem])
                         {
                             var prevColor = element.Value;
                             if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Left;
@@ -485,9 +485,9 @@ namespace Animator
                             else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
                         }
                     }
-                    if (this.delayedValues2.ContainsKey(elem))
+                    if (this.topDelayedValues.ContainsKey(elem))
                     {
-                        foreach (DelayedValueContainer element in this.delayedValues2[elem])
+                        foreach (DelayedValueContainer element in this.topDelayedValues[elem])
                         {
                             var prevColor = element.Value;
                             if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Top;

@@ -46,11 +46,11 @@ namespace Animator
             widthKeyFrames = new Dictionary<Element, List<KeyFrame>>();
             heightKeyFrames = new Dictionary<Element, List<KeyFrame>>();
 
-            delayedValues1 = new Dictionary<Element, List<DelayedValueContainer>>();
-            delayedValues2 = new Dictionary<Element, List<DelayedValueContainer>>();
-            delayedValues3 = new Dictionary<Element, List<DelayedValueContainer>>();
-            delayedValues4 = new Dictionary<Element, List<DelayedValueContainer>>();
-            delayedValues5 = new Dictionary<Element, List<DelayedValueContainer>>();
+            leftDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
+            topDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
+            bezierDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
+            widthDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
+            heightDelayedValues = new Dictionary<Element, List<DelayedValueContainer>>();
 
             elementBounds = new Dictionary<Element, Rect>();
 
@@ -84,12 +84,12 @@ namespace Animator
                 // collected.
                 if (IsInRecordMode && !isPressOverride)
                 {
-                    delayedValues1.Add(renderObject, null);
-                    delayedValues2.Add(renderObject, null);
+                    leftDelayedValues.Add(renderObject, null);
+                    topDelayedValues.Add(renderObject, null);
                     if (animBezier != null)
-                        delayedValues3.Add(renderObject, null);
-                    delayedValues4.Add(renderObject, null);
-                    delayedValues5.Add(renderObject, null);
+                        bezierDelayedValues.Add(renderObject, null);
+                    widthDelayedValues.Add(renderObject, null);
+                    heightDelayedValues.Add(renderObject, null);
 
                     #region Left
 
@@ -160,15 +160,15 @@ namespace Animator
                     var widthValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Width", "endvalue", myTimeCursor.CurrentTime);
                     var heightValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Height", "endvalue", myTimeCursor.CurrentTime);
 
-                    delayedValues1[renderObject] = leftValues;
-                    delayedValues2[renderObject] = topValues;
-                    delayedValues4[renderObject] = widthValues;
-                    delayedValues5[renderObject] = heightValues;
+                    leftDelayedValues[renderObject] = leftValues;
+                    topDelayedValues[renderObject] = topValues;
+                    widthDelayedValues[renderObject] = widthValues;
+                    heightDelayedValues[renderObject] = heightValues;
 
                     if (animBezier != null)
                     {
                         var bezierValues = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, renderObject, "Bézier", "endvalue", myTimeCursor.CurrentTime);
-                        delayedValues3[renderObject] = bezierValues;
+                        bezierDelayedValues[renderObject] = bezierValues;
                     }
                 }
                 else
@@ -346,15 +346,15 @@ namespace Animator
         {
             #region Test Left
 
-            var leftElements = delayedValues1.Keys.ToList();
+            var leftElements = leftDelayedValues.Keys.ToList();
 
             foreach (var element in leftElements)
             {
                 var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Left");
-                if (delayedValues1[element] != null && delayedValues1[element].Count > 0)
+                if (leftDelayedValues[element] != null && leftDelayedValues[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in delayedValues1[element])
+                    foreach (var value in leftDelayedValues[element])
                     {
                         var tmp = value;
                         // Only the first collected value is refreshed from the element's current
@@ -386,15 +386,15 @@ namespace Animator
 
             #region Test Top
 
-            var topElements = delayedValues2.Keys.ToList();
+            var topElements = topDelayedValues.Keys.ToList();
 
             foreach (var element in topElements)
             {
                 var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Top");
-                if (delayedValues2[element] != null && delayedValues2[element].Count > 0)
+                if (topDelayedValues[element] != null && topDelayedValues[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in delayedValues2[element])
+                    foreach (var value in topDelayedValues[element])
                     {
                         var tmp = value;
                         if (count == 0)
@@ -424,15 +424,15 @@ namespace Animator
 
             #region Test Bézier
 
-            var bezierElements = delayedValues3.Keys.ToList();
+            var bezierElements = bezierDelayedValues.Keys.ToList();
 
             foreach (var element in bezierElements)
             {
                 var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Bézier");
-                if (delayedValues3[element] != null && delayedValues3[element].Count > 0)
+                if (bezierDelayedValues[element] != null && bezierDelayedValues[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in delayedValues3[element])
+                    foreach (var value in bezierDelayedValues[element])
                     {
                         var tmp = value;
                         if (count == 0)
@@ -472,15 +472,15 @@ namespace Animator
 
             #region Test Width
 
-            var widthElements = delayedValues4.Keys.ToList();
+            var widthElements = widthDelayedValues.Keys.ToList();
 
             foreach (var element in widthElements)
             {
                 var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Width");
-                if (delayedValues4[element] != null && delayedValues4[element].Count > 0)
+                if (widthDelayedValues[element] != null && widthDelayedValues[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in delayedValues4[element])
+                    foreach (var value in widthDelayedValues[element])
                     {
                         var tmp = value;
                         if (count == 0)
@@ -510,15 +510,15 @@ namespace Animator
 
             #region Test Height
 
-            var heightElements = delayedValues5.Keys.ToList();
+            var heightElements = heightDelayedValues.Keys.ToList();
 
             foreach (var element in heightElements)
             {
                 var animation = AnimationHelper.GetOrCreateAnimation(currentStoryboard, element, "Height");
-                if (delayedValues5[element] != null && delayedValues5[element].Count > 0)
+                if (heightDelayedValues[element] != null && heightDelayedValues[element].Count > 0)
                 {
                     int count = 0;
-                    foreach (var value in delayedValues5[element])
+                    foreach (var value in heightDelayedValues[element])
                     {
                         var tmp = value;
                         if (count == 0)

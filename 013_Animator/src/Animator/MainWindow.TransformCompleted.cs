@@ -55,14 +55,14 @@ namespace Animator
                     // While recording, width and height only fill in the delayed values collected
                     // for this element. The dictionaries are indexed directly, so they need an
                     // entry for every element that gets this far.
-                    ApplyDelayedValues(delayedValues4[element], "Width", view.Width);
-                    ApplyDelayedValues(delayedValues5[element], "Height", view.Height);
+                    ApplyDelayedValues(widthDelayedValues[element], "Width", view.Width);
+                    ApplyDelayedValues(heightDelayedValues[element], "Height", view.Height);
 
                     // Curve containers take the place of plain Left and Top containers when the
                     // element has any.
-                    if (delayedValues3.ContainsKey(element) && delayedValues3[element].Count > 0)
+                    if (bezierDelayedValues.ContainsKey(element) && bezierDelayedValues[element].Count > 0)
                     {
-                        foreach (DelayedValueContainer container in delayedValues3[element])
+                        foreach (DelayedValueContainer container in bezierDelayedValues[element])
                         {
                             // Only containers marked "endvalue" take the final position; all
                             // others are left unchanged.
@@ -112,8 +112,8 @@ namespace Animator
                     }
                     else
                     {
-                        ApplyDelayedValues(delayedValues1[element], "Left", view.Left);
-                        ApplyDelayedValues(delayedValues2[element], "Top", view.Top);
+                        ApplyDelayedValues(leftDelayedValues[element], "Left", view.Left);
+                        ApplyDelayedValues(topDelayedValues[element], "Top", view.Top);
                     }
                 }
                 else

@@ -60,11 +60,11 @@ namespace Animator
         private Dictionary<Element, List<KeyFrame>> bezierKeyFrames;
         private Dictionary<Element, List<KeyFrame>> widthKeyFrames;
         private Dictionary<Element, List<KeyFrame>> heightKeyFrames;
-        private Dictionary<Element, List<DelayedValueContainer>> delayedValues1;
-        private Dictionary<Element, List<DelayedValueContainer>> delayedValues2;
-        private Dictionary<Element, List<DelayedValueContainer>> delayedValues3;
-        private Dictionary<Element, List<DelayedValueContainer>> delayedValues4;
-        private Dictionary<Element, List<DelayedValueContainer>> delayedValues5;
+        private Dictionary<Element, List<DelayedValueContainer>> leftDelayedValues;
+        private Dictionary<Element, List<DelayedValueContainer>> topDelayedValues;
+        private Dictionary<Element, List<DelayedValueContainer>> bezierDelayedValues;
+        private Dictionary<Element, List<DelayedValueContainer>> widthDelayedValues;
+        private Dictionary<Element, List<DelayedValueContainer>> heightDelayedValues;
         private Dictionary<Element, Rect> elementBounds;
         private bool isDragging;
         private bool isResizing;
