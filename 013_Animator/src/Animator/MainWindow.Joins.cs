@@ -31,11 +31,11 @@ namespace Animator
 
         // "A key exists at the current time" for Left, Top, Bézier, Width and Height; set when a
         // resize starts (MainWindow.ResizeAndElementViews) and read when it completes (MainWindow.TransformCompleted).
-        private bool namesToken;
-        private bool managerCache;
-        private bool currentVersion;
-        private bool currentNames;
-        private bool logHeader;
+        private bool leftKeyAtCurrentTime;
+        private bool topKeyAtCurrentTime;
+        private bool bezierKeyAtCurrentTime;
+        private bool widthKeyAtCurrentTime;
+        private bool heightKeyAtCurrentTime;
 
         private Project projectWithStageHandler;
 

@@ -199,12 +199,12 @@ namespace Animator
                         if (key != null && key.KeyValue != null)
                         {
                             leftKeyFrames[renderObject].Add(key);
-                            namesToken = true;
+                            leftKeyAtCurrentTime = true;
                         }
                         else
                         {
                             leftKeyFrames[renderObject].AddRange(animLeft.KeyFrames);
-                            namesToken = false;
+                            leftKeyAtCurrentTime = false;
                         }
                     }
 
@@ -225,12 +225,12 @@ namespace Animator
                         if (key != null && key.KeyValue != null)
                         {
                             topKeyFrames[renderObject].Add(key);
-                            managerCache = true;
+                            topKeyAtCurrentTime = true;
                         }
                         else
                         {
                             topKeyFrames[renderObject].AddRange(animTop.KeyFrames);
-                            managerCache = false;
+                            topKeyAtCurrentTime = false;
                         }
                     }
 
@@ -252,12 +252,12 @@ namespace Animator
                         if (key != null && key.KeyValue != null)
                         {
                             bezierKeyFrames[renderObject].Add(key);
-                            currentVersion = true;
+                            bezierKeyAtCurrentTime = true;
                         }
                         else
                         {
                             bezierKeyFrames[renderObject].AddRange(animBezier.KeyFrames);
-                            currentVersion = false;
+                            bezierKeyAtCurrentTime = false;
                         }
                     }
 
@@ -279,12 +279,12 @@ namespace Animator
                         if (key != null && key.KeyValue != null)
                         {
                             widthKeyFrames[renderObject].Add(key);
-                            currentNames = true;
+                            widthKeyAtCurrentTime = true;
                         }
                         else
                         {
                             widthKeyFrames[renderObject].AddRange(animWidth.KeyFrames);
-                            currentNames = false;
+                            widthKeyAtCurrentTime = false;
                         }
                     }
 
@@ -305,12 +305,12 @@ namespace Animator
                         if (key != null && key.KeyValue != null)
                         {
                             heightKeyFrames[renderObject].Add(key);
-                            logHeader = true;
+                            heightKeyAtCurrentTime = true;
                         }
                         else
                         {
                             heightKeyFrames[renderObject].AddRange(animHeight.KeyFrames);
-                            logHeader = false;
+                            heightKeyAtCurrentTime = false;
                         }
                     }
                     #endregion
@@ -547,7 +547,7 @@ namespace Animator
             #endregion
 
             #region Kind Of Template
-            if (namesToken && IsInRecordMode)
+            if (leftKeyAtCurrentTime && IsInRecordMode)
             {
                 foreach (var element in leftKeyFrames)
                 {
@@ -566,7 +566,7 @@ namespace Animator
 
                         if (key.KeyValue is double oldLeft && !runAction)
                         {
-                            if (oldLeft != currentLeft || (logHeader && managerCache))
+                            if (oldLeft != currentLeft || (heightKeyAtCurrentTime && topKeyAtCurrentTime))
                                 leftChanged = true;
 
                             if (IsInRecordMode)
@@ -586,7 +586,7 @@ namespace Animator
                         var currentWidth = (double)designerCanvas.GetPropertyValue(myTimeCursor.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
                         if (value != null && value.KeyValue is double oldWidth && !runAction)
                         {
-                            if (oldWidth != currentWidth || (logHeader && managerCache))
+                            if (oldWidth != currentWidth || (heightKeyAtCurrentTime && topKeyAtCurrentTime))
                                 widthChanged = true;
 
                             if (IsInRecordMode)
@@ -616,7 +616,7 @@ namespace Animator
 
             #region Test BezierPoint
 
-            if (currentVersion && IsInRecordMode)
+            if (bezierKeyAtCurrentTime && IsInRecordMode)
             {
                 foreach (var element in bezierKeyFrames)
                 {

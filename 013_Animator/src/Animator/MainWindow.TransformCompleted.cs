@@ -133,7 +133,7 @@ namespace Animator
 
                         // The start value is shifted only when that flag is false or when there
                         // are no keyframes to shift.
-                        if (!currentNames || widthKeyFrames[element].Count == 0)
+                        if (!widthKeyAtCurrentTime || widthKeyFrames[element].Count == 0)
                         {
                             // On the main storyboard the element's own property holds the start
                             // value; on any other storyboard it is kept as a hidden start
@@ -159,7 +159,7 @@ namespace Animator
                                 keyFrame.KeyValue = Math.Max(10d, (double)keyFrame.KeyValue + heightDelta);
                         }
 
-                        if (!logHeader || heightKeyFrames[element].Count == 0)
+                        if (!heightKeyAtCurrentTime || heightKeyFrames[element].Count == 0)
                         {
                             if (currentStoryboard.IsMainStoryboard)
                             {
@@ -194,7 +194,7 @@ namespace Animator
                             }
                         }
 
-                        if (!currentVersion)
+                        if (!bezierKeyAtCurrentTime)
                         {
                             if (currentStoryboard.IsMainStoryboard)
                             {
@@ -218,7 +218,7 @@ namespace Animator
                                     keyFrame.KeyValue = (double)keyFrame.KeyValue + leftDelta;
                             }
 
-                            if (!namesToken)
+                            if (!leftKeyAtCurrentTime)
                             {
                                 if (currentStoryboard.IsMainStoryboard)
                                 {
@@ -241,7 +241,7 @@ namespace Animator
                                     keyFrame.KeyValue = (double)keyFrame.KeyValue + topDelta;
                             }
 
-                            if (!managerCache)
+                            if (!topKeyAtCurrentTime)
                             {
                                 if (currentStoryboard.IsMainStoryboard)
                                 {
