@@ -350,34 +350,34 @@ namespace Animator
                 {
                     foreach (DelayedValueContainer element in this.leftDelayedValues[elem])
                     {
-                        var prevColor = element.Value;
+                        var value = element.Value;
                         // A container whose value is the ENDVALUE marker stands for "use the
                         // dragged position". Other values are written back unchanged. A null value
                         // compares as an empty string, so it is never treated as the marker.
-                        if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE) prevColor = elementView.Left;
-                        if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Left", prevColor);
-                        else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                        if ((value?.ToString() ?? "") == Constants.ENDVALUE) value = elementView.Left;
+                        if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Left", value);
+                        else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = value;
                     }
                 }
                 if (this.topDelayedValues.ContainsKey(elem) && this.topDelayedValues[elem].Count > 0)
                 {
                     foreach (DelayedValueContainer element in this.topDelayedValues[elem])
                     {
-                        var prevColor = element.Value;
-                        if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE) prevColor = elementView.Top;
-                        if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Top", prevColor);
-                        else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                        var value = element.Value;
+                        if ((value?.ToString() ?? "") == Constants.ENDVALUE) value = elementView.Top;
+                        if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Top", value);
+                        else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = value;
                     }
                 }
                 if (this.bezierDelayedValues.ContainsKey(elem) && this.bezierDelayedValues[elem].Count > 0)
                 {
                     foreach (DelayedValueContainer element in this.bezierDelayedValues[elem])
                     {
-                        var prevColor = element.Value;
+                        var value = element.Value;
                         // For a Bézier target, the point already stored on the element or keyframe
                         // has its position moved. A new point is built only when none exists, and
                         // it is stored in the keyframe or as the element's start point.
-                        if ((prevColor?.ToString() ?? "") == Constants.ENDVALUE)
+                        if ((value?.ToString() ?? "") == Constants.ENDVALUE)
                         {
                             BezierPoint bezierPoint = null;
                             if (element.TargetObject is Element)
@@ -437,11 +437,11 @@ namespace Animator
                     {
                         foreach (DelayedValueContainer element in this.bezierDelayedValues[elem])
                         {
-                            var prevColor = element.Value;
+                            var value = element.Value;
                             // This compares against the literal "endvalue", while Dragging
                             // compares against Constants.ENDVALUE, so the two checks agree only
                             // while that constant holds the same text.
-                            if ((prevColor?.ToString() ?? "") == "endvalue")
+                            if ((value?.ToString() ?? "") == "endvalue")
                             {
                                 BezierPoint bezierPoint = null;
                                 if (element.TargetObject is Element)
@@ -476,24 +476,24 @@ namespace Animator
                     {
                         foreach (DelayedValueContainer element in this.leftDelayedValues[elem])
                         {
-                            var prevColor = element.Value;
-                            if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Left;
+                            var value = element.Value;
+                            if ((value?.ToString() ?? "") == "endvalue") value = elementView.Left;
                             // The unboxing cast requires the stored value to be a boxed double. A
                             // value of any other type, including null, throws here.
-                            prevColor = Math.Round((double)prevColor, 0);
-                            if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Left", prevColor);
-                            else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                            value = Math.Round((double)value, 0);
+                            if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Left", value);
+                            else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = value;
                         }
                     }
                     if (this.topDelayedValues.ContainsKey(elem))
                     {
                         foreach (DelayedValueContainer element in this.topDelayedValues[elem])
                         {
-                            var prevColor = element.Value;
-                            if ((prevColor?.ToString() ?? "") == "endvalue") prevColor = elementView.Top;
-                            prevColor = Math.Round((double)prevColor, 0);
-                            if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Top", prevColor);
-                            else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = prevColor;
+                            var value = element.Value;
+                            if ((value?.ToString() ?? "") == "endvalue") value = elementView.Top;
+                            value = Math.Round((double)value, 0);
+                            if (element.TargetObject is Element) AnimationHelper.SetObjectPropertyByName(element.TargetObject, "Top", value);
+                            else if (element.TargetObject is KeyFrame) ((KeyFrame)element.TargetObject).KeyValue = value;
                         }
                     }
                 }
