@@ -210,13 +210,13 @@ namespace Animator
                 // these tables and are left unchanged.
                 if (elem is ElementGroup || elem.IsLocked) continue;
 
-                bool isBZ = false;
-                // For a button, the state currently shown is what gets animated. isBZ is set when
+                bool buttonStateActive = false;
+                // For a button, the state currently shown is what gets animated. buttonStateActive is set when
                 // that state is hover or pressed, and it forces the offset-at-drop path, because
                 // record-mode writes apply only to the normal state.
                 if (elem is EButton)
                 {
-                    if (((EButton)elem).CurrentButtonState != EButton.ButtonStates.Normal) isBZ = true;
+                    if (((EButton)elem).CurrentButtonState != EButton.ButtonStates.Normal) buttonStateActive = true;
                     elem = ((EButton)elem).CurrentButton;
                 }
                 bool outputMode = false;
@@ -240,7 +240,7 @@ namespace Animator
                 // the new value directly into the containers that AnimationHelper returns. Any
                 // other case shifts every Left keyframe by the drag offset when the drag
                 // completes.
-                if ((this.IsInRecordMode || outputMode) && !isBZ)
+                if ((this.IsInRecordMode || outputMode) && !buttonStateActive)
                 {
                     // Adding null first and then replacing it means a second entry for the same
                     // element, such as a duplicate in the selection, throws here instead of being
@@ -271,7 +271,7 @@ namespace Animator
                     var topKf = AnimationHelper.GetExistingKeyFrame(topAni, this.myTimeCursor.CurrentTime);
                     outputMode = (topKf != null);
                 }
-                if ((this.IsInRecordMode || outputMode) && !isBZ)
+                if ((this.IsInRecordMode || outputMode) && !buttonStateActive)
                 {
                     this.topDelayedValues.Add(elem, null);
                     List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Top", "endvalue", this.myTimeCursor.CurrentTime);
@@ -310,7 +310,7 @@ namespace Animator
                     }
                     var currKf = AnimationHelper.GetExistingKeyFrame(bzAni, this.myTimeCursor.CurrentTime);
                     outputMode2 = (currKf != null);
-                    if ((this.IsInRecordMode || outputMode2) && !isBZ)
+                    if ((this.IsInRecordMode || outputMode2) && !buttonStateActive)
                     {
                         this.bezierDelayedValues.Add(elem, null);
                         List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem as Element, "Bézier", "endvalue", this.myTimeCursor.CurrentTime);
