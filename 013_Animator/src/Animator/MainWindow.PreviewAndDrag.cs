@@ -219,7 +219,7 @@ namespace Animator
                     if (((EButton)elem).CurrentButtonState != EButton.ButtonStates.Normal) buttonStateActive = true;
                     elem = ((EButton)elem).CurrentButton;
                 }
-                bool outputMode = false;
+                bool hasCurrentKeyFrame = false;
 
                 // left position
                 var lefAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem, "Left");
@@ -234,13 +234,13 @@ namespace Animator
                 if (lefAni != null)
                 {
                     var leftKf = AnimationHelper.GetExistingKeyFrame(lefAni, this.myTimeCursor.CurrentTime);
-                    outputMode = (leftKf != null);
+                    hasCurrentKeyFrame = (leftKf != null);
                 }
                 // Record mode, or an existing keyframe at the current time, means the drag writes
                 // the new value directly into the containers that AnimationHelper returns. Any
                 // other case shifts every Left keyframe by the drag offset when the drag
                 // completes.
-                if ((this.IsInRecordMode || outputMode) && !buttonStateActive)
+                if ((this.IsInRecordMode || hasCurrentKeyFrame) && !buttonStateActive)
                 {
                     // Adding null first and then replacing it means a second entry for the same
                     // element, such as a duplicate in the selection, throws here instead of being
@@ -260,7 +260,7 @@ namespace Animator
                 }
 
                 // top position
-                outputMode = false;
+                hasCurrentKeyFrame = false;
                 var topAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem, "Top");
                 if ((topAni == null || topAni.KeyFrames == null || topAni.KeyFrames.Count == 0) && !this.currentStoryboard.IsMainStoryboard)
                 {
@@ -269,9 +269,9 @@ namespace Animator
                 if (topAni != null)
                 {
                     var topKf = AnimationHelper.GetExistingKeyFrame(topAni, this.myTimeCursor.CurrentTime);
-                    outputMode = (topKf != null);
+                    hasCurrentKeyFrame = (topKf != null);
                 }
-                if ((this.IsInRecordMode || outputMode) && !buttonStateActive)
+                if ((this.IsInRecordMode || hasCurrentKeyFrame) && !buttonStateActive)
                 {
                     this.topDelayedValues.Add(elem, null);
                     List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Top", "endvalue", this.myTimeCursor.CurrentTime);
@@ -291,7 +291,7 @@ namespace Animator
                 }
 
                 // bezier
-                bool outputMode2 = false;
+                bool hasCurrentBezierKeyFrame = false;
                 var bzAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem as Element, "Bézier");
                 // The Bézier path is handled only when an animation already exists. Because of
                 // that, the empty-keyframes check inside can still seed a start point when the
@@ -309,8 +309,8 @@ namespace Animator
                         AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, elem as Element, "Bézier", bezierPoint);
                     }
                     var currKf = AnimationHelper.GetExistingKeyFrame(bzAni, this.myTimeCursor.CurrentTime);
-                    outputMode2 = (currKf != null);
-                    if ((this.IsInRecordMode || outputMode2) && !buttonStateActive)
+                    hasCurrentBezierKeyFrame = (currKf != null);
+                    if ((this.IsInRecordMode || hasCurrentBezierKeyFrame) && !buttonStateActive)
                     {
                         this.bezierDelayedValues.Add(elem, null);
                         List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem as Element, "Bézier", "endvalue", this.myTimeCursor.CurrentTime);
