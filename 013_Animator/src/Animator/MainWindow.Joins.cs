@@ -191,7 +191,7 @@ namespace Animator
         {
             webControl.Project = project;
             viewSource.Source = project.Scenes;
-            keywordsList.SelectedItem = currentScene;
+            scenesList.SelectedItem = currentScene;
             // A scene set up without SwitchScenes (CreateNewProject) gets its lists and the time
             // pointer at zero here, as a scene switch gives them.
             if (currentScene != null && currentScene.Project == project)
@@ -221,7 +221,7 @@ namespace Animator
             foreach (Element element in currentScene.Elements)
                 ExtractActivator(element);
             // The scene list shows the scene being built; its fields are bound to the selection.
-            keywordsList.SelectedItem = currentScene;
+            scenesList.SelectedItem = currentScene;
             if (!string.IsNullOrEmpty(currentScene.BackgroundColor))
                 nextName.SelectedColor = (Color)ColorConverter.ConvertFromString(currentScene.BackgroundColor);
             await SetCurrentStoryboard(currentScene.FindMainStoryboard() ?? currentScene.Storyboards[0], true);
@@ -391,7 +391,7 @@ namespace Animator
             {
                 scene = NavigateFunction();
             }
-            keywordsList.SelectedItem = scene;
+            scenesList.SelectedItem = scene;
             await SwitchScenes(scene);
         }
 

@@ -430,7 +430,7 @@ namespace Animator
 
         private async void ScenesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Scene sc = keywordsList.SelectedItem as Scene;
+            Scene sc = scenesList.SelectedItem as Scene;
             if (sc != null)
                 await this.SwitchScenes(sc);
         }
