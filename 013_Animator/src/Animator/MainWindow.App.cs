@@ -326,10 +326,10 @@ namespace Animator
             var colorConverter = new System.Windows.Media.ColorConverter();
             // The scene stores its background colour as a value the ColorConverter parses; an
             // unparsable value makes this throw.
-            this.nextName.SelectedColor = new System.Windows.Media.Color?((System.Windows.Media.Color)colorConverter.ConvertFrom((object)scene.BackgroundColor));
-            this.lineInitialized.Text = scene.SceneName;
-            this.reasonHandle.IsChecked = new bool?(scene.AutoStart);
-            this.previousPath.IsChecked = new bool?(scene.BackgroundTransparent);
+            this.sceneColorPicker.SelectedColor = new System.Windows.Media.Color?((System.Windows.Media.Color)colorConverter.ConvertFrom((object)scene.BackgroundColor));
+            this.sceneNameBox.Text = scene.SceneName;
+            this.autoStartCheckBox.IsChecked = new bool?(scene.AutoStart);
+            this.transparentCheckBox.IsChecked = new bool?(scene.BackgroundTransparent);
             this.myTimeCursor.CurrentTime = TimeSpan.Zero;
             // The first storyboard is opened, so a scene must hold at least one storyboard.
             await this.SetCurrentStoryboard(scene.Storyboards[0], true);

@@ -223,7 +223,7 @@ namespace Animator
             // The scene list shows the scene being built; its fields are bound to the selection.
             scenesList.SelectedItem = currentScene;
             if (!string.IsNullOrEmpty(currentScene.BackgroundColor))
-                nextName.SelectedColor = (Color)ColorConverter.ConvertFromString(currentScene.BackgroundColor);
+                sceneColorPicker.SelectedColor = (Color)ColorConverter.ConvertFromString(currentScene.BackgroundColor);
             await SetCurrentStoryboard(currentScene.FindMainStoryboard() ?? currentScene.Storyboards[0], true);
             return animationCollectionViewModel;
         }
@@ -235,7 +235,7 @@ namespace Animator
             await DisplayScene(myTimeCursor.CurrentTime);
         }
 
-        private void nextName_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
+        private void sceneColorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
         {
             if (currentScene == null || !e.NewValue.HasValue) return;
             // Stored as "#RRGGBB", as PropertiesControl.SetColorValue stores colours; written only
