@@ -196,7 +196,7 @@ namespace Animator
             // pointer at zero here, as a scene switch gives them.
             if (currentScene != null && currentScene.Project == project)
             {
-                storyboardLink.ItemsSource = currentScene.Storyboards;
+                storyboardsComboBox.ItemsSource = currentScene.Storyboards;
                 ElementTree.ItemsSource = currentScene.Elements;
                 TimelineElementTree.ItemsSource = currentScene.Elements;
                 myTimeCursor.CurrentTime = TimeSpan.Zero;
@@ -245,9 +245,9 @@ namespace Animator
                 currentScene.BackgroundColor = color;
         }
 
-        private async void storyboardLink_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void storyboardsComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Storyboard storyboard = storyboardLink.SelectedItem as Storyboard;
+            Storyboard storyboard = storyboardsComboBox.SelectedItem as Storyboard;
             if (storyboard != null && storyboard != currentStoryboard && storyboard.Scene == currentScene)
                 await SetCurrentStoryboard(storyboard, true);
         }

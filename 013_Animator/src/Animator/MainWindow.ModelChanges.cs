@@ -77,7 +77,7 @@ namespace Animator
       }
       this.currentStoryboard = storyboard;
       this.designerCanvas.CurrentStoryboard = this.currentStoryboard;
-      this.storyboardLink.SelectedItem = this.currentStoryboard;
+      this.storyboardsComboBox.SelectedItem = this.currentStoryboard;
 
       this.animationCollectionViewModel = new AnimationCollectionViewModel();
       this.animationCollectionViewModel.LoadCollection(this.currentStoryboard, this.currentStoryboard.Animations, this.currentStoryboard.Scene);

@@ -616,8 +616,8 @@ namespace Animator
                     designerCanvas.SelectionService.ClearSelection();
 
                 currentScene.Elements.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Elements_CollectionChanged);
-                storyboardLink.ItemsSource = currentScene.Storyboards;
-                storyboardLink.SelectedItem = currentStoryboard;
+                storyboardsComboBox.ItemsSource = currentScene.Storyboards;
+                storyboardsComboBox.SelectedItem = currentStoryboard;
 
                 ElementTree.ItemsSource = currentScene.Elements;
                 TimelineElementTree.ItemsSource = currentScene.Elements;
@@ -1052,9 +1052,9 @@ namespace Animator
                 // If another storyboard follows the current one, it is selected and played from
                 // zero; the last storyboard just stops.
                 if (currentScene.Storyboards.IndexOf(currentStoryboard) < currentScene.Storyboards.Count - 1) {
-                    storyboardLink.SelectedIndex = currentScene.Storyboards.IndexOf(currentStoryboard) + 1;
+                    storyboardsComboBox.SelectedIndex = currentScene.Storyboards.IndexOf(currentStoryboard) + 1;
                     myTimeCursor.CurrentTime = nextUri.CurrentTime = TimeSpan.Zero;
-                    await SetCurrentStoryboard((Storyboard)storyboardLink.SelectedItem, true);
+                    await SetCurrentStoryboard((Storyboard)storyboardsComboBox.SelectedItem, true);
                 }
             }
         }
