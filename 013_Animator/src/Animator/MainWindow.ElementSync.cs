@@ -150,12 +150,12 @@ namespace Animator
                     ((EGeometry) selectedElement).ChangeCounter++;
                 }
 
-                // ZIndex and Name both feed the ordering or labels of the list bound to lineCount,
+                // ZIndex and Name both feed the ordering or labels of the list bound to timelineLeftListBox,
                 // so its view has to be re-sorted; the cast yields null when ItemsSource is not a
                 // ListCollectionView, and then nothing is refreshed.
                 if (e.PropertyName == "ZIndex" || e.PropertyName == "Name")
                 {
-                    var listView = lineCount.ItemsSource as ListCollectionView;
+                    var listView = timelineLeftListBox.ItemsSource as ListCollectionView;
                     listView?.Refresh();
                 }
 

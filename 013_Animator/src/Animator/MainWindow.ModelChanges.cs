@@ -85,8 +85,8 @@ namespace Animator
 
       ListCollectionView activityCount = this.animationCollectionViewModel.GetListCollectionView();
 
-      this.lineCount.ItemsSource = activityCount;
-      this.currentCaption.ItemsSource = activityCount;
+      this.timelineLeftListBox.ItemsSource = activityCount;
+      this.listBoxTimelines.ItemsSource = activityCount;
       this.propertiesControl.RemoveDependencies();
       this.propertiesControl.InjectDependencies(this.designerCanvas.SelectionService, this.currentScene, this.currentStoryboard, this.myTimeCursor, this.webControl);
 

@@ -108,15 +108,15 @@ namespace Animator
 
         private void listBoxTimelines_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.lineCount, typeof(ScrollViewer)) as ScrollViewer;
-            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.currentCaption, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.timelineLeftListBox, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.listBoxTimelines, typeof(ScrollViewer)) as ScrollViewer;
             leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
             this.nextUri.TimeOffset = (TimeSpan)this.timeConverter.ConvertBack(rightViewer.HorizontalOffset, typeof(TimeSpan), null, CultureInfo.InvariantCulture);
         }
         private void timelineLeftListBox_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.lineCount, typeof(ScrollViewer)) as ScrollViewer;
-            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.currentCaption, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.timelineLeftListBox, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.listBoxTimelines, typeof(ScrollViewer)) as ScrollViewer;
             leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
         }
         #endregion

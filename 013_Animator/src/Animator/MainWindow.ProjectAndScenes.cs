@@ -257,7 +257,7 @@ namespace Animator
             if (e.PropertyName == "PixelPerSecond")
             {
                 nextUri.ManualRefresh();
-                ((ListCollectionView)(currentCaption.ItemsSource)).Refresh();
+                ((ListCollectionView)(listBoxTimelines.ItemsSource)).Refresh();
             }
         }
 
@@ -810,8 +810,8 @@ namespace Animator
                 }
 
                 elementViews.Clear();
-                lineCount.ItemsSource = null;
-                currentCaption.ItemsSource = null;
+                timelineLeftListBox.ItemsSource = null;
+                listBoxTimelines.ItemsSource = null;
                 designerCanvas.CurrentStoryboard = null;
                 currentStoryboard = null;
                 currentScene = null;
