@@ -115,9 +115,9 @@ namespace Animator
         }
         private void timelineLeftListBox_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.timelineLeftListBox, typeof(ScrollViewer)) as ScrollViewer;
-            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.listBoxTimelines, typeof(ScrollViewer)) as ScrollViewer;
-            leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
+            ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.timelineLeftListBox, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.listBoxTimelines, typeof(ScrollViewer)) as ScrollViewer;
+            rightViewer.ScrollToVerticalOffset(leftViewer.VerticalOffset);
         }
         #endregion
 
