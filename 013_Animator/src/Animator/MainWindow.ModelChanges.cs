@@ -111,10 +111,10 @@ namespace Animator
 
       // The timeline end only grows, never shrinks. A 12 s storyboard on a 10 s timeline sets
       // TimeEnd to 12; an 8 s one leaves it at 10.
-      if (this.currentStoryboard.Duration > this.nextUri.TimeEnd)
+      if (this.currentStoryboard.Duration > this.timeRuler.TimeEnd)
       {
-        this.nextUri.TimeEnd = this.currentStoryboard.Duration;
-        this.nextUri.ManualRefresh();
+        this.timeRuler.TimeEnd = this.currentStoryboard.Duration;
+        this.timeRuler.ManualRefresh();
       }
       return true;
     }

@@ -111,7 +111,7 @@ namespace Animator
             ScrollViewer leftViewer = WpfHelper.GetDescendantByType(this.timelineLeftListBox, typeof(ScrollViewer)) as ScrollViewer;
             ScrollViewer rightViewer = WpfHelper.GetDescendantByType(this.listBoxTimelines, typeof(ScrollViewer)) as ScrollViewer;
             leftViewer.ScrollToVerticalOffset(rightViewer.VerticalOffset);
-            this.nextUri.TimeOffset = (TimeSpan)this.timeConverter.ConvertBack(rightViewer.HorizontalOffset, typeof(TimeSpan), null, CultureInfo.InvariantCulture);
+            this.timeRuler.TimeOffset = (TimeSpan)this.timeConverter.ConvertBack(rightViewer.HorizontalOffset, typeof(TimeSpan), null, CultureInfo.InvariantCulture);
         }
         private void timelineLeftListBox_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {

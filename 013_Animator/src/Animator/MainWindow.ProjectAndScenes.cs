@@ -256,7 +256,7 @@ namespace Animator
         {
             if (e.PropertyName == "PixelPerSecond")
             {
-                nextUri.ManualRefresh();
+                timeRuler.ManualRefresh();
                 ((ListCollectionView)(listBoxTimelines.ItemsSource)).Refresh();
             }
         }
@@ -500,7 +500,7 @@ namespace Animator
                 !double.IsNaN(webControl.ActualHeight) && !double.IsNaN(sessionMap.ActualHeight))
             {
                 double halfViewportWidth = (webControl.ActualWidth - sessionMap.ActualWidth) / 2;
-                double halfViewportHeight = (webControl.ActualHeight - sessionMap.ActualHeight + nextUri.Height) / 2;
+                double halfViewportHeight = (webControl.ActualHeight - sessionMap.ActualHeight + timeRuler.Height) / 2;
                 sessionMap.ScrollToHorizontalOffset(halfViewportWidth);
                 sessionMap.ScrollToVerticalOffset(halfViewportHeight);
             }
@@ -574,9 +574,9 @@ namespace Animator
                 myTimeCursor.Clock = null;
 
                 myTimeCursor.CurrentTime = TimeSpan.Zero;
-                nextUri.CurrentTime = TimeSpan.Zero;
-                nextUri.TimeEnd = currentStoryboard != null && currentStoryboard.Duration > TimeSpan.FromSeconds(100) ? currentStoryboard.Duration : TimeSpan.FromSeconds(100);
-                nextUri.ManualRefresh();
+                timeRuler.CurrentTime = TimeSpan.Zero;
+                timeRuler.TimeEnd = currentStoryboard != null && currentStoryboard.Duration > TimeSpan.FromSeconds(100) ? currentStoryboard.Duration : TimeSpan.FromSeconds(100);
+                timeRuler.ManualRefresh();
 
                 // The stage has the size of the project's stage rectangle, e.g. 1920 x 1080.
                 double heightRatio = currentScene.Project.StageRect.Height;
@@ -734,8 +734,8 @@ namespace Animator
                 }
                 if (found)
                 {
-                    nextUri.TimeEnd = maxDuration;
-                    nextUri.ManualRefresh();
+                    timeRuler.TimeEnd = maxDuration;
+                    timeRuler.ManualRefresh();
                 }
             }
             // Changes to the preview image are ignored. Redrawing the scene for them would probably
@@ -1042,18 +1042,18 @@ namespace Animator
 #endif
 
         private async void playTimer_Tick(object sender, EventArgs e) {
-            if (nextUri.CurrentTime != null)
-                nextUri.CurrentTime = myTimeCursor.CurrentTime;
+            if (timeRuler.CurrentTime != null)
+                timeRuler.CurrentTime = myTimeCursor.CurrentTime;
             // Playback stops when the playhead is within 50 ms of the end, so small tick timing
             // jitter does not overshoot the end.
-            if (nextUri.TimeEnd - nextUri.CurrentTime <= TimeSpan.FromSeconds(0.05)) {
+            if (timeRuler.TimeEnd - timeRuler.CurrentTime <= TimeSpan.FromSeconds(0.05)) {
                 playTimer.Stop();
                 myTimeCursor.Stop();
                 // If another storyboard follows the current one, it is selected and played from
                 // zero; the last storyboard just stops.
                 if (currentScene.Storyboards.IndexOf(currentStoryboard) < currentScene.Storyboards.Count - 1) {
                     storyboardsComboBox.SelectedIndex = currentScene.Storyboards.IndexOf(currentStoryboard) + 1;
-                    myTimeCursor.CurrentTime = nextUri.CurrentTime = TimeSpan.Zero;
+                    myTimeCursor.CurrentTime = timeRuler.CurrentTime = TimeSpan.Zero;
                     await SetCurrentStoryboard((Storyboard)storyboardsComboBox.SelectedItem, true);
                 }
             }
