@@ -330,10 +330,10 @@ namespace Animator
                 EnableStream(elementView, elem);
             }
 
-            syncObjectHeader.Visibility = Visibility.Collapsed;
-            sessionToken.Visibility = Visibility.Visible;
-            colorCache.Visibility = Visibility.Collapsed;
-            namesMap.Visibility = Visibility.Visible;
+            toolbarPauseGlyph.Visibility = Visibility.Collapsed;
+            toolbarPlayGlyph.Visibility = Visibility.Visible;
+            timelinePauseGlyph.Visibility = Visibility.Collapsed;
+            timelinePlayGlyph.Visibility = Visibility.Visible;
 
             // The scene is redrawn only after all views are restored, so the preview matches the
             // snapped time.

@@ -1060,10 +1060,10 @@ namespace Animator
         }
 
         private void AllocateLine() {
-            syncObjectHeader.Visibility = Visibility.Visible;
-            sessionToken.Visibility = Visibility.Hidden;
-            colorCache.Visibility = Visibility.Visible;
-            namesMap.Visibility = Visibility.Hidden;
+            toolbarPauseGlyph.Visibility = Visibility.Visible;
+            toolbarPlayGlyph.Visibility = Visibility.Hidden;
+            timelinePauseGlyph.Visibility = Visibility.Visible;
+            timelinePlayGlyph.Visibility = Visibility.Hidden;
             // Starting at or past the end rewinds to zero so playback does not stop at once.
             if (myTimeCursor.CurrentTime >= currentStoryboard.Duration) myTimeCursor.CurrentTime = TimeSpan.Zero;
             foreach (ElementView elm in elementViews) elm.Visibility = Visibility.Hidden;
