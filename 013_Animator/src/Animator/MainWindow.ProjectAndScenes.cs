@@ -882,8 +882,8 @@ namespace Animator
             hasPendingChanges = true;
             if (System.Diagnostics.Debugger.IsAttached)
             {
-                windowToken.ItemsSource = null;
-                windowToken.ItemsSource = UndoService.Current[MyUndoRoot.Instance].UndoStack;
+                lstUndo.ItemsSource = null;
+                lstUndo.ItemsSource = UndoService.Current[MyUndoRoot.Instance].UndoStack;
             }
         }
 
