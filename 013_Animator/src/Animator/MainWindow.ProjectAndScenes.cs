@@ -58,7 +58,7 @@ namespace Animator
         {
             easings.Clear();
             customEasings.Clear();
-            outputInstance.Items.Clear();
+            easingMenu.Items.Clear();
 
             easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniTimingLinear, Easing.EasingType.Linear));
             easings.Add(new EasingItem(Animator.Properties.Resources.MainContextAniEaseIn, Easing.EasingType.EaseIn));
@@ -110,9 +110,9 @@ namespace Animator
                 tmpItem.Style = (Style)FindResource("MenuItemStyle");
                 tmpItem.Tag = item;
                 tmpItem.Click += new RoutedEventHandler(EasingMenuItem_Click);
-                outputInstance.Items.Add(tmpItem);
+                easingMenu.Items.Add(tmpItem);
             }
-            outputInstance.Items.Add(new Separator());
+            easingMenu.Items.Add(new Separator());
 
             if (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.UltimateDemo || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Ultimate)
             {
@@ -120,7 +120,7 @@ namespace Animator
                 tmpItem.Header = Animator.Properties.Resources.MainContextAniCustom;
                 tmpItem.Style = (Style)FindResource("MenuItemStyle");
                 tmpItem.Click += new RoutedEventHandler(EasingCreate_Click);
-                outputInstance.Items.Add(tmpItem);
+                easingMenu.Items.Add(tmpItem);
 
                 foreach (EasingItem item in customEasings)
                 {
@@ -129,7 +129,7 @@ namespace Animator
                     item2.Style = (Style)FindResource("MenuItemStyle");
                     item2.Tag = item;
                     item2.Click += new RoutedEventHandler(EasingMenuItem_Click);
-                    outputInstance.Items.Add(item2);
+                    easingMenu.Items.Add(item2);
                 }
             }
         }
