@@ -273,7 +273,7 @@ namespace Animator
             Configuration.Instance.MainWinTop = this.Top;
             Configuration.Instance.MainWindowWidth = this.Width;
             Configuration.Instance.MainWinHeight = this.Height;
-            Configuration.Instance.BottomGridHeight = sessionEnabled.Height;
+            Configuration.Instance.BottomGridHeight = bottomGrid.Height;
         }
 
         private void DisconnectPage()
@@ -284,7 +284,7 @@ namespace Animator
             this.Top = Configuration.Instance.MainWinTop;
             this.Width = Configuration.Instance.MainWindowWidth;
             this.Height = Configuration.Instance.MainWinHeight;
-            sessionEnabled.Height = Configuration.Instance.BottomGridHeight;
+            bottomGrid.Height = Configuration.Instance.BottomGridHeight;
         }
 
         /// <summary>
