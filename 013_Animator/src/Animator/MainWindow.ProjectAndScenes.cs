@@ -496,13 +496,13 @@ namespace Animator
             #region Center on horizontal and vertical
             // Centers the design canvas in the viewport; the vertical offset also includes the
             // timeline ruler height.
-            if (!double.IsNaN(webControl.ActualWidth) && !double.IsNaN(sessionMap.ActualWidth) &&
-                !double.IsNaN(webControl.ActualHeight) && !double.IsNaN(sessionMap.ActualHeight))
+            if (!double.IsNaN(webControl.ActualWidth) && !double.IsNaN(stageScrollViewer.ActualWidth) &&
+                !double.IsNaN(webControl.ActualHeight) && !double.IsNaN(stageScrollViewer.ActualHeight))
             {
-                double halfViewportWidth = (webControl.ActualWidth - sessionMap.ActualWidth) / 2;
-                double halfViewportHeight = (webControl.ActualHeight - sessionMap.ActualHeight + timeRuler.Height) / 2;
-                sessionMap.ScrollToHorizontalOffset(halfViewportWidth);
-                sessionMap.ScrollToVerticalOffset(halfViewportHeight);
+                double halfViewportWidth = (webControl.ActualWidth - stageScrollViewer.ActualWidth) / 2;
+                double halfViewportHeight = (webControl.ActualHeight - stageScrollViewer.ActualHeight + timeRuler.Height) / 2;
+                stageScrollViewer.ScrollToHorizontalOffset(halfViewportWidth);
+                stageScrollViewer.ScrollToVerticalOffset(halfViewportHeight);
             }
             #endregion
         }
