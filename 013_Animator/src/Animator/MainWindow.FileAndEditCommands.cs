@@ -80,9 +80,9 @@ namespace Animator
         {
             try
             {
-                if (firstOptions.IsVisible)
+                if (stageContextMenu.IsVisible)
                 {
-                    Point position = (Point)firstColor.Tag;
+                    Point position = (Point)pasteMenuItem.Tag;
                     return position;
                 }
                 return Mouse.GetPosition(designerCanvas);

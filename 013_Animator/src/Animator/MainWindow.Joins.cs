@@ -459,9 +459,9 @@ namespace Animator
         /// Keeps the place where the stage's context menu was opened; pasting from the menu puts
         /// the elements there.
         /// </summary>
-        private void firstOptions_Opened(object sender, RoutedEventArgs e)
+        private void stageContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            firstColor.Tag = Mouse.GetPosition(designerCanvas);
+            pasteMenuItem.Tag = Mouse.GetPosition(designerCanvas);
         }
 
         #endregion
