@@ -171,7 +171,7 @@ namespace Animator
             this.DataContext = currentProject;
             this.BatchBuildMenu();
 
-            this.versionMap.FunctionDoubleClicked += this.CtrlJSFunctionList_FunctionDoubleClicked;
+            this.ctrlJSFunctionList.FunctionDoubleClicked += this.CtrlJSFunctionList_FunctionDoubleClicked;
             this.propertiesControl.ElementPropertiesChanged += new EventHandler(this.propertiesControl_ElementPropertiesChanged);
 
             if (string.IsNullOrEmpty(currentProject.Directory))

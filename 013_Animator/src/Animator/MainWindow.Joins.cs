@@ -79,7 +79,7 @@ namespace Animator
             webControl.ImageTaken += webControl_ImageTaken;
             // playTimer_Tick (constructor) follows the ruler; PlayTimer_OnTick moves the time on.
             playTimer.Tick += PlayTimer_OnTick;
-            versionMap.FunctionDoubleClicked += CtrlJSFunctionList_FunctionDoubleClicked;
+            ctrlJSFunctionList.FunctionDoubleClicked += CtrlJSFunctionList_FunctionDoubleClicked;
 
             // The very first project lives in the temporary project folder until the user saves it.
             if (await GenerateGroup(false))
@@ -377,7 +377,7 @@ namespace Animator
 
         private void buttonAddFunction_Click(object sender, RoutedEventArgs e)
         {
-            versionMap.AddFunction();
+            ctrlJSFunctionList.AddFunction();
         }
 
         /// <summary>
