@@ -200,7 +200,7 @@ namespace Animator
             Model.Configuration.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
             menuTimer.DataContext = Model.Configuration.Instance;
             menuOpacity.DataContext = Model.Configuration.Instance;
-            sliderVolume.DataContext = Model.Configuration.Instance;
+            sliderPixelPerSecond.DataContext = Model.Configuration.Instance;
             DisconnectPage();
 
             timeConverter = (TimeToPositionConverter)this.FindResource("TimeConverter");
