@@ -198,8 +198,8 @@ namespace Animator
             // Configuration is a singleton, so this subscription keeps the window reachable from
             // it for as long as the handler stays attached.
             Model.Configuration.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
-            menuTimer.DataContext = Model.Configuration.Instance;
-            menuOpacity.DataContext = Model.Configuration.Instance;
+            menuTimeRaster.DataContext = Model.Configuration.Instance;
+            menuShowRaster.DataContext = Model.Configuration.Instance;
             sliderPixelPerSecond.DataContext = Model.Configuration.Instance;
             DisconnectPage();
 
