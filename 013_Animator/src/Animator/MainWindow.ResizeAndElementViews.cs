@@ -927,10 +927,10 @@ namespace Animator
                 pane.IsHitTestVisible = false;
             }
 
-            focusedControl = (Control)sender;
-            copiedData = new DataObject(focusedControl.Tag?.ToString() ?? "", focusedControl.Tag);
-            copiedKeyFrameData = null;
-            dragStartPosition = e.GetPosition(focusedControl);
+            pressedButton = (Control)sender;
+            pendingElementData = new DataObject(pressedButton.Tag?.ToString() ?? "", pressedButton.Tag);
+            attachedElementData = null;
+            dragStartPosition = e.GetPosition(pressedButton);
         }
 
         /// <summary>
@@ -1022,7 +1022,7 @@ namespace Animator
         /// <param name="e">The <see cref="MouseEventArgs"/> instance containing the event data.</param>
         private void Button_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (focusedControl == (Control)sender && copiedData != null && dragStartPosition.HasValue)
+            if (pressedButton == (Control)sender && pendingElementData != null && dragStartPosition.HasValue)
                 {
                     var p_current = e.GetPosition((Control)sender);
                     if (p_current.X < dragStartPosition.Value.X - 5 ||
@@ -1030,12 +1030,12 @@ namespace Animator
                         p_current.Y < dragStartPosition.Value.Y - 5 ||
                         p_current.Y > dragStartPosition.Value.Y + 5)
                     {
-                        copiedKeyFrameData = copiedData;
+                        attachedElementData = pendingElementData;
                         this.Cursor = SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
 
-                        focusedControl = null;
+                        pressedButton = null;
                         dragStartPosition = null;
-                        copiedData = null;
+                        pendingElementData = null;
                     }
                 }
         }
@@ -1045,7 +1045,7 @@ namespace Animator
             // A release over the stage after a drag from the button places the element there,
             // through the same path as a click on the stage.
             Point stagePoint = Classes.MouseUtilities.GetMousePosition(this.designerCanvas);
-            if (this.copiedKeyFrameData != null && this.focusedControl == null && stagePoint.X >= 0 && stagePoint.Y >= 0 &&
+            if (this.attachedElementData != null && this.pressedButton == null && stagePoint.X >= 0 && stagePoint.Y >= 0 &&
                 stagePoint.X <= this.designerCanvas.ActualWidth && stagePoint.Y <= this.designerCanvas.ActualHeight)
             {
                 e.Handled = true;
@@ -1056,7 +1056,7 @@ namespace Animator
             // Under the plain arrow, a release is an ordinary click and inserts nothing.
             if (Cursor != null && !Cursor.ToString().EndsWith("Arrow"))
             {
-                var data = copiedKeyFrameData?.GetData(DataFormats.StringFormat).ToString();
+                var data = attachedElementData?.GetData(DataFormats.StringFormat).ToString();
                 var dropPoint = childSelection(e.GetPosition(this.webControl));
 
                 if (dropPoint != null)
@@ -1223,8 +1223,8 @@ namespace Animator
         {
             var data = drag?.Data;
 
-            if (data == null && copiedKeyFrameData != null)
-                data = copiedKeyFrameData;
+            if (data == null && attachedElementData != null)
+                data = attachedElementData;
 
             return data;
         }

@@ -32,7 +32,7 @@ namespace Animator
             if (e != null) { e.Handled = true; }
 
             IDataObject d = DisableImage(e);
-            this.copiedKeyFrameData = null;    // Verweis auf das "gezogene" Element
+            this.attachedElementData = null;    // Verweis auf das "gezogene" Element
             this.Cursor = Cursors.Arrow;
 
             try
@@ -340,9 +340,9 @@ namespace Animator
                 // The pending element, start position and pressed button are reset even when a
                 // dialog is cancelled or an exception is thrown, so the next click starts from a
                 // clean state.
-                this.copiedData = null;
+                this.pendingElementData = null;
                 this.dragStartPosition = null;
-                this.focusedControl = null;
+                this.pressedButton = null;
             }
         }
 
@@ -353,23 +353,23 @@ namespace Animator
             // A second click while an element is attached to the cursor places it; a click on the
             // same button that opened the popup attaches the pending element to the cursor
             // instead.
-            if (this.focusedControl == null && this.copiedKeyFrameData != null)
+            if (this.pressedButton == null && this.attachedElementData != null)
             {
                 await this.TryResourcesAddElements(null);
             }
-            else if (this.focusedControl == (Control)sender)
+            else if (this.pressedButton == (Control)sender)
             {
-                this.copiedKeyFrameData = this.copiedData;
+                this.attachedElementData = this.pendingElementData;
                 this.Cursor = this.SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
             }
 
-            this.focusedControl = null;
-            this.copiedData = null;
+            this.pressedButton = null;
+            this.pendingElementData = null;
         }
 
         private async void ElementsCanvas_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (this.copiedKeyFrameData != null)
+            if (this.attachedElementData != null)
                 await this.TryResourcesAddElements(null);
         }
 

@@ -78,9 +78,9 @@ namespace Animator
         private bool isInitialized;
         private MenuItem templateMenuContainer = null;
         private bool isFirstActivation = true;
-        private DataObject copiedData = null;
-        private DataObject copiedKeyFrameData = null;
-        private Control focusedControl = null;
+        private DataObject pendingElementData = null;
+        private DataObject attachedElementData = null;
+        private Control pressedButton = null;
         private Point? dragStartPosition = null;
         private KeyFrame selectedKeyFrame = null;
         private AnimationViewModel selectedAnimation = null;
