@@ -204,7 +204,7 @@ namespace Animator
         private async void PlayTimer_OnTick(object sender, EventArgs e)
         {
             // Reaching or passing the animation's duration ends playback; otherwise the time is
-            // the wall-clock time elapsed since lastClickTime, e.g. 2.5 s after start gives a current
+            // the wall-clock time elapsed since playStartTime, e.g. 2.5 s after start gives a current
             // time of 2.5 s.
             if (myTimeCursor.CurrentTime >= currentStoryboard.Duration)
             {
@@ -212,7 +212,7 @@ namespace Animator
             }
             else
             {
-                myTimeCursor.CurrentTime = DateTime.Now - lastClickTime;
+                myTimeCursor.CurrentTime = DateTime.Now - playStartTime;
             }
         }
 

@@ -1069,7 +1069,7 @@ namespace Animator
             foreach (ElementView elm in elementViews) elm.Visibility = Visibility.Hidden;
             // The wall-clock start is moved back by the current time, so a resumed play continues
             // from the playhead.
-            lastClickTime = DateTime.Now - myTimeCursor.CurrentTime;
+            playStartTime = DateTime.Now - myTimeCursor.CurrentTime;
             playTimer.Start();
         }
 

@@ -54,7 +54,7 @@ namespace Animator
         private IEnumerable<IAddOn> addOns;
         private Dictionary<string, Assembly> dynamicManagedAssemblies;
         public static bool StaticIsInRecordMode;
-        private DateTime lastClickTime;
+        private DateTime playStartTime;
         private Dictionary<Element, List<KeyFrame>> leftKeyFrames;
         private Dictionary<Element, List<KeyFrame>> topKeyFrames;
         private Dictionary<Element, List<KeyFrame>> bezierKeyFrames;
