@@ -579,8 +579,8 @@ namespace Animator
                 timeRuler.ManualRefresh();
 
                 // The stage has the size of the project's stage rectangle, e.g. 1920 x 1080.
-                double heightRatio = currentScene.Project.StageRect.Height;
-                if (currentScene.Project.StageRect.Width > 0 && heightRatio > 0) {
+                double stageHeight = currentScene.Project.StageRect.Height;
+                if (currentScene.Project.StageRect.Width > 0 && stageHeight > 0) {
                     // Sizes are compared as rounded integers, so sub-pixel differences do not
                     // trigger a canvas resize and RecreateRange.
                     if (Convert.ToInt32(currentScene.Project.StageRect.Width) != Convert.ToInt32(designerCanvas.Width)) {
@@ -593,8 +593,8 @@ namespace Animator
                         if (CanvasDispose.IsAttached) CanvasDispose.RecreateRange(false);
 #endif
                     }
-                    if (Convert.ToInt32(heightRatio) != Convert.ToInt32(designerCanvas.Height)) {
-                        designerCanvas.Height = Convert.ToInt32(heightRatio);
+                    if (Convert.ToInt32(stageHeight) != Convert.ToInt32(designerCanvas.Height)) {
+                        designerCanvas.Height = Convert.ToInt32(stageHeight);
 #if false // zoom helper of another version (BlockBlob, CanvasDispose)
                         BlockBlob.Source = CanvasDispose.Height;
                         CanvasDispose.Height = designCanvas.containElement.Height * 75 / 100;
