@@ -83,10 +83,10 @@ namespace Animator
       this.animationCollectionViewModel.LoadCollection(this.currentStoryboard, this.currentStoryboard.Animations, this.currentStoryboard.Scene);
       this.animationCollectionViewModel.SelectionService.ElementSelectionChanged += this.Acvm_SelectionChanged;
 
-      ListCollectionView activityCount = this.animationCollectionViewModel.GetListCollectionView();
+      ListCollectionView animationsView = this.animationCollectionViewModel.GetListCollectionView();
 
-      this.timelineLeftListBox.ItemsSource = activityCount;
-      this.listBoxTimelines.ItemsSource = activityCount;
+      this.timelineLeftListBox.ItemsSource = animationsView;
+      this.listBoxTimelines.ItemsSource = animationsView;
       this.propertiesControl.RemoveDependencies();
       this.propertiesControl.InjectDependencies(this.designerCanvas.SelectionService, this.currentScene, this.currentStoryboard, this.myTimeCursor, this.webControl);
 
