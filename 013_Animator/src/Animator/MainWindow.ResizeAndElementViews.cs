@@ -839,7 +839,7 @@ namespace Animator
 
             webControl.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
 
-            var method = ConnectLine(time);
+            var html = ConnectLine(time);
 
             // Clears to a transparent color and waits 100 ms before the new HTML replaces the
             // stage. With no HTML, an empty focusable body is loaded so the 'hover' focus target
@@ -849,8 +849,8 @@ namespace Animator
 #endif
             await Task.Delay(100);
 
-            if (!string.IsNullOrEmpty(method))
-                await webControl.DoLoadHTML(method);
+            if (!string.IsNullOrEmpty(html))
+                await webControl.DoLoadHTML(html);
             else
                 await webControl.DoLoadHTML("<body id=\"hover\" style=\"min-height: 100%;\" /  tabindex=\"1\">");
 
