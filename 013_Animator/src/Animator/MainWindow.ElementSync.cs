@@ -112,10 +112,10 @@ namespace Animator
                     {
                         // The preview shows the element only when the user flag and the animated
                         // Visible value are both true.
-                        var parentVisible = (bool) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
+                        var animatedVisible = (bool) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
                             AnimatableProperties.Instance.GetPropertyByName("Visible"));
                         var visibility =
-                            (selectedElement.IsVisibleInProg && parentVisible ? "block" : "none");
+                            (selectedElement.IsVisibleInProg && animatedVisible ? "block" : "none");
                         await webControl.OrderToolbox(
                             $"document.getElementById('{selectedElement.Id}').style.display = '{visibility}'");
                     }
