@@ -55,9 +55,9 @@ namespace Animator
             string hostHtml = HtmlExtern.CreateHostPage(currentProject, "", StorageHelper.Instance.GetProjectStorageDir(currentProject));
             File.WriteAllText(Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html"), hostHtml);
         }
-        private void PreviewCommand(int butNr, int? butNr2 = null, bool async = false)
+        private void PreviewCommand(int butNr, int? butNr2 = null, bool testMode = false)
         {
-            RunEmulator(butNr2, async);
+            RunEmulator(butNr2, testMode);
             string html = Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html");
             StartWebBrowser(butNr, html);
         }
