@@ -291,12 +291,12 @@ namespace Animator
         /// Creates a new project with one scene holding a canvas. Returns false if one has already
         /// been made, or if saving the old project first was cancelled or failed.
         /// </summary>
-        private async Task<bool> GenerateGroup(bool saveImage) {
+        private async Task<bool> GenerateGroup(bool askSave) {
             if (isInitialized)
                 return false;
 
             Properties.Settings.Default.FirstRun = false;
-            if (saveImage) {
+            if (askSave) {
                 bool state = await AskSaveProject();
                 if (state == false) return false;
             }
