@@ -531,7 +531,7 @@ namespace Animator
                         if (this.currentStoryboard.IsMainStoryboard)
                         {
                             elem.Left += differenceX;
-                            elem.Left = Math.Round((double)elem.Left, 0);
+                            elem.Left = Math.Round(elem.Left, 0);
                         }
                     }
                     if (this.elementBounds.ContainsKey(elem) && this.topKeyFrames.ContainsKey(elem))
@@ -542,7 +542,7 @@ namespace Animator
                         if (this.currentStoryboard.IsMainStoryboard)
                         {
                             elem.Top += differenceY;
-                            elem.Top = Math.Round((double)elem.Top, 0);
+                            elem.Top = Math.Round(elem.Top, 0);
                         }
                     }
                 }

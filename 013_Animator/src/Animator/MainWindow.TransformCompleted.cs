@@ -140,7 +140,7 @@ namespace Animator
                             // keyframe.
                             if (currentStoryboard.IsMainStoryboard)
                             {
-                                element.Width = Math.Round(Math.Max(10d, (double)element.Width + widthDelta), 0);
+                                element.Width = Math.Round(Math.Max(10d, element.Width + widthDelta), 0);
                             }
                             else
                             {
@@ -163,7 +163,7 @@ namespace Animator
                         {
                             if (currentStoryboard.IsMainStoryboard)
                             {
-                                element.Height = Math.Round(Math.Max(10d, (double)element.Height + heightDelta), 0);
+                                element.Height = Math.Round(Math.Max(10d, element.Height + heightDelta), 0);
                             }
                             else
                             {
@@ -222,7 +222,7 @@ namespace Animator
                             {
                                 if (currentStoryboard.IsMainStoryboard)
                                 {
-                                    element.Left = Math.Round((double)element.Left + leftDelta, 0);
+                                    element.Left = Math.Round(element.Left + leftDelta, 0);
                                 }
                                 else
                                 {
@@ -245,7 +245,7 @@ namespace Animator
                             {
                                 if (currentStoryboard.IsMainStoryboard)
                                 {
-                                    element.Top = Math.Round((double)element.Top + topDelta, 0);
+                                    element.Top = Math.Round(element.Top + topDelta, 0);
                                 }
                                 else
                                 {
