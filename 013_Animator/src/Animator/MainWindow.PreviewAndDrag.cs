@@ -292,7 +292,7 @@ namespace Animator
 
                 // bezier
                 bool hasCurrentBezierKeyFrame = false;
-                var bzAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem as Element, "Bézier");
+                var bzAni = AnimationHelper.GetExistingAnimation(this.currentStoryboard, elem, "Bézier");
                 // The Bézier path is handled only when an animation already exists. Because of
                 // that, the empty-keyframes check inside can still seed a start point when the
                 // keyframe list is null or empty, but never when no animation exists at all.
@@ -306,14 +306,14 @@ namespace Animator
                         // position, for example Pos (100,50) gives StartDir (110,60), so the curve
                         // has a non-zero handle.
                         bezierPoint.StartDir = new Point(bezierPoint.Pos.X + 10, bezierPoint.Pos.Y + 10);
-                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, elem as Element, "Bézier", bezierPoint);
+                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, elem, "Bézier", bezierPoint);
                     }
                     var currKf = AnimationHelper.GetExistingKeyFrame(bzAni, this.myTimeCursor.CurrentTime);
                     hasCurrentBezierKeyFrame = (currKf != null);
                     if ((this.IsInRecordMode || hasCurrentBezierKeyFrame) && !buttonStateActive)
                     {
                         this.bezierDelayedValues.Add(elem, null);
-                        List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem as Element, "Bézier", "endvalue", this.myTimeCursor.CurrentTime);
+                        List<DelayedValueContainer> des = AnimationHelper.GetObjectsToSetValueInRecordMode(currentStoryboard, elem, "Bézier", "endvalue", this.myTimeCursor.CurrentTime);
                         this.bezierDelayedValues[elem] = des;
                     }
                     else
