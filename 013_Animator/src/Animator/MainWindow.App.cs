@@ -35,7 +35,7 @@ namespace Animator
                 await this.CreateNewProject(true);
                 // All project changes made by the template are grouped under one undo step; the
                 // finally block closes the batch even if the template or a scene switch throws.
-                UndoBatch undoBatch = new UndoBatch((ISupportsUndo)MyUndoRoot.Instance, Animator.Properties.Resources.VorlageAnwenden, true);
+                UndoBatch undoBatch = new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.VorlageAnwenden, true);
                 try
                 {
                     template.Project = this.currentProject;
@@ -234,7 +234,7 @@ namespace Animator
                     UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.OnModelChanged);
                     UndoService.Current[MyUndoRoot.Instance].RedoStackChanged += new System.EventHandler(this.MainWindow_RedoStackChanged);
                     this.hasPendingChanges = false;
-                    this.DataContext = (object)this.currentProject;
+                    this.DataContext = this.currentProject;
                     this.BatchBuildMenu();
                     this.currentProject.PropertyChanged += new PropertyChangedEventHandler(this.currentProject_PropertyChanged);
                     this.currentProject.JavaScriptProject.Functions.CollectionChanged += new NotifyCollectionChangedEventHandler(this.Functions_CollectionChanged);
@@ -326,7 +326,7 @@ namespace Animator
             var colorConverter = new System.Windows.Media.ColorConverter();
             // The scene stores its background colour as a value the ColorConverter parses; an
             // unparsable value makes this throw.
-            this.sceneColorPicker.SelectedColor = new System.Windows.Media.Color?((System.Windows.Media.Color)colorConverter.ConvertFrom((object)scene.BackgroundColor));
+            this.sceneColorPicker.SelectedColor = new System.Windows.Media.Color?((System.Windows.Media.Color)colorConverter.ConvertFrom(scene.BackgroundColor));
             this.sceneNameBox.Text = scene.SceneName;
             this.autoStartCheckBox.IsChecked = new bool?(scene.AutoStart);
             this.transparentCheckBox.IsChecked = new bool?(scene.BackgroundTransparent);

@@ -33,7 +33,7 @@ namespace Animator
     {
       // Stepping back is enabled only when the playhead is at least one raster step past zero, so
       // a step can never go to a negative time.
-      e.CanExecute = this.myTimeCursor.CurrentTime >= TimeSpan.FromMilliseconds((double)Model.Configuration.Instance.TimeRasterMillis);
+      e.CanExecute = this.myTimeCursor.CurrentTime >= TimeSpan.FromMilliseconds(Model.Configuration.Instance.TimeRasterMillis);
     }
 
     private void StepForward_Enabled(object sender, CanExecuteRoutedEventArgs e)

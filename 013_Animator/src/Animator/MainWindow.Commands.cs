@@ -317,7 +317,7 @@ namespace Animator
                         // rather than from the key frame at zero, so the handle set here must land
                         // on that same object.
                         if (j == 0 && currentStoryboard.IsMainStoryboard)
-                            p1 = (BezierPoint)element.BezierStart;
+                            p1 = element.BezierStart;
                         else if (j == 0 && !currentStoryboard.IsMainStoryboard)
                             p1 = (BezierPoint)AnimationHelper.GetExistingKeyFrame(animation, TimeSpan.Zero).KeyValue;
                         else

@@ -16,7 +16,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
   private async void DeleteSceneCommand_Executed(object sender, ExecutedRoutedEventArgs e)
   {
     // Grouped in one undo batch so the whole deletion reverts in a single step.
-    using (new UndoBatch((ISupportsUndo) MyUndoRoot.Instance, Properties.Resources.Szenelöschen, true))
+    using (new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Szenelöschen, true))
     {
       await this.CheckAction();
     }
@@ -24,7 +24,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
   private async Task<bool> DeleteCurrentScene()
   {
-    Scene nextScene = (Scene) null;
+    Scene nextScene = null;
     Scene sceneToDelete = this.currentScene;
     int index = this.currentProject.Scenes.IndexOf(this.currentScene);
     // The last scene falls back to its predecessor; any other uses its successor. A single
