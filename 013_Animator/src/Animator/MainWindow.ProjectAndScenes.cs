@@ -309,8 +309,8 @@ namespace Animator
             #region Create the very first project
             currentProject = new Animator.Model.Project();
             currentProject.Name = Animator.Properties.Resources.NewProject;
-            Scene currentScene = NavigateFunction();
-            currentScene.Elements.Add(new ECanvas());
+            Scene firstScene = NavigateFunction();
+            firstScene.Elements.Add(new ECanvas());
             #endregion
 
             #region initialize Undo/Redo
