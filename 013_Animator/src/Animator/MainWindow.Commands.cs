@@ -328,8 +328,7 @@ namespace Animator
                         // Each segment except the last gets an outgoing handle: a point 20 along
                         // the line from this key point toward the next one, so the curve leaves
                         // along that straight line.
-                        Point p = AnimationHelper.GetPointOnLine(p1.Pos, p2.Pos, 20);
-                        p1.StartDir = p;
+                        p1.StartDir = AnimationHelper.GetPointOnLine(p1.Pos, p2.Pos, 20);
                     }
 
                     if (j > 0)
@@ -341,8 +340,7 @@ namespace Animator
                         BezierPoint p1 = (BezierPoint)currentStoryboard.GetPropertyValue(animation.KeyFrames[j].KeyTime, element, animation.Property);
                         BezierPoint p2 = (BezierPoint)currentStoryboard.GetPropertyValue(animation.KeyFrames[j - 1].KeyTime, element, animation.Property);
 
-                        Point p = AnimationHelper.GetPointOnLine(p1.Pos, p2.Pos, 20);
-                        p1.EndDir = p;
+                        p1.EndDir = AnimationHelper.GetPointOnLine(p1.Pos, p2.Pos, 20);
                     }
                 }
 

@@ -82,8 +82,7 @@ namespace Animator
             {
                 if (stageContextMenu.IsVisible)
                 {
-                    Point position = (Point)pasteMenuItem.Tag;
-                    return position;
+                    return (Point)pasteMenuItem.Tag;
                 }
                 return Mouse.GetPosition(designerCanvas);
             }

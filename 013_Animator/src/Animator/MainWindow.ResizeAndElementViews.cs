@@ -891,9 +891,7 @@ namespace Animator
             if (currentScene == null || currentStoryboard == null)
                 return "";
 
-            var retVal = HtmlInProg.CreateSceneHtml(currentScene, currentStoryboard, time, webControl.Width, webControl.Height, !playTimer.IsEnabled);
-
-            return retVal;
+            return HtmlInProg.CreateSceneHtml(currentScene, currentStoryboard, time, webControl.Width, webControl.Height, !playTimer.IsEnabled);
         }
 
         #endregion
