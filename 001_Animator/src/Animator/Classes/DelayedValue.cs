@@ -20,20 +20,20 @@ namespace Animator.Classes
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable(
             System.Diagnostics.DebuggerBrowsableState.Never)]
-        private object managerSet;
+        private object targetObject;
         public object TargetObject
         {
-            get { return managerSet; }
-            set { managerSet = value; }
+            get { return targetObject; }
+            set { targetObject = value; }
         }
 
         [System.Diagnostics.DebuggerBrowsable(
             System.Diagnostics.DebuggerBrowsableState.Never)]
-        private object lastSyncObject;
+        private object storedValue;
         public object Value
         {
-            get { return lastSyncObject; }
-            set { lastSyncObject = value; }
+            get { return storedValue; }
+            set { storedValue = value; }
         }
     }
 
