@@ -8,7 +8,7 @@ namespace Animator.Model
     /// </summary>
     public class MyUndoRoot : ISupportsUndo
     {
-        private static MyUndoRoot managerSet;
+        private static MyUndoRoot instance;
 
         private MyUndoRoot()
         {
@@ -18,9 +18,9 @@ namespace Animator.Model
         {
             get
             {
-                if (MyUndoRoot.managerSet == null)
-                    MyUndoRoot.managerSet = new MyUndoRoot();
-                return MyUndoRoot.managerSet;
+                if (MyUndoRoot.instance == null)
+                    MyUndoRoot.instance = new MyUndoRoot();
+                return MyUndoRoot.instance;
             }
         }
 
