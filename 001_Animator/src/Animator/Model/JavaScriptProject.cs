@@ -44,16 +44,16 @@ namespace Animator.Model
                 {
                     Source = (object)this.functions
                 }.View;
-                collectionView.Filter = new Predicate<object>(this.CloneResource);
+                collectionView.Filter = new Predicate<object>(this.IsNoGlobalsSection);
                 return collectionView;
             }
         }
 
-        private bool CloneResource(object managerSet)
+        private bool IsNoGlobalsSection(object item)
         {
             // Every item must be a JavaScriptFunction. A null item or an item of another type
             // throws a NullReferenceException here.
-            return !(managerSet as JavaScriptFunction).IsGlobalsSection;
+            return !(item as JavaScriptFunction).IsGlobalsSection;
         }
 
         /// <summary>
