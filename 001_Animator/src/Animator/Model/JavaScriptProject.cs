@@ -68,12 +68,12 @@ namespace Animator.Model
                 {
                     Source = (object)this.functions
                 }.View;
-                collectionView.Filter = new Predicate<object>(this.EditEditor);
+                collectionView.Filter = new Predicate<object>(this.AcceptEveryFunction);
                 return collectionView;
             }
         }
 
-        private bool EditEditor(object managerSet)
+        private bool AcceptEveryFunction(object item)
         {
             return true;
         }
