@@ -41,7 +41,7 @@ namespace Animator.Model
             {
                 // Times are shifted so the earliest included frame sits at zero. Example: frames
                 // at 2 s and 5 s become 0 s and 3 s.
-                TimeSpan firstKeyFrameTime = includedKeyFrames.Select<KeyFrame, TimeSpan>((Func<KeyFrame, TimeSpan>)(managerSet => managerSet.KeyTime)).Min();
+                TimeSpan firstKeyFrameTime = includedKeyFrames.Select<KeyFrame, TimeSpan>((Func<KeyFrame, TimeSpan>)(frame => frame.KeyTime)).Min();
                 Dictionary<AnimatableProperty, Animation> dictionary = new Dictionary<AnimatableProperty, Animation>();
                 foreach (KeyFrame includedKeyFrame in includedKeyFrames)
                 {
