@@ -41,24 +41,24 @@ namespace Animator.Model
             {
                 // Times are shifted so the earliest included frame sits at zero. Example: frames
                 // at 2 s and 5 s become 0 s and 3 s.
-                TimeSpan firstKeyFrameTime = includedKeyFrames.Select<KeyFrame, TimeSpan>((Func<KeyFrame, TimeSpan>)(frame => frame.KeyTime)).Min();
+                TimeSpan firstKeyFrameTime = includedKeyFrames.Select(frame => frame.KeyTime).Min();
                 Dictionary<AnimatableProperty, Animation> dictionary = new Dictionary<AnimatableProperty, Animation>();
                 foreach (KeyFrame includedKeyFrame in includedKeyFrames)
                 {
                     Animation animation1;
                     // One new Animation is created per property. Later frames of the same property
                     // join it.
-                    if (!((IDictionary<AnimatableProperty, Animation>)dictionary).ContainsKey(includedKeyFrame.Animation.Property))
+                    if (!dictionary.ContainsKey(includedKeyFrame.Animation.Property))
                     {
                         Animation animation2 = new Animation();
                         animation2.Property = includedKeyFrame.Animation.Property;
-                        animation2.Storyboard = (Storyboard)liveAnimationSet;
-                        ((ICollection<Animation>)liveAnimationSet.Animations).Add(animation2);
+                        animation2.Storyboard = liveAnimationSet;
+                        liveAnimationSet.Animations.Add(animation2);
                         animation1 = animation2;
-                        ((IDictionary<AnimatableProperty, Animation>)dictionary).Add(includedKeyFrame.Animation.Property, animation1);
+                        dictionary.Add(includedKeyFrame.Animation.Property, animation1);
                     }
                     else
-                        animation1 = ((IDictionary<AnimatableProperty, Animation>)dictionary)[includedKeyFrame.Animation.Property];
+                        animation1 = dictionary[includedKeyFrame.Animation.Property];
                     KeyFrame keyFrame = new KeyFrame();
                     keyFrame.Animation = animation1;
                     keyFrame.KeyTime = includedKeyFrame.KeyTime - firstKeyFrameTime;
@@ -68,7 +68,7 @@ namespace Animator.Model
                         keyFrame.KeyValue = ((BezierPoint)includedKeyFrame.KeyValue).Clone();
                     else
                         keyFrame.KeyValue = includedKeyFrame.KeyValue;
-                    ((ICollection<KeyFrame>)animation1.KeyFrames).Add(keyFrame);
+                    animation1.KeyFrames.Add(keyFrame);
                     // Called after the frame is added so its neighbours in the new animation can
                     // be found.
                     AnimationHelper.AdjustPrevNextKeys(keyFrame, animation1);
