@@ -377,15 +377,15 @@ namespace Animator.Classes
             return AppDomain.CurrentDomain.BaseDirectory;
         }
 
-        internal static bool DeleteAspect(string storageDir, string mediaDir)
+        internal static bool DeleteAspect(string path1, string path2)
         {
-            if (string.IsNullOrEmpty(storageDir) && !string.IsNullOrEmpty(mediaDir))
+            if (string.IsNullOrEmpty(path1) && !string.IsNullOrEmpty(path2))
                 return false;
-            if (string.IsNullOrEmpty(mediaDir) && !string.IsNullOrEmpty(storageDir))
+            if (string.IsNullOrEmpty(path2) && !string.IsNullOrEmpty(path1))
                 return false;
-            storageDir = storageDir.ToLower().TrimEnd(" \\/".ToCharArray());
-            mediaDir = mediaDir.ToLower().TrimEnd(" \\/".ToCharArray());
-            return storageDir == mediaDir;
+            path1 = path1.ToLower().TrimEnd(" \\/".ToCharArray());
+            path2 = path2.ToLower().TrimEnd(" \\/".ToCharArray());
+            return path1 == path2;
         }
 
         public static bool AreFileContentEqual(string path1, string path2)
