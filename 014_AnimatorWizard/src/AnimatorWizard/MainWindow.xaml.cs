@@ -79,7 +79,7 @@ namespace AnimatorWizard
 
 		#region "members"
 
-		ITemplate_3 currentFilter;
+		ITemplate_3 currentTemplate;
 		DispatcherTimer m_PfuschEnableCheckTimer;
 
 		#endregion members
@@ -93,7 +93,7 @@ namespace AnimatorWizard
 		}
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			if (currentFilter != null)
+			if (currentTemplate != null)
 			{
 				if (ViewModel.CanSaveJSON())
 				{
@@ -202,7 +202,7 @@ namespace AnimatorWizard
 		/// </summary>
 		private void GenerateImage()
 		{
-			Window imageWindow = currentFilter.GetWindow(null);
+			Window imageWindow = currentTemplate.GetWindow(null);
 
 			// move content
 			object userControlTemp = gridContent.Content;
@@ -283,7 +283,7 @@ namespace AnimatorWizard
 		{
 			// The template is loaded only once. Returning to this step reuses the loaded template
 			// with no file.
-			if (currentFilter == null)
+			if (currentTemplate == null)
 			{
 				if (ViewModel.ProjectSelection_New == true)
 				{
@@ -297,37 +297,37 @@ namespace AnimatorWizard
 				}
 			}
 			// do not load same VIEW again
-			else IncreaseMenuItem(currentFilter, null);
+			else IncreaseMenuItem(currentTemplate, null);
 		}
 
 		#endregion steps content
 
 		private void CleanImage()
 		{
-			if (currentFilter != null)
+			if (currentTemplate != null)
 			{
-				currentFilter.WizardFinish -= currentFilter_WizardFinish;
-				currentFilter.WizardCancel -= currentFilter_WizardCancel;
-				currentFilter.DisposeWindow();
-				currentFilter = null;
+				currentTemplate.WizardFinish -= currentTemplate_WizardFinish;
+				currentTemplate.WizardCancel -= currentTemplate_WizardCancel;
+				currentTemplate.DisposeWindow();
+				currentTemplate = null;
 			}
 		}
 
-		private void IncreaseMenuItem(ITemplate_3 currentFilter, string file)
+		private void IncreaseMenuItem(ITemplate_3 currentTemplate, string file)
 		{
 			// The field is set from the parameter of the same name, so "this." is needed.
-			bool newTemplate = this.currentFilter != currentFilter;
-			this.currentFilter = currentFilter;
+			bool newTemplate = this.currentTemplate != currentTemplate;
+			this.currentTemplate = currentTemplate;
 			// a wizard template is also an ITemplate, which holds the project
-			((ITemplate)this.currentFilter).Project = ViewModel.Project;
+			((ITemplate)this.currentTemplate).Project = ViewModel.Project;
 
-			Window window = this.currentFilter.GetWindow(file);
+			Window window = this.currentTemplate.GetWindow(file);
 			// once per loaded window, so that the template's handlers do not stack
 			if (newTemplate)
 			{
-				this.currentFilter.SetWizardMode(true);
-				this.currentFilter.WizardFinish += currentFilter_WizardFinish;
-				this.currentFilter.WizardCancel += currentFilter_WizardCancel;
+				this.currentTemplate.SetWizardMode(true);
+				this.currentTemplate.WizardFinish += currentTemplate_WizardFinish;
+				this.currentTemplate.WizardCancel += currentTemplate_WizardCancel;
 			}
 
 			object userControlTemp = window.Content;
@@ -339,12 +339,12 @@ namespace AnimatorWizard
 		}
 
 		// the template's OK leads to the export, its cancel back to the template choice
-		void currentFilter_WizardFinish(object sender, EventArgs e)
+		void currentTemplate_WizardFinish(object sender, EventArgs e)
 		{
 			ViewModel.CurrentMainStep = MainWindowViewModel.MainSteps.Export;
 		}
 
-		void currentFilter_WizardCancel(object sender, EventArgs e)
+		void currentTemplate_WizardCancel(object sender, EventArgs e)
 		{
 			ViewModel.CurrentMainStep = MainWindowViewModel.MainSteps.ChooseTemplate;
 		}
