@@ -74,7 +74,7 @@ namespace AnimatorWizard
 			m_PfuschEnableCheckTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Background, M_PfuschEnableCheckTimer_Tick, Dispatcher);
 
 			App.SplashScreen.SplashInfo(100, Animator.Properties.Resources.Einstellungenwerdenü);
-			SelectPciture();
+			ShowProjectSelection();
 		}
 
 		#region "members"
@@ -144,7 +144,7 @@ namespace AnimatorWizard
 					switch (ViewModel.CurrentMainStep)
 					{
 						case MainWindowViewModel.MainSteps.ProjectSelection:
-							SelectPciture();
+							ShowProjectSelection();
 							break;
 						case MainWindowViewModel.MainSteps.ChooseTemplate:
 							DetachServer();
@@ -178,7 +178,7 @@ namespace AnimatorWizard
 
 		#region images
 
-		void SelectPciture()
+		void ShowProjectSelection()
 		{
 			ProjectSelection i = new ProjectSelection();
 			i.ViewModel = ViewModel;
