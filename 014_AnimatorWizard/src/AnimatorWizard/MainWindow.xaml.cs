@@ -147,7 +147,7 @@ namespace AnimatorWizard
 							ShowProjectSelection();
 							break;
 						case MainWindowViewModel.MainSteps.ChooseTemplate:
-							DetachServer();
+							ShowTemplateChooser();
 							break;
 
 						case MainWindowViewModel.MainSteps.EnterContent:
@@ -258,7 +258,7 @@ namespace AnimatorWizard
 		#endregion images
 
 		#region innerTemplateProcessing
-		void DetachServer()
+		void ShowTemplateChooser()
 		{
 			// The old ProjectSelection is unhooked from the view model before it is dropped.
 			if (gridContent.Content != null && gridContent.Content is ProjectSelection)
