@@ -151,7 +151,7 @@ namespace AnimatorWizard
 							break;
 
 						case MainWindowViewModel.MainSteps.EnterContent:
-							DeleteResource();
+							ShowEnterContent();
 							break;
 
 						case MainWindowViewModel.MainSteps.Export:
@@ -279,7 +279,7 @@ namespace AnimatorWizard
 
 		#region steps content
 
-		private void DeleteResource()
+		private void ShowEnterContent()
 		{
 			// The template is loaded only once. Returning to this step reuses the loaded template
 			// with no file.
