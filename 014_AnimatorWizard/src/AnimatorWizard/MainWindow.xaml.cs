@@ -155,7 +155,7 @@ namespace AnimatorWizard
 							break;
 
 						case MainWindowViewModel.MainSteps.Export:
-							GenerateImage();
+							ShowExport();
 							break;
 					}
 				}
@@ -200,7 +200,7 @@ namespace AnimatorWizard
 		/// <summary>
 		/// takes the scenes of the selected template into the project and shows the export screen
 		/// </summary>
-		private void GenerateImage()
+		private void ShowExport()
 		{
 			Window imageWindow = currentTemplate.GetWindow(null);
 
