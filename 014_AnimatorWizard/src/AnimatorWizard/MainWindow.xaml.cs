@@ -110,7 +110,7 @@ namespace AnimatorWizard
 					}
 				}
 				// The template window is disposed only if the close goes ahead.
-				if (!e.Cancel) CleanImage();
+				if (!e.Cancel) UnloadTemplate();
 			}
 			base.OnClosing(e);
 		}
@@ -163,7 +163,7 @@ namespace AnimatorWizard
 				else if (e.PropertyName == "TemplateSelectionViewModel")
 				{
 					// Choosing another template discards the window of the one that was loaded.
-					CleanImage();
+					UnloadTemplate();
 				}
 			}
 
@@ -267,7 +267,7 @@ namespace AnimatorWizard
 				gridContent.Content = null;
 			}
 
-			CleanImage();
+			UnloadTemplate();
 
 			TemplateChooser templateChooser = new TemplateChooser();
 			templateChooser.ViewModel = ViewModel;
@@ -302,7 +302,7 @@ namespace AnimatorWizard
 
 		#endregion steps content
 
-		private void CleanImage()
+		private void UnloadTemplate()
 		{
 			if (currentTemplate != null)
 			{
