@@ -288,16 +288,16 @@ namespace AnimatorWizard
 				if (ViewModel.ProjectSelection_New == true)
 				{
 					// load empty project
-					IncreaseMenuItem(ViewModel.selectedTemplate, (string)null);
+					LoadTemplate(ViewModel.selectedTemplate, (string)null);
 				}
 				else
 				{
 					// load template with content
-					IncreaseMenuItem(ViewModel.selectedTemplate, ViewModel.ProjectJson);
+					LoadTemplate(ViewModel.selectedTemplate, ViewModel.ProjectJson);
 				}
 			}
 			// do not load same VIEW again
-			else IncreaseMenuItem(currentTemplate, null);
+			else LoadTemplate(currentTemplate, null);
 		}
 
 		#endregion steps content
@@ -313,7 +313,7 @@ namespace AnimatorWizard
 			}
 		}
 
-		private void IncreaseMenuItem(ITemplate_3 currentTemplate, string file)
+		private void LoadTemplate(ITemplate_3 currentTemplate, string file)
 		{
 			// The field is set from the parameter of the same name, so "this." is needed.
 			bool newTemplate = this.currentTemplate != currentTemplate;
