@@ -202,15 +202,15 @@ namespace AnimatorWizard
 		/// </summary>
 		private void ShowExport()
 		{
-			Window imageWindow = currentTemplate.GetWindow(null);
+			Window templateWindow = currentTemplate.GetWindow(null);
 
 			// move content
 			object userControlTemp = gridContent.Content;
 			// A WPF element can have only one parent, so the content is detached from gridContent
 			// before the template window takes it.
 			gridContent.Content = null;
-			imageWindow.Content = userControlTemp;
-			imageWindow.DataContext = gridContent.DataContext;
+			templateWindow.Content = userControlTemp;
+			templateWindow.DataContext = gridContent.DataContext;
 
 			WaitingScreen screen = new WaitingScreen();
 			gridContent.Content = screen;
