@@ -40,7 +40,7 @@ namespace AnimatorWizard
 
         private TimeSpan m_current;
         private TimeSpan m_renderTime;
-        private TimeSpan m_totalDuration;
+        private TimeSpan m_storyboardTime;
         private bool m_rendering;
         private bool m_cancel = false;
         private bool m_renderingRun = false;
@@ -301,7 +301,7 @@ namespace AnimatorWizard
                 m_gifMaker.SetQuality(1);
 
             m_current = TimeSpan.Zero;
-            m_totalDuration = TimeSpan.Zero;
+            m_storyboardTime = TimeSpan.Zero;
 
             // The stop time is taken fresh from the template here, rather than the m_duration read
             // in Initialize.
@@ -382,18 +382,18 @@ namespace AnimatorWizard
                 if (m_scene != scene)
                 {
                     this.SelectScene(scene);
-                    // m_totalDuration is the time inside the current storyboard, while m_current
+                    // m_storyboardTime is the time inside the current storyboard, while m_current
                     // is the time across the whole project. It restarts at zero whenever the scene
                     // or storyboard changes, so each storyboard is rendered from its own start.
-                    m_totalDuration = TimeSpan.Zero;
+                    m_storyboardTime = TimeSpan.Zero;
                 }
                 if (m_sb != sb)
                 {
                     this.SelectStoryboard(sb);
-                    m_totalDuration = TimeSpan.Zero;
+                    m_storyboardTime = TimeSpan.Zero;
                 }
                 #endregion seek 
-                this.setProgress(m_totalDuration);
+                this.setProgress(m_storyboardTime);
                 this.m_renderTimer.Start();
             }
             else
@@ -414,7 +414,7 @@ namespace AnimatorWizard
                 // Both clocks advance by one frame period. At 25 fps that is 0.04 s, so a 2.0 s
                 // project gives about 50 frames.
                 m_current = m_current.Add(TimeSpan.FromSeconds(1.0 / FrameRate));
-                m_totalDuration = m_totalDuration.Add(TimeSpan.FromSeconds(1.0 / FrameRate));
+                m_storyboardTime = m_storyboardTime.Add(TimeSpan.FromSeconds(1.0 / FrameRate));
 
                 this.progress.Value = this.progress.Value + 1;
 
