@@ -295,7 +295,7 @@ namespace AnimatorWizard
 
             // The quality value is passed straight to the encoder. The two branches choose 20 for
             // the better-quality option and 1 otherwise.
-            if (this.checkBoxQualityBetter.IsChecked ?? false)
+            if (this.radioButtonQualityHigh.IsChecked ?? false)
                 m_gifMaker.SetQuality(20);
             else
                 m_gifMaker.SetQuality(1);
@@ -316,7 +316,7 @@ namespace AnimatorWizard
 
             // This is the time each frame's HTML gets to render before capture, and the pause
             // between frames. It is 0.1 s with the better-quality option and 0.3 s otherwise.
-            if (this.checkBoxQualityBetter.IsChecked ?? false)
+            if (this.radioButtonQualityHigh.IsChecked ?? false)
                 m_renderTimer.Interval = TimeSpan.FromSeconds(0.1);
             else
                 m_renderTimer.Interval = TimeSpan.FromSeconds(0.3);
