@@ -51,12 +51,12 @@ namespace AnimatorWizard.Model
         public void Save(string path)
         {
             // save yourself
-            string jsonPath = JsonConvert.SerializeObject(this);
+            string json = JsonConvert.SerializeObject(this);
 
             // Passing false truncates an existing file, so a shorter project never leaves old
             // bytes at the end.
             using (StreamWriter jsonFilestream = new StreamWriter(path, false)) {
-                jsonFilestream.Write(jsonPath);
+                jsonFilestream.Write(json);
                 jsonFilestream.Flush();
                 jsonFilestream.Close();
             }
