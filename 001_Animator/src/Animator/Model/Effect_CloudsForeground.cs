@@ -150,7 +150,7 @@ namespace Animator.Model
 
         public override string CreateCSSClasses()
         {
-            string str1 = "\r\n                                @-moz-keyframes ani_cloud__EFFEID__ {\r\n                                    0% { left:__STARTX__px; }\r\n                                    100% { left: __ENDX__px; }\r\n                                }\r\n                                @-webkit-keyframes ani_cloud__EFFEID__ {\r\n                                    0% { left:__STARTX__px; }\r\n                                    100% { left: __ENDX__px; }\r\n                                }\r\n\r\n                                .class_ani_cloud__EFFEID__ {\r\n                                -moz-animation-name: ani_cloud__EFFEID__;\r\n                                -moz-animation-duration: __DURA__s;\r\n                                -moz-animation-timing-function: linear;\r\n                                -moz-animation-delay: 0s;\r\n                                -moz-animation-iteration-count:__COUNT__;\r\n                                -moz-animation-direction: normal;\r\n                                -webkit-animation-name: ani_cloud__EFFEID__;\r\n                                -webkit-animation-duration: __DURA__s;\r\n                                -webkit-animation-timing-function: linear;\r\n                                -webkit-animation-delay: 0s;\r\n                                -webkit-animation-iteration-count:__COUNT__;\r\n                                -webkit-animation-direction: normal;\r\n\r\n} \r\n";
+            string cssTemplate = "\r\n                                @-moz-keyframes ani_cloud__EFFEID__ {\r\n                                    0% { left:__STARTX__px; }\r\n                                    100% { left: __ENDX__px; }\r\n                                }\r\n                                @-webkit-keyframes ani_cloud__EFFEID__ {\r\n                                    0% { left:__STARTX__px; }\r\n                                    100% { left: __ENDX__px; }\r\n                                }\r\n\r\n                                .class_ani_cloud__EFFEID__ {\r\n                                -moz-animation-name: ani_cloud__EFFEID__;\r\n                                -moz-animation-duration: __DURA__s;\r\n                                -moz-animation-timing-function: linear;\r\n                                -moz-animation-delay: 0s;\r\n                                -moz-animation-iteration-count:__COUNT__;\r\n                                -moz-animation-direction: normal;\r\n                                -webkit-animation-name: ani_cloud__EFFEID__;\r\n                                -webkit-animation-duration: __DURA__s;\r\n                                -webkit-animation-timing-function: linear;\r\n                                -webkit-animation-delay: 0s;\r\n                                -webkit-animation-iteration-count:__COUNT__;\r\n                                -webkit-animation-direction: normal;\r\n\r\n} \r\n";
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
             string path = System.IO.Path.Combine(StorageHelper.Instance.GetProjectMediaDir(this.Storyboard.Project), this.CloudImage);
@@ -159,37 +159,37 @@ namespace Animator.Model
             bitmapImage.EndInit();
             // This converts WPF device-independent size back to image pixels. Example: a 300 px
             // wide image at 72 dpi has Width 400, and 72/96 × 400 = 300.
-            int num1 = (int)Math.Round(bitmapImage.DpiX / 96.0 * bitmapImage.Width, 0);
-            int num2 = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
+            int imageWidth = (int)Math.Round(bitmapImage.DpiX / 96.0 * bitmapImage.Width, 0);
+            int imageHeight = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
             // OnLoad reads the whole image during EndInit, so the file is not kept open once the
             // size has been read.
             bitmapImage.UriSource = (Uri)null;
             bitmapImage = (BitmapImage)null;
             // Iterations 0 means 1000 repeats of the image. The stage object uses the same rule,
             // and the two must agree.
-            int num3 = 1000;
+            int repeats = 1000;
             if (this.Iterations != 0)
-                num3 = this.Iterations;
-            string str2 = str1.Replace("__EFFEID__", this.IdExt);
+                repeats = this.Iterations;
+            string css = cssTemplate.Replace("__EFFEID__", this.IdExt);
             if (!this.RightToLeft)
             {
                 // Left to right: the strip starts shifted left so its right edge meets the stage's
                 // right edge, then slides to 0. Example: 200 px image, 5 repeats, 800 px stage
                 // gives a start of -1000 + 800 = -200.
-                str2 = str2.Replace("__STARTX__", ((double)(-num1 * num3) + this.Storyboard.Project.StageRect.Width).ToString());
-                str2 = str2.Replace("__ENDX__", 0.ToString());
+                css = css.Replace("__STARTX__", ((double)(-imageWidth * repeats) + this.Storyboard.Project.StageRect.Width).ToString());
+                css = css.Replace("__ENDX__", 0.ToString());
             }
             else
             {
-                str2 = str2.Replace("__STARTX__", "0");
+                css = css.Replace("__STARTX__", "0");
                 // Right to left: the strip slides from 0 until only its last copy remains in view.
                 // Example: 200 px image, 5 repeats gives an end of -800.
-                str2 = str2.Replace("__ENDX__", (-num1 * (num3 - 1)).ToString());
+                css = css.Replace("__ENDX__", (-imageWidth * (repeats - 1)).ToString());
             }
             // Duration scales with the repeat count and uses invariant culture so the CSS gets a
             // decimal point. Example: 10 s × 5 = 50s. The count is 1 because the strip already
             // contains every repeat.
-            return str2.Replace("__DURA__", (this.cloudDuration * (double)num3).ToString((IFormatProvider)CultureInfo.InvariantCulture)).Replace("__COUNT__", "1");
+            return css.Replace("__DURA__", (this.cloudDuration * (double)repeats).ToString((IFormatProvider)CultureInfo.InvariantCulture)).Replace("__COUNT__", "1");
         }
 
         public string ClassName
