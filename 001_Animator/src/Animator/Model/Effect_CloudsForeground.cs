@@ -231,10 +231,10 @@ namespace Animator.Model
             // No image name or a missing file yields no stage object.
             if (string.IsNullOrEmpty(this.CloudImage))
                 return "";
-            int num1 = 1000;
+            int repeats = 1000;
             if (this.Iterations != 0)
-                num1 = this.Iterations;
-            string str1 = "\r\n                {\r\n                    'Oid': '__ID__',\r\n                    'Tag': 'div',\r\n                    'Type': 'box',\r\n                    'Position': 'absolute',\r\n                    'Top': '__TOP__px',\r\n                    'Left': '__LEFT__px',\r\n                    'Height': '__HEIGHT__px',\r\n                    'Width': '__WIDTH__px',\r\n                    'ZIndex': '1',\r\n                    'Display': 'block',\r\n                    'Visible': 'true',\r\n                    'ZIndex' : 1000,\r\n                    'BackgroundImage':'media/__IMG__'\r\n                }\r\n            ";
+                repeats = this.Iterations;
+            string objectTemplate = "\r\n                {\r\n                    'Oid': '__ID__',\r\n                    'Tag': 'div',\r\n                    'Type': 'box',\r\n                    'Position': 'absolute',\r\n                    'Top': '__TOP__px',\r\n                    'Left': '__LEFT__px',\r\n                    'Height': '__HEIGHT__px',\r\n                    'Width': '__WIDTH__px',\r\n                    'ZIndex': '1',\r\n                    'Display': 'block',\r\n                    'Visible': 'true',\r\n                    'ZIndex' : 1000,\r\n                    'BackgroundImage':'media/__IMG__'\r\n                }\r\n            ";
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
             string path = System.IO.Path.Combine(StorageHelper.Instance.GetProjectMediaDir(this.Storyboard.Project), this.CloudImage);
@@ -243,16 +243,16 @@ namespace Animator.Model
             bitmapImage.UriSource = new Uri(path, UriKind.Absolute);
             bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
             bitmapImage.EndInit();
-            int num2 = (int)Math.Round(bitmapImage.DpiX / 96.0 * bitmapImage.Width, 0);
-            int num3 = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
+            int imageWidth = (int)Math.Round(bitmapImage.DpiX / 96.0 * bitmapImage.Width, 0);
+            int imageHeight = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
             bitmapImage.UriSource = (Uri)null;
             bitmapImage = (BitmapImage)null;
-            string str2 = str1.Replace("__ID__", this.IdExt).Replace("__TOP__", ((int)this.Top).ToString());
+            string stageObject = objectTemplate.Replace("__ID__", this.IdExt).Replace("__TOP__", ((int)this.Top).ToString());
             // Both directions place the div at left 0. The CSS animation supplies the movement.
-            string str3 = this.RightToLeft ? str2.Replace("__LEFT__", "0") : str2.Replace("__LEFT__", "0");
+            string placedObject = this.RightToLeft ? stageObject.Replace("__LEFT__", "0") : stageObject.Replace("__LEFT__", "0");
             // The width is the image width times the repeat count, so the tiled background covers
             // the whole scrolled distance.
-            return str3.Replace("__IMG__", this.CloudImage).Replace("__HEIGHT__", num3.ToString()).Replace("__WIDTH__", (num2 * num1).ToString());
+            return placedObject.Replace("__IMG__", this.CloudImage).Replace("__HEIGHT__", imageHeight.ToString()).Replace("__WIDTH__", (imageWidth * repeats).ToString());
         }
 
         public static bool? CanApplyForAllElements(EffectDescription effeDesc, IEnumerable<Element> elements, Storyboard currentStoryboard)
