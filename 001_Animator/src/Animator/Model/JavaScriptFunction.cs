@@ -117,26 +117,26 @@ namespace Animator.Model
             // A function with no body yields nothing.
             if (this.Text_Body == null)
                 return "";
-            string str1 = "";
+            string result = "";
             // The body alone is written: the member header below wraps it, so the "function
             // Name() {" wrapper of Text must not be nested inside it.
             // Splitting on the CR and LF characters separately leaves an empty entry between each
             // CRLF pair. Such entries and whitespace-only lines are dropped below.
-            string[] strArray = this.Text_Body.Replace(Animator.Classes.Constants.ScriptClassName, projectNameExt).Split("\r\n".ToCharArray());
-            if (strArray.Length != 0)
+            string[] lines = this.Text_Body.Replace(Animator.Classes.Constants.ScriptClassName, projectNameExt).Split("\r\n".ToCharArray());
+            if (lines.Length != 0)
             {
                 if (!this.IsGlobalsSection)
-                    str1 = str1 + this.Name + " : function() {\r\n";
-                for (int index = 0; index < strArray.Length; ++index)
+                    result = result + this.Name + " : function() {\r\n";
+                for (int index = 0; index < lines.Length; ++index)
                 {
-                    if (strArray[index].Trim() != "")
-                        str1 = str1 + "\t" + strArray[index] + "\r\n";
+                    if (lines[index].Trim() != "")
+                        result = result + "\t" + lines[index] + "\r\n";
                 }
                 // A member function is closed with a brace. A globals section ends with a blank
                 // line instead.
-                str1 = !this.IsGlobalsSection ? str1 + "}\r\n" : str1 + "\r\n";
+                result = !this.IsGlobalsSection ? result + "}\r\n" : result + "\r\n";
             }
-            return str1;
+            return result;
         }
     }
 }
