@@ -101,10 +101,9 @@ namespace Animator.Model
 
         public string GetTextExt(string projectNameExt)
         {
-            string str = this.Text;
             // Every occurrence of the script class name constant is replaced, wherever it appears
             // in the text.
-            return str.Replace(Animator.Classes.Constants.ScriptClassName, projectNameExt);
+            return this.Text.Replace(Animator.Classes.Constants.ScriptClassName, projectNameExt);
         }
 
         public object GetUndoRoot()
