@@ -140,7 +140,7 @@ namespace Animator.Classes
 
         public async Task<LiveAnimationSetCollection> LoadLiveAnimationSet(string filename)
         {
-            var myTask = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 LiveAnimationSetCollection lvm = null;
                 if (File.Exists(filename))
@@ -162,7 +162,6 @@ namespace Animator.Classes
                     lvm = new LiveAnimationSetCollection();
                 return lvm;
             });
-            return myTask;
         }
 
         public static string CreateFileName(string name)
