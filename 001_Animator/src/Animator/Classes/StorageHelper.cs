@@ -74,7 +74,7 @@ namespace Animator.Classes
             IFormatter formatter = new BinaryFormatter();
             formatter.Serialize(stream, project);
             stream.Close();
-            string mediaDir = GetProjectMediaDir(project);
+            GetProjectMediaDir(project);
         }
 
         public Project LoadProject(string filename)
