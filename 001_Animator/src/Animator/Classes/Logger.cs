@@ -27,7 +27,6 @@ namespace Animator.Classes
 
         public static void LogError(Exception ex, bool showMessageBox, string userfriendlyMessage = "")
         {
-            string innerDiagnostics = null;
             if (showMessageBox)
             {
                 string mbMessage = "";
@@ -50,8 +49,6 @@ namespace Animator.Classes
                     sb.AppendLine(ex.GetType().ToString() + ": " + ex.Message);
                     sb.AppendLine(ex.StackTrace);
                 }
-                if (!string.IsNullOrEmpty(innerDiagnostics))
-                    sb.AppendLine(innerDiagnostics);
                 if (ex != null && ex.InnerException != null)
                     AppendInnerException(ex.InnerException, sb);
                 sb.AppendLine("----------------------------------------------------");
