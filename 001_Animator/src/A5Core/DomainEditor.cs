@@ -10,27 +10,27 @@ namespace A5Core
     /// </summary>
     internal sealed class DomainEditor<T0, T1>
     {
-        private readonly T0 namesCollection;
+        private readonly T0 item1;
 
-        private readonly T1 categoryCache;
+        private readonly T1 item2;
 
         [DebuggerHidden]
-        public DomainEditor(T0 namesCollection, T1 categoryCache)
+        public DomainEditor(T0 item1, T1 item2)
         {
-            this.namesCollection = namesCollection;
-            this.categoryCache = categoryCache;
+            this.item1 = item1;
+            this.item2 = item2;
         }
 
         public T0 TransparentIdentifier1()
         {
-            return this.namesCollection;
+            return this.item1;
         }
 
         public T1 kf
         {
             get
             {
-                return this.categoryCache;
+                return this.item2;
             }
         }
 
@@ -40,29 +40,29 @@ namespace A5Core
             DomainEditor<T0, T1> domainEditor = value as DomainEditor<T0, T1>;
             // Returns false for null or any other type, including pairs with swapped type
             // arguments.
-            return this == domainEditor || (domainEditor != null && EqualityComparer<T0>.Default.Equals(this.namesCollection, domainEditor.namesCollection) && EqualityComparer<T1>.Default.Equals(this.categoryCache, domainEditor.categoryCache));
+            return this == domainEditor || (domainEditor != null && EqualityComparer<T0>.Default.Equals(this.item1, domainEditor.item1) && EqualityComparer<T1>.Default.Equals(this.item2, domainEditor.item2));
         }
 
         [DebuggerHidden]
         public override int GetHashCode()
         {
             // Field order feeds the hash: the first member is mixed in before the second is added.
-            return -1521134295 * (unchecked(-778018199 * -1521134295) + EqualityComparer<T0>.Default.GetHashCode(this.namesCollection)) + EqualityComparer<T1>.Default.GetHashCode(this.categoryCache);
+            return -1521134295 * (unchecked(-778018199 * -1521134295) + EqualityComparer<T0>.Default.GetHashCode(this.item1)) + EqualityComparer<T1>.Default.GetHashCode(this.item2);
         }
 
         [DebuggerHidden]
         public override string ToString()
         {
-            string legalBlob = "{{ <>h__TransparentIdentifier1 = {0}, kf = {1} }}";
+            string format = "{{ <>h__TransparentIdentifier1 = {0}, kf = {1} }}";
             object[] array = new object[2];
             int num = 0;
-            T0 t = this.namesCollection;
+            T0 t = this.item1;
             // A null member becomes an empty slot in the formatted text.
             array[num] = ((t != null) ? t.ToString() : null);
             int num2 = 1;
-            T1 t2 = this.categoryCache;
+            T1 t2 = this.item2;
             array[num2] = ((t2 != null) ? t2.ToString() : null);
-            return string.Format(null, legalBlob, array);
+            return string.Format(null, format, array);
         }
     }
 }
