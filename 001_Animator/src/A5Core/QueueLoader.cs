@@ -10,22 +10,22 @@ namespace A5Core
     /// </summary>
     internal sealed class QueueLoader<T0, T1>
     {
-        private readonly T0 namesCollection;
+        private readonly T0 item1;
 
-        private readonly T1 categoryCache;
+        private readonly T1 item2;
 
         [DebuggerHidden]
-        public QueueLoader(T0 namesCollection, T1 categoryCache)
+        public QueueLoader(T0 item1, T1 item2)
         {
-            this.namesCollection = namesCollection;
-            this.categoryCache = categoryCache;
+            this.item1 = item1;
+            this.item2 = item2;
         }
 
         public T0 scene
         {
             get
             {
-                return this.namesCollection;
+                return this.item1;
             }
         }
 
@@ -33,7 +33,7 @@ namespace A5Core
         {
             get
             {
-                return this.categoryCache;
+                return this.item2;
             }
         }
 
@@ -43,7 +43,7 @@ namespace A5Core
             QueueLoader<T0, T1> queueLoader = value as QueueLoader<T0, T1>;
             // Reference check first lets an instance equal itself without comparing members; a
             // null or differently typed argument yields false.
-            return this == queueLoader || (queueLoader != null && EqualityComparer<T0>.Default.Equals(this.namesCollection, queueLoader.namesCollection) && EqualityComparer<T1>.Default.Equals(this.categoryCache, queueLoader.categoryCache));
+            return this == queueLoader || (queueLoader != null && EqualityComparer<T0>.Default.Equals(this.item1, queueLoader.item1) && EqualityComparer<T1>.Default.Equals(this.item2, queueLoader.item2));
         }
 
         [DebuggerHidden]
@@ -51,22 +51,22 @@ namespace A5Core
         {
             // Seeded multiply-add hash: overflow wraps, and swapping the two values usually
             // changes the result, so order matters.
-            return -1521134295 * (unchecked(1283531521 * -1521134295) + EqualityComparer<T0>.Default.GetHashCode(this.namesCollection)) + EqualityComparer<T1>.Default.GetHashCode(this.categoryCache);
+            return -1521134295 * (unchecked(1283531521 * -1521134295) + EqualityComparer<T0>.Default.GetHashCode(this.item1)) + EqualityComparer<T1>.Default.GetHashCode(this.item2);
         }
 
         [DebuggerHidden]
         public override string ToString()
         {
-            string legalBlob = "{{ scene = {0}, sb = {1} }}";
+            string format = "{{ scene = {0}, sb = {1} }}";
             object[] array = new object[2];
             int num = 0;
-            T0 t = this.namesCollection;
+            T0 t = this.item1;
             // Null members print as empty text rather than throwing.
             array[num] = ((t != null) ? t.ToString() : null);
             int num2 = 1;
-            T1 t2 = this.categoryCache;
+            T1 t2 = this.item2;
             array[num2] = ((t2 != null) ? t2.ToString() : null);
-            return string.Format(null, legalBlob, array);
+            return string.Format(null, format, array);
         }
     }
 }
