@@ -9,25 +9,25 @@ namespace A5Core
     /// </summary>
     internal sealed class StoreList<T0, T1, T2>
     {
-        private readonly T0 namesCollection;
+        private readonly T0 item1;
 
-        private readonly T1 categoryCache;
+        private readonly T1 item2;
 
-        private readonly T2 logInstance;
+        private readonly T2 item3;
 
         [DebuggerHidden]
-        public StoreList(T0 namesCollection, T1 categoryCache, T2 logInstance)
+        public StoreList(T0 item1, T1 item2, T2 item3)
         {
-            this.namesCollection = namesCollection;
-            this.categoryCache = categoryCache;
-            this.logInstance = logInstance;
+            this.item1 = item1;
+            this.item2 = item2;
+            this.item3 = item3;
         }
 
         public T0 IdExt
         {
             get
             {
-                return this.namesCollection;
+                return this.item1;
             }
         }
 
@@ -35,7 +35,7 @@ namespace A5Core
         {
             get
             {
-                return this.categoryCache;
+                return this.item2;
             }
         }
 
@@ -43,7 +43,7 @@ namespace A5Core
         {
             get
             {
-                return this.logInstance;
+                return this.item3;
             }
         }
 
@@ -52,7 +52,7 @@ namespace A5Core
         {
             StoreList<T0, T1, T2> storeList = value as StoreList<T0, T1, T2>;
             // All three members must match; comparison stops at the first mismatch.
-            return this == storeList || (storeList != null && EqualityComparer<T0>.Default.Equals(this.namesCollection, storeList.namesCollection) && EqualityComparer<T1>.Default.Equals(this.categoryCache, storeList.categoryCache) && EqualityComparer<T2>.Default.Equals(this.logInstance, storeList.logInstance));
+            return this == storeList || (storeList != null && EqualityComparer<T0>.Default.Equals(this.item1, storeList.item1) && EqualityComparer<T1>.Default.Equals(this.item2, storeList.item2) && EqualityComparer<T2>.Default.Equals(this.item3, storeList.item3));
         }
 
         [DebuggerHidden]
@@ -60,26 +60,26 @@ namespace A5Core
         {
             // Each member is folded in by multiplying the running value and adding the member's
             // hash, so for contents (a, b, c) the result depends on their order; overflow wraps.
-            return -1521134295 * (-1521134295 * (unchecked(1533075887 * -1521134295) + EqualityComparer<T0>.Default.GetHashCode(this.namesCollection)) + EqualityComparer<T1>.Default.GetHashCode(this.categoryCache)) + EqualityComparer<T2>.Default.GetHashCode(this.logInstance);
+            return -1521134295 * (-1521134295 * (unchecked(1533075887 * -1521134295) + EqualityComparer<T0>.Default.GetHashCode(this.item1)) + EqualityComparer<T1>.Default.GetHashCode(this.item2)) + EqualityComparer<T2>.Default.GetHashCode(this.item3);
         }
 
         [DebuggerHidden]
         public override string ToString()
         {
             // Literal braces are doubled so only the three placeholders are substituted.
-            string legalBlob = "{{ IdExt = {0}, HtmlKeyTime = {1}, Duration = {2} }}";
+            string format = "{{ IdExt = {0}, HtmlKeyTime = {1}, Duration = {2} }}";
             object[] array = new object[3];
             int num = 0;
-            T0 t = this.namesCollection;
+            T0 t = this.item1;
             array[num] = ((t != null) ? t.ToString() : null);
             int num2 = 1;
-            T1 t2 = this.categoryCache;
+            T1 t2 = this.item2;
             array[num2] = ((t2 != null) ? t2.ToString() : null);
             int num3 = 2;
-            T2 t3 = this.logInstance;
+            T2 t3 = this.item3;
             // Null members are passed as null and print as empty text.
             array[num3] = ((t3 != null) ? t3.ToString() : null);
-            return string.Format(null, legalBlob, array);
+            return string.Format(null, format, array);
         }
     }
 }
