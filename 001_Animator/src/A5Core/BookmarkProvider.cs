@@ -6,16 +6,16 @@ namespace A5Core
         /// FNV-1a 32-bit hash of the UTF-16 code units; null returns 0, empty returns the offset
         /// basis.
         /// </summary>
-        internal static uint AddPlugin(string namesCollection)
+        internal static uint AddPlugin(string text)
         {
             uint num = 0u;
-            if (namesCollection != null)
+            if (text != null)
             {
                 num = 2166136261u;
-                for (int i = 0; i < namesCollection.Length; i++)
+                for (int i = 0; i < text.Length; i++)
                 {
                     // XOR before multiply; the uint product wraps modulo 2^32.
-                    num = (namesCollection[i] ^ num) * 16777619u;
+                    num = (text[i] ^ num) * 16777619u;
                 }
             }
             return num;
