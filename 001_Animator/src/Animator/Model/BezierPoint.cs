@@ -49,7 +49,7 @@ namespace Animator.Model
                     oldEndDirOffsetY = this.EndDir.Y - oldPos.Y;
                 }
                 // Each handle setter records its own undo change after this one.
-                DefaultChangeFactory.OnChanging((object)this, "Pos", (object)this.pos, (object)value);
+                DefaultChangeFactory.OnChanging(this, "Pos", this.pos, value);
                 this.pos = value;
                 Point newPos = this.pos;
                 if (!this.IsCalculatedPoint)
@@ -74,7 +74,7 @@ namespace Animator.Model
             {
                 if (this.startDir == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "StartDir", (object)this.startDir, (object)value);
+                DefaultChangeFactory.OnChanging(this, "StartDir", this.startDir, value);
                 this.startDir = value;
                 this.FirePropertyChanged("StartDir");
             }
@@ -92,7 +92,7 @@ namespace Animator.Model
             {
                 if (this.endDir == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "EndDir", (object)this.endDir, (object)value);
+                DefaultChangeFactory.OnChanging(this, "EndDir", this.endDir, value);
                 this.endDir = value;
                 this.FirePropertyChanged("EndDir");
             }

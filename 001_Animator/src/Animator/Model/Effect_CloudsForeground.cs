@@ -78,7 +78,7 @@ namespace Animator.Model
             {
                 if (this.cloudDuration == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "CloudDuration", (object)this.cloudDuration, (object)value);
+                DefaultChangeFactory.OnChanging(this, "CloudDuration", this.cloudDuration, value);
                 this.cloudDuration = value;
                 this.FirePropertyChanged("CloudDuration");
             }
@@ -94,7 +94,7 @@ namespace Animator.Model
             {
                 if (this.top == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "Top", (object)this.top, (object)value);
+                DefaultChangeFactory.OnChanging(this, "Top", this.top, value);
                 this.top = value;
                 this.FirePropertyChanged("Top");
             }
@@ -110,7 +110,7 @@ namespace Animator.Model
             {
                 if (this.cloudImage == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "CloudImage", (object)this.cloudImage, (object)value);
+                DefaultChangeFactory.OnChanging(this, "CloudImage", this.cloudImage, value);
                 this.cloudImage = value;
                 this.FirePropertyChanged("CloudImage");
             }
@@ -126,7 +126,7 @@ namespace Animator.Model
             {
                 if (this.rightToLeft == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "RightToLeft", (object)this.rightToLeft, (object)value);
+                DefaultChangeFactory.OnChanging(this, "RightToLeft", this.rightToLeft, value);
                 this.rightToLeft = value;
                 this.FirePropertyChanged("RightToLeft");
             }
@@ -142,7 +142,7 @@ namespace Animator.Model
             {
                 if (this.iterations == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "Iterations", (object)this.iterations, (object)value);
+                DefaultChangeFactory.OnChanging(this, "Iterations", this.iterations, value);
                 this.iterations = value;
                 this.FirePropertyChanged("Iterations");
             }

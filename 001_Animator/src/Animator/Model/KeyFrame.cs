@@ -64,7 +64,7 @@ namespace Animator.Model
             {
                 if (this.isHiddenSbStart == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "IsHiddenSbStart", (object)this.isHiddenSbStart, (object)value);
+                DefaultChangeFactory.OnChanging(this, "IsHiddenSbStart", this.isHiddenSbStart, value);
                 this.isHiddenSbStart = value;
                 this.FirePropertyChanged("IsHiddenSbStart");
             }
@@ -80,7 +80,7 @@ namespace Animator.Model
             {
                 if (this.keyTime == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "KeyTime", (object)this.keyTime, (object)value);
+                DefaultChangeFactory.OnChanging(this, "KeyTime", this.keyTime, value);
                 this.keyTime = value;
                 this.FirePropertyChanged("KeyTime");
             }
@@ -108,7 +108,7 @@ namespace Animator.Model
             {
                 if (this.prevKeyTime == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "PrevKeyTime", (object)this.prevKeyTime, (object)value);
+                DefaultChangeFactory.OnChanging(this, "PrevKeyTime", this.prevKeyTime, value);
                 this.prevKeyTime = value;
                 this.FirePropertyChanged("PrevKeyTime");
             }
@@ -124,7 +124,7 @@ namespace Animator.Model
             {
                 if (this.timeOffset == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "TimeOffset", (object)this.timeOffset, (object)value);
+                DefaultChangeFactory.OnChanging(this, "TimeOffset", this.timeOffset, value);
                 this.timeOffset = value;
                 this.FirePropertyChanged("TimeOffset");
             }
@@ -140,7 +140,7 @@ namespace Animator.Model
             {
                 if (this.keyValue == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "KeyValue", this.keyValue, value);
+                DefaultChangeFactory.OnChanging(this, "KeyValue", this.keyValue, value);
                 this.keyValue = value;
                 this.FirePropertyChanged("KeyValue");
             }
@@ -156,7 +156,7 @@ namespace Animator.Model
             {
                 if (this.timingFunction == value)
                     return;
-                DefaultChangeFactory.OnChanging((object)this, "TimingFunction", (object)this.timingFunction, (object)value);
+                DefaultChangeFactory.OnChanging(this, "TimingFunction", this.timingFunction, value);
                 this.timingFunction = value;
                 this.FirePropertyChanged("TimingFunction");
             }

@@ -49,7 +49,7 @@ namespace Animator.Model
                 // compares the raw value, so an unsafe name is processed again even when its safe
                 // form is unchanged.
                 string str = HtmlHelper.MakeWebSafeName(value);
-                DefaultChangeFactory.OnChanging((object)this, "IdExt", (object)this.idExt, (object)str);
+                DefaultChangeFactory.OnChanging(this, "IdExt", this.idExt, str);
                 this.idExt = str;
                 this.FirePropertyChanged("IdExt");
             }
