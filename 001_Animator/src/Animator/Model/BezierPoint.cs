@@ -104,7 +104,7 @@ namespace Animator.Model
             // clone a new IdExt.
             BezierPoint bezierPoint = (BezierPoint)this.MemberwiseClone();
             bezierPoint.Id = Guid.NewGuid();
-            return (object)bezierPoint;
+            return bezierPoint;
         }
 
         public void MoveBy(double offsetX, double offsetY)

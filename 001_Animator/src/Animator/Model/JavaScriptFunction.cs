@@ -108,7 +108,7 @@ namespace Animator.Model
 
         public object GetUndoRoot()
         {
-            return (object)MyUndoRoot.Instance;
+            return MyUndoRoot.Instance;
         }
 
         public string WriteFunctionText(string projectNameExt)

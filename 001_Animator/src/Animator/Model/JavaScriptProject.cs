@@ -42,7 +42,7 @@ namespace Animator.Model
             {
                 ICollectionView collectionView = new CollectionViewSource()
                 {
-                    Source = (object)this.functions
+                    Source = this.functions
                 }.View;
                 collectionView.Filter = new Predicate<object>(this.IsNoGlobalsSection);
                 return collectionView;
@@ -66,7 +66,7 @@ namespace Animator.Model
             {
                 ICollectionView collectionView = new CollectionViewSource()
                 {
-                    Source = (object)this.functions
+                    Source = this.functions
                 }.View;
                 collectionView.Filter = new Predicate<object>(this.AcceptEveryFunction);
                 return collectionView;

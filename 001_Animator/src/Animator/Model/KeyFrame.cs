@@ -171,7 +171,7 @@ namespace Animator.Model
                 KeyFrame frameBeforePlaytime = AnimationHelper.GetExistingKeyFrameBefore(this.Animation, this.KeyTime, true);
                 if (frameBeforePlaytime != null)
                     return frameBeforePlaytime.KeyValue;
-                return (object)null;
+                return null;
             }
         }
 
@@ -195,7 +195,7 @@ namespace Animator.Model
         {
             // Frames are ordered by KeyTime only, so two frames at the same time compare as equal.
             // A null other throws.
-            return ((IComparable<TimeSpan>)this.KeyTime).CompareTo(other.KeyTime);
+            return this.KeyTime.CompareTo(other.KeyTime);
         }
 
         public object GetUndoRoot()
@@ -206,7 +206,7 @@ namespace Animator.Model
         public override string ToString()
         {
             // Shows "?" while the frame is not attached to an animation.
-            return string.Format("{0}-kf at {1} = {2}", this.animation != null ? (object)this.animation.Property.PropName : (object)"?", (object)this.keyTime, this.keyValue);
+            return string.Format("{0}-kf at {1} = {2}", this.animation != null ? this.animation.Property.PropName : "?", this.keyTime, this.keyValue);
         }
 
         public bool IsChangesStartFrame
@@ -277,7 +277,7 @@ namespace Animator.Model
                     if (this.Animation.KeyFrames.Count == 1 && this.Animation.KeyFrames.First<KeyFrame>().KeyValue != null)
                         return this;
                 }
-                return (KeyFrame)null;
+                return null;
             }
         }
 
@@ -329,15 +329,15 @@ namespace Animator.Model
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue("isHiddenSbStart", this.isHiddenSbStart);
-            info.AddValue("keyTime", (object)this.keyTime, typeof(TimeSpan));
-            info.AddValue("prevKeyTime", (object)this.prevKeyTime, typeof(TimeSpan));
-            info.AddValue("timeOffset", (object)this.timeOffset, typeof(TimeSpan));
+            info.AddValue("keyTime", this.keyTime, typeof(TimeSpan));
+            info.AddValue("prevKeyTime", this.prevKeyTime, typeof(TimeSpan));
+            info.AddValue("timeOffset", this.timeOffset, typeof(TimeSpan));
             info.AddValue("keyValue", this.keyValue);
-            info.AddValue("timingFunction", (object)this.timingFunction, typeof(EasingItem));
-            info.AddValue("animation", (object)this.animation, typeof(Animation));
+            info.AddValue("timingFunction", this.timingFunction, typeof(EasingItem));
+            info.AddValue("animation", this.animation, typeof(Animation));
             info.AddValue("isSelected", this.isSelected);
-            info.AddValue("ModelBase+idExt", (object)this.IdExt);
-            info.AddValue("id", (object)this.id, typeof(Guid));
+            info.AddValue("ModelBase+idExt", this.IdExt);
+            info.AddValue("id", this.id, typeof(Guid));
         }
 
         public bool CanSelect

@@ -33,7 +33,7 @@ namespace Animator.Model
 
         public object GetUndoRoot()
         {
-            return (object)this;
+            return this;
         }
     }
 }
