@@ -163,8 +163,8 @@ namespace Animator.Model
             int imageHeight = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
             // OnLoad reads the whole image during EndInit, so the file is not kept open once the
             // size has been read.
-            bitmapImage.UriSource = (Uri)null;
-            bitmapImage = (BitmapImage)null;
+            bitmapImage.UriSource = null;
+            bitmapImage = null;
             // Iterations 0 means 1000 repeats of the image. The stage object uses the same rule,
             // and the two must agree.
             int repeats = 1000;
@@ -189,7 +189,7 @@ namespace Animator.Model
             // Duration scales with the repeat count and uses invariant culture so the CSS gets a
             // decimal point. Example: 10 s × 5 = 50s. The count is 1 because the strip already
             // contains every repeat.
-            return css.Replace("__DURA__", (this.cloudDuration * (double)repeats).ToString((IFormatProvider)CultureInfo.InvariantCulture)).Replace("__COUNT__", "1");
+            return css.Replace("__DURA__", (this.cloudDuration * repeats).ToString(CultureInfo.InvariantCulture)).Replace("__COUNT__", "1");
         }
 
         public string ClassName
@@ -245,8 +245,8 @@ namespace Animator.Model
             bitmapImage.EndInit();
             int imageWidth = (int)Math.Round(bitmapImage.DpiX / 96.0 * bitmapImage.Width, 0);
             int imageHeight = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
-            bitmapImage.UriSource = (Uri)null;
-            bitmapImage = (BitmapImage)null;
+            bitmapImage.UriSource = null;
+            bitmapImage = null;
             string stageObject = objectTemplate.Replace("__ID__", this.IdExt).Replace("__TOP__", ((int)this.Top).ToString());
             // Both directions place the div at left 0. The CSS animation supplies the movement.
             string placedObject = this.RightToLeft ? stageObject.Replace("__LEFT__", "0") : stageObject.Replace("__LEFT__", "0");
