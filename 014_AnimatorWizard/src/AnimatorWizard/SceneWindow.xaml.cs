@@ -39,7 +39,7 @@ namespace AnimatorWizard
 
 
         private TimeSpan m_current;
-        private TimeSpan m_renderTime;
+        private TimeSpan m_stopTime;
         private TimeSpan m_storyboardTime;
         private bool m_rendering;
         private bool m_cancel = false;
@@ -305,7 +305,7 @@ namespace AnimatorWizard
 
             // The stop time is taken fresh from the template here, rather than the m_duration read
             // in Initialize.
-            m_renderTime = m_template.GetGIFDuration(m_project);
+            m_stopTime = m_template.GetGIFDuration(m_project);
 
 
             // set up a timer 
@@ -418,10 +418,10 @@ namespace AnimatorWizard
 
                 this.progress.Value = this.progress.Value + 1;
 
-                // The comparison is strictly greater, so the frame at exactly m_renderTime is
+                // The comparison is strictly greater, so the frame at exactly m_stopTime is
                 // still captured. This can add one more frame than the progress maximum computed
                 // in StartRender.
-                if (m_current > m_renderTime)
+                if (m_current > m_stopTime)
                 {
                     this.onFinish();
                 }
