@@ -274,7 +274,7 @@ namespace AnimatorWizard
             // This is the expected frame count, truncated. For example, 2.5 s at 25 fps gives 62.
             int n = (int)(m_duration.TotalSeconds * FrameRate);
             panelOptions.Visibility = Visibility.Hidden;
-            this.progress.Maximum = (double)n;
+            this.progress.Maximum = n;
             this.progress.Value = 0;
             this.progress.Visibility = Visibility.Visible;
 
@@ -289,7 +289,7 @@ namespace AnimatorWizard
             // Now export this image as a GIF
             m_gifMaker = new AnimatedGifEncoder();
             m_gifMaker.Start(this.T1Text);
-            m_gifMaker.SetFrameRate((float)FrameRate);
+            m_gifMaker.SetFrameRate(FrameRate);
             // The value 0 passed to SetRepeat loops the GIF. Repeat always returns true here.
             m_gifMaker.SetRepeat(Repeat ? 0 : 1);
 
