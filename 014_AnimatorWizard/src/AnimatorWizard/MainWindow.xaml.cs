@@ -180,10 +180,10 @@ namespace AnimatorWizard
 
 		void ShowProjectSelection()
 		{
-			ProjectSelection i = new ProjectSelection();
-			i.ViewModel = ViewModel;
+			ProjectSelection projectSelection = new ProjectSelection();
+			projectSelection.ViewModel = ViewModel;
 
-			gridContent.Content = i;
+			gridContent.Content = projectSelection;
 		}
 
 
