@@ -42,8 +42,8 @@ namespace A5Model.Classes
                 var request = new RestRequest($"youtube/v3/videos?id={videoId}&key={googleApiKey}&part=snippet&fields=items/snippet/thumbnails", RestSharp.Method.GET);
                 request.RequestFormat = DataFormat.Json;
                 var jsonResponse = await client.ExecuteTaskAsync(request);
-                var response = jsonResponse.Content;
-                YoutubeResponse youtubeResponse = JsonConvert.DeserializeObject<YoutubeResponse>(response);
+                var json = jsonResponse.Content;
+                YoutubeResponse youtubeResponse = JsonConvert.DeserializeObject<YoutubeResponse>(json);
                 return youtubeResponse;
             }
             catch(Exception ex)
