@@ -45,33 +45,33 @@ namespace Animator.Model
                 Dictionary<AnimatableProperty, Animation> dictionary = new Dictionary<AnimatableProperty, Animation>();
                 foreach (KeyFrame includedKeyFrame in includedKeyFrames)
                 {
-                    Animation animation1;
+                    Animation setAnimation;
                     // One new Animation is created per property. Later frames of the same property
                     // join it.
                     if (!dictionary.ContainsKey(includedKeyFrame.Animation.Property))
                     {
-                        Animation animation2 = new Animation();
-                        animation2.Property = includedKeyFrame.Animation.Property;
-                        animation2.Storyboard = liveAnimationSet;
-                        liveAnimationSet.Animations.Add(animation2);
-                        animation1 = animation2;
-                        dictionary.Add(includedKeyFrame.Animation.Property, animation1);
+                        Animation newAnimation = new Animation();
+                        newAnimation.Property = includedKeyFrame.Animation.Property;
+                        newAnimation.Storyboard = liveAnimationSet;
+                        liveAnimationSet.Animations.Add(newAnimation);
+                        setAnimation = newAnimation;
+                        dictionary.Add(includedKeyFrame.Animation.Property, setAnimation);
                     }
                     else
-                        animation1 = dictionary[includedKeyFrame.Animation.Property];
+                        setAnimation = dictionary[includedKeyFrame.Animation.Property];
                     KeyFrame keyFrame = new KeyFrame();
-                    keyFrame.Animation = animation1;
+                    keyFrame.Animation = setAnimation;
                     keyFrame.KeyTime = includedKeyFrame.KeyTime - firstKeyFrameTime;
                     // Bézier points are cloned so editing the set does not move the source path.
                     // Other values are shared by reference.
-                    if (includedKeyFrame.KeyValue != null && animation1.Property.PropName == "Bézier")
+                    if (includedKeyFrame.KeyValue != null && setAnimation.Property.PropName == "Bézier")
                         keyFrame.KeyValue = ((BezierPoint)includedKeyFrame.KeyValue).Clone();
                     else
                         keyFrame.KeyValue = includedKeyFrame.KeyValue;
-                    animation1.KeyFrames.Add(keyFrame);
+                    setAnimation.KeyFrames.Add(keyFrame);
                     // Called after the frame is added so its neighbours in the new animation can
                     // be found.
-                    AnimationHelper.AdjustPrevNextKeys(keyFrame, animation1);
+                    AnimationHelper.AdjustPrevNextKeys(keyFrame, setAnimation);
                 }
             }
             // An empty frame list yields a set with no animations.
