@@ -48,9 +48,9 @@ namespace Animator.Model
                 // The web-safe form is what gets stored and recorded. The equality check above
                 // compares the raw value, so an unsafe name is processed again even when its safe
                 // form is unchanged.
-                string str = HtmlHelper.MakeWebSafeName(value);
-                DefaultChangeFactory.OnChanging(this, "IdExt", this.idExt, str);
-                this.idExt = str;
+                string safeName = HtmlHelper.MakeWebSafeName(value);
+                DefaultChangeFactory.OnChanging(this, "IdExt", this.idExt, safeName);
+                this.idExt = safeName;
                 this.FirePropertyChanged("IdExt");
             }
         }
