@@ -227,8 +227,8 @@ namespace Animator.Model
             {
                 if (this.Animation.Property.HtmlGroupType != AnimatableProperty.HtmlGroupTypes.Transforms || this.IsHiddenSbStart)
                     return false;
-                KeyFrame frameAfterPlaytime = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
-                return frameAfterPlaytime != null && frameAfterPlaytime.KeyValue != null;
+                KeyFrame nextFrame = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
+                return nextFrame != null && nextFrame.KeyValue != null;
             }
         }
 
@@ -242,9 +242,9 @@ namespace Animator.Model
                     return true;
                 if (this.Animation.Property.HtmlGroupType != AnimatableProperty.HtmlGroupTypes.Transition || this.IsHiddenSbStart)
                     return false;
-                KeyFrame frameAfterPlaytime = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
-                if (frameAfterPlaytime != null)
-                    return frameAfterPlaytime.KeyValue != null;
+                KeyFrame nextFrame = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
+                if (nextFrame != null)
+                    return nextFrame.KeyValue != null;
                 // With no following frame, the frame still counts as a start if it is the
                 // animation's only frame.
                 return this.Animation.KeyFrames.Count == 1;
@@ -255,8 +255,8 @@ namespace Animator.Model
         {
             get
             {
-                KeyFrame frameAfterPlaytime = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
-                return frameAfterPlaytime != null && frameAfterPlaytime.KeyValue != null;
+                KeyFrame nextFrame = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
+                return nextFrame != null && nextFrame.KeyValue != null;
             }
         }
 
@@ -271,9 +271,9 @@ namespace Animator.Model
                     return this;
                 if (this.Animation.Property.HtmlGroupType == AnimatableProperty.HtmlGroupTypes.Transforms || this.Animation.Property.HtmlGroupType == AnimatableProperty.HtmlGroupTypes.Transition)
                 {
-                    KeyFrame frameAfterPlaytime = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
-                    if (frameAfterPlaytime != null && frameAfterPlaytime.KeyValue != null)
-                        return frameAfterPlaytime;
+                    KeyFrame nextFrame = AnimationHelper.GetExistingKeyFrameAfter(this.Animation, this.KeyTime);
+                    if (nextFrame != null && nextFrame.KeyValue != null)
+                        return nextFrame;
                     if (this.Animation.KeyFrames.Count == 1 && this.Animation.KeyFrames.First<KeyFrame>().KeyValue != null)
                         return this;
                 }
