@@ -168,9 +168,9 @@ namespace Animator.Model
             {
                 // Returns the value of the nearest existing frame before this one, or null when
                 // there is none.
-                KeyFrame frameBeforePlaytime = AnimationHelper.GetExistingKeyFrameBefore(this.Animation, this.KeyTime, true);
-                if (frameBeforePlaytime != null)
-                    return frameBeforePlaytime.KeyValue;
+                KeyFrame previousFrame = AnimationHelper.GetExistingKeyFrameBefore(this.Animation, this.KeyTime, true);
+                if (previousFrame != null)
+                    return previousFrame.KeyValue;
                 return null;
             }
         }
