@@ -160,7 +160,6 @@ namespace Animator.Model
             // This converts WPF device-independent size back to image pixels. Example: a 300 px
             // wide image at 72 dpi has Width 400, and 72/96 × 400 = 300.
             int imageWidth = (int)Math.Round(bitmapImage.DpiX / 96.0 * bitmapImage.Width, 0);
-            int imageHeight = (int)Math.Round(bitmapImage.DpiY / 96.0 * bitmapImage.Height, 0);
             // OnLoad reads the whole image during EndInit, so the file is not kept open once the
             // size has been read.
             bitmapImage.UriSource = null;
