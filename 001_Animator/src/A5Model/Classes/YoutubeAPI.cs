@@ -43,8 +43,7 @@ namespace A5Model.Classes
                 request.RequestFormat = DataFormat.Json;
                 var jsonResponse = await client.ExecuteTaskAsync(request);
                 var json = jsonResponse.Content;
-                YoutubeResponse youtubeResponse = JsonConvert.DeserializeObject<YoutubeResponse>(json);
-                return youtubeResponse;
+                return JsonConvert.DeserializeObject<YoutubeResponse>(json);
             }
             catch(Exception ex)
             {
