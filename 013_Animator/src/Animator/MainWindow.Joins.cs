@@ -69,7 +69,7 @@ namespace Animator
             UpdateFeatureVisibility();
             LoadAddOns();
             CreateTemplateMenu();
-            DetachImage();
+            CreateEasingMenu();
 
             liveAnimationSets = await StorageHelper.Instance.LoadLiveAnimationSet(Path.Combine(StorageHelper.GetProgramDir(), "LiveAnimations"));
             customLiveAnimationSets = await StorageHelper.Instance.LoadLiveAnimationSet(Path.Combine(StorageHelper.GetDataDir(), "userLiveAnimations"));

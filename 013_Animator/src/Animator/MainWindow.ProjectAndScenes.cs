@@ -54,7 +54,7 @@ namespace Animator
         /// Builds the easing menu again: first the built-in presets, then a separator, and for
         /// Ultimate and UltimateDemo variants a "custom" entry and the user's saved easings.
         /// </summary>
-        private void DetachImage()
+        private void CreateEasingMenu()
         {
             easings.Clear();
             customEasings.Clear();
@@ -148,7 +148,7 @@ namespace Animator
                 if (editor.Apply) RegisterStream(editor.Selected);
 
                 ShowDockingPane();
-                DetachImage();
+                CreateEasingMenu();
             }
         }
 
