@@ -147,7 +147,7 @@ namespace Animator
                 customEasings = editor.GetEasings();
                 if (editor.Apply) RegisterStream(editor.Selected);
 
-                ShowDockingPane();
+                SaveCustomEasings();
                 CreateEasingMenu();
             }
         }
@@ -167,7 +167,7 @@ namespace Animator
         /// Overwrites the user easings file with a snapshot of the current list; a failed write is
         /// only logged.
         /// </summary>
-        private void ShowDockingPane()
+        private void SaveCustomEasings()
         {
             Stream stream = null;
             try
