@@ -339,7 +339,7 @@ namespace Animator
         /// <summary>
         /// Gives the selected key frames the easing, as one undo step.
         /// </summary>
-        private void RegisterStream(EasingItem easing)
+        private void ApplyEasing(EasingItem easing)
         {
             List<KeyFrame> keyFrames = keyFrameSelectionService.CurrentSelection.OfType<KeyFrame>().ToList();
             if (keyFrames.Count == 0) return;

@@ -145,7 +145,7 @@ namespace Animator
             if (editor.DialogResult == true)
             {
                 customEasings = editor.GetEasings();
-                if (editor.Apply) RegisterStream(editor.Selected);
+                if (editor.Apply) ApplyEasing(editor.Selected);
 
                 SaveCustomEasings();
                 CreateEasingMenu();
@@ -160,7 +160,7 @@ namespace Animator
             // and uses a different handler.
             if (item == null) throw new Exception("No easing set");
 
-            RegisterStream(item);
+            ApplyEasing(item);
         }
 
         /// <summary>
