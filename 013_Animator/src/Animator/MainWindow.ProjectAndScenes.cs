@@ -757,7 +757,7 @@ namespace Animator
             for (int i = 0; i < count; i++)
             {
                 SilverlightPoint position = new SilverlightPoint(random.Next(100, 200), random.Next(100, 200));
-                FormatDatabase("Animator.Model.ETextBox", position);
+                CreateElement("Animator.Model.ETextBox", position);
             }
             UndoService.Current[MyUndoRoot.Instance].EndChangeSetBatch();
         }

@@ -655,7 +655,7 @@ namespace Animator
         /// dot. Other names resolve in the model assembly. An unknown name fails at the type lookup
         /// before the null check is reached.
         /// </summary>
-        private Element FormatDatabase(string data, Point geometry)
+        private Element CreateElement(string data, Point geometry)
         {
             Assembly assembly = null;
 
@@ -1069,7 +1069,7 @@ namespace Animator
                     {
                         #region Insert Element Part 1
 
-                        element = FormatDatabase(data, new Point(dropPoint.X, dropPoint.Y));
+                        element = CreateElement(data, new Point(dropPoint.X, dropPoint.Y));
 
                         #endregion
                         element.Name = Properties.Resources.Elementverschieben;
@@ -1156,7 +1156,7 @@ namespace Animator
                 {
                     #region Insert Element Part 1
 
-                    element = FormatDatabase(typeName, new Point(dropPoint.X, dropPoint.Y));
+                    element = CreateElement(typeName, new Point(dropPoint.X, dropPoint.Y));
 
                     #endregion
                     element.Name = Properties.Resources.Elementverschieben;

@@ -178,7 +178,7 @@ namespace Animator
                                 return false;
                             }
 
-                            nel = this.FormatDatabase("Animator.Model.ESVG", p);
+                            nel = this.CreateElement("Animator.Model.ESVG", p);
                             ESVG svg = (ESVG)nel;
                             svg.Width = 200;
                             // Height follows the SVG aspect ratio at a fixed width of 200; for
@@ -193,7 +193,7 @@ namespace Animator
                         }
                         else
                         {
-                            nel = this.FormatDatabase("Animator.Model.EImage", p);
+                            nel = this.CreateElement("Animator.Model.EImage", p);
 
                             string sPath = this.currentProject.AddResource(ProjectResource.Resourcetypes.Image, path);
                             nel.BackgroundImagePath = sPath;
@@ -238,7 +238,7 @@ namespace Animator
                         // im Fall eines Videoelements kann bereits ein vom Objekt vorgegebenes neues Element verwendet werden
                         if (nel == null)
                             // wenn es kein vorgegebenes neues Element gibt, muss jetzt eines erstellt und eingefügt werden
-                            nel = this.FormatDatabase(format, p);
+                            nel = this.CreateElement(format, p);
 
                         // im MyUndoRoot werden Videos in zwei Versionen abgespeichert; Pfad zum Video sichern
                         string file = this.currentProject.AddResource(ProjectResource.Resourcetypes.Video, path);
@@ -254,7 +254,7 @@ namespace Animator
                         // im Fall eines Videoelements kann bereits ein vom Objekt vorgegebenes neues Element verwendet werden
                         if (nel == null)
                             // wenn es kein vorgegebenes neues Element gibt, muss jetzt eines erstellt und eingefügt werden
-                            nel = this.FormatDatabase(format, p);
+                            nel = this.CreateElement(format, p);
 
                         var id = A5Model.Classes.YoutubeAPI.GetVideoIdFromURL(path);
                         // Tell YoutubeAPI to get the information for the Youtube video
@@ -267,7 +267,7 @@ namespace Animator
                         // im Fall eines Audioelements kann bereits ein vom Objekt vorgegebenes neues Element verwendet werden
                         if (nel == null)
                             // wenn es kein vorgegebenes neues Element gibt, muss jetzt eines erstellt und eingefügt werden
-                            nel = this.FormatDatabase(format, p);
+                            nel = this.CreateElement(format, p);
 
                         // im MyUndoRoot werden Sounds in zwei Versionen abgespeichert; Pfad zum Sound sichern
                         string file = this.currentProject.AddResource(ProjectResource.Resourcetypes.Audio, path);
@@ -298,7 +298,7 @@ namespace Animator
                             return false;
                         }
 
-                        nel = this.FormatDatabase(format, p);
+                        nel = this.CreateElement(format, p);
 
                         ESVGSymbol svgSym = (ESVGSymbol)nel;
 
@@ -318,7 +318,7 @@ namespace Animator
                         // Every format not handled above, such as AddOn drops, still gets a plain
                         // element, so nel is never null when the new view is created.
                         if (nel == null)
-                            nel = this.FormatDatabase(format, p);
+                            nel = this.CreateElement(format, p);
                     }
 
                     // Element auswählen
