@@ -567,7 +567,7 @@ namespace Animator
         }
         clones.Add(element);
         currentScene.Elements.Add(element);
-        this.HidePane(element);
+        this.AddDefaultAnimations(element);
       }
       // Parent ids are remapped only after every clone is in the scene, so the new group id is
       // known and the child's view can be found. A parent group missing from the pasted set makes

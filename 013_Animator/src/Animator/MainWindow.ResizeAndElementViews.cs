@@ -690,12 +690,12 @@ namespace Animator
 
             currentScene.Elements.Add(element);
 
-            this.HidePane(element);
+            this.AddDefaultAnimations(element);
 
             return element;
         }
 
-        private void HidePane(Element element)
+        private void AddDefaultAnimations(Element element)
         {
             if (element is EVideo || element is ESound)
             {
