@@ -320,9 +320,9 @@ namespace Animator
             this.currentScene.PropertyChanged += new PropertyChangedEventHandler(this.currentScene_PropertyChanged);
             this.currentScene.Elements.CollectionChanged += new NotifyCollectionChangedEventHandler(this.Elements_CollectionChanged);
             this.currentScene.Storyboards.CollectionChanged += new NotifyCollectionChangedEventHandler(this.Storyboards_CollectionChanged);
-            // Every element is passed through ExtractActivator before the storyboard is shown.
+            // Every element is passed through AddElementView before the storyboard is shown.
             foreach (Element element in this.currentScene.Elements)
-                this.ExtractActivator(element);
+                this.AddElementView(element);
             var colorConverter = new System.Windows.Media.ColorConverter();
             // The scene stores its background colour as a value the ColorConverter parses; an
             // unparsable value makes this throw.

@@ -219,7 +219,7 @@ namespace Animator
         private async Task<AnimationCollectionViewModel> BuildScreen()
         {
             foreach (Element element in currentScene.Elements)
-                ExtractActivator(element);
+                AddElementView(element);
             // The scene list shows the scene being built; its fields are bound to the selection.
             scenesList.SelectedItem = currentScene;
             if (!string.IsNullOrEmpty(currentScene.BackgroundColor))

@@ -135,14 +135,14 @@ namespace Animator
       {
         foreach (Element el in e.OldItems)
         {
-          this.TestMemory(el);
+          this.RemoveElementView(el);
         }
       }
       else if (e.Action == NotifyCollectionChangedAction.Add)
       {
         foreach (Element el in e.NewItems)
         {
-          this.ExtractActivator(el);
+          this.AddElementView(el);
         }
       }
       await this.DisplayScene(this.myTimeCursor.CurrentTime);

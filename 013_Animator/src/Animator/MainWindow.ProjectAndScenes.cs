@@ -542,7 +542,7 @@ namespace Animator
                     propertiesControl.RemoveDependencies();
 
                     foreach (Element el in currentScene.Elements) {
-                        TestMemory(el);
+                        RemoveElementView(el);
                     }
                     
                     elementViews.Clear();
@@ -806,7 +806,7 @@ namespace Animator
 
                 foreach (Element element in currentScene.Elements)
                 {
-                    TestMemory(element);
+                    RemoveElementView(element);
                 }
 
                 elementViews.Clear();
@@ -898,7 +898,7 @@ namespace Animator
             }
         }
 
-#if false // built once: Elements_CollectionChanged of MainWindow.ModelChanges (views through ExtractActivator/TestMemory) is kept; this copy needs connector types of another version
+#if false // built once: Elements_CollectionChanged of MainWindow.ModelChanges (views through AddElementView/RemoveElementView) is kept; this copy needs connector types of another version
         private void Elements_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) // Fires when a element is added or deleted
         {
             switch (e.Action) {
@@ -999,7 +999,7 @@ namespace Animator
         }
 #endif
 
-#if false // left out: numeric boxes of another version (A5Controls); ExtractActivator wires Element_OnPropertyChanged (MainWindow.ElementSync) instead
+#if false // left out: numeric boxes of another version (A5Controls); AddElementView wires Element_OnPropertyChanged (MainWindow.ElementSync) instead
         private void element_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             Element element = AllocateBitmap(sender);

@@ -737,9 +737,9 @@ namespace Animator
 
         /// <summary>
         /// Builds the stage pane for an element and subscribes every pane and element event.
-        /// TestMemory must detach exactly these handlers, or removed elements stay referenced.
+        /// RemoveElementView must detach exactly these handlers, or removed elements stay referenced.
         /// </summary>
-        private void ExtractActivator(Element element)
+        private void AddElementView(Element element)
         {
             // -- Set current Scene
             element.Scene = currentScene;
@@ -789,10 +789,10 @@ namespace Animator
         }
 
         /// <summary>
-        /// Detaches what ExtractActivator attached. A pane that cannot be found is skipped, but the
+        /// Detaches what AddElementView attached. A pane that cannot be found is skipped, but the
         /// element handlers are still removed.
         /// </summary>
-        private void TestMemory(Element element)
+        private void RemoveElementView(Element element)
         {
             element.PropertyChanged -= new PropertyChangedEventHandler(Element_OnPropertyChanged);
             if (element is EButton)
@@ -1101,7 +1101,7 @@ namespace Animator
                         #endregion
 
                         #region Insert Element Part 2
-                        ExtractActivator(element);
+                        AddElementView(element);
 
                         using (var source = elementViews.ChangeSource())
                         {
@@ -1114,7 +1114,7 @@ namespace Animator
                     {
                         #region Remove Element
 
-                        TestMemory(element);
+                        RemoveElementView(element);
                         designerCanvas.AddElement(elV);
 
                         currentScene.Elements.Remove(element);
@@ -1186,7 +1186,7 @@ namespace Animator
                     #endregion
 
                     #region Insert Element Part 2
-                    ExtractActivator(element);
+                    AddElementView(element);
 
                     using (var source = elementViews.ChangeSource())
                     {
@@ -1199,7 +1199,7 @@ namespace Animator
                 {
                     #region Remove Element
 
-                    TestMemory(element);
+                    RemoveElementView(element);
                     designerCanvas.AddElement(elV);
 
                     currentScene.Elements.Remove(element);
