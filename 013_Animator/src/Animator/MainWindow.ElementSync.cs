@@ -225,7 +225,7 @@ namespace Animator
         {
             if (sender is ElementView elementView)
             {
-                var elem = SelectStore(elementView.Id);
+                var elem = FindElement(elementView.Id);
                 if (elem != null)
                 {
                     if (!elementView.IsInEditMode)
@@ -273,7 +273,7 @@ namespace Animator
         {
             if (sender is ElementView elementView)
             {
-                var elem = SelectStore(elementView.Id);
+                var elem = FindElement(elementView.Id);
                 if (elem != null)
                 {
                     // The cast throws when the element is not an EButton; this handler assumes
@@ -326,7 +326,7 @@ namespace Animator
                 elementView.Visibility = elementView.Element.IsVisibleInProg
                     ? Visibility.Visible
                     : Visibility.Hidden;
-                var elem = SelectStore(elementView.Id);
+                var elem = FindElement(elementView.Id);
                 EnableStream(elementView, elem);
             }
 

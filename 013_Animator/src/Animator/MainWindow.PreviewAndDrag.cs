@@ -127,7 +127,7 @@ namespace Animator
         {
             ElementView elementView = sender as ElementView;
             if (elementView == null) return;
-            Element elem = SelectStore(elementView.Id);
+            Element elem = FindElement(elementView.Id);
             if (elem == null) return;
             if (elementView.ButtonState == EButton.ButtonStates.Hover) elem = ((EButton)elem).HoverState;
             else if (elementView.ButtonState == EButton.ButtonStates.Pressed) elem = ((EButton)elem).PressedState;
@@ -159,7 +159,7 @@ namespace Animator
         {
             ElementView elementView = sender as ElementView;
             if (elementView == null) return;
-            Element elem = SelectStore(elementView.Id);
+            Element elem = FindElement(elementView.Id);
             if (elem == null) return;
             if (elem.IsInEditMode)
             {
@@ -171,7 +171,7 @@ namespace Animator
         {
             ElementView elementView = sender as ElementView;
             if (elementView == null) return;
-            Element elem = SelectStore(elementView.Id);
+            Element elem = FindElement(elementView.Id);
             if (elem == null) return;
             Element currentElem = ((EButton)elem).CurrentButton;
             EnableStream(elementView, currentElem);
@@ -204,7 +204,7 @@ namespace Animator
             foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
             {
                 ElementView elemView = item as ElementView;
-                Element elem = SelectStore(elemView.Id);
+                Element elem = FindElement(elemView.Id);
                 // Groups and locked elements are neither recorded nor moved. Dragging and
                 // DragCompleted skip groups but not locked elements, which then find no entry in
                 // these tables and are left unchanged.
@@ -339,7 +339,7 @@ namespace Animator
             foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
             {
                 ElementView elementView = item as ElementView;
-                Element elem = SelectStore(elementView.Id);
+                Element elem = FindElement(elementView.Id);
                 if (elem is ElementGroup) continue;
                 if (elem is EButton)
                 {
@@ -421,7 +421,7 @@ namespace Animator
             foreach (ISelectable item in this.designerCanvas.SelectionService.CurrentSelection)
             {
                 ElementView elementView = item as ElementView;
-                Element elem = SelectStore(elementView.Id);
+                Element elem = FindElement(elementView.Id);
                 if (elem is ElementGroup) continue;
 
                 if (elem is EButton)

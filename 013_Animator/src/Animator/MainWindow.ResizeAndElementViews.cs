@@ -57,7 +57,7 @@ namespace Animator
             foreach (var item in designerCanvas.SelectionService.CurrentSelection)
             {
                 var elV = item as ElementView;
-                var renderObject = SelectStore(elV.Id);
+                var renderObject = FindElement(elV.Id);
 
                 // The resize applies to the button's active state object, not to the button
                 // itself. A non-Normal state also prevents recording of values, so the non-record
@@ -898,7 +898,7 @@ namespace Animator
 
         #region Methods
 
-        private Element SelectStore(Guid id)
+        private Element FindElement(Guid id)
         {
             foreach (Element item in currentScene.Elements)
             {

@@ -366,7 +366,7 @@ namespace Animator
                 if (view.Visibility == Visibility.Collapsed)
                     continue;
 
-                Element element = SelectStore(view.Id);
+                Element element = FindElement(view.Id);
                 EnableStream(view, element);
             }
 
