@@ -577,7 +577,7 @@ namespace Animator
         if (clone.ParentId != Guid.Empty)
         {
           clone.ParentId = groupIds[clone.ParentId];
-          View.ElementView elementView = this.SaveDockingPane(clone.Id);
+          View.ElementView elementView = this.FindElementView(clone.Id);
           elementView.ParentID = clone.ParentId;
         }
       }

@@ -34,7 +34,7 @@ namespace Animator
         {
             if (sender is Element selectedElement)
             {
-                var view = SaveDockingPane(selectedElement.Id);
+                var view = FindElementView(selectedElement.Id);
                 if (view == null)
                     return;
                 var reloadHtml = false;

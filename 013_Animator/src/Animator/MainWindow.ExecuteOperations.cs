@@ -324,7 +324,7 @@ namespace Animator
             // Select Background
             designerCanvas.SelectionService.ClearSelection();
             // The selection is cleared first so that only the background element ends up selected.
-            var backgroundEV = SaveDockingPane(elToApplyEffect.Id);
+            var backgroundEV = FindElementView(elToApplyEffect.Id);
             designerCanvas.SelectionService.SelectItem(backgroundEV);
         }
 

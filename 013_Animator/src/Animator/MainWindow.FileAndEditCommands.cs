@@ -517,7 +517,7 @@ namespace Animator
                     member.ParentID = group.Id;
                     member.Element.ParentId = group.Id;
                 }
-                ElementView groupView = SaveDockingPane(group.Id);
+                ElementView groupView = FindElementView(group.Id);
                 designerCanvas.SelectionService.SelectItem(groupView);
             }
         }

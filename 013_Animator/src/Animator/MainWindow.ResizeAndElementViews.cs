@@ -801,7 +801,7 @@ namespace Animator
                 ((EButton)element).PressedState.PropertyChanged -= new PropertyChangedEventHandler(Element_OnPropertyChanged);
             }
 
-            var pane = SaveDockingPane(element.Id);
+            var pane = FindElementView(element.Id);
             if (pane != null)
             {
                 elementViews.Remove(pane);
@@ -908,7 +908,7 @@ namespace Animator
             return null;
         }
 
-        private ElementView SaveDockingPane(Guid id)
+        private ElementView FindElementView(Guid id)
         {
             foreach (ElementView pane in elementViews)
             {
@@ -1079,7 +1079,7 @@ namespace Animator
                         designerCanvas.SetElement(element);
 
                         this.webControl.InvalidateVisual();
-                        elV = SaveDockingPane(element.Id);
+                        elV = FindElementView(element.Id);
 
                         // Gives the stage time to create the new pane before it is selected.
                         // Without a parent panel, the pane is left unselected.
@@ -1166,7 +1166,7 @@ namespace Animator
                     designerCanvas.SetElement(element);
 
                     this.webControl.InvalidateVisual();
-                    elV = SaveDockingPane(element.Id);
+                    elV = FindElementView(element.Id);
 
                     await Task.Delay(100);
                     using (var selection = designerCanvas.SelectionService.BeginSelection(true))

@@ -322,7 +322,7 @@ namespace Animator
                     }
 
                     // Element auswählen
-                    ElementView newview = this.SaveDockingPane(nel.Id);
+                    ElementView newview = this.FindElementView(nel.Id);
                     this.designerCanvas.SelectionService.SelectItem(newview);
                 }
 
