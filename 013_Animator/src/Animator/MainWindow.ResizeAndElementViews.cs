@@ -835,7 +835,7 @@ namespace Animator
                 webControl.OrderToolbox(string.Format("document.getElementById('app').style.visibility = '{0}'", (bool)currentStoryboard.GetPropertyValue(time, currentScene, "Visible") ? "visible" : "hidden"), null);
             }
 
-            await DeployVector(time);
+            await PositionElementsInBrowserAsync(time);
 
             webControl.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
 
@@ -857,7 +857,7 @@ namespace Animator
             return true;
         }
 
-        private async Task<bool> DeployVector(TimeSpan time)
+        private async Task<bool> PositionElementsInBrowserAsync(TimeSpan time)
         {
             foreach (Element item in currentScene.Elements)
             {
@@ -873,7 +873,7 @@ namespace Animator
             return true;
         }
 
-        private void RemoveOptions(TimeSpan time)
+        private void PositionElementsInBrowser(TimeSpan time)
         {
             foreach (Element item in currentScene.Elements)
             {

@@ -348,7 +348,7 @@ namespace Animator
         /// </summary>
         private async Task<bool> LoadSceneAtTimeAsync(TimeSpan time)
         {
-            return await DeployVector(time);
+            return await PositionElementsInBrowserAsync(time);
         }
 
         /// <summary>
