@@ -173,7 +173,7 @@ namespace Animator
                 // The HTML is built on every change, but it is only loaded when one of the
                 // branches above asked for a full reload; style-only edits go through single
                 // script calls instead.
-                var htmlInJs = ConnectLine(myTimeCursor.CurrentTime);
+                var htmlInJs = GetSceneHtml(myTimeCursor.CurrentTime);
                 if (reloadHtml)
                 {
                     await webControl.DoLoadHTML(htmlInJs);

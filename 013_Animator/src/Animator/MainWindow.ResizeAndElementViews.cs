@@ -839,7 +839,7 @@ namespace Animator
 
             webControl.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
 
-            var html = ConnectLine(time);
+            var html = GetSceneHtml(time);
 
             // Clears to a transparent color and waits 100 ms before the new HTML replaces the
             // stage. With no HTML, an empty focusable body is loaded so the 'hover' focus target
@@ -885,7 +885,7 @@ namespace Animator
             }
         }
 
-        private string ConnectLine(TimeSpan time)
+        private string GetSceneHtml(TimeSpan time)
         {
             // nothing to do as the current scene isn't defined
             if (currentScene == null || currentStoryboard == null)

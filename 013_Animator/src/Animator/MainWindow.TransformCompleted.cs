@@ -356,7 +356,7 @@ namespace Animator
         /// </summary>
         private async Task<bool> RenderSceneAsync(TimeSpan time)
         {
-            string html = ConnectLine(time);
+            string html = GetSceneHtml(time);
             // The views are refreshed only after the HTML has finished loading.
             await webControl.DoLoadHTML(html);
 
