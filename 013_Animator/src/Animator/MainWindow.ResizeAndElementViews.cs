@@ -936,7 +936,7 @@ namespace Animator
         /// its top-left 8 x 8 area. The height, width, brush and pen parameters are not read. The
         /// drawing is cut to a 64 x 64 bitmap.
         /// </summary>
-        private Cursor SelectDatabase(double height, double width, SolidColorBrush brush, Pen pen, UIElement visual)
+        private Cursor CreateDragCursor(double height, double width, SolidColorBrush brush, Pen pen, UIElement visual)
         {
             double xRatio = 1;
             double yRatio = 1;
@@ -1029,7 +1029,7 @@ namespace Animator
                         p_current.Y > dragStartPosition.Value.Y + 5)
                     {
                         attachedElementData = pendingElementData;
-                        this.Cursor = SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
+                        this.Cursor = CreateDragCursor(50, 50, Brushes.Gold, null, (Button)sender);
 
                         pressedButton = null;
                         dragStartPosition = null;

@@ -360,7 +360,7 @@ namespace Animator
             else if (this.pressedButton == (Control)sender)
             {
                 this.attachedElementData = this.pendingElementData;
-                this.Cursor = this.SelectDatabase(50, 50, Brushes.Gold, null, (Button)sender);
+                this.Cursor = this.CreateDragCursor(50, 50, Brushes.Gold, null, (Button)sender);
             }
 
             this.pressedButton = null;
