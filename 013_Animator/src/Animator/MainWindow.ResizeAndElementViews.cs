@@ -1141,9 +1141,9 @@ namespace Animator
 #if false // left out: not wired; inserts through Command/ChangeSource/childSelection of another version (see TryResourcesAddElements)
         private async void gridMain_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            // Passing null makes DisableImage fall back to the data object taken by a toolbox
+            // Passing null makes GetDropData fall back to the data object taken by a toolbox
             // drag, so this path inserts only after such a drag.
-            IDataObject data = DisableImage(null);
+            IDataObject data = GetDropData(null);
             var typeName = data != null ? data.GetData(DataFormats.UnicodeText).ToString() : null;
             var dropPoint = childSelection(e.GetPosition(this.webControl));
 
@@ -1217,7 +1217,7 @@ namespace Animator
         /// Prefers the data from a real drag event. Otherwise it returns the data captured by the
         /// toolbox drag, or null when there is none.
         /// </summary>
-        private IDataObject DisableImage(DragEventArgs drag)
+        private IDataObject GetDropData(DragEventArgs drag)
         {
             var data = drag?.Data;
 

@@ -31,7 +31,7 @@ namespace Animator
             if (e != null && e.Handled) { return false; }  // http://www.codeproject.com/Articles/37638/WPF-Drag-and-Drop-Enhancements
             if (e != null) { e.Handled = true; }
 
-            IDataObject d = DisableImage(e);
+            IDataObject d = GetDropData(e);
             this.attachedElementData = null;    // Verweis auf das "gezogene" Element
             this.Cursor = Cursors.Arrow;
 
@@ -380,7 +380,7 @@ namespace Animator
 
         private async void ElementsCanvas_Drop(object data, DragEventArgs e)
         {
-            IDataObject d = DisableImage(e);
+            IDataObject d = GetDropData(e);
 
             e.Effects = DragDropEffects.None;
 
