@@ -512,7 +512,7 @@ namespace Animator
       Dictionary<Model.Element, Point> offsets = this.RegisterEditor(origin, elements);
       Dictionary<Model.Element, Model.Element> originalToClone = new Dictionary<Model.Element, Model.Element>();
       // Elements are cloned in ascending ZIndex. Each clone gets one more than the value
-      // SplitRegistry returns at that moment, so the pasted set keeps its relative stacking above
+      // GetHighestZIndex returns at that moment, so the pasted set keeps its relative stacking above
       // what is there.
       IOrderedEnumerable<Model.Element> orderedEnumerable = from x in elements
                                                             orderby x.ZIndex
@@ -554,7 +554,7 @@ namespace Animator
         // kept at the paste position.
         element.Left = pastePosition.X + offset.X;
         element.Top = pastePosition.Y + offset.Y;
-        element.ZIndex = this.SplitRegistry(TimeSpan.Zero) + 1;
+        element.ZIndex = this.GetHighestZIndex(TimeSpan.Zero) + 1;
         if (hoverOffset.HasValue)
         {
           ((Model.EButton)element).HoverState.Left = element.Left + hoverOffset.Value.X;

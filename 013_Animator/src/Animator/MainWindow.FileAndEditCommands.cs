@@ -359,7 +359,7 @@ namespace Animator
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Nachvornebringen, true))
             {
                 // die oberste ZIndex aller Elemente finen
-                int topIndex = SplitRegistry(myTimeCursor.CurrentTime);
+                int topIndex = GetHighestZIndex(myTimeCursor.CurrentTime);
                 IEnumerable<ElementView> selected = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>();
                 foreach (ElementView selectedView in selected)
                 {
@@ -427,7 +427,7 @@ namespace Animator
             }
         }
 
-        private int SortComponent(TimeSpan time)
+        private int GetLowestZIndex(TimeSpan time)
         {
             int minimum = int.MaxValue;
             foreach (ElementView view in elementViews)
@@ -443,7 +443,7 @@ namespace Animator
             return minimum;
         }
 
-        private int SplitRegistry(TimeSpan time)
+        private int GetHighestZIndex(TimeSpan time)
         {
             int maximum = Int32.MinValue;
             foreach (ElementView view in elementViews)
@@ -466,7 +466,7 @@ namespace Animator
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Nachhintenbringen, true))
             {
                 // die unterste ZIndex aller Elemente finen
-                int bottomIndex = SortComponent(myTimeCursor.CurrentTime);
+                int bottomIndex = GetLowestZIndex(myTimeCursor.CurrentTime);
                 IEnumerable<ElementView> selected = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>();
                 foreach (ElementView selectedView in selected)
                 {

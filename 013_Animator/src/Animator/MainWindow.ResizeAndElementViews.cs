@@ -681,7 +681,7 @@ namespace Animator
             element.Top = geometry.Y;
             // Placed one above the highest z-index at time zero. Button states share the index so
             // they stack with the button.
-            element.ZIndex = SplitRegistry(TimeSpan.Zero) + 1;
+            element.ZIndex = GetHighestZIndex(TimeSpan.Zero) + 1;
             if (element is EButton)
             {
                 ((EButton)element).HoverState.ZIndex = element.ZIndex;
