@@ -788,7 +788,7 @@ namespace Animator
 
         private void ExportWebSiteX5_Executed(object sender, ExecutedRoutedEventArgs e) 
         {
-#if false // left out: SaveHelper.ExportWebSiteX5 of another version; the export of StorageHelper.ExportProject is zipped with UnregisterPciture
+#if false // left out: SaveHelper.ExportWebSiteX5 of another version; the export of StorageHelper.ExportProject is zipped with AddDirectoryToZip
             
             bool proceed = SaveHelper.ExportWebSiteX5(currentProject, (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Demo)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Trial)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Free), Licensing.Instance.GetCrippledRuntimeEnd());
             if (proceed)
@@ -811,7 +811,7 @@ namespace Animator
                     (Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Demo)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Trial)||(Licensing.Instance.ProgramVariant == Constants.ProgramVariants.Free));
                 using (ZipOutputStream zipStream = new ZipOutputStream(File.Create(exportWX5Dialog.FileName)))
                 {
-                    UnregisterPciture(exportDir, zipStream, exportDir.Length + 1);
+                    AddDirectoryToZip(exportDir, zipStream, exportDir.Length + 1);
                 }
                 StorageHelper.RecursiveDelete(new DirectoryInfo(exportDir));
             }
@@ -822,7 +822,7 @@ namespace Animator
             }
         }
         
-        private void UnregisterPciture(string directory, ZipOutputStream zipStream, int prefixLength)
+        private void AddDirectoryToZip(string directory, ZipOutputStream zipStream, int prefixLength)
         {
             // zuerst die Dateien
             string[] files = Directory.GetFiles(directory);
@@ -847,7 +847,7 @@ namespace Animator
             string[] subDirectories = Directory.GetDirectories(directory);
             foreach (string subDirectory in subDirectories)
             {
-                UnregisterPciture(subDirectory, zipStream, prefixLength);
+                AddDirectoryToZip(subDirectory, zipStream, prefixLength);
             }
         }
 
