@@ -505,11 +505,11 @@ namespace Animator
 
     private Dictionary<Model.Element, Model.Element> PasteElements(IEnumerable<Model.Element> elements)
     {
-      Point pastePosition = this.EnableTextFile();
+      Point pastePosition = this.GetPastePosition();
       List<Model.Element> clones = new List<Model.Element>();
       Dictionary<Guid, Guid> groupIds = new Dictionary<Guid, Guid>();
-      Point origin = this.DeployStream(elements);
-      Dictionary<Model.Element, Point> offsets = this.RegisterEditor(origin, elements);
+      Point origin = this.GetTopLeftCorner(elements);
+      Dictionary<Model.Element, Point> offsets = this.GetOffsetsFrom(origin, elements);
       Dictionary<Model.Element, Model.Element> originalToClone = new Dictionary<Model.Element, Model.Element>();
       // Elements are cloned in ascending ZIndex. Each clone gets one more than the value
       // GetHighestZIndex returns at that moment, so the pasted set keeps its relative stacking above

@@ -30,7 +30,7 @@ namespace Animator
     {
         #region Logischer Inhalt
 
-        private Dictionary<Element, Point> RegisterEditor(Point origin, IEnumerable<Element> elements)
+        private Dictionary<Element, Point> GetOffsetsFrom(Point origin, IEnumerable<Element> elements)
         {
             Dictionary<Element, Point> offsets = new Dictionary<Element, Point>();
             foreach (Element element in elements.OrderBy(item => item.ZIndex))
@@ -43,7 +43,7 @@ namespace Animator
             return offsets;
         }
 
-        private Point DeployStream(IEnumerable<Element> elements)
+        private Point GetTopLeftCorner(IEnumerable<Element> elements)
         {
             Point minimum = new Point(designerCanvas.Width, designerCanvas.Height);
 
@@ -76,7 +76,7 @@ namespace Animator
         }
 
 
-        private Point EnableTextFile()
+        private Point GetPastePosition()
         {
             try
             {
