@@ -312,7 +312,7 @@ namespace Animator
       using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementeausschneiden, true))
       {
         this.CopyElementsToClipboard();
-        this.RebuildXmlFile();
+        this.DeleteSelectedElements();
       }
     }
 

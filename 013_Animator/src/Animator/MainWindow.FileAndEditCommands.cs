@@ -263,11 +263,11 @@ namespace Animator
         {
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Elementelöschen, true))
             {
-                RebuildXmlFile();
+                DeleteSelectedElements();
             }
         }
 
-        private void RebuildXmlFile()
+        private void DeleteSelectedElements()
         {
             List<ISelectable> selection = new List<ISelectable>(designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>());
             foreach (var item in selection)
