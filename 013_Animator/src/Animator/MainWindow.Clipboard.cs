@@ -324,7 +324,7 @@ namespace Animator
       }
       else
       {
-        e.CanExecute = this.ConnectComponent() && this.HasSelectedElements();
+        e.CanExecute = this.IsAnyElementViewSelected() && this.HasSelectedElements();
       }
     }
 

@@ -300,10 +300,10 @@ namespace Animator
 
         private void Delete_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = ConnectComponent();
+            e.CanExecute = IsAnyElementViewSelected();
         }
 
-        private bool ConnectComponent()
+        private bool IsAnyElementViewSelected()
         {
             return designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Count() > 0;
         }
