@@ -504,7 +504,7 @@ namespace Animator
             using (new UndoBatch(MyUndoRoot.Instance, Animator.Properties.Resources.Elementegruppieren, true))
             {
                 IEnumerable<ElementView> members = designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Where(view => !view.Element.IsGroup());
-                Rect bounds = UpdateFile(members);
+                Rect bounds = GetBoundingBox(members);
                 var group = new ElementGroup();
                 group.Left = bounds.Left;
                 group.Top = bounds.Top;
@@ -524,7 +524,7 @@ namespace Animator
         #endregion
 
         #region SortSort
-        private Rect UpdateFile(IEnumerable<ElementView> views)
+        private Rect GetBoundingBox(IEnumerable<ElementView> views)
         {
             // die Position und die Ausrichtung der Grupe berechnen
             double left = Double.MaxValue;

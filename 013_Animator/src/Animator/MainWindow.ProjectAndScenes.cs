@@ -1088,7 +1088,7 @@ namespace Animator
                 // group keeps its old bounds.
                 IEnumerable<ElementView> connected = elementViews.Where(c => vElement.SubViews.ToList().Contains(c));
                 if (connected.Count() == 0) return;
-                SilverlightRectangle bounds = UpdateFile(connected);
+                SilverlightRectangle bounds = GetBoundingBox(connected);
                 Canvas.SetLeft(vElement, bounds.Left);
                 Canvas.SetTop(vElement, bounds.Top);
                 vElement.Width = Math.Max(0, bounds.Width);
