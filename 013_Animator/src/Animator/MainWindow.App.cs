@@ -97,7 +97,7 @@ namespace Animator
                         {
                             Logger.LogError(ex, false, "Fehler nach Abschluss eines Templates");
                         }
-                        this.ConnectSolution(this.currentProject);
+                        this.AttachProject(this.currentProject);
                     }
                     // This call also runs when the dialog was cancelled, so the template window is
                     // released in both outcomes.
@@ -166,7 +166,7 @@ namespace Animator
             globalsFunction.Name = "Globals";
             globalsFunction.Text = "// Global variables";
             this.currentProject.JavaScriptProject.Functions.Add(globalsFunction);
-            this.ConnectSolution(this.currentProject);
+            this.AttachProject(this.currentProject);
 
             this.DataContext = currentProject;
             this.BatchBuildMenu();
@@ -227,7 +227,7 @@ namespace Animator
                     this.ListClient();
                     this.currentProject = project;
                     StorageHelper.Instance.CopyOutputFilesToProject(this.currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.WatJSEdit);
-                    this.ConnectSolution(this.currentProject);
+                    this.AttachProject(this.currentProject);
 
                     UndoService.Current[MyUndoRoot.Instance].Clear();
                     UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new System.EventHandler(this.MainWindow_UndoStackChanged);

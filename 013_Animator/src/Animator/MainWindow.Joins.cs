@@ -93,7 +93,7 @@ namespace Animator
                 hasPendingChanges = false;
                 StorageHelper.Instance.SaveProject(currentProject);
                 StorageHelper.Instance.CopyOutputFilesToProject(currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.WatJSEdit);
-                ConnectSolution(currentProject);
+                AttachProject(currentProject);
                 await DisplayScene(myTimeCursor.CurrentTime);
             }
             UncheckBuilder();
@@ -187,7 +187,7 @@ namespace Animator
         /// Hands the project to the panels that show it: the preview browser, the scene lists, the
         /// properties panel and the stage size.
         /// </summary>
-        private void ConnectSolution(Project project)
+        private void AttachProject(Project project)
         {
             webControl.Project = project;
             viewSource.Source = project.Scenes;
