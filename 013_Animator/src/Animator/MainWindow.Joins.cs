@@ -216,7 +216,7 @@ namespace Animator
         /// <summary>
         /// Builds the views of the current scene and opens its main storyboard.
         /// </summary>
-        private async Task<AnimationCollectionViewModel> BuildScreen()
+        private async Task<AnimationCollectionViewModel> BuildSceneViews()
         {
             foreach (Element element in currentScene.Elements)
                 AddElementView(element);

@@ -559,7 +559,7 @@ namespace Animator
                 currentScene = scene;
                 // The view is built after currentScene is assigned, so the build works on the new
                 // scene.
-                animationCollectionViewModel = await BuildScreen();
+                animationCollectionViewModel = await BuildSceneViews();
 
                 // Playback is checked again after the await, because the clock could have been
                 // started while the view was being built.
