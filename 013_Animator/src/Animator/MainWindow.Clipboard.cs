@@ -134,7 +134,7 @@ namespace Animator
     {
       using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementekopieren, true))
       {
-        if (this.CheckAssembly())
+        if (this.IsEditingText())
         {
           WebBrowserExtensions.Copy(this.webControl);
         }
@@ -205,7 +205,7 @@ namespace Animator
     {
       using (new UndoBatch(Model.MyUndoRoot.Instance, Properties.Resources.Elementekopieren, true))
       {
-        if (this.CheckAssembly())
+        if (this.IsEditingText())
         {
           WebBrowserExtensions.Copy(this.webControl);
         }
@@ -304,7 +304,7 @@ namespace Animator
 
     private void Cut_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      if (this.CheckAssembly())
+      if (this.IsEditingText())
       {
         WebBrowserExtensions.Cut(this.webControl);
         return;
@@ -318,7 +318,7 @@ namespace Animator
 
     private void Cut_Enabled(object sender, CanExecuteRoutedEventArgs e)
     {
-      if (this.CheckAssembly())
+      if (this.IsEditingText())
       {
         e.CanExecute = true;
       }
@@ -330,7 +330,7 @@ namespace Animator
 
     private void Paste_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      if (this.CheckAssembly())
+      if (this.IsEditingText())
       {
         WebBrowserExtensions.Paste(this.webControl);
         return;

@@ -67,7 +67,7 @@ namespace Animator
 
         private void Paste_Enabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (CheckAssembly() && Clipboard.ContainsText())
+            if (IsEditingText() && Clipboard.ContainsText())
                 e.CanExecute = true;
             else if (Clipboard.ContainsData(typeof(List<Element>).ToString()) || Clipboard.ContainsData(typeof(List<Animation>).ToString()))
                 e.CanExecute = true;

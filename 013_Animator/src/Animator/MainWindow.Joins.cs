@@ -325,7 +325,7 @@ namespace Animator
         /// True while the text of a selected element is edited in the browser; cut, copy and paste
         /// then act on that text.
         /// </summary>
-        private bool CheckAssembly()
+        private bool IsEditingText()
         {
             return designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>().Any(v => v.IsInEditMode);
         }
