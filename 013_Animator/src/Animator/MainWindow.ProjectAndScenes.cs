@@ -247,7 +247,7 @@ namespace Animator
                 this.Title = Constants.ProgramNameExact + " " + Constants.Version + versionText + " - " + currentProject.Name;
         }
 
-        private void InsertGroup()
+        private void SetTimeCursorDataContext()
         {
             myTimeCursor.DataContext = Configuration.Instance;
         }

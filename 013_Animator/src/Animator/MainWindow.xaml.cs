@@ -194,7 +194,7 @@ namespace Animator
                 this.btnPreview.Visibility = Visibility.Visible;
             }
 
-            InsertGroup();
+            SetTimeCursorDataContext();
             // Configuration is a singleton, so this subscription keeps the window reachable from
             // it for as long as the handler stays attached.
             Model.Configuration.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
