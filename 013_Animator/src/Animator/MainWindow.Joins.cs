@@ -115,7 +115,7 @@ namespace Animator
                 return;
             }
             if (playTimer.IsEnabled) playTimer.Stop();
-            ToggleReference();
+            SaveWindowPlacement();
             Configuration.Instance.Save();
             Licensing.Instance.LicenseChanged -= Instance_LicenseChanged;
         }

@@ -263,9 +263,9 @@ namespace Animator
 
         /// <summary>
         /// Saves the window state, position and size and the bottom pane height for the next
-        /// session; DisconnectPage restores them.
+        /// session; RestoreWindowPlacement restores them.
         /// </summary>
-        private void ToggleReference()
+        private void SaveWindowPlacement()
         {
             //store current window position and sizes
             Configuration.Instance.MainWinMaximized = WindowState == WindowState.Maximized;
@@ -276,7 +276,7 @@ namespace Animator
             Configuration.Instance.BottomGridHeight = bottomGrid.Height;
         }
 
-        private void DisconnectPage()
+        private void RestoreWindowPlacement()
         {
             // The window state is restored first, then the normal bounds.
             this.WindowState = Configuration.Instance.MainWinMaximized ? WindowState.Maximized : WindowState.Normal;

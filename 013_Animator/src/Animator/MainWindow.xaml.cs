@@ -201,7 +201,7 @@ namespace Animator
             menuTimeRaster.DataContext = Model.Configuration.Instance;
             menuShowRaster.DataContext = Model.Configuration.Instance;
             sliderPixelPerSecond.DataContext = Model.Configuration.Instance;
-            DisconnectPage();
+            RestoreWindowPlacement();
 
             timeConverter = (TimeToPositionConverter)this.FindResource("TimeConverter");
 
