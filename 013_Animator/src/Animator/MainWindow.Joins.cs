@@ -82,7 +82,7 @@ namespace Animator
             ctrlJSFunctionList.FunctionDoubleClicked += CtrlJSFunctionList_FunctionDoubleClicked;
 
             // The very first project lives in the temporary project folder until the user saves it.
-            if (await GenerateGroup(false))
+            if (await CreateFirstProject(false))
             {
                 if (string.IsNullOrEmpty(currentProject.Directory))
                     currentProject.Directory = StorageHelper.Instance.ProjectHomeTemp;

@@ -291,7 +291,7 @@ namespace Animator
         /// Creates a new project with one scene holding a canvas. Returns false if one has already
         /// been made, or if saving the old project first was cancelled or failed.
         /// </summary>
-        private async Task<bool> GenerateGroup(bool askSave) {
+        private async Task<bool> CreateFirstProject(bool askSave) {
             if (isInitialized)
                 return false;
 
@@ -633,7 +633,7 @@ namespace Animator
             OnStoryboardsChanged(e);
 #if false // left out: another version's storyboard model (TimeStart/TimeEnd, PropertyValue, KeyFrameType); OnStoryboardsChanged (MainWindow.ModelChanges) does this job
             // Ignores storyboard changes once isInitialized is set; this flag is also set at the
-            // end of GenerateGroup.
+            // end of CreateFirstProject.
             if (isInitialized)
                 return;
 
