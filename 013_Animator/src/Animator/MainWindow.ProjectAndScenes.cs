@@ -376,7 +376,7 @@ namespace Animator
             newWin.Closed += new EventHandler(win_Closed);
         }
 
-        private JavaScriptFunctionWindow AddAction(JavaScriptFunction function) {
+        private JavaScriptFunctionWindow FindFunctionWindow(JavaScriptFunction function) {
             foreach (JavaScriptFunctionWindow win in JSWindows) {
                 if (win.Function == function) {
                     return win;
@@ -391,7 +391,7 @@ namespace Animator
         private void Functions_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
             if (e.OldItems != null) {
                 foreach (JavaScriptFunction function in e.OldItems) {
-                    JavaScriptFunctionWindow win = AddAction(function);
+                    JavaScriptFunctionWindow win = FindFunctionWindow(function);
                     if (win != null) {
                         win.Close();
                     }
