@@ -413,13 +413,13 @@ namespace Animator
         }
 
         private void win_Closed(object sender, EventArgs e) {
-            CloneImage(sender as JavaScriptFunctionWindow);
+            RemoveFunctionWindow(sender as JavaScriptFunctionWindow);
         }
 
         /// <summary>
         /// Unhooks the window and removes it from the open window list; a null argument is ignored.
         /// </summary>
-        private void CloneImage(JavaScriptFunctionWindow win) {
+        private void RemoveFunctionWindow(JavaScriptFunctionWindow win) {
             if (win != null) {
                 win.Closed -= new EventHandler(win_Closed);
                 JSWindows.Remove(win);
