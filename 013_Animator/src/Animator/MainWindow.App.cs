@@ -125,9 +125,9 @@ namespace Animator
             string projectName = Animator.Properties.Resources.UnbenanntesProjekt;
             int counter = 0;
             string freeName;
-            // Tries the base name with increasing counters until AllocateOutline returns false;
+            // Tries the base name with increasing counters until IsProjectNameTaken returns false;
             // the free name it returned then becomes the project name ("name", "name 1", ...).
-            while (this.AllocateOutline(StorageHelper.Instance.ProjectHomeTemp, projectName, counter++, out freeName))
+            while (this.IsProjectNameTaken(StorageHelper.Instance.ProjectHomeTemp, projectName, counter++, out freeName))
             {
             }
             this.currentProject = new Project();

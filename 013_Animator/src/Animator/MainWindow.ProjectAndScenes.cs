@@ -403,7 +403,7 @@ namespace Animator
         /// Returns true when the name is taken, either as a folder or as a project file; freeName
         /// is set only when it is free. Counter 0 means the bare name, counter 2 gives "name 2".
         /// </summary>
-        private bool AllocateOutline(string directory, string baseName, int counter, out string freeName) {
+        private bool IsProjectNameTaken(string directory, string baseName, int counter, out string freeName) {
             string candidate = baseName;
             if (counter > 0) candidate = candidate + " " + counter.ToString();
             bool exists = Directory.Exists(Path.Combine(directory, candidate)) || File.Exists(Path.Combine(directory, candidate + Constants.ProjectFileEnding));
