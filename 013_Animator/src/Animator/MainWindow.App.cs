@@ -136,7 +136,7 @@ namespace Animator
             this.currentProject.StageRect = new Rect(0.0, 0.0, 800.0, 600.0);
             this.currentProject.PropertyChanged += new PropertyChangedEventHandler(this.currentProject_PropertyChanged);
             this.currentProject.JavaScriptProject.Functions.CollectionChanged += new NotifyCollectionChangedEventHandler(this.Functions_CollectionChanged);
-            this.UncheckBuilder();
+            this.CenterStageInView();
 
             Scene scene = new Scene();
             scene.Project = this.currentProject;
@@ -201,7 +201,7 @@ namespace Animator
         {
             if (e.PropertyName == "StageRect")
             {
-                this.UncheckBuilder();
+                this.CenterStageInView();
                 await this.DisplayScene(this.myTimeCursor.CurrentTime);
             }
         }

@@ -96,7 +96,7 @@ namespace Animator
                 AttachProject(currentProject);
                 await DisplayScene(myTimeCursor.CurrentTime);
             }
-            UncheckBuilder();
+            CenterStageInView();
             // A project file given on the command line replaces the very first project.
             if (App.StartupArgs != null && App.StartupArgs.Length > 0 && App.StartupArgs[0].EndsWith(Constants.ProjectFileEnding, StringComparison.OrdinalIgnoreCase))
                 await OpenProjectFile(App.StartupArgs[0]);

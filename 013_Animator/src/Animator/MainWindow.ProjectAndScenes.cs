@@ -491,7 +491,7 @@ namespace Animator
             }
         }
 
-        private void UncheckBuilder()
+        private void CenterStageInView()
         {
             #region Center on horizontal and vertical
             // Centers the design canvas in the viewport; the vertical offset also includes the
@@ -605,7 +605,7 @@ namespace Animator
                 // Scene and collection handlers are attached only after sizing, so resizing the
                 // design canvas does not raise this scene's change handlers.
                 currentScene.PropertyChanged += new PropertyChangedEventHandler(currentScene_PropertyChanged);
-                UncheckBuilder();
+                CenterStageInView();
 
                 currentScene.Storyboards.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Storyboards_CollectionChanged);
                 designerCanvas.CurrentStoryboard = currentStoryboard;
