@@ -747,7 +747,7 @@ namespace Animator
             }
         }
 
-        private void UncheckTextFile(int count)
+        private void AddRandomTextBoxes(int count)
         {
             // Seeded from the current second, so runs in the same second place boxes in the same
             // spots.
