@@ -389,7 +389,7 @@ namespace Animator
             Scene scene;
             using (new UndoBatch(MyUndoRoot.Instance, Properties.Resources.MainMenuSzeneDazu, true))
             {
-                scene = NavigateFunction();
+                scene = AddScene();
             }
             scenesList.SelectedItem = scene;
             await SwitchScenes(scene);

@@ -309,7 +309,7 @@ namespace Animator
             #region Create the very first project
             currentProject = new Animator.Model.Project();
             currentProject.Name = Animator.Properties.Resources.NewProject;
-            Scene firstScene = NavigateFunction();
+            Scene firstScene = AddScene();
             firstScene.Elements.Add(new ECanvas());
             #endregion
 
@@ -765,7 +765,7 @@ namespace Animator
         /// <summary>
         /// Adds a scene numbered after the existing ones, with a main storyboard, and returns it.
         /// </summary>
-        private Scene NavigateFunction()
+        private Scene AddScene()
         {
             Scene scene = new Scene();
             scene.Project = currentProject;
