@@ -29,7 +29,7 @@ namespace Animator
                 // is started.
                 if (!await this.AskSaveProject())
                     return false;
-                this.HideWindow();
+                this.UnloadCurrentScene();
                 this.ListClient();
                 this.keyFrameSelectionService.ClearSelection();
                 await this.CreateNewProject(true);
@@ -223,7 +223,7 @@ namespace Animator
                 WaitCursor waitCursor = new WaitCursor();
                 try
                 {
-                    this.HideWindow();
+                    this.UnloadCurrentScene();
                     this.ListClient();
                     this.currentProject = project;
                     StorageHelper.Instance.CopyOutputFilesToProject(this.currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.WatJSEdit);
@@ -315,7 +315,7 @@ namespace Animator
 
         private async Task<bool> LoadScene(Scene scene)
         {
-            this.HideWindow();
+            this.UnloadCurrentScene();
             this.currentScene = scene;
             this.currentScene.PropertyChanged += new PropertyChangedEventHandler(this.currentScene_PropertyChanged);
             this.currentScene.Elements.CollectionChanged += new NotifyCollectionChangedEventHandler(this.Elements_CollectionChanged);

@@ -155,7 +155,7 @@ namespace Animator
                 InitializeInformation();
             }
 #endif
-            this.HideWindow();
+            this.UnloadCurrentScene();
             this.ListClient();
             await this.CreateNewProject(true);
         }

@@ -304,7 +304,7 @@ namespace Animator
             // The outgoing project is marked as saved, so CleanProject does not delete its files.
             if (currentProject != null) currentProject.HasBeenSavedByUser = true;
 
-            if (currentProject != null) { HideWindow(); ListClient(); }
+            if (currentProject != null) { UnloadCurrentScene(); ListClient(); }
 
             #region Create the very first project
             currentProject = new Animator.Model.Project();
@@ -788,7 +788,7 @@ namespace Animator
         /// Unloads the view and detaches the current scene, in the same order as the teardown in
         /// SwitchScenes.
         /// </summary>
-        private void HideWindow()
+        private void UnloadCurrentScene()
         {
             if (animationCollectionViewModel != null)
             {
