@@ -30,7 +30,7 @@ namespace Animator
                 if (!await this.AskSaveProject())
                     return false;
                 this.UnloadCurrentScene();
-                this.ListClient();
+                this.CloseCurrentProject();
                 this.keyFrameSelectionService.ClearSelection();
                 await this.CreateNewProject(true);
                 // All project changes made by the template are grouped under one undo step; the
@@ -224,7 +224,7 @@ namespace Animator
                 try
                 {
                     this.UnloadCurrentScene();
-                    this.ListClient();
+                    this.CloseCurrentProject();
                     this.currentProject = project;
                     StorageHelper.Instance.CopyOutputFilesToProject(this.currentProject, Licensing.Instance.IsDemo() || Licensing.Instance.ProgramVariant == Constants.ProgramVariants.WatJSEdit);
                     this.AttachProject(this.currentProject);

@@ -156,7 +156,7 @@ namespace Animator
             }
 #endif
             this.UnloadCurrentScene();
-            this.ListClient();
+            this.CloseCurrentProject();
             await this.CreateNewProject(true);
         }
 

@@ -304,7 +304,7 @@ namespace Animator
             // The outgoing project is marked as saved, so CleanProject does not delete its files.
             if (currentProject != null) currentProject.HasBeenSavedByUser = true;
 
-            if (currentProject != null) { UnloadCurrentScene(); ListClient(); }
+            if (currentProject != null) { UnloadCurrentScene(); CloseCurrentProject(); }
 
             #region Create the very first project
             currentProject = new Animator.Model.Project();
@@ -314,7 +314,7 @@ namespace Animator
             #endregion
 
             #region initialize Undo/Redo
-            // The undo and redo handlers are attached here and removed in ListClient, so each
+            // The undo and redo handlers are attached here and removed in CloseCurrentProject, so each
             // project lifetime adds them once.
             UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new EventHandler(MainWindow_UndoStackChanged);
             UndoService.Current[MyUndoRoot.Instance].UndoStackChanged += new EventHandler(OnModelChanged);
@@ -822,7 +822,7 @@ namespace Animator
         /// Closes the function windows last to first, because each Close takes its window out of
         /// JSWindows through win_Closed.
         /// </summary>
-        private void ListClient()
+        private void CloseCurrentProject()
         {
             webControl.Project = null;
             for (int i = JSWindows.Count - 1; i >= 0; i--)
