@@ -477,7 +477,7 @@ namespace Animator
             }
             else
             {
-                AllocateLine();
+                StartPlayback();
                 await DisplayScene(myTimeCursor.CurrentTime);
             }
         }

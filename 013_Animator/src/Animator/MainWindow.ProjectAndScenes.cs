@@ -1059,7 +1059,7 @@ namespace Animator
             }
         }
 
-        private void AllocateLine() {
+        private void StartPlayback() {
             toolbarPauseGlyph.Visibility = Visibility.Visible;
             toolbarPlayGlyph.Visibility = Visibility.Hidden;
             timelinePauseGlyph.Visibility = Visibility.Visible;
