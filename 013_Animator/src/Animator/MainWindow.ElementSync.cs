@@ -327,7 +327,7 @@ namespace Animator
                     ? Visibility.Visible
                     : Visibility.Hidden;
                 var elem = FindElement(elementView.Id);
-                EnableStream(elementView, elem);
+                UpdateElementViewBounds(elementView, elem);
             }
 
             toolbarPauseGlyph.Visibility = Visibility.Collapsed;

@@ -306,7 +306,7 @@ namespace Animator
                 return;
             }
             foreach (ElementView view in elementViews)
-                EnableStream(view, FindElement(view.Id));
+                UpdateElementViewBounds(view, FindElement(view.Id));
             await DisplayScene(myTimeCursor.CurrentTime);
         }
 
@@ -317,7 +317,7 @@ namespace Animator
         {
             hasPendingChanges = true;
             foreach (ElementView view in designerCanvas.SelectionService.CurrentSelection.OfType<ElementView>())
-                EnableStream(view, FindElement(view.Id));
+                UpdateElementViewBounds(view, FindElement(view.Id));
             await DisplayScene(myTimeCursor.CurrentTime);
         }
 

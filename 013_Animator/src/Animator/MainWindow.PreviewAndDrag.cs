@@ -174,7 +174,7 @@ namespace Animator
             Element elem = FindElement(elementView.Id);
             if (elem == null) return;
             Element currentElem = ((EButton)elem).CurrentButton;
-            EnableStream(elementView, currentElem);
+            UpdateElementViewBounds(elementView, currentElem);
             this.webControl.OrderToolbox(string.Format(
                 "if (document.getElementById('{0}')) document.getElementById('{0}').contenteditable = '{1}'",
                 elementView.Id, (elementView.IsInEditMode ? "true" : "false"))

@@ -1081,7 +1081,7 @@ namespace Animator
         }
 #endif
 
-        private void EnableStream(ElementView vElement, Element element) {
+        private void UpdateElementViewBounds(ElementView vElement, Element element) {
             if (currentStoryboard == null) return;
             if (vElement.IsGroup) {
                 // A group's box is the union of its sub-views that are shown; with none shown, the

@@ -367,7 +367,7 @@ namespace Animator
                     continue;
 
                 Element element = FindElement(view.Id);
-                EnableStream(view, element);
+                UpdateElementViewBounds(view, element);
             }
 
 #if false // lastTimer and BatchBuildForm are declared nowhere and nothing sets the flag
