@@ -420,7 +420,7 @@ namespace Animator
                         }
                         else
                         {
-                            QuoteDirectory(animationVM.Animation);
+                            AddKeyFrameAtCurrentTime(animationVM.Animation);
                         }
                     }
                 }
@@ -437,7 +437,7 @@ namespace Animator
                         foreach (Animation x in currentStoryboard.Animations)
                         {
                             if (x.Element == animationVM.Element)
-                                QuoteDirectory(x);
+                                AddKeyFrameAtCurrentTime(x);
                         }
                     }
                 }

@@ -1114,7 +1114,7 @@ namespace Animator
             InsertKeyFrame_Executed(sender, null);
         }
 
-        private void QuoteDirectory(Animation animation) {
+        private void AddKeyFrameAtCurrentTime(Animation animation) {
             AnimationHelper.GetOrCreateKeyFrame(animation, myTimeCursor.CurrentTime, true);
         }
     }
