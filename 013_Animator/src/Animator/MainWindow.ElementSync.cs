@@ -46,7 +46,7 @@ namespace Animator
                     // Groups have no matching DOM element in the preview, so only the canvas view
                     // is updated for them.
                     if (!(selectedElement is ElementGroup))
-                        await webControl.OrderToolbox(
+                        await webControl.ExecuteJS(
                             $"document.getElementById('{selectedElement.Id}').style.left = '{(int) left}px'");
 
                     view.Left = left;
@@ -58,7 +58,7 @@ namespace Animator
                     var top = pos.Y;
 
                     if (!(selectedElement is ElementGroup))
-                        await webControl.OrderToolbox(
+                        await webControl.ExecuteJS(
                             $"document.getElementById('{selectedElement.Id}').style.top = '{(int) top}px'");
 
                     view.Top = (top);
@@ -69,7 +69,7 @@ namespace Animator
                     var val = (double) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
                         AnimatableProperties.Instance.GetPropertyByName("Width"));
                     if (!(selectedElement is ElementGroup))
-                        await webControl.OrderToolbox(
+                        await webControl.ExecuteJS(
                             $"document.getElementById('{selectedElement.Id}').style.width = '{(int) val}px'");
 
                     view.Width = (val);
@@ -87,7 +87,7 @@ namespace Animator
                     var val = (double) currentStoryboard.GetPropertyValue(myTimeCursor.CurrentTime, selectedElement,
                         AnimatableProperties.Instance.GetPropertyByName("Height"));
                     if (!(selectedElement is ElementGroup))
-                        await webControl.OrderToolbox(
+                        await webControl.ExecuteJS(
                             $"document.getElementById('{selectedElement.Id}').style.height = '{(int) val}px'");
 
 
@@ -101,7 +101,7 @@ namespace Animator
                 else if (e.PropertyName == "ZIndex")
                 {
                     if (!(selectedElement is ElementGroup))
-                        await webControl.OrderToolbox(
+                        await webControl.ExecuteJS(
                             $"document.getElementById('{selectedElement.Id}').style.zIndex = '{selectedElement.ZIndex}'");
 
                     view.ZIndex = selectedElement.ZIndex;
@@ -116,7 +116,7 @@ namespace Animator
                             AnimatableProperties.Instance.GetPropertyByName("Visible"));
                         var visibility =
                             (selectedElement.IsVisibleInProg && animatedVisible ? "block" : "none");
-                        await webControl.OrderToolbox(
+                        await webControl.ExecuteJS(
                             $"document.getElementById('{selectedElement.Id}').style.display = '{visibility}'");
                     }
 
@@ -351,7 +351,7 @@ namespace Animator
 
             // The preview is moved through the page's moveElement function using the view's own
             // coordinates, not the animated position used in the property handler.
-            await webControl.OrderToolbox(
+            await webControl.ExecuteJS(
                         $"moveElement('{view.Id}', '{view.Left}px', '{view.Top}px')");
             Canvas.SetLeft(view, view.Left);
             Canvas.SetTop(view, view.Top);

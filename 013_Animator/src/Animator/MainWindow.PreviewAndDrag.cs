@@ -140,7 +140,7 @@ namespace Animator
                     ((EButton)elem).PressedState.IsInEditMode = false;
                 }
             }
-            this.webControl.OrderToolbox(string.Format(
+            this.webControl.ExecuteJS(string.Format(
                 "document.getElementById('{0}').contenteditable = '{1}'",
                 elementView.Id, (elementView.IsInEditMode ? "true" : "false"))
                 , null);
@@ -175,7 +175,7 @@ namespace Animator
             if (elem == null) return;
             Element currentElem = ((EButton)elem).CurrentButton;
             UpdateElementViewBounds(elementView, currentElem);
-            this.webControl.OrderToolbox(string.Format(
+            this.webControl.ExecuteJS(string.Format(
                 "if (document.getElementById('{0}')) document.getElementById('{0}').contenteditable = '{1}'",
                 elementView.Id, (elementView.IsInEditMode ? "true" : "false"))
                 , null);

@@ -328,12 +328,12 @@ namespace Animator
             var elV = sender as ElementView;
             if (elV != null && elV.Element is ElementGroup)
                 return;
-            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", elV.Id, (int)elV.Left), null);
+            webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.left = '{1}px'", elV.Id, (int)elV.Left), null);
             Canvas.SetLeft(elV, elV.Left);
-            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", elV.Id, (int)elV.Top), null);
+            webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.top = '{1}px'", elV.Id, (int)elV.Top), null);
             Canvas.SetTop(elV, elV.Top);
-            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.width = '{1}px'", elV.Id, (int)elV.Width), null);
-            webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.height = '{1}px'", elV.Id, (int)elV.Height), null);
+            webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.width = '{1}px'", elV.Id, (int)elV.Width), null);
+            webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.height = '{1}px'", elV.Id, (int)elV.Height), null);
         }
 
 #if false // left out: needs members of another version (GetFrame, SetAnimation, Testlog, ...); OnTransformCompleted (MainWindow.TransformCompleted) does this job
@@ -832,12 +832,12 @@ namespace Animator
             {
                 // The scene's visibility at this time is applied before positions and content, so
                 // a hidden scene does not show up while it rebuilds.
-                webControl.OrderToolbox(string.Format("document.getElementById('app').style.visibility = '{0}'", (bool)currentStoryboard.GetPropertyValue(time, currentScene, "Visible") ? "visible" : "hidden"), null);
+                webControl.ExecuteJS(string.Format("document.getElementById('app').style.visibility = '{0}'", (bool)currentStoryboard.GetPropertyValue(time, currentScene, "Visible") ? "visible" : "hidden"), null);
             }
 
             await PositionElementsInBrowserAsync(time);
 
-            webControl.OrderToolbox(string.Format("document.getElementById('hover').focus()"), null);
+            webControl.ExecuteJS(string.Format("document.getElementById('hover').focus()"), null);
 
             var html = GetSceneHtml(time);
 
@@ -866,8 +866,8 @@ namespace Animator
                 double left = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
                 double top = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
 
-                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
-                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
+                webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
+                webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
             }
 
             return true;
@@ -880,8 +880,8 @@ namespace Animator
                 double left = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Left"), true);
                 double top = (double)currentStoryboard.GetPropertyValue(time, item, AnimatableProperties.Instance.GetPropertyByName("Top"), true);
 
-                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
-                webControl.OrderToolbox(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
+                webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.left = '{1}px'", item.Id, (int)left), null);
+                webControl.ExecuteJS(string.Format("document.getElementById('{0}').style.top = '{1}px'", item.Id, (int)top), null);
             }
         }
 

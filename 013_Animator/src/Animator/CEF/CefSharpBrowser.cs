@@ -293,7 +293,7 @@ namespace Animator.CEF
             return result;
         }
 
-        internal Task<object> OrderToolbox(string js, object defaultValue = null)
+        internal Task<object> ExecuteJS(string js, object defaultValue = null)
         {
             return DoExecuteJS(js, defaultValue);
         }
@@ -376,7 +376,7 @@ namespace Animator.CEF
 
         internal async Task<string> DeployMemory(System.Guid selectID)
         {
-            object response = await OrderToolbox(String.Format("document.getElementById('{0}').innerHTML", selectID));
+            object response = await ExecuteJS(String.Format("document.getElementById('{0}').innerHTML", selectID));
             string result = response?.ToString() ?? "";
 
             // Only CRLF pairs are removed; a lone \n stays.

@@ -537,7 +537,7 @@ namespace Animator.Controls
 			btTextAlignCenter.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"justifycenter\");", null);
 			btTextAlignJustify.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"justifyfull\");", null);
 
-			object fontResult = await _browser.OrderToolbox("document.queryCommandValue(\"fontname\");", null);
+			object fontResult = await _browser.ExecuteJS("document.queryCommandValue(\"fontname\");", null);
 			// The font name can come back wrapped in single quotes; trimming them lets it match a
 			// combo item name. An unmatched name leaves the combo selection unchanged.
 			string fontName = (fontResult == null ? "" : fontResult.ToString()).Trim('\'');
@@ -552,7 +552,7 @@ namespace Animator.Controls
 
 			try
 			{
-				object colorResult = await _browser.OrderToolbox("document.queryCommandValue(\"forecolor\");", null);
+				object colorResult = await _browser.ExecuteJS("document.queryCommandValue(\"forecolor\");", null);
 				// The color is expected as "rgb(r, g, b)"; for example, "rgb(51, 102, 153)" gives
 				// 51, 102 and 153. Convert.ToByte accepts the spaces after the commas.
 				string[] rgb = colorResult.ToString().Replace("rgb(", "").Replace(")", "").Split(',');
@@ -1945,7 +1945,7 @@ namespace Animator.Controls
 		{
 			if (IsTextInEditMode())
 			{
-				await _browser.OrderToolbox("document.execCommand(\"Bold\", false, true);", null);
+				await _browser.ExecuteJS("document.execCommand(\"Bold\", false, true);", null);
 				btBold.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"bold\");", null);
 
 			}
@@ -1959,7 +1959,7 @@ namespace Animator.Controls
 		{
 			if (IsTextInEditMode())
 			{
-				await _browser.OrderToolbox("document.execCommand(\"Italic\", false, true);", null);
+				await _browser.ExecuteJS("document.execCommand(\"Italic\", false, true);", null);
 				btItalic.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"italic\");", null);
 
 			}
@@ -1973,7 +1973,7 @@ namespace Animator.Controls
 		{
 			if (IsTextInEditMode())
 			{
-				await _browser.OrderToolbox("document.execCommand(\"Underline\", false, true);", null);
+				await _browser.ExecuteJS("document.execCommand(\"Underline\", false, true);", null);
 				btUnderline.IsChecked = await _browser.DoExecuteJSAsBool("document.queryCommandState(\"underline\");", null);
 
 			}
@@ -2005,7 +2005,7 @@ namespace Animator.Controls
 			{
 				FontViewModel selectedFont = comboBox_FontFamily.SelectedItem as FontViewModel;
 				// In edit mode the font is applied to the browser selection, not to the model.
-				await _browser.OrderToolbox("document.execCommand(\"fontname\", false, \"" + (selectedFont != null ? selectedFont.Name : "") + "\");", null);
+				await _browser.ExecuteJS("document.execCommand(\"fontname\", false, \"" + (selectedFont != null ? selectedFont.Name : "") + "\");", null);
 			}
 			else
 			{
@@ -2050,7 +2050,7 @@ namespace Animator.Controls
 						break;
 				}
 
-				await _browser.OrderToolbox("document.execCommand(\"" + align + "\", false, true);", null);
+				await _browser.ExecuteJS("document.execCommand(\"" + align + "\", false, true);", null);
 			}
 			else
 			{
@@ -2164,7 +2164,7 @@ namespace Animator.Controls
 				// "#FF336699" becomes "#336699", so the browser receives the color without alpha.
 				value = "#" + value.Substring(3);
 
-				await _browser.OrderToolbox("document.execCommand(\"forecolor\", false, \"" + value + "\");", null);
+				await _browser.ExecuteJS("document.execCommand(\"forecolor\", false, \"" + value + "\");", null);
 			}
 			else
 			{
@@ -2286,7 +2286,7 @@ namespace Animator.Controls
 				// Same conversion as in the picker-closed handler: "#FF336699" becomes "#336699".
 				value = "#" + value.Substring(3);
 
-				await _browser.OrderToolbox("document.execCommand(\"forecolor\", false, \"" + value + "\");", null);
+				await _browser.ExecuteJS("document.execCommand(\"forecolor\", false, \"" + value + "\");", null);
 			}
 			else
 			{
