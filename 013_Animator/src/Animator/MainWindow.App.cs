@@ -80,7 +80,7 @@ namespace Animator
                             // preview is extracted, because the preview is taken from what is
                             // currently rendered.
                             await this.SwitchScenes(scene);
-                            scene.PreviewImage = this.webControl.ExtractGroup();
+                            scene.PreviewImage = this.webControl.CaptureStageImage();
                         }
                         // Returns to the scene that was active before the template ran, so the
                         // user is not left on the last generated scene.
@@ -246,7 +246,7 @@ namespace Animator
                     for (int index = this.currentProject.Scenes.Count - 1; index >= 0; --index)
                     {
                         await this.SwitchScenes(this.currentProject.Scenes[index]);
-                        this.currentProject.Scenes[index].PreviewImage = this.webControl.ExtractGroup();
+                        this.currentProject.Scenes[index].PreviewImage = this.webControl.CaptureStageImage();
                     }
                     // For these program variants, redirect events are reset to Unknown and all
                     // timed events are removed from each scene.

@@ -334,7 +334,7 @@ namespace Animator.CEF
                 imageTimer.Stop();
                 // This can be null when there is no project, the control has zero width, or
                 // rendering fails.
-                LastImage = ExtractGroup();
+                LastImage = CaptureStageImage();
                 if (ImageTaken != null)
                     ImageTaken(this, new EventArgs());
 
@@ -343,10 +343,10 @@ namespace Animator.CEF
         }
 
         /// <summary>
-        /// Extracts the group.
+        /// Captures the stage part of the browser as a bitmap.
         /// </summary>
         /// <returns></returns>
-        internal BitmapSource ExtractGroup()
+        internal BitmapSource CaptureStageImage()
         {
             // A zero width would make a zero-size bitmap, so no capture is taken.
             if (project == null || (int)ActualWidth == 0) return null;
@@ -385,7 +385,7 @@ namespace Animator.CEF
 
         public void SaveBitmapThumbnail(string filename, bool v)
         {
-            BitmapSource bitmapSource = ExtractGroup();
+            BitmapSource bitmapSource = CaptureStageImage();
             if (bitmapSource == null) return;
             // save the snapshot to disk
             using (var filestream = new FileStream(filename, FileMode.Create))
