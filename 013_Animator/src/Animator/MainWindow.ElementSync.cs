@@ -192,7 +192,7 @@ namespace Animator
             var element = elementView.Element;
             if (element != null)
             {
-                var innerHtml = await webControl.DeployMemory(element.Id);
+                var innerHtml = await webControl.GetInnerHtml(element.Id);
                 if (IsInRecordMode)
                     AnimationHelper.SetValueInRecordMode(currentStoryboard, element, "InnerHtml",
                         innerHtml, myTimeCursor.CurrentTime);
@@ -241,7 +241,7 @@ namespace Animator
                     // labelled with the resource text.
                     using (var undoBatch = new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Inhaltbearbeiten, true))
                     {
-                        var innerHtml = await webControl.DeployMemory(elem.Id);
+                        var innerHtml = await webControl.GetInnerHtml(elem.Id);
                         // Only the Normal state is animatable; the Hover and Pressed states store
                         // their HTML directly, without keyframes.
                         if (elementView.ButtonState == EButton.ButtonStates.Normal)
@@ -287,7 +287,7 @@ namespace Animator
                     {
                         using (var undoBatch = new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Inhaltbearbeiten, true))
                         {
-                            var innerHtml = await webControl.DeployMemory(elem2.Id);
+                            var innerHtml = await webControl.GetInnerHtml(elem2.Id);
                             if (elem2.ThisState == EButton.ButtonStates.Normal)
                             {
                                 if (IsInRecordMode)

@@ -374,7 +374,7 @@ namespace Animator.CEF
 
         #endregion Beavior
 
-        internal async Task<string> DeployMemory(System.Guid selectID)
+        internal async Task<string> GetInnerHtml(System.Guid selectID)
         {
             object response = await ExecuteJS(String.Format("document.getElementById('{0}').innerHTML", selectID));
             string result = response?.ToString() ?? "";
