@@ -329,18 +329,18 @@ PreviewWatermark.Visibility = Licensing.Instance.IsDemo() ? Visibility.Visible :
         /// </summary>
         private void MainWindow_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            bool handled = designerCanvas.ExtractGroup();
+            bool handled = designerCanvas.HandlePreviewMouseLeftButtonDown();
             e.Handled = handled;
         }
 
         private void MainWindow_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            designerCanvas.DeployMemory();
+            designerCanvas.HandlePreviewMouseMove();
         }
 
         private void MainWindow_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            designerCanvas.AddPath();
+            designerCanvas.HandlePreviewMouseLeftButtonUp();
         }
 
 
@@ -350,7 +350,7 @@ PreviewWatermark.Visibility = Licensing.Instance.IsDemo() ? Visibility.Visible :
         /// </summary>
         private void MainWindow_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            bool handled = designerCanvas.IncreaseRegistry();
+            bool handled = designerCanvas.HandlePreviewMouseRightButtonUp();
             e.Handled = handled;
         }
 

@@ -22,8 +22,8 @@ namespace Animator.View
     /// <summary>
     /// The stage: holds the element views, their selection (with rubber band), the help lines and
     /// the raster.
-    /// The main window forwards its preview mouse events to ExtractGroup (left down), DeployMemory
-    /// (move), AddPath (left up) and IncreaseRegistry (right up), so a help line can be dragged
+    /// The main window forwards its preview mouse events to the HandlePreview methods (left down,
+    /// move, left up, right up), so a help line can be dragged
     /// from a ruler onto the stage and removed with a right click.
     /// </summary>
     public class DesignerCanvas : Canvas
@@ -153,7 +153,7 @@ namespace Animator.View
         /// Preview of a left button press anywhere in the window. A click outside a view in edit
         /// mode ends its edit mode. True while a help line is being placed.
         /// </summary>
-        public bool ExtractGroup()
+        public bool HandlePreviewMouseLeftButtonDown()
         {
             Point p = Mouse.GetPosition(this);
             foreach (ElementView view in Children.OfType<ElementView>().Where(v => v.IsInEditMode).ToList())
@@ -164,7 +164,7 @@ namespace Animator.View
             return pendingHelpline != null;
         }
 
-        public void DeployMemory()
+        public void HandlePreviewMouseMove()
         {
             if (pendingHelpline != null)
             {
@@ -184,7 +184,7 @@ namespace Animator.View
             }
         }
 
-        public void AddPath()
+        public void HandlePreviewMouseLeftButtonUp()
         {
             if (pendingHelpline != null)
             {
@@ -220,7 +220,7 @@ namespace Animator.View
         /// Preview of a right button release: removes the help line under the mouse. True when a
         /// help line was removed.
         /// </summary>
-        public bool IncreaseRegistry()
+        public bool HandlePreviewMouseRightButtonUp()
         {
             Point p = Mouse.GetPosition(this);
             Helpline hit = helplines.FirstOrDefault(h => h.IsHorizontal ? Math.Abs(h.Start.Y - p.Y) <= 3 : Math.Abs(h.Start.X - p.X) <= 3);
