@@ -952,10 +952,10 @@ namespace Animator.Controls
 					_viewModel.IsLoading = true;
 					object border;
 
-					_viewModel.BorderStyle_Left = GetCommonValue(out border, "BorderStyleLeft") ? _viewModel.UncheckPciture(border.ToString()) : null;
-					_viewModel.BorderStyle_Top = GetCommonValue(out border, "BorderStyleTop") ? _viewModel.UncheckPciture(border.ToString()) : null;
-					_viewModel.BorderStyle_Right = GetCommonValue(out border, "BorderStyleRight") ? _viewModel.UncheckPciture(border.ToString()) : null;
-					_viewModel.BorderStyle_Bottom = GetCommonValue(out border, "BorderStyleBottom") ? _viewModel.UncheckPciture(border.ToString()) : null;
+					_viewModel.BorderStyle_Left = GetCommonValue(out border, "BorderStyleLeft") ? _viewModel.GetBorderStyle(border.ToString()) : null;
+					_viewModel.BorderStyle_Top = GetCommonValue(out border, "BorderStyleTop") ? _viewModel.GetBorderStyle(border.ToString()) : null;
+					_viewModel.BorderStyle_Right = GetCommonValue(out border, "BorderStyleRight") ? _viewModel.GetBorderStyle(border.ToString()) : null;
+					_viewModel.BorderStyle_Bottom = GetCommonValue(out border, "BorderStyleBottom") ? _viewModel.GetBorderStyle(border.ToString()) : null;
 
 					// Convert.ToInt32 rounds half to even: 2.5 gives 2 and 3.5 gives 4.
 					_viewModel.Thickness_Left = GetCommonValue(out border, "BorderWidthLeft") ? Convert.ToInt32(border) : (int?)null;

@@ -57,7 +57,7 @@ namespace Animator.View
         /// <summary>
         /// The entry of the list for a CSS border style; null for an unknown style.
         /// </summary>
-        public BorderStyleViewModel UncheckPciture(string css)
+        public BorderStyleViewModel GetBorderStyle(string css)
         {
             return BorderStyles.FirstOrDefault(x => string.Equals(x.ToString(), (css ?? "").Trim(), StringComparison.OrdinalIgnoreCase));
         }
