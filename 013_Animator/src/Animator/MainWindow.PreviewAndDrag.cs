@@ -35,7 +35,7 @@ namespace Animator
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
         #region RuntimeEmulator
-        private void RunEmulator(int? BrowserNumber = null, bool testMode = false)
+        private void WritePreviewFiles(int? BrowserNumber = null, bool testMode = false)
         {
             string stagejs;
             if (testMode)
@@ -57,7 +57,7 @@ namespace Animator
         }
         private void PreviewCommand(int butNr, int? butNr2 = null, bool testMode = false)
         {
-            RunEmulator(butNr2, testMode);
+            WritePreviewFiles(butNr2, testMode);
             string html = Path.Combine(StorageHelper.Instance.GetProjectStorageDir(currentProject), currentProject.BaseFileName + ".html");
             StartWebBrowser(butNr, html);
         }
