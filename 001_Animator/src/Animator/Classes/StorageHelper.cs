@@ -376,7 +376,7 @@ namespace Animator.Classes
             return AppDomain.CurrentDomain.BaseDirectory;
         }
 
-        internal static bool DeleteAspect(string path1, string path2)
+        internal static bool ArePathsEqual(string path1, string path2)
         {
             if (string.IsNullOrEmpty(path1) && !string.IsNullOrEmpty(path2))
                 return false;

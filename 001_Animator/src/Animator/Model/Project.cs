@@ -485,9 +485,9 @@ namespace Animator.Model
             var fileName = System.IO.Path.GetFileName(sourcePath);
             var targetPath = System.IO.Path.Combine(StorageHelper.Instance.GetProjectMediaDir(this), fileName).ToLower();
 
-            // When DeleteAspect returns true nothing is copied, and the lowercased source file
+            // When ArePathsEqual returns true nothing is copied, and the lowercased source file
             // name is returned.
-            if (!StorageHelper.DeleteAspect(sourcePath, targetPath))
+            if (!StorageHelper.ArePathsEqual(sourcePath, targetPath))
             {
                 // File with same name and same content already exists
                 if (StorageHelper.AreFileContentEqual(sourcePath, targetPath))
