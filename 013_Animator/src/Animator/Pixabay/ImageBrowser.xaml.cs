@@ -275,18 +275,7 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
-            try
-            {
-                await DownloadImage(row.webformatURL, row);
-
-                // Closing the dialog with true tells the caller that DownloadedImage holds the saved
-                // file. If DownloadImage throws, this line is never reached.
-                this.DialogResult = true;
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
-            }
+            await DownloadAndClose(row.webformatURL, row);
         }
 
         private async void useMedium_Click(object sender, RoutedEventArgs e)
@@ -294,16 +283,7 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
-            try
-            {
-                await DownloadImage(row.largeImageURL, row);
-
-                this.DialogResult = true;
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
-            }
+            await DownloadAndClose(row.largeImageURL, row);
         }
 
         private async void useLarge_Click(object sender, RoutedEventArgs e)
@@ -311,16 +291,7 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
-            try
-            {
-                await DownloadImage(row.fullHDURL, row);
-
-                this.DialogResult = true;
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError(ex, true, "Can't download the image. Please try again later.");
-            }
+            await DownloadAndClose(row.fullHDURL, row);
         }
 
         private async void useSVG_Click(object sender, RoutedEventArgs e)
@@ -328,10 +299,17 @@ namespace Animator.Pixabay
             var button = sender as Button;
             var row = button?.DataContext as Hit;
 
+            await DownloadAndClose(row.vectorURL, row);
+        }
+
+        private async Task DownloadAndClose(string url, Hit row)
+        {
             try
             {
-                await DownloadImage(row.vectorURL, row);
+                await DownloadImage(url, row);
 
+                // Closing the dialog with true tells the caller that DownloadedImage holds the saved
+                // file. If DownloadImage throws, this line is never reached.
                 this.DialogResult = true;
             }
             catch (Exception ex)
