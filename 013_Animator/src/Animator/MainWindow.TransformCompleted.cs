@@ -97,12 +97,7 @@ namespace Animator
                                 if (container.TargetObject is KeyFrame)
                                     ((KeyFrame)container.TargetObject).KeyValue = newPoint;
                                 else if (container.TargetObject is Element)
-                                {
-                                    if (currentStoryboard.IsMainStoryboard)
-                                        AnimationHelper.SetObjectPropertyByName(element, "BezierStart", newPoint);
-                                    else
-                                        AnimationHelper.SetHiddenSbStartKeyValue(currentStoryboard, element, "Bézier", newPoint);
-                                }
+                                    AnimationHelper.SetObjectPropertyByName(element, "BezierStart", newPoint);
                             }
                             else
                             {
