@@ -465,11 +465,12 @@ namespace Animator.Model
         /// <summary> Gets the scinge with the given id, or Null of there is no such Scene. </summary>
         public Scene GetSceneByIdExt(string idExt, bool searchInDummies)
         {
-            // Scenes with a null IdExt are skipped. The first match wins, and null is returned
-            // when there is none.
-            foreach (Scene scene in this.Scenes)
+            // Scenes with a null IdExt are skipped. With searchInDummies the four dummy scenes
+            // (first, last, next, previous) are searched after the real ones. The first match
+            // wins, and null is returned when there is none.
+            foreach (Scene scene in searchInDummies ? this.Scenes.Concat(new[] { FirstSceneDummy, LastSceneDummy, NextSceneDummy, PrevSceneDummy }) : this.Scenes)
             {
-                if (scene.IdExt != null && scene.IdExt.Equals(idExt))
+                if (scene?.IdExt != null && scene.IdExt.Equals(idExt))
                 {
                     return scene;
                 }
