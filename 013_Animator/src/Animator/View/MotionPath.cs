@@ -124,6 +124,11 @@ namespace Animator.View
 
         private void KeyFrame_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // A keyframe moved in time takes its point along, so the point is placed and ordered
+            // at the keyframe's new time.
+            KeyFrame keyFrame = (KeyFrame)sender;
+            foreach (MotionPathPoint point in Points.Where(p => p.LeftKeyFrame == keyFrame || p.TopKeyFrame == keyFrame))
+                point.Time = keyFrame.KeyTime;
             UpdateAllPoints();
         }
 
@@ -140,8 +145,8 @@ namespace Animator.View
         private void KeyFrames_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             #region Add/Remove new keyframes
-            // Handling added items before removed ones means a Replace first attaches the new
-            // keyframe and then detaches by the old item's time.
+            // Added items are handled before removed ones. A removed item detaches only itself, so
+            // a Replace at the same time keeps the new keyframe that was just attached.
             if (e.NewItems != null)
             {
                 foreach (KeyFrame keyFrame in e.NewItems)
@@ -181,12 +186,12 @@ namespace Animator.View
                     MotionPathPoint pathPoint = FindPathPoint(keyFrame.KeyTime);
                     if (pathPoint != null)
                     {
-                        if (keyFrame.Animation.Property.PropName == "Left" && pathPoint.LeftKeyFrame != null)
+                        if (keyFrame.Animation.Property.PropName == "Left" && pathPoint.LeftKeyFrame == keyFrame)
                         {
                             pathPoint.LeftKeyFrame.PropertyChanged -= KeyFrame_PropertyChanged;
                             pathPoint.LeftKeyFrame = null;
                         }
-                        else if (keyFrame.Animation.Property.PropName == "Top" && pathPoint.TopKeyFrame != null)
+                        else if (keyFrame.Animation.Property.PropName == "Top" && pathPoint.TopKeyFrame == keyFrame)
                         {
                             pathPoint.TopKeyFrame.PropertyChanged -= KeyFrame_PropertyChanged;
                             pathPoint.TopKeyFrame = null;
