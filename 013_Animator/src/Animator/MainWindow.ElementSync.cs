@@ -193,6 +193,7 @@ namespace Animator
             if (element != null)
             {
                 var innerHtml = await webControl.GetInnerHtml(element.Id);
+                if (innerHtml == null) return;
                 if (IsInRecordMode)
                     AnimationHelper.SetValueInRecordMode(currentStoryboard, element, "InnerHtml",
                         innerHtml, myTimeCursor.CurrentTime);
@@ -242,6 +243,7 @@ namespace Animator
                     using (var undoBatch = new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Inhaltbearbeiten, true))
                     {
                         var innerHtml = await webControl.GetInnerHtml(elem.Id);
+                        if (innerHtml == null) return;
                         // Only the Normal state is animatable; the Hover and Pressed states store
                         // their HTML directly, without keyframes.
                         if (elementView.ButtonState == EButton.ButtonStates.Normal)
@@ -288,6 +290,7 @@ namespace Animator
                         using (var undoBatch = new UndoBatch(MyUndoRoot.Instance, Properties.Resources.Inhaltbearbeiten, true))
                         {
                             var innerHtml = await webControl.GetInnerHtml(elem2.Id);
+                            if (innerHtml == null) return;
                             if (elem2.ThisState == EButton.ButtonStates.Normal)
                             {
                                 if (IsInRecordMode)
@@ -350,9 +353,10 @@ namespace Animator
                 return;
 
             // The preview is moved through the page's moveElement function using the view's own
-            // coordinates, not the animated position used in the property handler.
+            // coordinates, not the animated position used in the property handler. They are
+            // written with a decimal point, whatever the UI culture.
             await webControl.ExecuteJS(
-                        $"moveElement('{view.Id}', '{view.Left}px', '{view.Top}px')");
+                        FormattableString.Invariant($"moveElement('{view.Id}', '{view.Left}px', '{view.Top}px')"));
             Canvas.SetLeft(view, view.Left);
             Canvas.SetTop(view, view.Top);
         }

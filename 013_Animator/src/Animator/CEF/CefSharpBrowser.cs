@@ -276,8 +276,8 @@ namespace Animator.CEF
                             {
                                 var response = task.Result;
                                 // A successful null result becomes the string "null". A failed
-                                // evaluation returns the error message string instead of a value.
-                                result = response.Success ? (response.Result ?? "null") : response.Message;
+                                // evaluation keeps defaultValue, like a fault or timeout.
+                                result = response.Success ? (response.Result ?? "null") : defaultValue;
                             }
                         })
                         .ConfigureAwait(false);
@@ -377,7 +377,9 @@ namespace Animator.CEF
         internal async Task<string> GetInnerHtml(System.Guid selectID)
         {
             object response = await ExecuteJS(String.Format("document.getElementById('{0}').innerHTML", selectID));
-            string result = response?.ToString() ?? "";
+            // Null when nothing was read: no element with this id, a failed script or no page.
+            if (response == null) return null;
+            string result = response.ToString();
 
             // Only CRLF pairs are removed; a lone \n stays.
             return result.Trim().Replace("\r\n", "");
