@@ -31,9 +31,9 @@ namespace AnimatorWizard
         private void b1_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new OpenFileDialog();
-            // A null path gives a null InitialDirectory, so the dialog opens at its default
-            // folder.
-            dialog.InitialDirectory = Path.GetDirectoryName(ViewModel.Browser1);
+            // A null, empty or malformed path gives a null InitialDirectory, so the dialog opens at
+            // its default folder.
+            dialog.InitialDirectory = GetInitialDirectory(ViewModel.Browser1);
             var result = dialog.ShowDialog(this);
             // ShowDialog returns false or null on cancel, leaving the current path unchanged.
             if (result == true)
@@ -42,7 +42,7 @@ namespace AnimatorWizard
         private void b2_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new OpenFileDialog();
-            dialog.InitialDirectory = Path.GetDirectoryName(ViewModel.Browser2);
+            dialog.InitialDirectory = GetInitialDirectory(ViewModel.Browser2);
             var result = dialog.ShowDialog(this);
             if (result == true)
                 ViewModel.Browser2 = dialog.FileName;
@@ -50,10 +50,22 @@ namespace AnimatorWizard
         private void b3_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new OpenFileDialog();
-            dialog.InitialDirectory = Path.GetDirectoryName(ViewModel.Browser3);
+            dialog.InitialDirectory = GetInitialDirectory(ViewModel.Browser3);
             var result = dialog.ShowDialog(this);
             if (result == true)
                 ViewModel.Browser3 = dialog.FileName;
+        }
+
+        private static string GetInitialDirectory(string path)
+        {
+            try
+            {
+                return Path.GetDirectoryName(path);
+            }
+            catch (System.ArgumentException)
+            {
+                return null;
+            }
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

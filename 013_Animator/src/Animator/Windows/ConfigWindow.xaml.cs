@@ -28,13 +28,13 @@ namespace Animator.Windows
         }
 
         /// <summary>
-        /// Opens in the folder of the current path, and the stored path changes only when the user
-        /// confirms a file.
+        /// Opens in the folder of the current path (the default folder for an empty or malformed
+        /// path), and the stored path changes only when the user confirms a file.
         /// </summary>
         private void b1_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog o = new OpenFileDialog();
-            o.InitialDirectory = Path.GetDirectoryName(ViewModel.Browser1);
+            o.InitialDirectory = GetInitialDirectory(ViewModel.Browser1);
             if (o.ShowDialog(this) == true)
                 ViewModel.Browser1 = o.FileName;
         }
@@ -42,7 +42,7 @@ namespace Animator.Windows
         private void b2_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog o = new OpenFileDialog();
-            o.InitialDirectory = Path.GetDirectoryName(ViewModel.Browser2);
+            o.InitialDirectory = GetInitialDirectory(ViewModel.Browser2);
             if (o.ShowDialog(this) == true)
                 ViewModel.Browser2 = o.FileName;
         }
@@ -50,9 +50,21 @@ namespace Animator.Windows
         private void b3_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog o = new OpenFileDialog();
-            o.InitialDirectory = Path.GetDirectoryName(ViewModel.Browser3);
+            o.InitialDirectory = GetInitialDirectory(ViewModel.Browser3);
             if (o.ShowDialog(this) == true)
                 ViewModel.Browser3 = o.FileName;
+        }
+
+        private static string GetInitialDirectory(string path)
+        {
+            try
+            {
+                return Path.GetDirectoryName(path);
+            }
+            catch (System.ArgumentException)
+            {
+                return null;
+            }
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
