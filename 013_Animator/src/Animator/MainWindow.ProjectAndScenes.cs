@@ -632,9 +632,9 @@ namespace Animator
         {
             OnStoryboardsChanged(e);
 #if false // left out: another version's storyboard model (TimeStart/TimeEnd, PropertyValue, KeyFrameType); OnStoryboardsChanged (MainWindow.ModelChanges) does this job
-            // Ignores storyboard changes once isInitialized is set; this flag is also set at the
+            // Ignores storyboard changes until isInitialized is set; this flag is also set at the
             // end of CreateFirstProject.
-            if (isInitialized)
+            if (!isInitialized)
                 return;
 
             var storyboardCount = currentScene.Storyboards.Count;

@@ -581,7 +581,7 @@ namespace Animator
                         }
 
                         // The Width key is matched to the Left key by time. Without a match, value
-                        // is null and the write of its KeyValue below dereferences it.
+                        // is null and the Width frame takes the current width.
                         var value = widthKeyFrames[element.Key].FirstOrDefault(v => v.Time == key.Time);
                         var currentWidth = (double)designerCanvas.GetPropertyValue(myTimeCursor.CurrentTime, element.Key, Model.AnimatableProperties.Instance.GetPropertyByName("Width"));
                         if (value != null && value.KeyValue is double oldWidth && !runAction)
@@ -604,7 +604,7 @@ namespace Animator
                         var frameWidth = element.Key.GetFrame(key.Time, animWidth);
 
                         currentStoryboard.SetAnimation(frameLeft, key.Time, key.KeyValue);
-                        currentStoryboard.SetAnimation(frameWidth, key.Time, value.KeyValue);
+                        currentStoryboard.SetAnimation(frameWidth, key.Time, value?.KeyValue ?? currentWidth);
                     }
 
                     // When neither Left nor Width changed, Testlog is run on the Left animation.
@@ -642,6 +642,8 @@ namespace Animator
             }
 
             #endregion
+
+            UndoService.Current[MyUndoRoot.Instance].EndChangeSetBatch();
         }
 
 #endif
@@ -1115,7 +1117,7 @@ namespace Animator
                         #region Remove Element
 
                         RemoveElementView(element);
-                        designerCanvas.AddElement(elV);
+                        designerCanvas.RemoveElement(elV);
 
                         currentScene.Elements.Remove(element);
                         using (var source = elementViews.ChangeSource())
@@ -1200,7 +1202,7 @@ namespace Animator
                     #region Remove Element
 
                     RemoveElementView(element);
-                    designerCanvas.AddElement(elV);
+                    designerCanvas.RemoveElement(elV);
 
                     currentScene.Elements.Remove(element);
                     using (var source = elementViews.ChangeSource())
